@@ -1,0 +1,10 @@
+namespace telrotia.DataStorage
+{
+    public interface IGenericObject
+    {
+        /// <summary>
+        /// The only member every stored type must provide.
+        /// </summary>
+        string GenericObjectId { get; }
+    }
+}

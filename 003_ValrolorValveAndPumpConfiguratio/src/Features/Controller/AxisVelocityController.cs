@@ -1,0 +1,216 @@
+using Valrolor.Common;
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
+using System;
+using System.Linq;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
+{
+    /// <summary>
+    /// A <see cref="AxisVelocityController" /> object.
+    /// </summary>
+    public class AxisVelocityController : NotifyPropertyChangedItem
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Constructor for a <see cref="AxisVelocityController" />
+        /// </summary>
+        /// <param name="deviceModel">The original <see cref="IHydraulicDeviceModel" /></param>
+        /// <param name="stateMachine">A <see cref="Features.StateMachine.StateMachine"/> object.</param>
+        public AxisVelocityController(IHydraulicDeviceModel deviceModel, StateMachine.StateMachine stateMachine)
+        {
+            // Every property getter below reads this model, so it must not be null.
+            DeviceModel = deviceModel;
+
+            if (stateMachine != null)
+            {
+                // Recomputes the state-dependent properties when the state changes. With a null
+                // state machine, only changes on the device model trigger an update.
+                stateMachine.PropertyChanged += (s, a) => { if (a.PropertyName == nameof(stateMachine.CurrentState)) { OnPropertyChanged(nameof(IsExisting)); OnPropertyChanged(nameof(IsEffective)); OnPropertyChanged(nameof(EffectiveInputSignalName)); OnPropertyChanged(nameof(EffectiveOutputSignalName)); } };
+            }
+
+            // Property names are matched as strings. If one is renamed on the device model, this
+            // update stops firing without any error.
+            deviceModel.PropertyChanged += (s, a) => { if (a.PropertyName == "SelectedControlMode" || a.PropertyName == "HardwareGeneration" || a.PropertyName == "StageType") { OnPropertyChanged(nameof(IsExisting)); OnPropertyChanged(nameof(IsEffective)); OnPropertyChanged(nameof(EffectiveInputSignalName)); OnPropertyChanged(nameof(EffectiveOutputSignalName)); } };
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets a value indicating whether the <see cref="AxisVelocityController" /> exists.
+        /// </summary>
+        public bool IsExisting
+        {
+            get
+            {
+                // Radial piston pumps of generations 1 to 4 never have this controller.
+                IRadialPistonPumpDeviceModel radialPistonPumpDeviceModel = DeviceModel as IRadialPistonPumpDeviceModel;
+                if (radialPistonPumpDeviceModel != null)
+                {
+                    switch (radialPistonPumpDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        {
+                            return false;
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                // Digital control valves of generations 1 to 4 never have this controller.
+                IDigitalControlValveDeviceModel digitalControlValveDeviceModel = DeviceModel as IDigitalControlValveDeviceModel;
+                if (digitalControlValveDeviceModel != null)
+                {
+                    switch (digitalControlValveDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        {
+                            return false;
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                IAxisControlValveDeviceModel axisControlValveDeviceModel = DeviceModel as IAxisControlValveDeviceModel;
+                if (axisControlValveDeviceModel != null)
+                {
+                    switch (axisControlValveDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        {
+                            // It exists only on axis control valves of generations 1 to 4, and
+                            // only in AxisVelocity mode.
+                            return (axisControlValveDeviceModel.SelectedControlMode == AxisControlValveControlMode.AxisVelocity);
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                // Any other model type or generation reports that the controller does not exist.
+                return false;
+            }
+        }
+        /// <summary>
+        /// Gets a value indicating whether the <see cref="AxisVelocityController" /> is effective.
+        /// </summary>
+        public bool IsEffective
+        {
+            get
+            {
+                // Effective always implies existing, so the checks below only narrow the result
+                // further.
+                if (!IsExisting)
+                {
+                    return false;
+                }
+
+                IRadialPistonPumpDeviceModel radialPistonPumpDeviceModel = DeviceModel as IRadialPistonPumpDeviceModel;
+                if (radialPistonPumpDeviceModel != null)
+                {
+                    switch (radialPistonPumpDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
+                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        {
+                            return false;
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                IDigitalControlValveDeviceModel digitalControlValveDeviceModel = DeviceModel as IDigitalControlValveDeviceModel;
+                if (digitalControlValveDeviceModel != null)
+                {
+                    switch (digitalControlValveDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
+                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        {
+                            return false;
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                IAxisControlValveDeviceModel axisControlValveDeviceModel = DeviceModel as IAxisControlValveDeviceModel;
+                if (axisControlValveDeviceModel != null)
+                {
+                    switch (axisControlValveDeviceModel.HardwareGeneration)
+                    {
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
+                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        {
+                            // This list holds the modes in which the controller is active. With
+                            // just AxisVelocity in it, the result currently equals IsExisting.
+                            return new AxisControlValveControlMode[] {
+                                    AxisControlValveControlMode.AxisVelocity,
+                            }.Contains(axisControlValveDeviceModel.SelectedControlMode);
+                        }
+                        default:
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Gets the default input signal name of the <see cref="AxisVelocityController" />.
+        /// </summary>
+        public string InputSignalName { get { return string.Empty; } }
+        /// <summary>
+        /// Gets the effective input signal name of the <see cref="AxisVelocityController" />.
+        /// </summary>
+        public string EffectiveInputSignalName { get { if (!IsEffective) { return string.Empty; } return InputSignalName; } }
+        /// <summary>
+        /// Gets the effective output signal name of the <see cref="AxisVelocityController" />.
+        /// </summary>
+        public string EffectiveOutputSignalName { get { if (!IsEffective) { return string.Empty; } return string.Format("{0}|1)", SignalName); } }
+        /// <summary>
+        /// Gets the name of the <see cref="AxisVelocityController" />.
+        /// </summary>
+        public string SignalName { get { return this.GetType().Name; } }
+
+        /// <summary>
+        /// Gets the original <see cref="IHydraulicDeviceModel" />
+        /// </summary>
+        public IHydraulicDeviceModel DeviceModel { get; }
+
+        #endregion
+    }
+}

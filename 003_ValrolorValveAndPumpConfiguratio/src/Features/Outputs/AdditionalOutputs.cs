@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using Valrolor.Common;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
+{
+    /// <summary>
+    /// Holds bus outputs added on request, kept apart from those already exposed as external or
+    /// CANopen PDO outputs, so no parameter appears twice.
+    /// </summary>
+    public class AdditionalOutputs : NotifyPropertyChangedItem
+    {
+        private readonly ExternalOutputs _externalOutput;
+        private readonly CanOpenPdoOutputs _canOpenPDOOutputs;
+        private IDataCollection<FieldBusOutput> _items;
+
+        public AdditionalOutputs(ExternalOutputs externalOutputs, CanOpenPdoOutputs canOpenPdoOutputs)
+        {
+            _externalOutput = externalOutputs;
+            _externalOutput?.Register(this);
+            _canOpenPDOOutputs = canOpenPdoOutputs;
+            _canOpenPDOOutputs?.Register(this);
+
+            var list = new List<INotifyCollectionChanged>();
+            list.Add(externalOutputs?.Items as INotifyCollectionChanged);
+            list.Add(canOpenPdoOutputs?.Items as INotifyCollectionChanged);
+            foreach (var item in list)
+            {
+                if (item != null)
+                {
+                    // A change in either source list rebuilds on a new thread, and updateList
+                    // takes the Items lock, so the handler does not block the thread raising the
+                    // event.
+                    item.CollectionChanged += (s, a) => new Thread(() => updateList()).Start(); 
+                }
+            }
+
+            updateList();
+        }
+
+        public IDataCollection<FieldBusOutput> Items => _items ?? (_items = CollectionFactory.Create<FieldBusOutput>());
+
+        public void Add(DeviceParameter deviceParameter)
+        {
+            // Items is locked first and each source list inside it; updateList keeps this order
+            // too.
+            lock (Items.SyncRoot)
+            {
+                AddInsideLock(deviceParameter);
+            }
+        }
+
+        private void AddInsideLock(DeviceParameter deviceParameter)
+        {
+            if (deviceParameter == null)
+            {
+                return;
+            }
+
+            // A parameter already in the list, or already shown by an external or PDO output, is
+            // ignored.
+            foreach (var item in Items)
+            {
+                if (item.ValueDeviceParameter == deviceParameter)
+                {
+                    return;
+                }
+            }
+
+            if (_externalOutput != null)
+            {
+                lock (_externalOutput.Items.SyncRoot)
+                {
+                    foreach (var item in _externalOutput.Items)
+                    {
+                        if (item.DisplayDeviceParameter == deviceParameter)
+                        {
+                            return;
+                        }
+                    }
+                }
+            }
+
+            // New entries are only added when a PDO output source exists; with no PDO source the
+            // method adds nothing.
+            if (_canOpenPDOOutputs != null)
+            {
+                lock (_canOpenPDOOutputs.Items.SyncRoot)
+                {
+                    foreach (var item in _canOpenPDOOutputs.Items)
+                    {
+                        if (item.DisplayDeviceParameter == deviceParameter)
+                        {
+                            return;
+                        }
+                    }
+                }
+
+                // The insert position comes from a key of 4 hex digits for the index and 2 for the
+                // subindex, e.g. index 0x2001 subindex 3 gives "200103", so Items stay ordered by
+                // CANopen address. A missing address counts as 0. SortedList.Add throws on a
+                // duplicate key, so two entries at the same address throw here.
+                var sortedList = new SortedList<string, FieldBusOutput>();
+                Items.ToList().ForEach(x => { sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", x.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, x.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0), x); });
+                var item1 = new FieldBusOutput(FieldBusOutputType.CanOpenSdo, deviceParameter);
+                var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", item1.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, item1.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0);
+                sortedList.Add(key, item1);
+                Items.Insert(sortedList.IndexOfKey(key), item1);
+            }
+        }
+
+        public void Remove(DeviceParameter deviceParameter)
+        {
+            lock (Items.SyncRoot)
+            {
+                RemoveInsideLock(deviceParameter);
+            }
+        }
+
+        private void RemoveInsideLock(DeviceParameter deviceParameter)
+        {
+            if (deviceParameter == null)
+            {
+                return;
+            }
+
+            foreach (var item in Items)
+            {
+                if (item.ValueDeviceParameter == deviceParameter)
+                {
+                    Items.Remove(item);
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops any added entry that a source list now shows itself, so it is not listed twice.
+        /// </summary>
+        private void updateList()
+        {
+            lock (Items.SyncRoot)
+            {
+                var list = new List<Output>();
+                if (_externalOutput != null)
+                {
+                    lock (_externalOutput.Items.SyncRoot)
+                    {
+                        list.AddRange(_externalOutput.Items);
+                    }
+                }
+
+                if (_canOpenPDOOutputs != null)
+                {
+                    lock (_canOpenPDOOutputs.Items.SyncRoot)
+                    {
+                        list.AddRange(_canOpenPDOOutputs.Items);
+                    }
+                }
+
+                // ToList copies the matches first, because RemoveInsideLock changes Items and
+                // enumerating while removing would throw.
+                Items.Select(x => x.DisplayDeviceParameter).Where(x => list.Select(y => y.DisplayDeviceParameter).Contains(x)).ToList().ForEach(x => RemoveInsideLock(x));
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDataObjects
+{
+    /// <summary>
+    /// None is 0, so a default value means no error.
+    /// </summary>
+    public enum PowerlinkProcessDataObjectErrorType
+    {
+        None,
+        ReadError,
+        WriteError
+    }
+}

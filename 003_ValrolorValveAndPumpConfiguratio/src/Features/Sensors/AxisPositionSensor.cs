@@ -1,0 +1,103 @@
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.TransducerInterfaces;
+using System.Collections.Generic;
+using System.Resources;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
+{
+    /// <summary>
+    /// Sensor class for an axis position sensor.
+    /// </summary>
+    public class AxisPositionSensor : Sensor
+    {
+        /// <summary>
+        /// Kept so ChangeTransducerInterface can write the referencing parameters to the device
+        /// through its DeviceShell.
+        /// </summary>
+        private readonly IDeviceModel _deviceModel;
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        /// <param name="deviceModel">The device model.</param>
+        /// <param name="transducerInterface">The transducer interface.</param>
+        /// <param name="resourceManager">The resource manager of the language file.</param>
+        /// <param name="nameResourceKey">The key for the language entry in the resource manager for the name.</param>
+        /// <param name="descriptionResourceKey">The key for the language entry in the resource manager for the description.</param>
+        public AxisPositionSensor(IDeviceModel deviceModel, TransducerInterface transducerInterface, ResourceManager resourceManager, string nameResourceKey, string descriptionResourceKey)
+            : base(transducerInterface, resourceManager, nameResourceKey, descriptionResourceKey)
+        {
+            _deviceModel = deviceModel;
+            // Starts empty. AxisPositionSensors fills it with every device parameter whose value
+            // equals this sensor's transducer interface number.
+            ReferenceDeviceParameterList = new List<IntegerDeviceParameter>();
+        }
+
+        /// <summary>
+        /// TypeId identifies the type of the <see cref="Sensor"/>.
+        /// </summary>
+        protected override string TypeId => "AxisPosition";
+
+        /// <summary>
+        /// Gets whether there is an active error at the <see cref="FieldbusCommunication.TransducerInterface"/>.
+        /// </summary>
+        public override bool IsInputErrorActive => TransducerInterface != null && TransducerInterface.IsInputErrorActive;
+
+        /// <summary>
+        /// Holds the device parameters that point at this sensor's transducer interface. When it is
+        /// empty, the sensor was added by hand and only exists locally.
+        /// </summary>
+        internal List<IntegerDeviceParameter> ReferenceDeviceParameterList { get; private set; }
+
+        /// <summary>
+        /// Changes the <see cref="TransducerInterface" /> to the specified value and gives it to the device.
+        /// </summary>
+        /// <param name="newTransducerInterface">The new transducer interface.</param>
+        public void ChangeTransducerInterface(TransducerInterface newTransducerInterface)
+        {
+            // A sensor with no referencing parameters has nothing to write to the device, so the
+            // interface is only changed locally.
+            if (ReferenceDeviceParameterList.Count == 0)
+            {
+                // For a referenced sensor, this property is never set here. The device write
+                // changes the reference parameter, and that change rebuilds the owning collection.
+                TransducerInterface = newTransducerInterface;
+                return;
+            }
+
+            if (newTransducerInterface != null)
+            {
+                foreach (var item in ReferenceDeviceParameterList)
+                {
+                    // The write lock is set to the value being written before the write is issued.
+                    // With two or more referencing parameters, each one gets its own lock and
+                    // write.
+                    item.SetWriteLock(newTransducerInterface.Number);
+                    _deviceModel.DeviceShell.Write(item, item.ToByteArray(newTransducerInterface.Number));
+                }
+            }
+            else
+            {
+                // A null interface is written to the device as interface number 0.
+                foreach (var item in ReferenceDeviceParameterList)
+                {
+                    item.SetWriteLock(0);
+                    _deviceModel.DeviceShell.Write(item, item.ToByteArray(0));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Changes the name and description according to the language entry in the resource manager.
+        /// </summary>
+        /// <param name="resourceManager">The resource manager of the language file.</param>
+        /// <param name="nameResourceKey">The key for the language entry in the resource manager for the name.</param>
+        /// <param name="descriptionResourceKey">The key for the language entry in the resource manager for the description.</param>
+        internal void ChangeLocalizedNameAndDescription(ResourceManager resourceManager, string nameResourceKey, string descriptionResourceKey)
+        {
+            // The lambdas capture the manager and keys, so each read of the text looks up the
+            // resource again instead of keeping a fixed string.
+            LocalizedName = new Common.LocalizedString(() => { return resourceManager.GetString(nameResourceKey); });
+            LocalizedDescription = new Common.LocalizedString(() => { return resourceManager.GetString(descriptionResourceKey); });
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Controller.Valve
+{
+    public partial class AxisPositionControllerUserControl : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML markup; no other setup happens here.
+        /// </summary>
+        public AxisPositionControllerUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

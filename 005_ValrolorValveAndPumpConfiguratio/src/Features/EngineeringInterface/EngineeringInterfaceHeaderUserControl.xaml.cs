@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
+using Valrolor.Windows;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInterface
+{
+    /// <summary>
+    /// Interaction logic for EngineeringInterfaceHeaderUserControl.xaml
+    /// </summary>
+    public partial class EngineeringInterfaceHeaderUserControl : UserControl
+    {
+        /// <summary>
+        /// Header has no logic. Its XAML holds only an empty Grid.
+        /// </summary>
+        public EngineeringInterfaceHeaderUserControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Outputs {
+    public partial class DigitalOutputConfigurationUserControl : UserControl {
+
+        #region Constructors
+
+        /// <summary>
+        /// Loads the markup, which merges the shared outputs styles.
+        /// </summary>
+        public DigitalOutputConfigurationUserControl() {
+            InitializeComponent();
+        }
+
+        #endregion
+
+    }
+}

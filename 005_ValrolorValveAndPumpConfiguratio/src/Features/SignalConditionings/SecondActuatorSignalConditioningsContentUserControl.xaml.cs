@@ -1,0 +1,53 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+using Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls;
+
+namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalConditionings
+{
+    public class SecondActuatorSignalConditioningsContentUserControl :
+        SignalConditioningsContentUserControl,
+        IComponentConnector
+    {
+        internal ControllerBlockControl SecondActuatorSignalConditioningsControllerBlock;
+        private bool _contentLoaded;
+
+        public SecondActuatorSignalConditioningsContentUserControl()
+        {
+            this.InitializeComponent();
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
+        public void InitializeComponent()
+        {
+            if (this._contentLoaded)
+                return;
+            this._contentLoaded = true;
+            Application.LoadComponent((object) this, new Uri("/Valrolor.ValveAndPumpConfigurationSoftware.UI;V4.4.7654.0;component/features/signalconditionings/secondactuatorsignalconditioningscontentusercontrol.xaml", UriKind.Relative));
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
+        internal Delegate _CreateDelegate(Type delegateType, string handler)
+        {
+            return Delegate.CreateDelegate(delegateType, (object) this, handler);
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            if (connectionId == 1)
+                this.SecondActuatorSignalConditioningsControllerBlock = (ControllerBlockControl) target;
+            else
+                this._contentLoaded = true;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Valrolor.FieldBusCommunication
+{
+    /// <summary>
+    /// Marks whether a log entry records an outgoing or incoming message.
+    /// </summary>
+    public enum FieldBusMessageLogEntryType
+    {
+        SendMessage,
+        ReceivedMessage
+    }
+}
