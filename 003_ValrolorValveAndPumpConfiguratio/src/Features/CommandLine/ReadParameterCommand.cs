@@ -199,7 +199,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
                         },
                         x =>
                         {
-                            commandResponse.Status = ReadResultStatus.Failed;
+                            commandResponse.Status = ReadResultStatus.Abort;
                             // The transmission cast throws if LastUploadTransmission is set but is
                             // not an SDO transmission; a missing abort code is reported as the
                             // text "NULL".

@@ -155,7 +155,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             },
             x =>
             {
-                CommandResponse.Status = WriteResultStatus.Failure;
+                CommandResponse.Status = WriteResultStatus.Abort;
                 // The abort code from the last download transmission explains why the device
                 // refused the write. "NULL" is used when none was recorded.
                 CommandResponse.AbortCodeAsString = x.LastDownloadTransmission?.AbortCode?.ToString() ?? "NULL";
