@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 
@@ -76,7 +77,7 @@ namespace Valrolor.Common
             {
                 string enumValue = Current.Get(key, defaultValue?.ToString() ?? "");
 
-                return Enum.TryParse(typeof(ReturnType), enumValue, out object? returnValue) ? (ReturnType)returnValue : defaultValue;
+                return TryParseEnum(typeof(ReturnType), enumValue, out object? returnValue) ? (ReturnType)returnValue : defaultValue;
             }
             else if (typeof(ReturnType).IsGenericType && typeof(ReturnType).GetGenericTypeDefinition() == typeof(Nullable<>) && typeof(ReturnType).GetGenericArguments()[0].IsEnum)
             {
@@ -87,12 +88,20 @@ namespace Valrolor.Common
                     return default;
                 }
 
-                return Enum.TryParse(typeof(ReturnType).GetGenericArguments()[0], enumValue, out object? returnValue) ? (ReturnType)returnValue : defaultValue;
+                return TryParseEnum(typeof(ReturnType).GetGenericArguments()[0], enumValue, out object? returnValue) ? (ReturnType)returnValue : defaultValue;
             }
             else
             {
                 return Current.Get(key, defaultValue);
             }
+        }
+
+        public static ReturnType Get<ClassType, ReturnType>(Expression<Func<ClassType, object>> property, ReturnType defaultValue) => 
+            Get<ClassType, ReturnType>(null, property, defaultValue);
+
+        public static ReturnType Get<ClassType, ReturnType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property, ReturnType defaultValue)
+        {
+            return Get<ClassType, ReturnType>(identifiable, defaultValue, getPropertyName(property));
         }
 
         private ReturnType Get<ReturnType>(string key, ReturnType defaultValue)
@@ -108,9 +117,9 @@ namespace Valrolor.Common
             return defaultValue;
         }
 
-        public static void Set<ClassType, ReturnType>(ReturnType value, Action? changedAction = null, [CallerMemberName] string? propertyName = null)
+        public static void Set<ClassType, ReturnType>(ReturnType value, Action? onChange = null, [CallerMemberName] string? propertyName = null)
         {
-            Set<ClassType, ReturnType>(identifiable: null, value, changedAction, propertyName);
+            Set<ClassType, ReturnType>(identifiable: null, value, onChange, propertyName);
         }
 
         public static void Set<ClassType, ReturnType>(IIdentifiable? identifiable, ReturnType value, Action? changedAction = null, [CallerMemberName] string? propertyName = null)
@@ -129,6 +138,16 @@ namespace Valrolor.Common
             {
                 Current.Set(key, value, changedAction);
             }
+        }
+
+        public static void Set<ClassType, ReturnType>(Expression<Func<ClassType, object>> property, ReturnType value, Action changedAction = null)
+        {
+            Set(null, property, value, changedAction);
+        }
+
+        public static void Set<ClassType, ReturnType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property, ReturnType value, Action changedAction = null)
+        {
+            Set<ClassType, ReturnType>(identifiable, value, changedAction, getPropertyName(property));
         }
 
         private void Set<ReturnType>(string key, ReturnType value, Action? changedAction = null)
@@ -247,6 +266,41 @@ namespace Valrolor.Common
             key += "_" + propertyName;
 
             return key;
+        }
+
+        private static string getPropertyName<ClassType>(Expression<Func<ClassType, object>> property)
+        {
+            if (property != null)
+            {
+                MemberExpression body = null;
+                if (property.Body.NodeType == ExpressionType.Convert)
+                {
+                    body = ((UnaryExpression) property.Body).Operand as MemberExpression;
+                }
+                else if (property.Body.NodeType == ExpressionType.MemberAccess)
+                {
+                    body = property.Body as MemberExpression;
+                }
+                if (body != null)
+                {
+                    return body.Member.Name;
+                }
+            }
+            return null;
+        }
+
+        private static bool TryParseEnum(Type enumType, string value, out object? result)
+        {
+            try
+            {
+                result = Enum.Parse(enumType, value);
+                return true;
+            }
+            catch (Exception)
+            {
+                result = null;
+                return false;
+            }
         }
     }
 }

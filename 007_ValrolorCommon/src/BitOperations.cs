@@ -14,7 +14,7 @@ namespace Valrolor.Common
         /// <param name="value">The integer value to test.</param>
         /// <param name="bitIndex">The 0 based bit position to test.</param>
         /// <returns>A boolean value indicating if the bit was set.</returns>
-        public static bool IsBitSet(long value, int bitIndex)
+        public static bool IsBitSet(this long value, int bitIndex)
         {
             return (value & (long)Math.Pow(2, bitIndex)) == (long)Math.Pow(2, bitIndex);
         }
@@ -34,7 +34,7 @@ namespace Valrolor.Common
             value ^= (((ulong)-(set ? 1 : 0)) ^ value) & (1UL << bitIndex);
         }
 
-        public static string GetBitsAsString(ulong value, int length)
+        public static string GetBitsAsString(this ulong value, int length)
         {
             StringBuilder returnValue = new StringBuilder();
             for(int i = length-1; i >= 0; i--)
@@ -45,7 +45,7 @@ namespace Valrolor.Common
             return returnValue.ToString();
         }
 
-        public static string GetBitsAsString(long value, int length)
+        public static string GetBitsAsString(this long value, int length)
         {
             StringBuilder returnValue = new StringBuilder();
             for (int i = length - 1; i >= 0; i--)

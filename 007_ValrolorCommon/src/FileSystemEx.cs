@@ -4,7 +4,7 @@ namespace Valrolor.Common
 {
     public static class FileSystemEx
     {
-        public static string? EnsureDirectoryExists(string? directoryName, string? fallbackDirectoryName)
+        public static string? EnsureDirectoryExists(this string? directoryName, string? fallbackDirectoryName)
         {
             if (directoryName == null || !Directory.Exists(directoryName))
             {
@@ -14,7 +14,7 @@ namespace Valrolor.Common
             return directoryName;
         }
 
-        public static string? EnsureDirectoryOfFilePathExists(string? filePath, string? fallbackDirectoryName)
+        public static string? EnsureDirectoryOfFilePathExists(this string? filePath, string? fallbackDirectoryName)
         {
             if(filePath == null)
             {

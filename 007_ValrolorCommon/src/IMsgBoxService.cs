@@ -9,6 +9,6 @@ namespace Valrolor.Common
     {
         MessageBoxResult Show(string msgBoxText, string msgBoxTitle, MessageBoxButton msgBoxButton, MessageBoxImage msgBoxImage, MessageBoxResult defaultReturn);
 
-        MessageBoxResult Show(Window owner, string msgBoxText, string msgBoxTitle, MessageBoxButton msgBoxButton, MessageBoxImage msgBoxImage, MessageBoxResult defaultReturn);
+        MessageBoxResult Show(Window owner, string msgBoxText, string msgBoxTitle, MessageBoxButton msgBoxButton, MessageBoxImage msgBoxImage, MessageBoxResult defaultReturn = MessageBoxResult.None);
     }
 }

@@ -28,6 +28,8 @@ namespace Valrolor.Common
 
 		protected Action ChangeAction { get; set; }
 
+		public object SyncRoot => ((ICollection)Items).SyncRoot;
+
 		#region Suspending change notifications
 
 		private bool IsChangeNotificationSuspended { get; set; }

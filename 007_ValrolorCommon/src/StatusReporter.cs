@@ -80,6 +80,13 @@ namespace Valrolor.Common
 		}
 		public void AddDeveloperMessage(DateTime timestamp, string message, params object[] args)
 		{
+			if (DeveloperMessageActivated)
+			{
+				lock (((ICollection)_developerMessages).SyncRoot)
+				{
+					_developerMessages.Add(string.Format("{0:HH:mm:ss.fff} ", timestamp) + string.Format(message, args));
+				}
+			}
 		}
 
 		public void ClearDeveloperMessage()

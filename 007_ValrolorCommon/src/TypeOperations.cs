@@ -5,7 +5,7 @@ namespace Valrolor.Common
 {
 	public static class TypeOperations
 	{
-		public static IEnumerable<Type> GetParentTypes(Type type)
+		public static IEnumerable<Type> GetParentTypes(this Type type)
 		{
 			// Yields nothing for null and for types without a base type, such as object and
 			// interfaces. Otherwise it yields all interfaces first, then each base type up to
