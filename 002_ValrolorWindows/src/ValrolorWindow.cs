@@ -515,7 +515,7 @@ namespace Valrolor.Windows
 		/// The dialog is shown modeless. IsOverlayWindowActive stays true while any tracked dialog
 		/// is open, and the optional action receives the dialog after it has closed.
 		/// </summary>
-		protected void ShowDialogWindow(Window dialogWindow, Action<Window> action = null)
+		protected internal void ShowDialogWindow(Window dialogWindow, Action<Window> action = null)
 		{
 			lock (_dialogWindowsLock)
 			{

@@ -29,10 +29,9 @@ namespace Valrolor.UserInterfaceToolkit.WPF
         public static readonly DependencyProperty ColumnsProperty = DependencyProperty.Register("Columns", typeof(GridViewColumnCollection), typeof(ValrolorGridTreeView), new UIPropertyMetadata(null, onColumnsChanged));
 
         /// <summary>
-        /// A UIPropertyMetadata(null) default on a bool property is not a valid bool default, so
-        /// the property system rejects this metadata when it registers the property.
+        /// Defaults to false, so the header columns can't be reordered unless this is set.
         /// </summary>
-        public static readonly DependencyProperty AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(bool), typeof(ValrolorGridTreeView), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(bool), typeof(ValrolorGridTreeView), new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty ShowColumnHeaderProperty = DependencyProperty.Register("ShowColumnHeader", typeof(bool), typeof(ValrolorGridTreeView), new UIPropertyMetadata(true));
 

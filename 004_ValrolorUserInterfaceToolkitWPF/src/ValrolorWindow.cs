@@ -7,6 +7,7 @@ namespace Valrolor.UserInterfaceToolkit.WPF
     using System.Linq;
     using System.Windows;
     using System.Windows.Input;
+    using Valrolor.UserInterfaceToolkit.WPF.Messages;
 
     /// <summary>
     /// Window base with optional emergency, help and about buttons, top and bottom content areas
