@@ -672,7 +672,7 @@ namespace Valrolor.FieldBusCommunication
         /// </summary>
         /// <param name="transmission">The transmission.</param>
         /// <threadsafety instance="true" />
-        protected virtual void ProcessCompleteTransmission(IFieldBusTransmission transmission)
+        protected internal virtual void ProcessCompleteTransmission(IFieldBusTransmission transmission)
         {
             Logger.AddDetail(new LogEntry(this.GetType(), $"Process complete transmission {transmission.GetType().Name}"));
 

@@ -34,9 +34,9 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             ProcessData = ProcessData.Take(4).ToList();
             ProducerCobId = producerCobId;
 
-            // Bit 7 of Byte0 is set for any address type other than NodeId; the low seven bits
+            // Bit 7 of Byte0 is set for any address type other than SourceAddressing; the low seven bits
             // carry the address, so an address of 0x85 is sent as 0x05.
-            byte isRemote = ((AddressType != MultiplexProcessDataObjectAddressType.NodeId) ? (byte)1 : (byte)0);
+            byte isRemote = ((AddressType != MultiplexProcessDataObjectAddressType.SourceAddressing) ? (byte)1 : (byte)0);
             byte nodeIdOrGroupId = (byte)((Address & 0x7f));
             var indexByteList = BitConverter.GetBytes(Index);
 
@@ -98,7 +98,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 {
                     IsSelfInitiated = false,
                     ProducerNodeId = (byte)producerNodeId,
-                    AddressType = isRemote == 0 ? MultiplexProcessDataObjectAddressType.NodeId : MultiplexProcessDataObjectAddressType.GroupId,
+                    AddressType = isRemote == 0 ? MultiplexProcessDataObjectAddressType.SourceAddressing : MultiplexProcessDataObjectAddressType.DestinationAddressing,
                     Address = (byte)addressOrGroupId,
                 };
 

@@ -116,7 +116,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         {
             AbortCode = abortCode;
 
-            new ServiceDataObjectAbortTransmission(ServerNodeId, index, subIndex, AbortCode.Value, OwnCobId)
+            new ServiceDataObjectAbortTransmission(ServerNodeId, index, subIndex, AbortCode, OwnCobId)
                 .SendMessages(x => { AddPendingSendMessage(x); });
             IsCompleteAfterSend = true;
         }

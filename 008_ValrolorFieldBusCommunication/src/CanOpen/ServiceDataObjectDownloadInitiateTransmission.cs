@@ -280,7 +280,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             }
             // A segmented request holds the announced total size in bytes 4 to 7; an expedited one
             // uses the decoded data length.
-            uint dataSize = (uint)((isExpedited == 1) ? ((uint)data.Count) : ((isSizeIndicated == 1) ? ((int)BitConverter.ToUInt32(new byte[]
+            uint dataSize = (uint)((isExpedited == 1) ? ((uint)data.Count) : ((isSizeIndicated == 1) ? (BitConverter.ToUInt32(new byte[]
                     {
                          (byte)(message.Byte4 ?? 0),
                          (byte)(message.Byte5 ?? 0),

@@ -68,7 +68,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
 
                 // A CANopen payload whose own header is Unknown is discarded, so Datagram stays
                 // null and it serialises as the header only.
-                if (canOpenOverEtherCatDatagram.Header.Type != CanOpenOverEtherCatType.Unknown)
+                if (canOpenOverEtherCatDatagram.Header.Type != CanOpenOverEtherCatTelegramType.Unknown)
                 {
                     Datagram = canOpenOverEtherCatDatagram;
                     return;

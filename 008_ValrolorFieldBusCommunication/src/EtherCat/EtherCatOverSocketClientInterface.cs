@@ -292,7 +292,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
 
                 // Unknown type: drop one byte and retry, sliding forward until a recognised header
                 // starts the buffer.
-                if (etherCatFrame.Header.Type == EtherCatMailboxProtocolType.Unknown)
+                if (etherCatFrame.Header.Type == EtherCatProtocolType.Unknown)
                 {
                     Logger.AddDetail(new LogEntry(GetType(), String.Format("-->> Received EtherCAT frame ignored because of type: {0}", etherCatFrame.Header.Type)));
                     remainingBytes.RemoveAt(0);

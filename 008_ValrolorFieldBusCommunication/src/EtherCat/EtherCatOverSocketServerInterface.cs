@@ -494,7 +494,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
                     var etherCatFrame = new EtherCatFrame(remainingBytes);
                     // Unknown type: drop one byte from the snapshot and the shared buffer, then
                     // retry from the next byte.
-                    if (etherCatFrame.Header.Type == EtherCatMailboxProtocolType.Unknown)
+                    if (etherCatFrame.Header.Type == EtherCatProtocolType.Unknown)
                     {
                         remainingBytes.RemoveAt(0);
                         lock (ReceivedBytes)

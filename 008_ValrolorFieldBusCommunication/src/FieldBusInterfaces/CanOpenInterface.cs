@@ -1,9 +1,6 @@
 using Valrolor.Common;
 using Valrolor.Common.Logging;
-using Valrolor.FieldBusCommunication.Applications;
 using Valrolor.FieldBusCommunication.CanOpen;
-using Valrolor.FieldBusCommunication.FieldBusDevices;
-using Valrolor.FieldBusCommunication.Identifications;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -34,7 +34,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
             var interfaceParent = FieldBusInterface;
             // Every received transmission passes through here. Only complete ones that have not
             // timed out and carry an address above 0 update a device.
-            interfaceParent.RegisterTransmissionReceivedAction(x =>
+            interfaceParent.RegisterTransmissionReceivedAction<IFieldBusTransmission>(x =>
             {
                 lock (_transmissionReceivedLock)
                 {

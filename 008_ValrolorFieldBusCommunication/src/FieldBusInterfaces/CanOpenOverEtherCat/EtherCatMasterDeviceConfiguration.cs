@@ -18,9 +18,11 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
         /// device number 1 maps to 0x8000, and 0 would wrap the ushort index to 0xFFFF and the
         /// ALState index to 0x9FFF.
         /// </summary>
-        public EtherCatMasterDeviceConfiguration(byte deviceNumber, CanOpenOverEtherCatInterface fieldBusInterface, LogMessage logMessage)
+        public EtherCatMasterDeviceConfiguration(F02nItemInfo f02nItemInfo, CanOpenOverEtherCatInterface fieldBusInterface, LogMessage logMessage)
         {
-            this.DeviceNumber = deviceNumber;
+            this.DeviceNumber = (byte)f02nItemInfo.DeviceNumber;
+            this.NodeNumberIndex = f02nItemInfo.Index;
+            this.NodeNumberSubIndex = f02nItemInfo.SubIndex;
             this.FieldBusInterface = fieldBusInterface;
             this.LogMessage = logMessage;
         }
@@ -150,13 +152,13 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
 
         private int ALStateSwitchCounter { get; set; } = 0;
 
-        private ushort NodeNumberIndex => 0xF020;
+        private ushort NodeNumberIndex { get; }
 
         /// <summary>
-        /// The node number of each device sits in one shared entry, and the device number is used
-        /// as the subindex.
+        /// The node number of each device sits in the 0xF02n entry and subindex that listed the
+        /// device.
         /// </summary>
-        private byte NodeNumberSubIndex => this.DeviceNumber;
+        private byte NodeNumberSubIndex { get; }
 
         /// <summary>
         /// Each device has its own information entry, starting at 0x8000 for device 1. For example,

@@ -28,19 +28,19 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
             if (message != Message)
             {
                 Message = message;
-                OnPropertyChanged(x => x.Message);
+                OnPropertyChanged<LogMessage>(x => x.Message);
             }
 
             if (isWarningMessage != IsWarningMessage)
             {
                 IsWarningMessage = isWarningMessage;
-                OnPropertyChanged(x => x.IsWarningMessage);
+                OnPropertyChanged<LogMessage>(x => x.IsWarningMessage);
             }
 
             if (isErrorMessage != IsErrorMessage)
             {
                 IsErrorMessage = isErrorMessage;
-                OnPropertyChanged(x => x.IsErrorMessage);
+                OnPropertyChanged<LogMessage>(x => x.IsErrorMessage);
             }
         }
 

@@ -633,7 +633,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                                         // If detection then finds nothing, the line stays stopped
                                         // here. Only a successful detection or a later active
                                         // probe starts it again.
-                                        if (IsStarted)
+                                        if (IsCanControlStarted)
                                         {
                                             // Temporary stop can control, Ixxat DetectBaud only works on sockets that are not started
                                             StopIxxat(canControl);
@@ -668,7 +668,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
 
                                 // When the bit rate is auto passive detect bit rate, stop it when scanning for the devices is not being done.
                                 // Temporary changing bit rate while transmissions, are being processed, will lead a complete chaos.
-                                if (BitRate == CanOpenBitRate.AutoPassive && DeviceDetector.ScanMode == DeviceScanMode.NotScanned)
+                                if (BitRate == CanOpenBitRate.AutoPassive && DeviceDetector.ScanMode == FieldBusScanMode.None)
                                 {
                                     // Leaves the switch. In AutoPassive the probing loop below
                                     // would stop at once anyway, since it only runs while BitRate
@@ -816,7 +816,6 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                         Logger.Add(new LogEntry(canControl.GetType(), string.Format("{0}: Stop", UniqueId)));
                         canControl.StopLine();
                         IsCanControlStarted = false;
-                        IsStarted = false;
                     }
 
                     // First initialize, start and stop once
@@ -830,14 +829,12 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
 
                     // Initialize again with actual bit rate
                     IsCanControlStarted = false;
-                    IsStarted = false;
                     Logger.Add(new LogEntry(canControl.GetType(), string.Format("{0}: Start with bit rate {1}", UniqueId, Convert(bitRate))));
                     canControl.InitLine(CanOperatingModes.Standard, bitRate);
                     canControl.StartLine();
-                    // Set only after StartLine returns. If any step throws, both flags stay false
+                    // Set only after StartLine returns. If any step throws, the flag stays false
                     // and the fixed-rate case retries on the next control pass.
                     IsCanControlStarted = true;
-                    IsStarted = true;
                 }
                 catch (Exception e)
                 {
@@ -874,7 +871,6 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                         canControl.StopLine();
 
                         IsCanControlStarted = false;
-                        IsStarted = false;
                     }
                     catch (Exception e)
                     {
@@ -1105,6 +1101,15 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                     canOpenMessages.Add(canOpenMessage);
                 }
             }
+
+            // Add the latest process data message per identifier
+            canOpenMessages.AddRange(messagesToSort.Values.Select(x =>
+            {
+                CanOpenMessage canOpenMessage = Convert(x.Key);
+                canOpenMessage.TransmissionTimeStamp = x.Value;
+                canOpenMessage.ProcessingState = FieldBusMessageState.Received;
+                return canOpenMessage;
+            }));
 
             return canOpenMessages;
         }

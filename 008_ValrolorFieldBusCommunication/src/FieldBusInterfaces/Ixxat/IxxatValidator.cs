@@ -13,7 +13,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
         /// <summary>
         /// Validates an IXXAT driver installation.
         /// </summary>
-        public static void ValidateInstallation()
+        public void ValidateInstallation()
         {
             // Create the singleton instance of the VciDeviceManager
             _ = VciServer.Instance().DeviceManager;
@@ -28,7 +28,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
         /// <returns>
         /// <c>true</c> if IXXAT is installed, otherwise <c>false</c>.
         /// </returns>
-        public static bool IsIxxatInstalledInGAC(out string description)
+        public bool IsIxxatInstalledInGAC(out string description)
         {
             // Queries the Windows system drivers through WMI and takes the first one whose
             // description contains "USB-to-CAN", ignoring case. The GAC is not consulted.
