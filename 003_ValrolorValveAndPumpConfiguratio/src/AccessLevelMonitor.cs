@@ -169,7 +169,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     {
                         // Only an already initialised model is rebuilt for the new level. A model
                         // in any other state is left alone.
-                        DeviceShell.DeviceModel.ReInitialize(_currentAccessLevel);
+                        DeviceShell.DeviceModel.ReInitialize(_currentAccessLevel, false);
                     }
 
                     // Recorded on every effective change, so the value survives a disconnect and
@@ -264,18 +264,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
             // change access level by password parameter
             _passwordDeviceParameter.SetWriteLock(write);
-            // The write is forced online. The synchronous read that follows confirms what the
+            // The write goes to the device. The read that follows confirms what the
             // device actually holds before completeAction runs, and its result reaches the handler
             // above.
-            DeviceShell.Write(_passwordDeviceParameter, _passwordDeviceParameter.ToByteArray(write), true, importProtocolSendPriority: true, monitorCommunicationMessagesAndPause: true, continueIfOffline: false, forceOnline: true, resultAction: delegate (DeviceParameter x)
+            DeviceShell.Write(_passwordDeviceParameter, _passwordDeviceParameter.ToByteArray(write), true, completeAction: delegate (DeviceParameter x)
             {
-                // read password again (synchronous), assure that password read is the most recent
-                DeviceShell.Read(_passwordDeviceParameter, executeInSynchronousManner: true, silent: true, forceOnline: false, resultAction: delegate (DeviceParameter y)
+                // read password again, assure that password read is the most recent
+                DeviceShell.Read(_passwordDeviceParameter, addCommunicationLogEntry: false, completeAction: delegate (DeviceParameter y)
                 {
                     // invoke complete action
                     completeAction?.Invoke();
                 });
-            }, pausedAction: null, deletedAction: null, timeoutInMilliseconds: null);
+            });
         }
         #endregion
 

@@ -279,7 +279,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // keeping both in step with the device.
                 this.DeviceCapabilityDeviceParameter.PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs a)
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         this.UpdateSupportedControlModes(s as IntegerDeviceParameter);
                         this.OnPropertyChanged<AxisControlValveDeviceModel>(x => x.StageType);
@@ -302,7 +302,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // selection, since the selection falls back to the current mode.
                 this.ControlModeDeviceParameter.PropertyChanged += delegate (object s, System.ComponentModel.PropertyChangedEventArgs a)
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         this.OnPropertyChanged<AxisControlValveDeviceModel>(x => x.SelectedControlMode);
                         this.OnPropertyChanged<AxisControlValveDeviceModel>(x => x.CurrentControlMode);

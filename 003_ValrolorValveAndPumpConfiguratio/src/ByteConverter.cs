@@ -16,7 +16,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 		/// <param name="dataType">The type.</param>
 		/// <param name="byteOrder">The order that the bytes appear in, defaults to little endian.</param>
 		/// <returns>IList of bytes</returns>
-		public static IList<byte> FromInt(Int64 value, IntegerDataType dataType, ByteOrder byteOrder = ByteOrder.LittleEndian)
+		public static IList<byte> FromInt(this Int64 value, IntegerDataType dataType, ByteOrder byteOrder = ByteOrder.LittleEndian)
 			{
 			// Signed types go through fromInt; any other type except Unsigned64 is cast to UInt64
 			// and encoded unsigned, so a negative value wraps, e.g. -1 as Unsigned16 gives FF FF.
@@ -80,7 +80,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 		/// <param name="value">The value to convert.</param>
 		/// <param name="byteOrder">The byte order.</param>
 		/// <returns>IList of bytes</returns>
-		public static IList<byte> FromVisibleString(string value, ByteOrder byteOrder = ByteOrder.LittleEndian)
+		public static IList<byte> FromVisibleString(this string value, ByteOrder byteOrder = ByteOrder.LittleEndian)
 			{
 			// An empty string still produces one zero byte, so the bus always receives at least
 			// one byte.
@@ -102,7 +102,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 		/// <param name="dataType">Type of the data.</param>
 		/// <param name="byteOrder">The byte order, defaults to little endian.</param>
 		/// <returns>Int64</returns>
-		public static Int64? ToInt(IList<byte> bytes, IntegerDataType dataType, ByteOrder byteOrder = ByteOrder.LittleEndian)
+		public static Int64? ToInt(this IList<byte> bytes, IntegerDataType dataType, ByteOrder byteOrder = ByteOrder.LittleEndian)
 			{
 			Int64? result = null;
 
@@ -180,7 +180,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 		/// <param name="bytes">The bytes.</param>
 		/// <param name="byteOrder">The byte order, defaults to little endian.</param>
 		/// <returns></returns>
-		public static string ToVisibleString(IList<byte> bytes, ByteOrder byteOrder = ByteOrder.LittleEndian)
+		public static string ToVisibleString(this IList<byte> bytes, ByteOrder byteOrder = ByteOrder.LittleEndian)
 			{
 			// Each byte maps to the char of the same code (Latin-1 range), so this is the inverse
 			// of FromVisibleString.

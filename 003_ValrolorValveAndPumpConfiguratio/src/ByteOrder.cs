@@ -6,6 +6,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
     public enum ByteOrder
     {
         BigEndian,
-        LittleEndian
+        LittleEndian,
+        Unknown
     }
 }

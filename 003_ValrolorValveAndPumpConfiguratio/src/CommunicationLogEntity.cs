@@ -219,11 +219,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         {
             switch (type)
             {
-                case FieldBusMessageLogEntryType.Send:
+                case FieldBusMessageLogEntryType.SendMessage:
                     {
                         return Resources.CommunicationLogEntity_SendType;
                     }
-                case FieldBusMessageLogEntryType.Receive:
+                case FieldBusMessageLogEntryType.ReceivedMessage:
                     {
                         return Resources.CommunicationLogEntity_ReceivedType;
                     }

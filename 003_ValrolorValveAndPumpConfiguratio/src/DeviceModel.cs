@@ -100,7 +100,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         }
                     }
 
-                    OnPropertyChanged(x => x.State);
+                    OnPropertyChanged<DeviceModel>(x => x.State);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != this._initializationProgress)
                 {
                     this._initializationProgress = value;
-                    OnPropertyChanged(x => x.InitializationProgress);
+                    OnPropertyChanged<DeviceModel>(x => x.InitializationProgress);
                 }
             }
         }
@@ -142,7 +142,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value?.ToString() != this._initializationStateMessage?.ToString())
                 {
                     this._initializationStateMessage = value;
-                    OnPropertyChanged(x => x.InitializationStateMessage);
+                    OnPropertyChanged<DeviceModel>(x => x.InitializationStateMessage);
                 }
             }
         }

@@ -358,7 +358,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isReadable)
                 {
                     _isReadable = value;
-                    OnPropertyChanged(x => x.IsReadable);
+                    OnPropertyChanged<DeviceParameter>(x => x.IsReadable);
                 }
             }
         }
@@ -375,7 +375,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isWritable)
                 {
                     _isWritable = value;
-                    OnPropertyChanged(x => x.IsWritable);
+                    OnPropertyChanged<DeviceParameter>(x => x.IsWritable);
                 }
             }
         }
@@ -393,8 +393,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _hasNoData)
                 {
                     _hasNoData = value;
-                    OnPropertyChanged(x => x.HasNoData);
-                    OnPropertyChanged(x => x.ObjectValue);
+                    OnPropertyChanged<DeviceParameter>(x => x.HasNoData);
+                    OnPropertyChanged<DeviceParameter>(x => x.ObjectValue);
                 }
             }
         }
@@ -498,7 +498,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     {
                         // The persisted setting is looked up only once and then cached. Data
                         // blocks default to block transfer and everything else to Auto.
-                        _selectedReadTransferType = ApplicationSettings.Get(this,
+                        _selectedReadTransferType = ApplicationSettings.Get<DeviceParameter, ServiceDataObjectTransferType>(this,
                                x => x.SelectedReadTransferType, (this is IntegerDataBlockDeviceParameter ? ServiceDataObjectTransferType.Block : ServiceDataObjectTransferType.Auto));
                     }
                     return _selectedReadTransferType.Value;
@@ -517,8 +517,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _selectedReadTransferType)
                 {
                     _selectedReadTransferType = value;
-                    ApplicationSettings.Set(this, x => x.SelectedReadTransferType, value,
-                        () => OnPropertyChanged(x => x.SelectedReadTransferType));
+                    ApplicationSettings.Set<DeviceParameter, ServiceDataObjectTransferType>(this, x => x.SelectedReadTransferType, value,
+                        () => OnPropertyChanged<DeviceParameter>(x => x.SelectedReadTransferType));
 
                 }
             }
@@ -686,7 +686,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }
                     if (_selectedWriteTransferType == null)
                     {
-                        _selectedWriteTransferType = ApplicationSettings.Get(this,
+                        _selectedWriteTransferType = ApplicationSettings.Get<DeviceParameter, ServiceDataObjectTransferType>(this,
                                x => x.SelectedWriteTransferType, (this is IntegerDataBlockDeviceParameter ? ServiceDataObjectTransferType.Block : ServiceDataObjectTransferType.Auto));
                     }
                     return _selectedWriteTransferType.Value;
@@ -697,8 +697,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _selectedWriteTransferType)
                 {
                     _selectedWriteTransferType = value;
-                    ApplicationSettings.Set(this, x => x.SelectedWriteTransferType, value,
-                        () => OnPropertyChanged(x => x.SelectedWriteTransferType));
+                    ApplicationSettings.Set<DeviceParameter, ServiceDataObjectTransferType>(this, x => x.SelectedWriteTransferType, value,
+                        () => OnPropertyChanged<DeviceParameter>(x => x.SelectedWriteTransferType));
                 }
             }
         }
@@ -846,8 +846,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // Changing the notation resets the increment, because increments relate to the
                     // notation's unit.
                     SelectedValueIncrement = DefaultValueIncrement;
-                    OnPropertyChanged(x => x.SelectedValueNotation);
-                    OnPropertyChanged(x => x.SelectableValueNotations);
+                    OnPropertyChanged<DeviceParameter>(x => x.SelectedValueNotation);
+                    OnPropertyChanged<DeviceParameter>(x => x.SelectableValueNotations);
                 }
             }
         }
@@ -861,7 +861,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // A null persisted value falls back to the default notation when it is
                     // offered, otherwise to the raw notation.
                     _selectedValueNotationType = _selectedValueNotationType ??
-                        ApplicationSettings.Get(this, x => x.SelectedValueNotationType, (string)null);
+                        ApplicationSettings.Get<DeviceParameter, string>(this, x => x.SelectedValueNotationType, (string)null);
 
                     if (_selectedValueNotationType == null)
                     {
@@ -877,7 +877,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _selectedValueNotationType)
                 {
                     _selectedValueNotationType = value;
-                    ApplicationSettings.Set(this, x => x.SelectedValueNotationType, value);
+                    ApplicationSettings.Set<DeviceParameter, string>(this, x => x.SelectedValueNotationType, value);
                 }
             }
         }
@@ -912,7 +912,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                 // Selection is read from the persisted setting directly, so the "default" entry is
                 // marked only when the user has never chosen a notation.
-                var selectedValueNotationType = ApplicationSettings.Get(this, x => x.SelectedValueNotationType, (string)null);
+                var selectedValueNotationType = ApplicationSettings.Get<DeviceParameter, string>(this, x => x.SelectedValueNotationType, (string)null);
 
                 // The first entry has a null notation and stands for "use the default".
                 list.Add(new ValueNotationModelItem
@@ -941,11 +941,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         /// </summary>
         public bool StoreValueIncrementPermanent
         {
-            get => ApplicationSettings.Get(this, x => x.StoreValueIncrementPermanent, true);
-            set => ApplicationSettings.Set(this, x => x.StoreValueIncrementPermanent, value, () =>
+            get => ApplicationSettings.Get<DeviceParameter, bool>(this, x => x.StoreValueIncrementPermanent, true);
+            set => ApplicationSettings.Set<DeviceParameter, bool>(this, x => x.StoreValueIncrementPermanent, value, () =>
             {
-                OnPropertyChanged(x => x.StoreValueIncrementPermanent);
-                OnPropertyChanged(x => x.SelectedValueIncrement);
+                OnPropertyChanged<DeviceParameter>(x => x.StoreValueIncrementPermanent);
+                OnPropertyChanged<DeviceParameter>(x => x.SelectedValueIncrement);
             });
         }
 
@@ -983,17 +983,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
         private DeviceParameterValueIncrement? PermanentSelectedValueIncrement
         {
-            get => ApplicationSettings.Get(this, x => x.SelectedValueIncrement, (DeviceParameterValueIncrement?)default);
-            set => ApplicationSettings.Set(this, x => x.SelectedValueIncrement, value, () =>
-                    OnPropertyChanged(x => x.SelectedValueIncrement));
+            get => ApplicationSettings.Get<DeviceParameter, DeviceParameterValueIncrement?>(this, x => x.SelectedValueIncrement, (DeviceParameterValueIncrement?)default);
+            set => ApplicationSettings.Set<DeviceParameter, DeviceParameterValueIncrement?>(this, x => x.SelectedValueIncrement, value, () =>
+                    OnPropertyChanged<DeviceParameter>(x => x.SelectedValueIncrement));
         }
 
         private DeviceParameterValueIncrement? NonPermanentSelectedValueIncrement
         {
             // The session value falls back to the permanent value until the session sets its own.
-            get => SessionSettings.Get(this, x => x.SelectedValueIncrement, PermanentSelectedValueIncrement);
-            set => SessionSettings.Set(this, x => x.SelectedValueIncrement, value, () =>
-                    OnPropertyChanged(x => x.SelectedValueIncrement));
+            get => SessionSettings.Get<DeviceParameter, DeviceParameterValueIncrement?>(this, x => x.SelectedValueIncrement, PermanentSelectedValueIncrement);
+            set => SessionSettings.Set<DeviceParameter, DeviceParameterValueIncrement?>(this, x => x.SelectedValueIncrement, value, () =>
+                    OnPropertyChanged<DeviceParameter>(x => x.SelectedValueIncrement));
         }
 
         /// <summary>
@@ -1007,7 +1007,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _lastUploadTransmission)
                 {
                     _lastUploadTransmission = value;
-                    OnPropertyChanged(x => x.LastUploadTransmission);
+                    OnPropertyChanged<DeviceParameter>(x => x.LastUploadTransmission);
                 }
             }
         }
@@ -1025,7 +1025,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _lastDownloadTransmission)
                 {
                     _lastDownloadTransmission = value;
-                    OnPropertyChanged(x => x.LastDownloadTransmission);
+                    OnPropertyChanged<DeviceParameter>(x => x.LastDownloadTransmission);
                 }
             }
         }

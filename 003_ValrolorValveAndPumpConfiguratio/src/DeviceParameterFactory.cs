@@ -2066,7 +2066,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     deviceShell, canOpenAddress, dataType);
             }
 
-            if (singleElement.Type == SingleElementType.Double)
+            if (singleElement.Type == SingleElementType.Real)
             {
                 if (canOpenAddress == null || forceCreate)
                 {

@@ -58,7 +58,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
 
                 this._isPaused = value;
-                this.OnPropertyChanged(x => x.IsPaused);
+                this.OnPropertyChanged<DeviceParameterMonitor>(x => x.IsPaused);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                 this._isPausedTemporarily = value;
                 // This raises the change notification for IsPaused, not IsPausedTemporarily.
-                this.OnPropertyChanged(x => x.IsPaused);
+                this.OnPropertyChanged<DeviceParameterMonitor>(x => x.IsPaused);
             }
         }
 
@@ -90,7 +90,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
 
                 this._isSingleUpdateRequested = value;
-                this.OnPropertyChanged(x => x.IsSingleUpdateRequested);
+                this.OnPropertyChanged<DeviceParameterMonitor>(x => x.IsSingleUpdateRequested);
             }
         }
         #endregion

@@ -93,7 +93,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
         private NotifyChangeCollection<IFieldBusDevice> _fieldBusDevices;
 
-        private HydraulicDeviceHardwareGeneration _deviceGeneration = HydraulicDeviceHardwareGeneration.Unknown;
+        private HydraulicDeviceHardwareGeneration _deviceGeneration = HydraulicDeviceHardwareGeneration.None;
 
         private DeviceConnectionType? _deviceConnectionType;
 
@@ -155,7 +155,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             DeviceParameterList = new DeviceParameterList(this);
             DeviceParameterList.CollectionChanged += (s, a) =>
                 {
-                    OnPropertyChanged(x => x.DeviceParameterList);
+                    OnPropertyChanged<DeviceShell>(x => x.DeviceParameterList);
                 };
 
             // These built-in definitions cover the parameters needed to identify the device before
@@ -350,7 +350,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 {
                     if (a.PropertyName == "Value")
                     {
-                        OnPropertyChanged(y => y.FieldBusType);
+                        OnPropertyChanged<DeviceShell>(y => y.FieldBusType);
                     }
                 };
             });
@@ -427,7 +427,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 {
                     if (a.PropertyName == "Value")
                     {
-                        OnPropertyChanged(y => y.DeviceConnectionInterface);
+                        OnPropertyChanged<DeviceShell>(y => y.DeviceConnectionInterface);
                     }
                 };
             }
@@ -501,7 +501,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isAdditional)
                 {
                     _isAdditional = value;
-                    OnPropertyChanged(x => x.IsAdditional);
+                    OnPropertyChanged<DeviceShell>(x => x.IsAdditional);
 
                     // Only a real change triggers this call. A shell switching from additional to
                     // primary starts initialization here, while additional shells return from
@@ -525,7 +525,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isInErrorState)
                 {
                     _isInErrorState = value;
-                    OnPropertyChanged(x => x.IsInErrorState);
+                    OnPropertyChanged<DeviceShell>(x => x.IsInErrorState);
                 }
             }
         }
@@ -544,7 +544,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isInitializing)
                 {
                     _isInitializing = value;
-                    OnPropertyChanged(x => x.IsInitializing);
+                    OnPropertyChanged<DeviceShell>(x => x.IsInitializing);
                 }
             }
         }
@@ -565,7 +565,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _isInitialized)
                 {
                     _isInitialized = value;
-                    OnPropertyChanged(x => x.IsInitialized);
+                    OnPropertyChanged<DeviceShell>(x => x.IsInitialized);
                 }
             }
         }
@@ -610,7 +610,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _address)
                 {
                     _address = value;
-                    OnPropertyChanged(x => x.Address);
+                    OnPropertyChanged<DeviceShell>(x => x.Address);
 
                     UpdateDeviceConnectionType();
                 }
@@ -638,13 +638,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         var thread = new Thread(() =>
                             {
                                 Thread.Sleep(500);
-                                OnPropertyChanged(x => x.UniqueId);
+                                OnPropertyChanged<DeviceShell>(x => x.UniqueId);
                             });
                         thread.Start();
                     }
                     else
                     {
-                        OnPropertyChanged(x => x.UniqueId);
+                        OnPropertyChanged<DeviceShell>(x => x.UniqueId);
                     }
                 }
             }
@@ -745,7 +745,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
 
                 // If Virtual shell
-                if (DeviceConfigurationShell.DeviceFieldbus != FieldBusType.Unknown)
+                if (DeviceConfigurationShell != null && DeviceConfigurationShell.DeviceFieldbus != FieldBusType.Unknown)
                 {
                     return DeviceConfigurationShell.DeviceFieldbus;
                 }
@@ -821,7 +821,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (value != _fieldBusInterface)
                 {
                     _fieldBusInterface = value;
-                    OnPropertyChanged(x => x.FieldBusInterface);
+                    OnPropertyChanged<DeviceShell>(x => x.FieldBusInterface);
 
                     UpdateDeviceConnectionType();
                 }
@@ -849,10 +849,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }
 
                     _deviceModel = value;
-                    OnPropertyChanged(x => x.DeviceModel);
-                    OnPropertyChanged(x => x.FieldBusType);
-                    OnPropertyChanged(x => x.DeviceConnectionInterface);
-                    OnPropertyChanged(x => x.ValrolorDevice);
+                    OnPropertyChanged<DeviceShell>(x => x.DeviceModel);
+                    OnPropertyChanged<DeviceShell>(x => x.FieldBusType);
+                    OnPropertyChanged<DeviceShell>(x => x.DeviceConnectionInterface);
+                    OnPropertyChanged<DeviceShell>(x => x.ValrolorDevice);
                 }
             }
         }
@@ -888,7 +888,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // FieldBusDevices.
                 return _fieldBusDevices ?? (_fieldBusDevices = new NotifyChangeCollection<IFieldBusDevice>(() =>
                 {
-                    OnPropertyChanged(x => x.FieldBusDevices);
+                    OnPropertyChanged<DeviceShell>(x => x.FieldBusDevices);
                 }));
             }
         }
@@ -1028,7 +1028,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             if (((x as IServiceDataObjectUploadTransmission))?.AbortCode == null &&
                                 deviceParameter.IsWriteLockEnabled == false)
                             {
-                                deviceParameter.FromByteArray(x, true);
+                                deviceParameter.FromByteArray((IServiceDataObjectUploadTransmission)x, true);
                             }
                         }
 
@@ -1174,7 +1174,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             var uniqueId = Guid.NewGuid().ToString();
             result.Add(uniqueId);
 
-            if (deviceParameter.ReadTransferTypeToUse == ServiceDataObjectTransferType.BlockTransfer)
+            if (deviceParameter.ReadTransferTypeToUse == ServiceDataObjectTransferType.Block)
             {
                 if (deviceParameter is IntegerDataBlockDeviceParameter)
                 {
@@ -1238,7 +1238,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }
                 }
             }
-            else if (deviceParameter.ReadTransferTypeToUse == ServiceDataObjectTransferType.ExpeditedTransfer)
+            else if (deviceParameter.ReadTransferTypeToUse == ServiceDataObjectTransferType.Expedited)
             {
                 // An expedited read is still built as a block upload, but with a protocol switch
                 // threshold of 0x00 instead of DefaultProtocolSwitchThreshold. That is the only
@@ -1316,7 +1316,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
             }
 
-            var communicationLogEntity = new CommunicationLogEntity(Features.CommunicationLogger.CommunicationType.Read, deviceParameter, result, null);
+            var communicationLogEntity = new CommunicationLogEntity(CommunicationType.Read, deviceParameter, result, null);
 
             if (communicationLogEntityAction != null)
             {
@@ -1738,7 +1738,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             var uniqueId = Guid.NewGuid().ToString();
             result.Add(uniqueId);
 
-            if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.BlockTransfer)
+            if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.Block)
             {
                 if (deviceParameter is IntegerDataBlockDeviceParameter)
                 {
@@ -1784,7 +1784,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         deviceParameter.CanOpenAddress.Index,
                         deviceParameter.CanOpenAddress.SubIndex,
                         byteValue,
-                        ServiceDataObjectTransferType.BlockTransfer,
+                        ServiceDataObjectTransferType.Block,
                         true,
                         cobIdConfiguration.TransmitServiceDataCobId,
                         cobIdConfiguration.ReceiveServiceDataCobId,
@@ -1809,7 +1809,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }
                 }
             }
-            else if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.ExpeditedTransfer)
+            else if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.Expedited)
             {
                 // As with reads, an expedited write is built as a block download.
                 canOpenTransmission = new ServiceDataObjectBlockDownloadTransmission(
@@ -1841,7 +1841,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         };
                 }
             }
-            else if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.InitiateDomainDownloadOnly)
+            else if (deviceParameter.WriteTransferTypeToUse == ServiceDataObjectTransferType.Segmented)
             {
                 if (deviceParameter is IntegerDataBlockDeviceParameter)
                 {
@@ -1855,7 +1855,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         deviceParameter.CanOpenAddress.Index,
                         deviceParameter.CanOpenAddress.SubIndex,
                         byteValue,
-                        ServiceDataObjectTransferType.InitiateDomainDownloadOnly,
+                        ServiceDataObjectTransferType.Segmented,
                         true,
                         cobIdConfiguration.TransmitServiceDataCobId,
                         cobIdConfiguration.ReceiveServiceDataCobId,
@@ -1892,7 +1892,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                        deviceParameter.CanOpenAddress.Index,
                        deviceParameter.CanOpenAddress.SubIndex,
                        byteValue,
-                       ServiceDataObjectTransferType.InitiateDomainDownloadOnlyOnSubIndex00,
+                       ServiceDataObjectTransferType.Segmented,
                        true,
                        cobIdConfiguration.TransmitServiceDataCobId,
                        cobIdConfiguration.ReceiveServiceDataCobId,
@@ -1931,7 +1931,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
             }
 
-            var communicationLogEntity = new CommunicationLogEntity(Features.CommunicationLogger.CommunicationType.Write, deviceParameter, result, byteValue);
+            var communicationLogEntity = new CommunicationLogEntity(CommunicationType.Write, deviceParameter, result, byteValue);
 
             if (communicationLogEntityAction != null)
             {
@@ -2078,7 +2078,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }) { UniqueId = uniqueId });
 
                 var communicationLogEntity = new CommunicationLogEntity(
-                    Features.CommunicationLogger.CommunicationType.NetworkManagementCommand,
+                    CommunicationType.NetworkManagementCommand,
                     result,
                     commandSpecifier.ToString());
 
@@ -2322,7 +2322,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         if (fieldBusDevice.InitialTransmission is NetworkManagementBootUpTransmission bootUpTransmission)
                         {
                             DeviceModel?.CommunicationLog?.Add(
-                                new CommunicationLogEntity(Features.CommunicationLogger.CommunicationType.NetworkManagementBootupMessage, bootUpTransmission.MessageLog.Select (x1 => x1.Message).ToList(), bootUpTransmission.InvolvedNodeId.ToString()));
+                                new CommunicationLogEntity(CommunicationType.NetworkManagementBootupMessage, bootUpTransmission.MessageLog.Select (x1 => x1.Message).ToList(), bootUpTransmission.InvolvedNodeId.ToString()));
                         }
                     }
 
@@ -2338,8 +2338,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // received transmissions.
                     if (FieldBusDevices.Count == 1)
                     {
-                        OnPropertyChanged(x => x.CurrentFieldBusDevice);
-                        OnPropertyChanged(x => x.IsConfigurable);
+                        OnPropertyChanged<DeviceShell>(x => x.CurrentFieldBusDevice);
+                        OnPropertyChanged<DeviceShell>(x => x.IsConfigurable);
 
                         Address = CurrentFieldBusDevice.Address;
                         FieldBusInterface = CurrentFieldBusDevice.FieldBusInterface;
@@ -2460,8 +2460,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                     if (currentFieldBusDeviceWasRemoved)
                     {
-                        OnPropertyChanged(x => x.CurrentFieldBusDevice);
-                        OnPropertyChanged(x => x.IsConfigurable);
+                        OnPropertyChanged<DeviceShell>(x => x.CurrentFieldBusDevice);
+                        OnPropertyChanged<DeviceShell>(x => x.IsConfigurable);
 
                         // When no device is left, the previous address and interface are kept. The
                         // shell then becomes Offline rather than Virtual and can be matched again
@@ -2892,7 +2892,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (currentDeviceModel != null &&
                     currentDeviceModel.State != DeviceModelState.Uninitialized)
                 {
-                    DeviceModel.Initialize(currentDeviceModel.AccessLevelMonitor?.CurrentAccessLevel ?? Valrolor.Common.UserLevelMonitor.Current.DefaultAccessLevel);
+                    DeviceModel.Initialize(currentDeviceModel.AccessLevelMonitor?.CurrentAccessLevel ?? UserLevelMonitor.Current.DefaultAccessLevel);
                 }
             }
         }
@@ -3019,8 +3019,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         {
             get
             {
-                // Cached once known. While Unknown, the value is looked up again on every read.
-                if (_deviceGeneration == HydraulicDeviceHardwareGeneration.Unknown && DeviceConfigurationShell != null)
+                // Cached once known. While None, the value is looked up again on every read.
+                if (_deviceGeneration == HydraulicDeviceHardwareGeneration.None && DeviceConfigurationShell != null)
                 {
                     _deviceGeneration = DeviceConfigurationShell.HydraulicDeviceHardwareGeneration;
                     return _deviceGeneration;

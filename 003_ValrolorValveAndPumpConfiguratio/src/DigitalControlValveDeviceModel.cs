@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Valrolor.Common;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Loggers;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Properties;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices

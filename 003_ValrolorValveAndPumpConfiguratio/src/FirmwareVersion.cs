@@ -178,7 +178,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				}
 				// Just delete it if we didn't read it from the device and the firmware XML is identical to the embedded one.
 			else
-				ApplicationDataStorage.Current.Delete(ApplicationDataStorage.Current.Find<DataStorageDeviceFirmwareXml>(Name));
+				ApplicationDataStorage.Current.Delete(ApplicationDataStorage.Current.Find<DataStorageFirmwareVersion>(Name));
 			}
 		#endregion
 

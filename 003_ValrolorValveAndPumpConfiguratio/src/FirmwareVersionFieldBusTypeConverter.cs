@@ -29,25 +29,25 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         /// <returns>
         /// One of the enumeration values from FieldBusType that represents the given fieldbus.
         /// </returns>
-        public static FieldBusType Convert(DeviceConfiguration.FieldBus fieldBus)
+        public static FieldBusType Convert(DeviceConfiguration.FieldBusHardwareType fieldBus)
         {
             // Unlisted fieldbus values map to Unknown, the same as None, so new enumeration
             // members do not throw.
             switch (fieldBus)
             {
-                case DeviceConfiguration.FieldBus.None:
+                case DeviceConfiguration.FieldBusHardwareType.None:
                     return FieldBusType.Unknown;
-                case DeviceConfiguration.FieldBus.Can:
+                case DeviceConfiguration.FieldBusHardwareType.Can:
                     return FieldBusType.CanOpen;
-                case DeviceConfiguration.FieldBus.Profibus:
+                case DeviceConfiguration.FieldBusHardwareType.Profibus:
                     return FieldBusType.Profibus;
-                case DeviceConfiguration.FieldBus.EtherCat:
+                case DeviceConfiguration.FieldBusHardwareType.EtherCat:
                     return FieldBusType.EtherCat;
-                case DeviceConfiguration.FieldBus.Varan:
+                case DeviceConfiguration.FieldBusHardwareType.Varan:
                     return FieldBusType.Varan;
-                case DeviceConfiguration.FieldBus.Powerlink:
+                case DeviceConfiguration.FieldBusHardwareType.Powerlink:
                     return FieldBusType.Powerlink;
-                case DeviceConfiguration.FieldBus.Profinet:
+                case DeviceConfiguration.FieldBusHardwareType.Profinet:
                     return FieldBusType.Profinet;
                 default:
                     return FieldBusType.Unknown;

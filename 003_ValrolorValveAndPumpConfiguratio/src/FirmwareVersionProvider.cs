@@ -224,9 +224,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             // Carries over entries whose version is not embedded, keeping their XML. An entry
             // counts as read from a device when its zipped byte code is non-empty.
             ApplicationDataStorage.Current.Select<DataStorageDeviceFirmwareXml>().Where(x => getEmbeddedResourceFirmwareVersions().Contains(x.FirmwareVersion) == false).ToList().ForEach(x => ApplicationDataStorage.Current.Save(new DataStorageFirmwareVersion { Name = x.FirmwareVersion, FirmwareXml = x.DeviceFirmwareXml, HasBeenReadFromPhysicalDevice = x.ZippedDeviceFirmwareXmlByteCode.Any() }));
-            // Every entry read from a device is saved again with empty XML; for a non-embedded
-            // version this comes after the save above, so the empty XML is the last one written.
-            ApplicationDataStorage.Current.Select<DataStorageDeviceFirmwareXml>().Where(x => x.ZippedDeviceFirmwareXmlByteCode.Any()).ToList().ForEach(x => ApplicationDataStorage.Current.Save(new DataStorageFirmwareVersion { Name = x.FirmwareVersion, FirmwareXml = string.Empty, HasBeenReadFromPhysicalDevice = true }));
+            // An embedded version read from a device is saved with empty XML, so the embedded XML
+            // stays the source (as in FirmwareVersion.SaveFirmwareXml).
+            ApplicationDataStorage.Current.Select<DataStorageDeviceFirmwareXml>().Where(x => getEmbeddedResourceFirmwareVersions().Contains(x.FirmwareVersion) && x.ZippedDeviceFirmwareXmlByteCode.Any()).ToList().ForEach(x => ApplicationDataStorage.Current.Save(new DataStorageFirmwareVersion { Name = x.FirmwareVersion, FirmwareXml = string.Empty, HasBeenReadFromPhysicalDevice = true }));
             // The old store is removed only after both copy passes have read from it.
             ApplicationDataStorage.Current.Delete<DataStorageDeviceFirmwareXml>();
 
@@ -244,7 +244,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             // Resource names are dotted paths, so the version is the last segment once ".xml" is
             // removed, e.g. "A.B.D0D262791164-C.xml" gives "D0D262791164-C". The match on ".xml"
             // is case-sensitive here, unlike the app data folder.
-            return typeof(FirmwareVersion).Assembly.GetManifestResourceNames().Where(x => x.EndsWith(".xml")).Select(x => x.Replace(".xml", "")).Select(x => x.Substring(x.LastIndexOf(".", StringComparison.Ordinal) + 1));
+            return typeof(FirmwareVersion).Assembly.GetManifestResourceNames().Where(x => x.EndsWith(".xml") && !x.EndsWith("._Internal.xml")).Select(x => x.Replace(".xml", "")).Select(x => x.Substring(x.LastIndexOf(".", StringComparison.Ordinal) + 1));
         }
 
         public static bool IsDcv2(string firmwareVersion)

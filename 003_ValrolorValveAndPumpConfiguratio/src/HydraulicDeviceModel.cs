@@ -482,7 +482,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         {
             // Only a new model or one whose initialization failed may start again. This prevents a
             // second run from rebuilding features that are already in use.
-            if (State != DeviceModelState.New && State != DeviceModelState.FailedInitialize)
+            if (State != DeviceModelState.Uninitialized && State != DeviceModelState.FailedInitialize)
                 return;
 
             DeviceShell.Status.AddMessage(
@@ -635,7 +635,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             var modelname = mandevnam?.Value ?? "";
             // The revision is set before any import, so it remains 0xFD00 when no model file
             // exists.
-            DeviceConfiguration.ModelOptionsParameterManager.RevisionDeviceParameter.Value = 0xFD00;
+            DeviceConfiguration.ModelOptionsParameterManager.RevisionDeviceParameter?.Value = 0xFD00;
             // Underscores in the model name become dashes in the file name; for example, "ABC_12"
             // looks for "ABC-12.mdlopt".
             var filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Valrolor", "Valve and Pump Configuration Software", "ModelFiles", modelname.Replace('_', '-') + ".mdlopt");
@@ -1065,14 +1065,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
         private void readDeviceParameterWithoutCommand(AccessLevel accessLevel, bool readHighAccessLevel, Action completeAction, ReadAllDeviceParameterList deviceParameterList)
         {
-            // Reading the high-access-level parameters needs at least Advanced access. The
-            // requested level is used if it is higher; otherwise Advanced is used. The call blocks
+            // Reading the high-access-level parameters needs at least Level3 access. The
+            // requested level is used if it is higher; otherwise Level3 is used. The call blocks
             // until the change callback sets the event.
-            if (readHighAccessLevel && AccessLevelMonitor.CurrentAccessLevel < AccessLevel.Advanced)
+            if (readHighAccessLevel && AccessLevelMonitor.CurrentAccessLevel < AccessLevel.Level3)
             {
                 var resetEvent = new AutoResetEvent(false);
                 AutoResetEventMonitor.Current.Add(resetEvent);
-                AccessLevelMonitor.ChangeAccessLevel(accessLevel > AccessLevel.Advanced ? accessLevel : AccessLevel.Advanced, () => resetEvent.Set());
+                AccessLevelMonitor.ChangeAccessLevel(accessLevel > AccessLevel.Level3 ? accessLevel : AccessLevel.Level3, () => resetEvent.Set());
                 resetEvent.WaitOne();
                 AutoResetEventMonitor.Current.Remove(resetEvent);
             }
@@ -1236,7 +1236,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             var valueNotation = integerDeviceParameter.ValueNotations.FirstOrDefault(x => x is ReferenceValueNotation);
                             if (valueNotation != null)
                             {
-                                integerDeviceParameter.Value = (long)valueNotation.ParseString(integerDeviceParameter.Attributes["def"].Replace("&amp;", "&")).Value;
+                                integerDeviceParameter.Value = (long)(decimal)valueNotation.ParseString(integerDeviceParameter.Attributes["def"].Replace("&amp;", "&"));
                             }
                         }
                         else if (def.StartsWith("0x"))
@@ -1245,7 +1245,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                             if (valueNotation != null)
                             {
-                                integerDeviceParameter.Value = (long)valueNotation.ParseString(def).Value;
+                                integerDeviceParameter.Value = (long)(decimal)valueNotation.ParseString(def);
                             }
                         }
                         else
@@ -1254,7 +1254,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                             if (valueNotation != null)
                             {
-                                integerDeviceParameter.Value = (long)valueNotation.ParseString(string.IsNullOrEmpty(def) ? "0" : def).Value;
+                                integerDeviceParameter.Value = (long)(decimal)valueNotation.ParseString(string.IsNullOrEmpty(def) ? "0" : def);
                             }
                         }
                     }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Valrolor.Common;
-using Valrolor.Common.Extensions;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 {
@@ -30,10 +29,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         DeviceParameter Find(string searchString);
 
         /// <summary>
-        /// The pattern matches internal names, which differs from the free-text Search below.
+        /// The pattern matches internal names, which differs from the free-text Find(string) above.
         /// </summary>
         IList<DeviceParameter> FindAllByInternalNameSearchPattern(string pattern);
 
-        IList<DeviceParameter> Search(string searchString);
     }
 }

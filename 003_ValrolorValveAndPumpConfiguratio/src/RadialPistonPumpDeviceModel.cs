@@ -463,7 +463,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             {
                 deviceCapabilitiyDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(IDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         updateSupportedControlModes(s as IntegerDeviceParameter);
                     }
@@ -490,7 +490,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // with CurrentControlMode.
                 ControlModeDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(IDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.SelectedControlMode);
                         OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.CurrentControlMode);
@@ -514,7 +514,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // A change of operation type moves the pump in or out of slave mode. Every
                     // property derived from it is re-announced. The constructor handler reacts to
                     // the IsInSlaveOperationType notice by updating the supported modes.
-                    if (a.PropertyName == nameof(IDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.OperationType);
                         OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.CurrentControlMode);
@@ -628,7 +628,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 {
                     StateMachine.LocalControlWordDeviceParameter.PropertyChanged += (s, a) =>
                     {
-                        if (a.PropertyName == nameof(IDeviceParameter.Value))
+                        if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         {
                             OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.IsInSlaveControllerMode);
                             OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.CurrentControlMode);
@@ -639,7 +639,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 {
                     StateMachine.ControlWordDeviceParameter.PropertyChanged += (s, a) =>
                     {
-                        if (a.PropertyName == nameof(IDeviceParameter.Value))
+                        if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         {
                             OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.IsInSlaveControllerMode);
                             OnPropertyChanged<RadialPistonPumpDeviceModel>(x => x.CurrentControlMode);

@@ -6,6 +6,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
     public enum StageType
     {
         SingleStage = 0,
-        DualStage = 1
+        DualStage = 1,
+        PilotStage = 2
     }
 }

@@ -144,7 +144,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         /// <param name="internalName">Name of the internal.</param>
         /// <param name="value">The value.</param>
         /// <param name="validValueNotationTypes">The valid value notation types.</param>
-        public void UpdateBy(DeviceParameter deviceParameter, string internalName, decimal? value, IList<Type> validValueNotationTypes)
+        public void UpdateBy(DeviceParameter deviceParameter, string internalName, decimal? value, params Type[] validValueNotationTypes)
         {
             // This flag makes the handlers on both sides ignore the notation changes made below.
             // It is cleared at the end of this method.

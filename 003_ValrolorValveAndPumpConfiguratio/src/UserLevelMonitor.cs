@@ -40,7 +40,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 			{
 				ApplicationSettings.Set<UserLevelMonitor,AccessLevel>(!(value > GetMaxAccessLevel())?value:GetMaxAccessLevel(), () =>
 				{
-					OnPropertyChanged(x => x.DefaultAccessLevel);
+					OnPropertyChanged<UserLevelMonitor>(x => x.DefaultAccessLevel);
 				}, "DefaultAccessLevel");
 			}
 		}
@@ -114,18 +114,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 			if (File.Exists(filePath))
 			{
 				writeUserPermissions(userPermissions, filePath);
-				OnPropertyChanged(x => x.UserPermissions);
-				OnPropertyChanged(x => x.AvailableAccessLevel);
-				OnPropertyChanged(x => x.DefaultAccessLevel);
+				OnPropertyChanged<UserLevelMonitor>(x => x.UserPermissions);
+				OnPropertyChanged<UserLevelMonitor>(x => x.AvailableAccessLevel);
+				OnPropertyChanged<UserLevelMonitor>(x => x.DefaultAccessLevel);
 			}
 
 			filePath = Path.GetFullPath(@".\..\..\..\..\permissions.enc");
 			if (File.Exists(filePath))
 			{
 				writeUserPermissions(userPermissions, filePath);
-				OnPropertyChanged(x => x.UserPermissions);
-				OnPropertyChanged(x => x.AvailableAccessLevel);
-				OnPropertyChanged(x => x.DefaultAccessLevel);
+				OnPropertyChanged<UserLevelMonitor>(x => x.UserPermissions);
+				OnPropertyChanged<UserLevelMonitor>(x => x.AvailableAccessLevel);
+				OnPropertyChanged<UserLevelMonitor>(x => x.DefaultAccessLevel);
 			}
 
 			_userPermissions = null;

@@ -21,7 +21,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				if (value != _userName)
 				{
 					_userName = value; 
-					OnPropertyChanged(x => x.UserName);
+					OnPropertyChanged<UserPermission>(x => x.UserName);
 				}
 			}
 		}
@@ -42,7 +42,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				if (value != _maxAccessLevel)
 				{
 					_maxAccessLevel = value;
-					OnPropertyChanged(x => x.MaxAccessLevel);
+					OnPropertyChanged<UserPermission>(x => x.MaxAccessLevel);
 				}
 			}
 		}

@@ -7,6 +7,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
     {
         V1_5,
         V1_6,
-        V1_7
+        V1_7,
+        None,
+        FluidPowerDevice
     }
 }

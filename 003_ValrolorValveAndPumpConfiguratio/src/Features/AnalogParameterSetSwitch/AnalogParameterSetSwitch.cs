@@ -37,8 +37,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (a.PropertyName == "Value")
                     {
-                        OnPropertyChanged(x => x.IsEnabled);
-                        OnPropertyChanged(x => x.IsEffective);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.IsEnabled);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.IsEffective);
                     }
                 };
             }
@@ -50,8 +50,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (a.PropertyName == "Value")
                     {
-                        OnPropertyChanged(x => x.ActiveRangeNumber);
-                        OnPropertyChanged(x => x.ActiveRangeAsString);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.ActiveRangeNumber);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.ActiveRangeAsString);
                     }
                 };
             }
@@ -70,7 +70,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (a.PropertyName == "Value")
                     {
-                        OnPropertyChanged(x => x.IsEffective);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.IsEffective);
                     }
                 };
             }
@@ -95,9 +95,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                                 TransducerInterface.AddTransducerInterfaceConsumer(this);
                             }
                         }
-                        OnPropertyChanged(x => x.IsTransducerInterfaceConnected);
-                        OnPropertyChanged(x => x.ValueDeviceParameter);
-                        OnPropertyChanged(x => x.TransducerInterface);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.IsTransducerInterfaceConnected);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.ValueDeviceParameter);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.TransducerInterface);
                     }
                 };
 
@@ -119,7 +119,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                     {
                         if (a.PropertyName == "Value")
                         {
-                            OnPropertyChanged(x => x.ValueDeviceParameter);
+                            OnPropertyChanged<AnalogParameterSetSwitch>(x => x.ValueDeviceParameter);
                         }
                     };
                 }
@@ -137,7 +137,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (args.PropertyName == "RangeAsString")
                     {
-                        OnPropertyChanged(x => x.ActiveRangeAsString);
+                        OnPropertyChanged<AnalogParameterSetSwitch>(x => x.ActiveRangeAsString);
                     }
                 };
             }
@@ -233,7 +233,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                         }
                     }
 
-                    OnPropertyChanged(x => x.SelectedRangeIndex);
+                    OnPropertyChanged<AnalogParameterSetSwitch>(x => x.SelectedRangeIndex);
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (args.PropertyName == "Value")
                     {
-                        OnPropertyChanged(x => x.IsActive);
+                        OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsActive);
                     }
                 };
             }
@@ -48,7 +48,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                 {
                     if (args.PropertyName == "Value")
                     {
-                        OnPropertyChanged(x => x.IsActive);
+                        OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsActive);
                     }
                 };
             }
@@ -75,7 +75,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                     {
                         if (a.PropertyName == "Value")
                         {
-                            OnPropertyChanged(x => x.SelectedPressureParameterSetIndex);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.SelectedPressureParameterSetIndex);
                         }
                     };
                 }
@@ -104,14 +104,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                     {
                         if (a.PropertyName == "Value")
                         {
-                            OnPropertyChanged(x => x.SelectedDeviceStateIndex);
-                            OnPropertyChanged(x => x.IsPressureControllerEnabled);
-                            OnPropertyChanged(x => x.IsSlaveModeEnabled);
-                            OnPropertyChanged(x => x.IsLeakageCompensationEnabled);
-                            OnPropertyChanged(x => x.IsPowerLimitationEnabled);
-                            OnPropertyChanged(x => x.IsHoldPressureEnabled);
-                            OnPropertyChanged(x => x.IsHoldPressureForced);
-                            OnPropertyChanged(x => x.IsRampStopEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.SelectedDeviceStateIndex);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsPressureControllerEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsSlaveModeEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsLeakageCompensationEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsPowerLimitationEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsHoldPressureEnabled);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsHoldPressureForced);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.IsRampStopEnabled);
                         }
                     };
                 }
@@ -138,7 +138,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                     {
                         if (a.PropertyName == "Value")
                         {
-                            OnPropertyChanged(x => x.SelectedHybridModeIndex);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.SelectedHybridModeIndex);
                         }
                     };
                 }
@@ -167,7 +167,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
                     {
                         if (args.PropertyName == "Value")
                         {
-                            OnPropertyChanged(x => x.RangeAsString);
+                            OnPropertyChanged<AnalogParameterSetSwitchRange>(x => x.RangeAsString);
                         }
                     };
                 }
@@ -656,14 +656,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.AnalogPara
         /// </summary>
         private void activateImmediately()
         {
-            if (_deviceModel.DeviceShell.DeviceConnectionType != DeviceModelBaseNotifyable.DeviceConnectionTypes.OFFLINE)
+            if (_deviceModel.DeviceShell.DeviceConnectionType != DeviceConnectionType.Offline)
             {
                 // Every caller checks IsActive first. IsActive is false when this parameter was
                 // not found, so it is never null here.
                 _parameterSetSwitchEnableParameter.SetWriteLock(0);
                 _deviceModel.DeviceShell.Write(_parameterSetSwitchEnableParameter,
-                    _parameterSetSwitchEnableParameter.ToByteArray(0), writeInMain: true,
-                    onSuccessMethod: x =>
+                    _parameterSetSwitchEnableParameter.ToByteArray(0),
+                    successCompleteAction: x =>
                     {
                         // This runs in the success callback so the 1 cannot reach the device
                         // before the 0. If the first write fails, the switch is left disabled.

@@ -12,8 +12,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
         Save = (int)('e' << 024 | 'v' << 016 | 'a' << 008 | 's'),
         Stop = (int)('p' << 024 | 'o' << 016 | 't' << 008 | 's'),
         Load = (int)('d' << 024 | 'a' << 016 | 'o' << 008 | 'l'),
-        Clrd = (int)('c' << 024 | 'l' << 016 | 'r' << 008 | 'd'),
-        Clre = (int)('c' << 024 | 'l' << 016 | 'r' << 008 | 'e'),
+        Clrd = (int)('d' << 024 | 'r' << 016 | 'l' << 008 | 'c'),
+        Clre = (int)('e' << 024 | 'r' << 016 | 'l' << 008 | 'c'),
         Ccus = (int)('s' << 024 | 'u' << 016 | 'c' << 008 | 'c'),
         Rcus = (int)('s' << 024 | 'u' << 016 | 'c' << 008 | 'r'),
     }

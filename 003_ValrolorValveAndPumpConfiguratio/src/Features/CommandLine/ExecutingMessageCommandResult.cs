@@ -7,7 +7,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
    public class ExecutingMessageCommandResult : InfoMessageCommandResult
    {
       public ExecutingMessageCommandResult()
-         : base()
+         : base(null)
       {
          // A background thread sets the message so that this constructor returns at once and never
          // blocks the caller.

@@ -21,9 +21,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
 
          if(token?.ToLowerInvariant() == "export")
          {
-            // Everything after the keyword becomes the file path. It is lower-cased, so the path's
-            // case is not kept. An export command with no argument is not accepted.
-            var argument = command.TrimStart().Substring(token.Length).Trim().ToLowerInvariant();
+            // Everything after the keyword becomes the file path, its case kept. An export command
+            // with no argument is not accepted.
+            var argument = command.TrimStart().Substring(token.Length).Trim();
 
             if(!string.IsNullOrEmpty(argument))
             {

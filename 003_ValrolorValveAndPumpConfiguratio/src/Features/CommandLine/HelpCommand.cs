@@ -59,7 +59,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             s.AppendLine(Resources.HelpCommand_HelpMessageBootLoader);
             // Below manufacturer level the restricted import/export text is shown; manufacturer
             // level and above get the full text.
-            if (this.DeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel < AccessLevel.Manufacturer)
+            if (this.DeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel < AccessLevel.Level4)
             {
                 s.AppendLine(Resources.HelpCommand_HelpMessageImportExport);
             }

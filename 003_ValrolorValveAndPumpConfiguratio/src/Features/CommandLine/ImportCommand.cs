@@ -24,12 +24,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
         {
             // The "-all" flag may lead or trail the path and sets the flag to ignore refuse-write
             // markings; it is four characters, hence the Substring by 4.
-            if (commandParameter.StartsWith("-all"))
+            if (commandParameter.StartsWith("-all", StringComparison.OrdinalIgnoreCase))
             {
                 this.IgnoreRefuseWriteFlag = true;
                 this.FilePath = commandParameter.Substring(4).Trim();
             }
-            else if (commandParameter.EndsWith("-all"))
+            else if (commandParameter.EndsWith("-all", StringComparison.OrdinalIgnoreCase))
             {
                 this.IgnoreRefuseWriteFlag = true;
                 this.FilePath = commandParameter.Substring(0, commandParameter.Length - 4).Trim();

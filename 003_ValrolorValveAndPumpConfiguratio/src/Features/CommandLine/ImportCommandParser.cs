@@ -23,8 +23,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             var cmd = command?.TrimStart().Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
             if (cmd?.ToLowerInvariant() == "import")
             {
-                // The whole parameter is lower-cased, so the path passed on is lower-case too.
-                var commandParameter = command.TrimStart().Substring(cmd.Length).Trim().ToLowerInvariant();
+                var commandParameter = command.TrimStart().Substring(cmd.Length).Trim();
 
                 if (!string.IsNullOrEmpty(commandParameter))
                 {

@@ -122,7 +122,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
                 });
             // After a stop the node no longer answers, so it is taken out of the interface's
             // device list.
-            if (this.CommandSpecifier == NetworkManagementCommandSpecifier.StopNode)
+            if (this.CommandSpecifier == NetworkManagementCommandSpecifier.Stop)
             {
                 if (this.DeviceShell?.CurrentFieldBusDevice != null)
                 {
@@ -144,10 +144,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             }
             switch (this.CommandSpecifier)
             {
-                case NetworkManagementCommandSpecifier.StartNode: return "nmt start";
-                case NetworkManagementCommandSpecifier.StopNode: return "nmt stop";
-                case NetworkManagementCommandSpecifier.GoPreOperational: return "nmt preop";
-                case NetworkManagementCommandSpecifier.ResetApplication: return "nmt resetapp";
+                case NetworkManagementCommandSpecifier.Start: return "nmt start";
+                case NetworkManagementCommandSpecifier.Stop: return "nmt stop";
+                case NetworkManagementCommandSpecifier.EnterPreOperational: return "nmt preop";
+                case NetworkManagementCommandSpecifier.ResetNode: return "nmt resetapp";
                 case NetworkManagementCommandSpecifier.ResetCommunication: return "nmt resetcom";
                 // Any specifier without its own text falls back to its lower-case enum name.
                 default: return "nmt" + this.CommandSpecifier.ToString("g").ToLowerInvariant(); 

@@ -43,15 +43,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
                 switch (commandParameter)
                 {
                     case "start":
-                        specifier = NetworkManagementCommandSpecifier.StartRemoteNode;
+                        specifier = NetworkManagementCommandSpecifier.Start;
                         break;
 
                     case "stop":
-                        specifier = NetworkManagementCommandSpecifier.StopRemoteNode;
+                        specifier = NetworkManagementCommandSpecifier.Stop;
                         break;
 
                     case "preop":
-                        specifier = NetworkManagementCommandSpecifier.EnterPreoperationalState;
+                        specifier = NetworkManagementCommandSpecifier.EnterPreOperational;
                         break;
 
                     case "resetapp":

@@ -305,7 +305,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             else
             {
                 // Don't skip the integer block count parameter
-                return new[] { new WriteParameterCommand(deviceParameter, deviceParameterString, formatProvider: formatProvider, value: bytes != null ? deviceParameter.FromByteArray(bytes) : null).ToString() };
+                return new[] { new WriteParameterCommand(deviceParameter, deviceParameterString, formatProvider: formatProvider, objectValue: bytes != null ? deviceParameter.FromByteArray(bytes) : null).ToString() };
             }
         }
         

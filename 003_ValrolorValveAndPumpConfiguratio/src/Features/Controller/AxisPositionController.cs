@@ -51,10 +51,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -71,10 +71,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -90,10 +90,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             // It exists only on axis control valves of generations 1 to 4, and
                             // only in AxisPosition mode.
@@ -129,10 +129,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -148,10 +148,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -167,10 +167,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             // This list holds the modes in which the controller is active. With
                             // just AxisPosition in it, the result currently equals IsExisting.

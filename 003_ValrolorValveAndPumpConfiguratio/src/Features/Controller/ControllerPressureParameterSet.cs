@@ -102,7 +102,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IRadialPistonPumpDeviceModel)
                 {
                     IRadialPistonPumpDeviceModel deviceModel = DeviceModel as IRadialPistonPumpDeviceModel;
-                    if (deviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return true;
                     }
@@ -110,7 +110,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IDigitalControlValveDeviceModel)
                 {
                     IDigitalControlValveDeviceModel deviceModel2 = DeviceModel as IDigitalControlValveDeviceModel;
-                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return true;
                     }
@@ -118,7 +118,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IAxisControlValveDeviceModel)
                 {
                     IAxisControlValveDeviceModel deviceModel3 = DeviceModel as IAxisControlValveDeviceModel;
-                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return true;
                     }
@@ -142,7 +142,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IRadialPistonPumpDeviceModel)
                 {
                     IRadialPistonPumpDeviceModel deviceModel = DeviceModel as IRadialPistonPumpDeviceModel;
-                    if (deviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         RadialPistonPumpControlMode[] source = new RadialPistonPumpControlMode[2]
                         {
@@ -155,7 +155,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IDigitalControlValveDeviceModel)
                 {
                     IDigitalControlValveDeviceModel deviceModel2 = DeviceModel as IDigitalControlValveDeviceModel;
-                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         DigitalControlValveControlMode[] source2 = new DigitalControlValveControlMode[3]
                         {
@@ -169,7 +169,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (DeviceModel is IAxisControlValveDeviceModel)
                 {
                     IAxisControlValveDeviceModel deviceModel3 = DeviceModel as IAxisControlValveDeviceModel;
-                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.RPP_Gen1 && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.P32_Gen2)
+                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         AxisControlValveControlMode[] source3 = new AxisControlValveControlMode[4]
                         {

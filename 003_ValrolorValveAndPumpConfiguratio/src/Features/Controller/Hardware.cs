@@ -50,10 +50,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }
@@ -69,10 +69,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }
@@ -88,10 +88,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }
@@ -125,10 +125,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }
@@ -144,10 +144,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }
@@ -163,10 +163,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return true;
                         }

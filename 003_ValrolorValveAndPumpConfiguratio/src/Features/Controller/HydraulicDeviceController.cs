@@ -1,6 +1,4 @@
 using Valrolor.Common;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Models;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Parameters;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalConditionings;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
 using System.Collections.Generic;
@@ -34,7 +32,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 ParameterSetNumberDeviceParameter.PropertyChanged += (s, a) =>
                 {
                     if (a.PropertyName == nameof(ParameterSetNumberDeviceParameter.Value))
-                        OnPropertyChanged(x => x.ActivePressureParameterSet);
+                        OnPropertyChanged<HydraulicDeviceController>(x => x.ActivePressureParameterSet);
                 };
             }
 
@@ -43,7 +41,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             deviceModel.PropertyChanged += (s, a) =>
             {
                 if (a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration) || a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
-                    OnPropertyChanged(x => x.PositionControllerDeviationDeviceParameter);
+                    OnPropertyChanged<HydraulicDeviceController>(x => x.PositionControllerDeviationDeviceParameter);
             };
 
             // Every Find result may be null on devices lacking that parameter;
@@ -224,7 +222,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (value != _selectedPressureParameterSet)
                 {
                     _selectedPressureParameterSet = value;
-                    OnPropertyChanged(x => x.SelectedPressureParameterSet);
+                    OnPropertyChanged<HydraulicDeviceController>(x => x.SelectedPressureParameterSet);
                 }
             }
         }

@@ -51,10 +51,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return radialPistonPumpDeviceModel.IsInSlaveOperationType;
                         }
@@ -71,10 +71,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -90,10 +90,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -127,10 +127,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (radialPistonPumpDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration3:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             // Only SlaveMode makes the calculation active; any other pump mode
                             // leaves it existing but inactive.
@@ -150,10 +150,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.DigitalControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }
@@ -169,10 +169,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration1:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration2:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration3:
-                        case HydraulicDeviceHardwareGeneration.AxisControlValveGeneration4:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                         {
                             return false;
                         }

@@ -46,7 +46,7 @@ public class MainStagePositionController : NotifyPropertyChangedItem
         // IsExternalLVDTExisting triggers a refresh, although none of the getters shown read it.
         DeviceModel.DeviceConfiguration.PropertyChanged += (s, a) =>
         {
-            if (a.PropertyName == nameof(DeviceConfiguration.IsExternalLVDTExisting))
+            if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsExternalLVDTExisting))
             {
                 OnPropertyChanged(nameof(IsExisting));
                 OnPropertyChanged(nameof(IsEffective));

@@ -39,7 +39,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             {
                 // IsInSlaveOperationType is watched because pump existence depends on it. For
                 // valve models that name is not expected to be raised.
-                if (a.PropertyName == nameof(IHydraulicDeviceModel.SelectedControlMode) ||
+                if (a.PropertyName == nameof(IRadialPistonPumpDeviceModel.SelectedControlMode) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.StageType) ||
                     a.PropertyName == nameof(IRadialPistonPumpDeviceModel.IsInSlaveOperationType))

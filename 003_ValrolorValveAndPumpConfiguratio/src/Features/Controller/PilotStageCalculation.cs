@@ -43,7 +43,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             // show stale values.
             deviceModel.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IHydraulicDeviceModel.SelectedControlMode) ||
+                if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
                 {
@@ -59,8 +59,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             // properties as the other two handlers.
             DeviceModel.DeviceConfiguration.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IDeviceConfigurationModel.IsInternalLVDTExisting) ||
-                    a.PropertyName == nameof(IDeviceConfigurationModel.IsExternalLVDTExisting))
+                if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsInternalLVDTExisting) ||
+                    a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsExternalLVDTExisting))
                 {
                     OnPropertyChanged(nameof(IsExisting));
                     OnPropertyChanged(nameof(IsEffective));

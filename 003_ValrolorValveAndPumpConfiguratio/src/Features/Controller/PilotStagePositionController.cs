@@ -36,7 +36,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
 
             deviceModel.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IHydraulicDeviceModel.SelectedControlMode) ||
+                if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration) ||
                     a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
                 {
@@ -53,7 +53,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             // handler only re-raises values that are otherwise unchanged.
             DeviceModel.DeviceConfiguration.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IDeviceConfigurationModel.IsInternalLVDTExisting))
+                if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsInternalLVDTExisting))
                 {
                     OnPropertyChanged(nameof(IsExisting));
                     OnPropertyChanged(nameof(IsEffective));

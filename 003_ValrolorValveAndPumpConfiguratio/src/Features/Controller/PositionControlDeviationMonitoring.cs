@@ -1,10 +1,5 @@
 using Valrolor.Common;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Models;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Parameters;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine.AxisControlValve;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine.DigitalControlValve;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine.RadialPistonPump;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,7 +47,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
 
             deviceModel.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IValveDeviceModel.SelectedControlMode) ||
+                if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode) ||
                     a.PropertyName == nameof(IValveDeviceModel.HardwareGeneration) ||
                     a.PropertyName == nameof(IValveDeviceModel.StageType))
                 {
@@ -70,8 +65,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
 
             DeviceModel.DeviceConfiguration.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IDeviceConfiguration.IsInternalLVDTExisting) ||
-                    a.PropertyName == nameof(IDeviceConfiguration.IsExternalLVDTExisting))
+                if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsInternalLVDTExisting) ||
+                    a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsExternalLVDTExisting))
                 {
                     OnPropertyChanged(nameof(IsExisting));
                     OnPropertyChanged(nameof(IsExistingOnPosition1));
@@ -148,7 +143,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         case HydraulicDeviceHardwareGeneration.Div:
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             return true;
                     }
                 }
@@ -165,7 +160,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                                 return digitalControlValve.InternalInputs?.InternalLvdtInput?.IsExisting == true;
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             if (digitalControlValve.StageType == StageType.DualStage)
                             {
                                 // Dual-stage valves: with no input switch parameter, or with one
@@ -198,7 +193,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                                 return axisControlValveModel.InternalInputs?.InternalLvdtInput?.IsExisting == true;
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             if (axisControlValveModel.StageType == StageType.DualStage)
                             {
                                 if (MainStageSpoolPositionValueInputSwitchDeviceParameter == null || MainStageSpoolPositionValueInputSwitchDeviceParameter?.Value == (int)DCV_MainStageSpoolPositionValueInputSwitch.InternalLVDT_Pin4N4P_External_Pin1N1P
@@ -284,7 +279,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                             }.Contains(pumpDeviceModel.SelectedControlMode);
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             return new[]
                             {
                                 RadialPistonPumpControlMode.StrokeRingPositionClosedLoop,
@@ -300,7 +295,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         case HydraulicDeviceHardwareGeneration.Div:
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             if (digitalControlValveDeviceModel.StageType == StageType.DualStage)
                             {
                                 return new[]
@@ -333,7 +328,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         case HydraulicDeviceHardwareGeneration.Div:
                         case HydraulicDeviceHardwareGeneration.Nvce:
                         case HydraulicDeviceHardwareGeneration.Dcv4:
-                        case HydraulicDeviceHardwareGeneration.B02plus:
+                        case HydraulicDeviceHardwareGeneration.X15:
                             return new[]
                             {
                                 AxisControlValveControlMode.SpoolPositionClosedLoop,
@@ -481,7 +476,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (value != _isErrorActive)
                 {
                     _isErrorActive = value;
-                    OnPropertyChanged(x => x.IsErrorActive);
+                    OnPropertyChanged<PositionControlDeviationMonitoring>(x => x.IsErrorActive);
                 }
             }
         }

@@ -4,8 +4,6 @@ using System.Linq;
 using Valrolor.Common;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Sockets;
-using Valrolor.ValveAndPumpConfigurationSoftware.Services.Device.State.Base.DeviceParameterMonitor;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
 {
@@ -137,10 +135,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (radialPistonPumpDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return false;
                         }
 
@@ -150,10 +148,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (digitalControlValveDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                 // For example, a generation 2 digital control valve in FlowControl
                                 // mode returns true, and the same valve in any other mode returns
                                 // false.
@@ -169,10 +167,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (axisControlValveDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return axisControlValveDeviceModel.SelectedControlMode == AxisControlValveControlMode.FlowControl ||
                                        axisControlValveDeviceModel.SelectedControlMode ==
                                        AxisControlValveControlMode.PFlowControl;
@@ -208,10 +206,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (radialPistonPumpDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return false;
                             }
                             break;
@@ -220,10 +218,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (digitalControlValveDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                     return new[]
                                     {
                                         DigitalControlValveControlMode.FlowControl,
@@ -236,10 +234,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         {
                             switch (axisControlValveDeviceModel.HardwareGeneration)
                             {
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration1:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration2WithIPMT:
-                                case HydraulicDeviceHardwareGeneration.HardwareGeneration3:
+                                case HydraulicDeviceHardwareGeneration.Div:
+                                case HydraulicDeviceHardwareGeneration.Nvce:
+                                case HydraulicDeviceHardwareGeneration.X15:
+                                case HydraulicDeviceHardwareGeneration.Dcv4:
                                     return new[]
                                     {
                                         AxisControlValveControlMode.FlowControl, AxisControlValveControlMode.PFlowControl

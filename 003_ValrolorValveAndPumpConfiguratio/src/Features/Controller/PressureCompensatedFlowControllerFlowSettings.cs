@@ -2,9 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Sockets;
-using Valrolor.ValveAndPumpConfigurationSoftware.Services.Device.State.Base;
-using Valrolor.ValveAndPumpConfigurationSoftware.Services.Device.State.Base.DeviceParameterMonitor;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
 {

@@ -1,7 +1,6 @@
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller;
 
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Models;
 using System.Collections.ObjectModel;
 
 /// <summary>
@@ -31,7 +30,7 @@ public class ValveController : HydraulicDeviceController
             // makes bindings see a change in the interface number.
             this.PositionSensor1InterfaceNumberDeviceParameter.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     this.OnPropertyChanged<ValveController>(x => x.IsPositionSensor1Connected);
                 }
@@ -43,7 +42,7 @@ public class ValveController : HydraulicDeviceController
         {
             this.PositionSensor2InterfaceNumberDeviceParameter.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     this.OnPropertyChanged<ValveController>(x => x.IsPositionSensor2Connected);
                 }
@@ -55,7 +54,7 @@ public class ValveController : HydraulicDeviceController
         {
             this.PositionSensor3InterfaceNumberDeviceParameter.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     this.OnPropertyChanged<ValveController>(x => x.IsPositionSensor3Connected);
                 }
@@ -67,7 +66,7 @@ public class ValveController : HydraulicDeviceController
         {
             this.PositionSensor4InterfaceNumberDeviceParameter.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     this.OnPropertyChanged<ValveController>(x => x.IsPositionSensor4Connected);
                 }
@@ -81,7 +80,7 @@ public class ValveController : HydraulicDeviceController
         {
             this.VelocitySensorInterfaceNumberDeviceParameter.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     this.OnPropertyChanged<ValveController>(x => x.IsVelocitySensorConnected);
                 }

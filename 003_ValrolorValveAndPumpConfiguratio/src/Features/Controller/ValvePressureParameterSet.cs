@@ -61,7 +61,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 // ChangeIntegratorPreloadParameterDeviceParameter.
                 IntegratorPreloadReferenceParameterDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         updateIntegratorPreloadParameter();
                     }
@@ -77,7 +77,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             {
                 PositionFeedbackReferenceParameterDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         updatePositionFeedbackParameter();
                     }
@@ -115,7 +115,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             private set {
                 if (value != _integratorPreloadParameterDeviceParameter) {
                     _integratorPreloadParameterDeviceParameter = value;
-                    OnPropertyChanged(x => x.IntegratorPreloadParameterDeviceParameter);
+                    OnPropertyChanged<ValvePressureParameterSet>(x => x.IntegratorPreloadParameterDeviceParameter);
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             private set {
                 if (value != _positionFeedbackParameterDeviceParameter) {
                     _positionFeedbackParameterDeviceParameter = value;
-                    OnPropertyChanged(x => x.PositionFeedbackParameterDeviceParameter);
+                    OnPropertyChanged<ValvePressureParameterSet>(x => x.PositionFeedbackParameterDeviceParameter);
                 }
             }
         }

@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CustomDevi
                 // notification here covers items whose value did not change.
                 Items.ToList().ForEach(x => x.KeepUpToDate = value);
 
-                OnPropertyChanged(x => x.KeepAllUpToDate);
+                OnPropertyChanged<CustomDeviceParameterList>(x => x.KeepAllUpToDate);
             }
         }
         public bool AllIsSingleUpdateRequested
@@ -64,7 +64,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CustomDevi
             {
                 Items.ToList().ForEach(x => x.IsSingleUpdateRequested = value);
 
-                OnPropertyChanged(x => x.AllIsSingleUpdateRequested);
+                OnPropertyChanged<CustomDeviceParameterList>(x => x.AllIsSingleUpdateRequested);
             }
         }
 
@@ -136,12 +136,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CustomDevi
 
         internal void RaiseKeepAllUpToDatePropertyChangedEvent()
         {
-            OnPropertyChanged(x => x.KeepAllUpToDate);
+            OnPropertyChanged<CustomDeviceParameterList>(x => x.KeepAllUpToDate);
         }
 
         internal void RaiseAllIsSingleUpdateRequestedPropertyChangedEvent()
         {
-            OnPropertyChanged(x => x.AllIsSingleUpdateRequested);
+            OnPropertyChanged<CustomDeviceParameterList>(x => x.AllIsSingleUpdateRequested);
         }
 
         private void customDeviceParameterListItem_PropertyChanged(object sender, PropertyChangedEventArgs args)

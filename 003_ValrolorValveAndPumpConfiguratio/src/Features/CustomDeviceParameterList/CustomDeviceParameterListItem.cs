@@ -33,7 +33,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CustomDevi
                 {
                     _keepUpToDate = value;
 
-                    OnPropertyChanged(x => x.KeepUpToDate);
+                    OnPropertyChanged<CustomDeviceParameterListItem>(x => x.KeepUpToDate);
                     // The owner recalculates KeepAllUpToDate from every item, so a single change
                     // can flip the aggregate value.
                     CustomDeviceParameterList.RaiseKeepAllUpToDatePropertyChangedEvent();
@@ -53,7 +53,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CustomDevi
                 {
                     _isSingleUpdateRequested = value;
 
-                    OnPropertyChanged(x => x.IsSingleUpdateRequested);
+                    OnPropertyChanged<CustomDeviceParameterListItem>(x => x.IsSingleUpdateRequested);
                     CustomDeviceParameterList.RaiseAllIsSingleUpdateRequestedPropertyChangedEvent();
                 }
             }

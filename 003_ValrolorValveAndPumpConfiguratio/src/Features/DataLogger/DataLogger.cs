@@ -66,14 +66,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 };
                 dataLoggerChannel.OffsetParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(SyntheticDecimalParameter.Value))
                     {
                         OnPropertyChanged<DataLogger>(x => x.Channels);
                     }
                 };
                 dataLoggerChannel.DivisionHeightParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(SyntheticDecimalParameter.Value))
                     {
                         OnPropertyChanged<DataLogger>(x => x.Channels);
                     }
@@ -83,7 +83,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
 
             PropertyChangedEventHandler OnConfigurationChanged = (s, a) =>
             {
-                if (a.PropertyName == nameof(DeviceParameter.Value))
+                if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                 {
                     ConfigurationChangeOccurred = true;
                     // Two traces are skipped after a configuration change. The analysis step
@@ -550,7 +550,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 {
                     // DeleteAll empties the target file first, so the export contains exactly the
                     // current history.
-                    var fileDataStorage = new XmlFileDataStorage("Valrolor.ValveAndPumpConfigurationSoftware.Devices.HydraulicDevices.DataLogger", fileName);
+                    var fileDataStorage = new XmlFileDataStorage("Valrolor.ValveAndPumpConfigurationSoftware.Devices.HydraulicDevices.DataLogger", fileName, false);
                     fileDataStorage.DeleteAll();
                     foreach (var dataLoggerRecord in RecordHistory)
                     {
@@ -566,7 +566,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
             {
                 lock(RecordHistory.SyncRoot)
                 {
-                    var fileDataStorage = new XmlFileDataStorage("Valrolor.ValveAndPumpConfigurationSoftware.Devices.HydraulicDevices.DataLogger", fileName);
+                    var fileDataStorage = new XmlFileDataStorage("Valrolor.ValveAndPumpConfigurationSoftware.Devices.HydraulicDevices.DataLogger", fileName, false);
                     RecordHistory.Clear();
                     CurrentRecord = null;
                     var importError = false;

@@ -64,8 +64,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                     {
                         // ChannelData returns null whenever the channel is off, so switching the
                         // enable flag also changes what ChannelData returns.
-                        this.OnPropertyChanged(x => x.IsEnabled);
-                        this.OnPropertyChanged(x => x.ChannelData);
+                        this.OnPropertyChanged<DataLoggerChannel>(x => x.IsEnabled);
+                        this.OnPropertyChanged<DataLoggerChannel>(x => x.ChannelData);
 
                         this.updateChannel();
                     }
@@ -132,7 +132,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _channelDeviceParameter)
                 {
                     _channelDeviceParameter = value;
-                    this.OnPropertyChanged(x => x.ChannelDeviceParameter);
+                    this.OnPropertyChanged<DataLoggerChannel>(x => x.ChannelDeviceParameter);
                 }
             }
         }
@@ -160,7 +160,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _channelData)
                 {
                     _channelData = value;
-                    this.OnPropertyChanged(x => x.ChannelData);
+                    this.OnPropertyChanged<DataLoggerChannel>(x => x.ChannelData);
                 }
             }
         }

@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _operator)
                 {
                     _operator = value;
-                    this.OnPropertyChanged(x => x.Operator);
+                    this.OnPropertyChanged<DataLoggerDataExport>(x => x.Operator);
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _device)
                 {
                     _device = value;
-                    this.OnPropertyChanged(x => x.Device);
+                    this.OnPropertyChanged<DataLoggerDataExport>(x => x.Device);
                 }
             }
         }
@@ -83,7 +83,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _serialNumber)
                 {
                     _serialNumber = value;
-                    this.OnPropertyChanged(x => x.SerialNumber);
+                    this.OnPropertyChanged<DataLoggerDataExport>(x => x.SerialNumber);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 if (value != _measurement)
                 {
                     _measurement = value;
-                    this.OnPropertyChanged(x => x.Measurement);
+                    this.OnPropertyChanged<DataLoggerDataExport>(x => x.Measurement);
                 }
             }
         }
@@ -124,8 +124,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 using (StreamWriter w = new StreamWriter(fs))
                 {
                     IList<double> timeScale = null;
-                    // Parses DataLogger.CurrentRecord, not the dataLoggerRecord argument.
-                    var channelData = DataLoggerRecordParser.ParseChannelData(this.DataLogger.CurrentRecord, false, out timeScale);
+                    var channelData = DataLoggerRecordParser.ParseChannelData(dataLoggerRecord, false, out timeScale);
 
                     w.WriteLine($"device:\tValrolor Valve and Pump Configuration Software {FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion}");
                     // Invariant culture keeps the month name and AM/PM marker in English whatever

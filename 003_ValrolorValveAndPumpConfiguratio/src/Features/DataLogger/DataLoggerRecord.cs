@@ -1,5 +1,4 @@
 using telrotia.DataStorage;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.HydraulicDevices;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -87,7 +87,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 {
                     this._triggerPositionInMilliseconds = value;
 
-                    this.OnPropertyChanged(x => x.TriggerPositionInMilliseconds);
+                    this.OnPropertyChanged<DataLoggerTriggerConfiguration>(x => x.TriggerPositionInMilliseconds);
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 {
                     this._triggerDeviceParameter = value;
 
-                    this.OnPropertyChanged(x => x.TriggerDeviceParameter);
+                    this.OnPropertyChanged<DataLoggerTriggerConfiguration>(x => x.TriggerDeviceParameter);
                 }
             }
         }

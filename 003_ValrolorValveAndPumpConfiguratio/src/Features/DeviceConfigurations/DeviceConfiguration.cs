@@ -1,15 +1,11 @@
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations
 {
     using Valrolor.Common;
-    using Valrolor.Common.Extensions;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.RadialPistonPumpModelDevelopment;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
-    using Devices.Features.ControlValveModelDevelopment;
     using Common;
-    using static Devices.Features.ControlValveModelDevelopment.ControlValveCompensationDevelopment;
 
     /// <summary>
     /// Device configuration decoded from option bit fields. Nearly every property reads its option
@@ -808,7 +804,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                             case HydraulicDeviceHardwareGeneration.Div:
                             case HydraulicDeviceHardwareGeneration.X15:
                             case HydraulicDeviceHardwareGeneration.Dcv4:
-                                return digitalControlValveDeviceModel.StageType == ControlValveCompensationDevelopment.StageType.DualStage;
+                                return digitalControlValveDeviceModel.StageType == StageType.DualStage;
                         }
                         break;
                 }
@@ -822,7 +818,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                             case HydraulicDeviceHardwareGeneration.Div:
                             case HydraulicDeviceHardwareGeneration.X15:
                             case HydraulicDeviceHardwareGeneration.Dcv4:
-                                return axisControlValveDeviceModel.StageType == ControlValveCompensationDevelopment.StageType.DualStage;
+                                return axisControlValveDeviceModel.StageType == StageType.DualStage;
                         }
                         break;
                 }

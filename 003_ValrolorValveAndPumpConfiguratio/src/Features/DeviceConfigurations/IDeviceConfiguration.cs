@@ -1,6 +1,5 @@
 using Valrolor.Common;
 using Valrolor.FirmwareXmlParser;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Domain;
 using System;
 using System.Collections.Generic;
 

@@ -44,9 +44,9 @@ public class OptionsParameterManager : NotifyPropertyChangedItem
             {
                 if (a.PropertyName == "Value")
                 {
-                    // A revision change for model or undefined options refreshes the active entry
+                    // A revision change for valve or model options refreshes the active entry
                     // in all three option views.
-                    if (OptionsType is OptionsType.Undefined or OptionsType.ModelOptions)
+                    if (OptionsType is OptionsType.ValveOptions or OptionsType.ModelOptions)
                     {
                         // ToList takes a snapshot of the entries before ForEach runs the update on
                         // each one.

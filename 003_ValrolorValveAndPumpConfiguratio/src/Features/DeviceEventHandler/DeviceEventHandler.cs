@@ -32,7 +32,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceEven
 
                         expression.EnabledDeviceParameter.PropertyChanged += (s, a) =>
                         {
-                            if (a.PropertyName.Equals(nameof(IValueDeviceParameter.Value)))
+                            if (a.PropertyName.Equals(nameof(IntegerDeviceParameter.Value)))
                             {
                                 OnPropertyChanged(nameof(IsAnyEnabled));
                             }

@@ -398,10 +398,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                             var messageDeviceParameter = _deviceModel.DeviceShell.DeviceParameterList.Find("faudsc_" + i) as StringDeviceParameter;
                             if (messageDeviceParameter is not null)
                             {
-                                _deviceModel.DeviceShell.Read(messageDeviceParameter,
-                                                              enforce: true,
-                                                              enableLogging: false,
-                                                              success: (x, b) =>
+                                _deviceModel.DeviceShell.ReadWaiting(messageDeviceParameter,
+                                                              addCommunicationLogEntry: false,
+                                                              successCompleteAction: (x, b) =>
                                                               {
                                                                   message = messageDeviceParameter.Value;
                                                               });

@@ -64,7 +64,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 if (value != _updateParameter)
                 {
                     _updateParameter = value;
-                    OnPropertyChanged(x => x.UpdateParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.UpdateParameter);
                 }
             }
         }
@@ -77,10 +77,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 if (value != _exportAllParameter)
                 {
                     _exportAllParameter = value;
-                    OnPropertyChanged(x => x.ExportAllParameter);
-                    OnPropertyChanged(x => x.ExportApplicationParameter);
-                    OnPropertyChanged(x => x.ExportCommunicationParameter);
-                    OnPropertyChanged(x => x.ExportManufacturerParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportAllParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportApplicationParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportCommunicationParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportManufacturerParameter);
 
                     // Any change to a group flag rebuilds the export list and re-runs analyze, so
                     // Count and the summary row always match the current selection.
@@ -108,7 +108,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                         ExportAllParameter = false;
                     }
                     _exportApplicationParameter = value;
-                    OnPropertyChanged(x => x.ExportApplicationParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportApplicationParameter);
 
                     ExportDeviceParameterList = new ExportDeviceParameterList(DeviceModel.DeviceShell.DeviceParameterList, ExportAllParameter, ExportApplicationParameter, ExportCommunicationParameter, ExportManufacturerParameter);
                     analyze();
@@ -128,7 +128,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                         ExportAllParameter = false;
                     }
                     _exportCommunicationParameter = value;
-                    OnPropertyChanged(x => x.ExportCommunicationParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportCommunicationParameter);
 
                     ExportDeviceParameterList = new ExportDeviceParameterList(DeviceModel.DeviceShell.DeviceParameterList, ExportAllParameter, ExportApplicationParameter, ExportCommunicationParameter, ExportManufacturerParameter);
                     analyze();
@@ -148,7 +148,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                         ExportAllParameter = false;
                     }
                     _exportManufacturerParameter = value;
-                    OnPropertyChanged(x => x.ExportManufacturerParameter);
+                    OnPropertyChanged<ExportCommand>(x => x.ExportManufacturerParameter);
 
                     ExportDeviceParameterList = new ExportDeviceParameterList(DeviceModel.DeviceShell.DeviceParameterList, ExportAllParameter, ExportApplicationParameter, ExportCommunicationParameter, ExportManufacturerParameter);
                     analyze();
@@ -164,7 +164,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 if (value != _isCanceled)
                 {
                     _isCanceled = value;
-                    OnPropertyChanged(x => x.IsCanceled);
+                    OnPropertyChanged<ExportCommand>(x => x.IsCanceled);
                 }
             }
         }
@@ -177,7 +177,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 if (value != _isComplete)
                 {
                     _isComplete = value;
-                    OnPropertyChanged(x => x.IsComplete);
+                    OnPropertyChanged<ExportCommand>(x => x.IsComplete);
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 if (value != _executionProgress)
                 {
                     _executionProgress = value;
-                    OnPropertyChanged(x => x.ExecutionProgress);
+                    OnPropertyChanged<ExportCommand>(x => x.ExecutionProgress);
                 }
             }
         }

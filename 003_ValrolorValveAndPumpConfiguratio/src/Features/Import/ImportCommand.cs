@@ -56,7 +56,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
         public bool IsCanceled
         {
             get { return _isCanceled; }
-            private set { if (value != _isCanceled) { _isCanceled = value; OnPropertyChanged(x => x.IsCanceled); } }
+            private set { if (value != _isCanceled) { _isCanceled = value; OnPropertyChanged<ImportCommand>(x => x.IsCanceled); } }
         }
         private bool _isCanceled;
 
@@ -66,7 +66,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
         public bool IsComplete
         {
             get { return _isComplete; }
-            private set { if (value != _isComplete) { _isComplete = value; OnPropertyChanged(x => x.IsComplete); } }
+            private set { if (value != _isComplete) { _isComplete = value; OnPropertyChanged<ImportCommand>(x => x.IsComplete); } }
         }
         private bool _isComplete;
 
@@ -76,7 +76,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
         public bool IsFileValid
         {
             get { return _isFileValid; }
-            private set { if (value != _isFileValid) { _isFileValid = value; OnPropertyChanged(x => x.IsFileValid); } }
+            private set { if (value != _isFileValid) { _isFileValid = value; OnPropertyChanged<ImportCommand>(x => x.IsFileValid); } }
         }
         private bool _isFileValid;
 
@@ -86,7 +86,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
         public double ExecutionProgress
         {
             get { return _executionProgress; }
-            private set { if (value != _executionProgress) { _executionProgress = value; OnPropertyChanged(x => x.ExecutionProgress); } }
+            private set { if (value != _executionProgress) { _executionProgress = value; OnPropertyChanged<ImportCommand>(x => x.ExecutionProgress); } }
         }
         private double _executionProgress;
 
@@ -234,7 +234,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
 
                                         // This marker line, written by the export, carries no
                                         // command and is skipped before parsing.
-                                        if (line == ExportCommand.ParameterMovedToEndString)
+                                        if (line == Export.ExportCommand.ParameterMovedToEndString)
                                         {
                                             continue;
                                         }

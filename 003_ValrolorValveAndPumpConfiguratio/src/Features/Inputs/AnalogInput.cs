@@ -31,7 +31,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       {
         TypeDeviceParameter.PropertyChanged += (s, a) =>
         {
-          if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+          if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
           {
             updateInputType();
           }
@@ -46,9 +46,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       {
         CableBreakFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
         {
-          if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+          if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
           {
-            OnPropertyChanged(x => x.IsCableBreakEffective);
+            OnPropertyChanged<AnalogInput>(x => x.IsCableBreakEffective);
           }
         };
       }
@@ -57,9 +57,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       {
         CurrentTooLowFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
         {
-          if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+          if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
           {
-            OnPropertyChanged(x => x.IsCurrentTooLowEffective);
+            OnPropertyChanged<AnalogInput>(x => x.IsCurrentTooLowEffective);
           }
         };
       }
@@ -68,9 +68,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       {
         CircuitFailureFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
         {
-          if (a.PropertyName == nameof(NumericDeviceParameter.Value))
+          if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
           {
-            OnPropertyChanged(x => x.IsCircuitFailureEffective);
+            OnPropertyChanged<AnalogInput>(x => x.IsCircuitFailureEffective);
           }
         };
       }
@@ -87,7 +87,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         if (value != _inputType)
         {
           _inputType = value;
-          OnPropertyChanged(x => x.InputType);
+          OnPropertyChanged<AnalogInput>(x => x.InputType);
         }
       }
     }
@@ -121,9 +121,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         if (value != _isCableBreakDetected)
         {
           _isCableBreakDetected = value;
-          OnPropertyChanged(x => x.IsCableBreakDetected);
-          OnPropertyChanged(x => x.IsErrorActive);
-          OnPropertyChanged(x => x.IsCableBreakEffective);
+          OnPropertyChanged<AnalogInput>(x => x.IsCableBreakDetected);
+          OnPropertyChanged<AnalogInput>(x => x.IsErrorActive);
+          OnPropertyChanged<AnalogInput>(x => x.IsCableBreakEffective);
         }
       }
     }
@@ -155,9 +155,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         if (value != _isCurrentLowTooDetected)
         {
           _isCurrentLowTooDetected = value;
-          OnPropertyChanged(x => x.IsCurrentTooLowDetected);
-          OnPropertyChanged(x => x.IsErrorActive);
-          OnPropertyChanged(x => x.IsCurrentTooLowEffective);
+          OnPropertyChanged<AnalogInput>(x => x.IsCurrentTooLowDetected);
+          OnPropertyChanged<AnalogInput>(x => x.IsErrorActive);
+          OnPropertyChanged<AnalogInput>(x => x.IsCurrentTooLowEffective);
         }
       }
     }
@@ -185,9 +185,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         if (value != _isCircuitFailureDetected)
         {
           _isCircuitFailureDetected = value;
-          OnPropertyChanged(x => x.IsCircuitFailureDetected);
-          OnPropertyChanged(x => x.IsErrorActive);
-          OnPropertyChanged(x => x.IsCircuitFailureEffective);
+          OnPropertyChanged<AnalogInput>(x => x.IsCircuitFailureDetected);
+          OnPropertyChanged<AnalogInput>(x => x.IsErrorActive);
+          OnPropertyChanged<AnalogInput>(x => x.IsCircuitFailureEffective);
         }
       }
     }

@@ -42,7 +42,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 				// update inputs if value is changed
 				countDeviceParameter.PropertyChanged += (s, a) =>
 				{
-					if (a.PropertyName == nameof(IIntegerDeviceParameter.Value))
+					if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
 						updateListInBackground();
 				};
 				// Key is the count parameter (subindex 0); value holds its mapping entries in
@@ -60,7 +60,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 					// update inputs if value is changed
 					mappingDeviceParameter.PropertyChanged += (s, a) =>
 					{
-						if (a.PropertyName == nameof(IIntegerDeviceParameter.Value))
+						if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
 							updateListInBackground();
 					};
 					_deviceParameter[countDeviceParameter].Add(mappingDeviceParameter);

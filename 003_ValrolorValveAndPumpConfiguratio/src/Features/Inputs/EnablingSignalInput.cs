@@ -49,7 +49,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 			if (!(ValueDeviceParameter is null))
 				ValueDeviceParameter.PropertyChanged += (s, a) =>
 				{
-					if (a.PropertyName == nameof(IIntegerDeviceParameter.Value))
+					if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
 					{
 						OnPropertyChanged<EnablingSignalInput>(x => x.EnablingSignalValue);
 						OnPropertyChanged<EnablingSignalInput>(x => x.IsEnablingSignalActive);
@@ -59,7 +59,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 			if (!(EnableSignalSwitchDeviceParameter is null))
 				EnableSignalSwitchDeviceParameter.PropertyChanged += (s, a) =>
 				{
-					if (a.PropertyName == nameof(IIntegerDeviceParameter.Value))
+					if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
 						OnPropertyChanged<EnablingSignalInput>(x => x.IsAndGateSelected);
 				};
 
@@ -90,7 +90,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 			if (!(deviceModel?.AccessLevelMonitor is null))
 				deviceModel.AccessLevelMonitor.PropertyChanged += (s, a) =>
 				{
-					if (a.PropertyName == nameof(IAccessLevelMonitor.CurrentAccessLevel))
+					if (a.PropertyName == nameof(AccessLevelMonitor.CurrentAccessLevel))
 					{
 						OnPropertyChanged(nameof(EnableSignalSwitchDeviceParameter));
 						OnPropertyChanged(nameof(EnableInputSwitch1DeviceParameter));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Valrolor.Common;
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Properties;
 using System.Threading;
 using System.Linq;
@@ -53,7 +54,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       {
         deviceModel.AccessLevelMonitor.PropertyChanged += (s, a) =>
         {
-          if (a.PropertyName == nameof(IAccessLevelMonitor.CurrentAccessLevel))
+          if (a.PropertyName == nameof(AccessLevelMonitor.CurrentAccessLevel))
           {
             updateListInBackground();
           }
@@ -64,47 +65,47 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
       // rebuilds the list. The property getter creates or drops the input according to the flag.
       DeviceModel.DeviceConfiguration.PropertyChanged += (s, a) =>
       {
-        if (a.PropertyName == nameof(IDeviceConfigurationProvider.EnableSignalConfigured))
+        if (a.PropertyName == nameof(IDeviceConfiguration.EnableSignalConfigured))
         {
           OnPropertyChanged(nameof(EnablingSignalInput));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.AnalogInput0Exists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.AnalogInput0Exists))
         {
           OnPropertyChanged(nameof(AnalogInput0));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.AnalogInput1Exists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.AnalogInput1Exists))
         {
           OnPropertyChanged(nameof(AnalogInput1));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.AnalogInput2Exists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.AnalogInput2Exists))
         {
           OnPropertyChanged(nameof(AnalogInput2));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.AnalogInput3Exists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.AnalogInput3Exists))
         {
           OnPropertyChanged(nameof(AnalogInput3));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.AnalogInput4Exists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.AnalogInput4Exists))
         {
           OnPropertyChanged(nameof(AnalogInput4));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.DigitalInputExists))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.DigitalInputExists))
         {
           OnPropertyChanged(nameof(DigitalInput));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.IsDigitalInputSignal1Existing))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.IsDigitalInputSignal1Existing))
         {
           OnPropertyChanged(nameof(DigitalInputSignal1));
           updateListInBackground();
         }
-        else if (a.PropertyName == nameof(IDeviceConfigurationProvider.IsDigitalInputSignal2Existing))
+        else if (a.PropertyName == nameof(IDeviceConfiguration.IsDigitalInputSignal2Existing))
         {
           OnPropertyChanged(nameof(DigitalInputSignal2));
           updateListInBackground();

@@ -70,9 +70,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             // derived from them.
             deviceModel.PropertyChanged += (s, a) =>
             {
-                if ((a.PropertyName == nameof(deviceModel.SelectedControlMode)) 
-                    || (a.PropertyName == nameof(deviceModel.HardwareGeneration)) 
-                    || (a.PropertyName == nameof(deviceModel.StageType)))
+                if ((a.PropertyName == nameof(IRadialPistonPumpDeviceModel.SelectedControlMode)) 
+                    || (a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration)) 
+                    || (a.PropertyName == nameof(IHydraulicDeviceModel.StageType)))
                 {
                     OnPropertyChanged(nameof(IsExisting));
                     OnPropertyChanged(nameof(IsEffective));
@@ -152,7 +152,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             if(CableBreakFaultReactionDeviceParameter is not null)
             {
                 CableBreakFaultReactionDeviceParameter.PropertyChanged += (s, a) => {
-                    if (a.PropertyName == nameof(ParameterShell.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         OnPropertyChanged((ExternalLvdtInput x) => x.IsCableBreakEffective);
                 };
             }
@@ -160,7 +160,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             if (PositionOutOfRangeFaultReactionDeviceParameter is not null)
             {
                 PositionOutOfRangeFaultReactionDeviceParameter.PropertyChanged += (s, a) => {
-                    if (a.PropertyName == nameof(ParameterShell.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         OnPropertyChanged((ExternalLvdtInput x) => x.IsPositionOutOfRangeEffective);
                 };
             }
@@ -168,7 +168,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             if (CircuitFailureFaultReactionDeviceParameter is not null)
             {
                 CircuitFailureFaultReactionDeviceParameter.PropertyChanged += (s, a) => {
-                    if (a.PropertyName == nameof(ParameterShell.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         OnPropertyChanged((ExternalLvdtInput x) => x.IsCircuitFailureEffective);
                 };
             }
@@ -179,7 +179,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             if (MainStageSpoolPositionValueInputSwitchDeviceParameter is not null)
             {
                 MainStageSpoolPositionValueInputSwitchDeviceParameter.PropertyChanged += (s, a) => {
-                    if (a.PropertyName == nameof(ParameterShell.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         OnPropertyChanged((ExternalLvdtInput x) => x.IsExisting);
                 };
             }
@@ -190,7 +190,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             if (StgItfNumDeviceParameter is not null)
             {
                 StgItfNumDeviceParameter.PropertyChanged += (s, a) => {
-                    if (a.PropertyName == nameof(ParameterShell.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                         OnPropertyChanged((ExternalLvdtInput x) => x.IsExisting);
                 };
             }
@@ -253,16 +253,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             // The Div generation additionally allows open-loop pressure control,
-                            // which the V1 to V3 generations do not.
+                            // which the Nvce, X15 and Dcv4 generations do not.
                             return new RadialPistonPumpControlMode[] {
                                             RadialPistonPumpControlMode.StrokeRingPositionClosedLoop,
                                             RadialPistonPumpControlMode.PressureControlOpenLoop,
                                             RadialPistonPumpControlMode.PressureControlClosedLoop,
                                             RadialPistonPumpControlMode.PqClosedLoop,
                                             RadialPistonPumpControlMode.SlaveMode}.Contains(radialPistonPumpDeviceModel.SelectedControlMode);
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpV1:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpV2:
-                        case HydraulicDeviceHardwareGeneration.RadialPistonPumpV3:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new RadialPistonPumpControlMode[] {
                                             RadialPistonPumpControlMode.StrokeRingPositionClosedLoop,
                                             RadialPistonPumpControlMode.PressureControlClosedLoop,
@@ -278,10 +278,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
                     switch (digitalControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalAxisAndDcv:
-                        case HydraulicDeviceHardwareGeneration.DivOption:
-                        case HydraulicDeviceHardwareGeneration.IptOption:
-                        case HydraulicDeviceHardwareGeneration.IptT1Option:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             // For digital control valves the input is effective only on a
                             // dual-stage valve in one of these modes.
                             return new DigitalControlValveControlMode[] {
@@ -303,10 +303,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
                     switch (axisControlValveDeviceModel.HardwareGeneration)
                     {
-                        case HydraulicDeviceHardwareGeneration.DigitalAxisAndDcv:
-                        case HydraulicDeviceHardwareGeneration.DivOption:
-                        case HydraulicDeviceHardwareGeneration.IptOption:
-                        case HydraulicDeviceHardwareGeneration.IptT1Option:
+                        case HydraulicDeviceHardwareGeneration.Div:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             // Axis control valves add the axis position, axis velocity and force
                             // modes to the set used by digital control valves, and also require a
                             // dual stage.

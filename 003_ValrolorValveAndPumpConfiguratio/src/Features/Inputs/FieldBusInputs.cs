@@ -72,25 +72,25 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             // looking up an empty resource name.
             switch (deviceModel.DeviceShell.FieldBusType)
             {
-                case Valrolor.ValveAndPumpConfigurationSoftware.Common.FieldBusType.CanOpen:
+                case FieldBusType.CanOpen:
                     resourceString = nameof(Resources.CanOpen);
                     break;
-                case Valrolor.ValveAndPumpConfigurationSoftware.Common.FieldBusType.EtherCat:
+                case FieldBusType.EtherCat:
                     resourceString = nameof(Resources.EtherCat);
                     break;
-                case Valrolor.ValveAndPumpConfigurationSoftware.Common.FieldBusType.Profibus:
+                case FieldBusType.Profibus:
                     resourceString = nameof(Resources.Profibus);
                     break;
-                case Common.FieldBusType.Varan:
+                case FieldBusType.Varan:
                     resourceString = nameof(Resources.Varan);
                     break;
-                case Common.FieldBusType.Sercos:
+                case FieldBusType.Sercos:
                     resourceString = nameof(Resources.Sercos);
                     break;
-                case Common.FieldBusType.Powerlink:
+                case FieldBusType.Powerlink:
                     resourceString = nameof(Resources.Powerlink);
                     break;
-                case Common.FieldBusType.Profinet:
+                case FieldBusType.Profinet:
                     resourceString = nameof(Resources.Profinet);
                     break;
             }

@@ -44,7 +44,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             // change to any of them has to raise change notifications for the derived values.
             deviceModel.PropertyChanged += (s, a) =>
             {
-                if (a.PropertyName == nameof(IDeviceModel.SelectedControlMode)
+                if (a.PropertyName == nameof(IRadialPistonPumpDeviceModel.SelectedControlMode)
                     || a.PropertyName == nameof(IRadialPistonPumpDeviceModel.HardwareGeneration)
                     || a.PropertyName == nameof(IValveDeviceModel.StageType))
                 {
@@ -60,7 +60,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 (deviceModel as IHydraulicDeviceModel).DeviceConfiguration.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(HydraulicDeviceConfigurationShell.IsInternalLVDTExisting))
+                    if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsInternalLVDTExisting))
                     {
                         OnPropertyChanged(nameof(IsExisting));
                     }
@@ -81,7 +81,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 if (DeviceModel is IValveDeviceModel valveDeviceModel)
                 {
-                    return valveDeviceModel.StageType == ValveStageType.SingleStage
+                    return valveDeviceModel.StageType == StageType.SingleStage
                         ? Properties.Resources.SingleLvdtInputName
                         : Properties.Resources.PilotLvdtInputName;
                 }
@@ -92,7 +92,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 if (DeviceModel is IValveDeviceModel valveDeviceModel)
                 {
-                    return valveDeviceModel.StageType == ValveStageType.SingleStage
+                    return valveDeviceModel.StageType == StageType.SingleStage
                         ? Properties.Resources.SingleLvdtInputDescription
                         : Properties.Resources.PilotLvdtInputDescription;
                 }
@@ -108,7 +108,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 CableBreakFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(CableBreakFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalLvdtInput>(x => x.IsCableBreakEffective);
                     }
@@ -119,7 +119,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 PositionOutOfRangeFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(PositionOutOfRangeFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalLvdtInput>(x => x.IsPositionOutOfRangeEffective);
                     }
@@ -130,7 +130,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 CircuitFailureFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(CircuitFailureFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalLvdtInput>(x => x.IsCircuitFailureEffective);
                     }
@@ -144,8 +144,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         /// </summary>
         public bool IsExisting => DeviceModel?.DeviceShell?.DeviceConfigurationShell?.IsInternalLVDTExisting ?? false;
         /// <summary>
-        /// True only when the LVDT exists, the device is a pump or valve of generation G11, G12,
-        /// FD57 or FD35ac, and the selected control mode is one that reads the LVDT. Every other
+        /// True only when the LVDT exists, the device is a pump or valve of generation Div, Nvce,
+        /// X15 or Dcv4, and the selected control mode is one that reads the LVDT. Every other
         /// device type or generation returns false.
         /// </summary>
         public bool IsEffective
@@ -159,10 +159,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
                 if (DeviceModel is IRadialPistonPumpDeviceModel radialPistonPumpDeviceModel)
                 {
-                    if (radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G11
-                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G12
-                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD57
-                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD35ac)
+                    if (radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Div
+                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Nvce
+                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.X15
+                        || radialPistonPumpDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         // For these pump generations, a control mode outside this list makes the
                         // LVDT present but unused.
@@ -180,10 +180,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
                 if (DeviceModel is IDigitalControlValveDeviceModel digitalControlValveDeviceModel)
                 {
-                    if (digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G11
-                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G12
-                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD57
-                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD35ac)
+                    if (digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Div
+                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Nvce
+                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.X15
+                        || digitalControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return new[]
                         {
@@ -200,10 +200,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
                 if (DeviceModel is IAxisControlValveDeviceModel axisControlValveDeviceModel)
                 {
-                    if (axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G11
-                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.G12
-                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD57
-                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.FD35ac)
+                    if (axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Div
+                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Nvce
+                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.X15
+                        || axisControlValveDeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return new[]
                         {

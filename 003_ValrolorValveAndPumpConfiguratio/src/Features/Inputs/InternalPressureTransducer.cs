@@ -36,7 +36,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 CableBreakFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(CableBreakFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalPressureTransducer>(x => x.IsCableBreakEffective);
                     }
@@ -47,7 +47,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 CircuitFailureFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(CircuitFailureFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalPressureTransducer>(x => x.IsCircuitFailureEffective);
                     }
@@ -58,7 +58,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             {
                 PressurePeakFaultReactionDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(PressurePeakFaultReactionDeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         OnPropertyChanged<InternalPressureTransducer>(x => x.IsPressurePeakEffective);
                     }

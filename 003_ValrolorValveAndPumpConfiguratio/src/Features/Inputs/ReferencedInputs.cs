@@ -7,7 +7,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
     using Valrolor.ValveAndPumpConfigurationSoftware.Services;
     using Valrolor.Common;
     using System.Threading;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Plugin;
 
     /// <summary>
     /// Holds a list of referenced <see cref="FieldBusInput"/>.

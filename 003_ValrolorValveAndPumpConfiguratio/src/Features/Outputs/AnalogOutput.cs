@@ -34,7 +34,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
             {
                 TypeDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         updateOutputType();
                     };
@@ -48,7 +48,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
             {
                 ReferenceDeviceParameter.PropertyChanged += (s, a) =>
                 {
-                    if (a.PropertyName == nameof(DeviceParameter.Value))
+                    if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                     {
                         // Only changes after construction refresh the external outputs list; the
                         // first resolution below passes false and skips that refresh.
@@ -67,7 +67,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
                 if (value != _outputType)
                 {
                     _outputType = value;
-                    OnPropertyChanged(x => x.OutputType);
+                    OnPropertyChanged<AnalogOutput>(x => x.OutputType);
                 }
             }
         }
@@ -86,8 +86,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
                 if (value != _mappedDeviceParameter)
                 {
                     _mappedDeviceParameter = value;
-                    OnPropertyChanged(x => x.MappedDeviceParameter);
-                    OnPropertyChanged(x => x.DisplayDeviceParameter);
+                    OnPropertyChanged<AnalogOutput>(x => x.MappedDeviceParameter);
+                    OnPropertyChanged<AnalogOutput>(x => x.DisplayDeviceParameter);
                 }
             }
         }

@@ -1,5 +1,6 @@
 using Valrolor.Common;
 using System.Collections.Generic;
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;

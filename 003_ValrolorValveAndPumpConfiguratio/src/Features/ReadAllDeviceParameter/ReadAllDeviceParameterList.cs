@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valrolor.FieldBusCommunication.CanOpen;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.DownloadCollections;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ReadAllDeviceParameter;
 

@@ -173,7 +173,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                 updateIsEffectiveFlag(deviceAxisPositionSensor);
                 deviceAxisPositionSensor.PropertyChanged += axisPositionSensor_PropertyChanged;
                 Add(deviceAxisPositionSensor);
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisPositionSensors>(x => x.IsErrorActive);
             }
         }
 
@@ -264,7 +264,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
             }
 
             EnabledChangeNotification();
-            OnPropertyChanged(x => x.IsErrorActive);
+            OnPropertyChanged<AxisPositionSensors>(x => x.IsErrorActive);
         }
 
         private void axisPositionSensor_PropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -273,11 +273,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
             // raises it.
             if (args.PropertyName == nameof(Sensor.IsInputErrorActive))
             {
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisPositionSensors>(x => x.IsErrorActive);
             }
             if (args.PropertyName == nameof(Sensor.IsEffective))
             {
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisPositionSensors>(x => x.IsErrorActive);
             }
         }
 

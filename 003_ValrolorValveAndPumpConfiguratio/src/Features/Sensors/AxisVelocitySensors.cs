@@ -166,7 +166,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                 updateIsEffectiveFlag(deviceAxisVelocitySensor);
                 deviceAxisVelocitySensor.PropertyChanged += axisVelocitySensor_PropertyChanged;
                 Add(deviceAxisVelocitySensor);
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisVelocitySensors>(x => x.IsErrorActive);
             }
         }
 
@@ -246,7 +246,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
             }
 
             EnabledChangeNotification();
-            OnPropertyChanged(x => x.IsErrorActive);
+            OnPropertyChanged<AxisVelocitySensors>(x => x.IsErrorActive);
         }
 
         private void axisVelocitySensor_PropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -255,11 +255,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
             // raises it.
             if (args.PropertyName == nameof(Sensor.IsInputErrorActive))
             {
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisVelocitySensors>(x => x.IsErrorActive);
             }
             if (args.PropertyName == nameof(Sensor.IsEffective))
             {
-                OnPropertyChanged(x => x.IsErrorActive);
+                OnPropertyChanged<AxisVelocitySensors>(x => x.IsErrorActive);
             }
         }
 

@@ -137,7 +137,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
 
                         // Raised even when Input is unchanged, because the error flag depends on
                         // the new input's state.
-                        OnPropertyChanged(x => x.IsInputErrorActive);
+                        OnPropertyChanged<LocalSetPoint>(x => x.IsInputErrorActive);
 
                         if (Input != null)
                         {
@@ -151,7 +151,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
 
             // No match or an unresolvable reference leaves the setpoint without an input.
             Input = null;
-            OnPropertyChanged(x => x.IsInputErrorActive);
+            OnPropertyChanged<LocalSetPoint>(x => x.IsInputErrorActive);
         }
 
         private void analogInput_PropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -159,7 +159,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
             if (args.PropertyName == "IsErrorActive")
             {
                 // Error status for the current input has been changed: Update flag
-                OnPropertyChanged(x => x.IsInputErrorActive);
+                OnPropertyChanged<LocalSetPoint>(x => x.IsInputErrorActive);
             }
         }
     }

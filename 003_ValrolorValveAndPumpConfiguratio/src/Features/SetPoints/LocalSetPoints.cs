@@ -81,7 +81,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -95,7 +95,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -111,7 +111,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -125,7 +125,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -138,7 +138,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -151,7 +151,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -168,7 +168,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -184,7 +184,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -198,7 +198,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
                     {
                         if (a.PropertyName == "IsInputErrorActive")
                         {
-                            OnPropertyChanged(x => x.IsErrorActive);
+                            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
                         }
                     };
                 }
@@ -391,7 +391,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SetPoints
             EnabledChangeNotification();
             // Membership can change which inputs are included, so the aggregate error flag is
             // raised again.
-            OnPropertyChanged(x => x.IsErrorActive);
+            OnPropertyChanged<LocalSetPoints>(x => x.IsErrorActive);
         }
 
         /// <summary>

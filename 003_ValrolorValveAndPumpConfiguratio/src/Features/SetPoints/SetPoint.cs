@@ -60,8 +60,8 @@ public abstract class SetPoint : NotifyPropertyChangedItem
                 {
                     if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode))
                     {
-                        OnPropertyChanged(x => x.LocalizedName);
-                        OnPropertyChanged(x => x.LocalizedDescription);
+                        OnPropertyChanged<SetPoint>(x => x.LocalizedName);
+                        OnPropertyChanged<SetPoint>(x => x.LocalizedDescription);
                     }
                 };
             }
@@ -82,7 +82,7 @@ public abstract class SetPoint : NotifyPropertyChangedItem
             if (value != _isEffective)
             {
                 _isEffective = value;
-                OnPropertyChanged(x => x.IsEffective);
+                OnPropertyChanged<SetPoint>(x => x.IsEffective);
             }
         }
     }
@@ -95,7 +95,7 @@ public abstract class SetPoint : NotifyPropertyChangedItem
             if (value != _isInputChangeable)
             {
                 _isInputChangeable = value;
-                OnPropertyChanged(x => x.IsInputChangeable);
+                OnPropertyChanged<SetPoint>(x => x.IsInputChangeable);
             }
         }
     }
@@ -116,15 +116,15 @@ public abstract class SetPoint : NotifyPropertyChangedItem
             if (value != _input)
             {
                 _input = value;
-                OnPropertyChanged(x => x.Input);
+                OnPropertyChanged<SetPoint>(x => x.Input);
                 // InputDeviceParameter is derived from Input, so it is announced along with it.
-                OnPropertyChanged(x => x.InputDeviceParameter);
+                OnPropertyChanged<SetPoint>(x => x.InputDeviceParameter);
             }
         }
     }
 
-    public LocalizedString LocalizedName { get => _localizedName; protected set { _localizedName = value; OnPropertyChanged(x => x.LocalizedName); } }
+    public LocalizedString LocalizedName { get => _localizedName; protected set { _localizedName = value; OnPropertyChanged<SetPoint>(x => x.LocalizedName); } }
 
-    public LocalizedString LocalizedDescription { get => _localizedDescription; protected set { _localizedDescription = value; OnPropertyChanged(x => x.LocalizedDescription); } }
+    public LocalizedString LocalizedDescription { get => _localizedDescription; protected set { _localizedDescription = value; OnPropertyChanged<SetPoint>(x => x.LocalizedDescription); } }
     #endregion Properties
 }

@@ -227,9 +227,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return true;
                     }
                 }
@@ -239,9 +239,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             // On valves the conditioning exists only for dual stage; single stage
                             // valves get false even on supported generations.
                             return (digitalControlValve.StageType == StageType.DualStage);
@@ -253,9 +253,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return (axisControlValve.StageType == StageType.DualStage);
                     }
                 }
@@ -285,9 +285,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             // The stage only takes effect in the control modes listed here; any
                             // mode not in the list, new ones included, makes it ineffective.
                             return new[] { RadialPistonPumpControlMode.StrokeRingPositionClosedLoop, RadialPistonPumpControlMode.PqClosedLoop, RadialPistonPumpControlMode.SlaveMode }.Contains(radialPistonPump.SelectedControlMode);
@@ -299,9 +299,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new[] { DigitalControlValveControlMode.SpoolPositionOpenLoop, DigitalControlValveControlMode.SpoolPositionClosedLoop, DigitalControlValveControlMode.PressureControlOpenLoop, DigitalControlValveControlMode.PressureControlClosedLoop, DigitalControlValveControlMode.PqClosedLoop, DigitalControlValveControlMode.FlowControl, DigitalControlValveControlMode.PFlowControl }.Contains(digitalControlValve.SelectedControlMode);
                     }
                 }
@@ -311,9 +311,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
                             return false;
-                        case HydraulicDeviceHardwareGeneration.DxVuE:
-                        case HydraulicDeviceHardwareGeneration.DxDeviceIndependent:
-                        case HydraulicDeviceHardwareGeneration.DxSilsi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new[] { AxisControlValveControlMode.SpoolPositionOpenLoop, AxisControlValveControlMode.SpoolPositionClosedLoop, AxisControlValveControlMode.PressureControlOpenLoop, AxisControlValveControlMode.PressureControlClosedLoop, AxisControlValveControlMode.PqClosedLoop, AxisControlValveControlMode.AxisPosition, AxisControlValveControlMode.AxisVelocity, AxisControlValveControlMode.ForceControl, AxisControlValveControlMode.FlowControl, AxisControlValveControlMode.PFlowControl }.Contains(axisControlValve.SelectedControlMode);
                     }
                 }

@@ -5,8 +5,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
     using System.Linq;
 
     using Valrolor.Common;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Resources;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Services.FieldBusLogic;
 
     using SP = Properties.Resources;
 
@@ -44,7 +42,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 // IsExisting and IsEffective depend only on the device type, hardware generation
                 // and control mode. Any change to these re-raises all four derived properties so
                 // bound views re-evaluate them together.
-                if (   a.PropertyName == nameof(IHydraulicDeviceModel.SelectedControlMode)
+                if (   a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode)
                     || a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration)
                     || a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
                 {
@@ -105,9 +103,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (pumpDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return false;
                     }
                 }
@@ -118,9 +116,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (valveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return valveDeviceModel.SelectedControlMode == DigitalControlValveControlMode.FlowControl
                                 || valveDeviceModel.SelectedControlMode == DigitalControlValveControlMode.PFlowControl;
                     }
@@ -132,9 +130,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (axisValveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return axisValveDeviceModel.SelectedControlMode == AxisControlValveControlMode.FlowControl
                                 || axisValveDeviceModel.SelectedControlMode == AxisControlValveControlMode.PFlowControl;
                     }
@@ -166,9 +164,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (pumpDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return false;
                     }
                 }
@@ -177,9 +175,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (valveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new DigitalControlValveControlMode[]
                             {
                                 DigitalControlValveControlMode.FlowControl,
@@ -192,9 +190,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (axisValveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new AxisControlValveControlMode[]
                             {
                                 AxisControlValveControlMode.FlowControl,

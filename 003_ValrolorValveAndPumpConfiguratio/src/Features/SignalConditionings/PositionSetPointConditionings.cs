@@ -168,7 +168,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
                             case HydraulicDeviceHardwareGeneration.Div:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return true;
                         }
                         break;
@@ -179,7 +179,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
                             case HydraulicDeviceHardwareGeneration.Div:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return (dcv.SelectedControlMode != DigitalControlValveControlMode.FlowControl) && (dcv.SelectedControlMode != DigitalControlValveControlMode.PFlowControl);
                         }
                         break;
@@ -190,7 +190,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
                             case HydraulicDeviceHardwareGeneration.Div:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return (acv.SelectedControlMode != AxisControlValveControlMode.FlowControl) && (acv.SelectedControlMode != AxisControlValveControlMode.PFlowControl);
                         }
                         break;
@@ -219,7 +219,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                 return new[] { RadialPistonPumpControlMode.StrokeRingPositionOpenLoop, RadialPistonPumpControlMode.StrokeRingPositionClosedLoop, RadialPistonPumpControlMode.PressureControlOpenLoop, RadialPistonPumpControlMode.PqClosedLoop, RadialPistonPumpControlMode.SlaveMode }.Contains(rpp.SelectedControlMode);
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return new[] { RadialPistonPumpControlMode.StrokeRingPositionOpenLoop, RadialPistonPumpControlMode.StrokeRingPositionClosedLoop, RadialPistonPumpControlMode.PqClosedLoop, RadialPistonPumpControlMode.SlaveMode }.Contains(rpp.SelectedControlMode);
                         }
                         break;
@@ -231,7 +231,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                 return new[] { DigitalControlValveControlMode.SpoolPositionOpenLoop, DigitalControlValveControlMode.SpoolPositionClosedLoop, DigitalControlValveControlMode.PressureControlOpenLoop, DigitalControlValveControlMode.PqClosedLoop }.Contains(dcv.SelectedControlMode);
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return new[] { DigitalControlValveControlMode.SpoolPositionOpenLoop, DigitalControlValveControlMode.SpoolPositionClosedLoop, DigitalControlValveControlMode.PqClosedLoop }.Contains(dcv.SelectedControlMode);
                         }
                         break;
@@ -243,7 +243,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                 return new[] { AxisControlValveControlMode.SpoolPositionOpenLoop, AxisControlValveControlMode.SpoolPositionClosedLoop, AxisControlValveControlMode.PressureControlOpenLoop, AxisControlValveControlMode.PqClosedLoop, AxisControlValveControlMode.AxisPosition, AxisControlValveControlMode.AxisVelocity }.Contains(acv.SelectedControlMode);
                             case HydraulicDeviceHardwareGeneration.Nvce:
                             case HydraulicDeviceHardwareGeneration.X15:
-                            case HydraulicDeviceHardwareGeneration.Drive:
+                            case HydraulicDeviceHardwareGeneration.Dcv4:
                                 return new[] { AxisControlValveControlMode.SpoolPositionOpenLoop, AxisControlValveControlMode.SpoolPositionClosedLoop, AxisControlValveControlMode.PqClosedLoop, AxisControlValveControlMode.AxisPosition, AxisControlValveControlMode.AxisVelocity }.Contains(acv.SelectedControlMode);
                         }
                         break;
@@ -327,7 +327,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             // stage type or generation does not re-run the lookup.
             get
             {
-                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.Unknown
+                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.None
                     && DeviceModel?.HardwareGeneration != HydraulicDeviceHardwareGeneration.Nvce)
                     return null;
 
@@ -456,7 +456,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 // Gain is dropped for any known VDMA profile and for pumps, even when the device
                 // configuration supports it.
                 if (!DeviceModel.DeviceConfiguration.IsSpoolPositionActuatorConditioning_DirectionalGainScalingSupported) _gainSignalConditioning = null;
-                else if ((DeviceModel.VdmaProfileVersion != VdmaProfileVersion.Unknown)
+                else if ((DeviceModel.VdmaProfileVersion != VdmaProfileVersion.None)
                          || (DeviceModel as IRadialPistonPumpDeviceModel) != null) _gainSignalConditioning = null;
                 else if (_gainSignalConditioning == null)
                 {
@@ -483,7 +483,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             get
             {
                 if (!DeviceModel.DeviceConfiguration.IsSpoolPositionActuatorConditioning_CompensateCharacteristicSupported) _characteristicSignalConditioning = null;
-                else if ((DeviceModel.VdmaProfileVersion != VdmaProfileVersion.Unknown)
+                else if ((DeviceModel.VdmaProfileVersion != VdmaProfileVersion.None)
                          || (DeviceModel as IRadialPistonPumpDeviceModel) != null) _characteristicSignalConditioning = null;
                 else if (_characteristicSignalConditioning == null)
                 {
@@ -512,7 +512,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             {
                 // The dead band has no supported flag. It depends only on the profile and the
                 // device type. The transition parameter "tbs" also has no "q" fallback.
-                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.Unknown
+                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.None
                     || (DeviceModel as IRadialPistonPumpDeviceModel) != null)
                     return null;
 
@@ -549,7 +549,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     return null;
                 } 
 
-                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.Unknown)
+                if (DeviceModel.VdmaProfileVersion != VdmaProfileVersion.None)
                     return null;
 
                 if (_zeroCorrectionSignalConditioning == null)

@@ -5,8 +5,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
     using System.Linq;
 
     using Valrolor.Common;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Resources;
-    using Valrolor.ValveAndPumpConfigurationSoftware.Services.FieldBusLogic;
 
     using SP = Properties.Resources;
     using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
@@ -64,7 +62,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     // Same trigger set as the flow chain: control mode, hardware generation and
                     // stage type.
-                    if (a.PropertyName == (string)nameof(IHydraulicDeviceModel.SelectedControlMode)
+                    if (a.PropertyName == (string)nameof(IAxisControlValveDeviceModel.SelectedControlMode)
                         || a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration)
                         || a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
                     {
@@ -127,9 +125,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (pumpDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return true;
                     }
                 }
@@ -138,9 +136,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (valveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return true;
                     }
                 }
@@ -149,9 +147,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     switch (axisValveDeviceModel.HardwareGeneration)
                     {
                         case HydraulicDeviceHardwareGeneration.Div:
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return true;
                     }
                 }
@@ -186,9 +184,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                     RadialPistonPumpControlMode.PressureControlClosedLoop,
                                     RadialPistonPumpControlMode.PqClosedLoop,
                                 }.Contains(pumpDeviceModel.SelectedControlMode);
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new RadialPistonPumpControlMode[]
                                 {
                                     RadialPistonPumpControlMode.PressureControlOpenLoop,
@@ -211,9 +209,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                     DigitalControlValveControlMode.PqClosedLoop,
                                     DigitalControlValveControlMode.PFlowControl,
                                 }.Contains(valveDeviceModel.SelectedControlMode);
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new DigitalControlValveControlMode[]
                                 {
                                     DigitalControlValveControlMode.PressureControlOpenLoop,
@@ -237,9 +235,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                                     AxisControlValveControlMode.ForceControl,
                                     AxisControlValveControlMode.PFlowControl,
                                 }.Contains(axisValveDeviceModel.SelectedControlMode);
-                        case HydraulicDeviceHardwareGeneration.Cdi:
-                        case HydraulicDeviceHardwareGeneration.Ddi:
-                        case HydraulicDeviceHardwareGeneration.Adi:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             return new AxisControlValveControlMode[]
                                 {
                                     AxisControlValveControlMode.PressureControlOpenLoop,

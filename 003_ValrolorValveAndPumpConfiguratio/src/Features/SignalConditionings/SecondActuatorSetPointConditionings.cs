@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             deviceModel.PropertyChanged += (s, a) =>
             {
                 // When control mode has been changed (ControlMode instance itself changed).
-                if (a.PropertyName == nameof(IValveDeviceModel.SelectedControlMode)
+                if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode)
                     || a.PropertyName == nameof(IValveDeviceModel.HardwareGeneration)
                     || a.PropertyName == nameof(IValveDeviceModel.StageType)
                     || a.PropertyName == nameof(IValveDeviceModel.Controller))
@@ -68,7 +68,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 // Each support flag is handled on its own, so turning one feature off removes only
                 // its own step. The steps that stay in Items keep their order, and a re-added step
                 // goes to the end of the list.
-                if (a.PropertyName == nameof(DeviceConfiguration.IsSpoolPositionActuatorConditioning_DirectionalGainScalingSupported))
+                if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsSpoolPositionActuatorConditioning_DirectionalGainScalingSupported))
                 {
                     OnPropertyChanged(nameof(GainSignalConditioning));
 
@@ -86,7 +86,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     }
                 }
 
-                if(a.PropertyName == nameof(DeviceConfiguration.IsSpoolPositionActuatorConditioning_CompensateCharacteristicSupported))
+                if(a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsSpoolPositionActuatorConditioning_CompensateCharacteristicSupported))
                 {
                     OnPropertyChanged(nameof(CharacteristicSignalConditioning));
 
@@ -102,7 +102,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
 
                 // One flag drives both the spool and the pilot zero correction. Their stage rules
                 // exclude each other, so at most one of the two is in Items after this block.
-                if (a.PropertyName == nameof(DeviceConfiguration.IsSpoolPositionActuatorConditioning_ZeroCorrectionSupported))
+                if (a.PropertyName == nameof(DeviceConfigurations.IDeviceConfiguration.IsSpoolPositionActuatorConditioning_ZeroCorrectionSupported))
                 {
                     OnPropertyChanged(nameof(ZeroCorrectionSignalConditioning));
 
@@ -183,9 +183,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 // For radial piston pumps, every control mode except SlaveMode
                                 // makes the chain exist.
@@ -202,9 +202,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 return true;
                             }
@@ -219,9 +219,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 return true;
                             }
@@ -252,9 +252,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 // The pump control mode must be one of these five modes. Any other
                                 // mode that exists, other than SlaveMode, yields false.
@@ -278,9 +278,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 return new DigitalControlValveControlMode[]
                                 {
@@ -304,9 +304,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                             {
                                 return false;
                             }
-                        case HydraulicDeviceHardwareGeneration.Vdma:
-                        case HydraulicDeviceHardwareGeneration.VdmaForceless:
-                        case HydraulicDeviceHardwareGeneration.VdmaAxis:
+                        case HydraulicDeviceHardwareGeneration.Nvce:
+                        case HydraulicDeviceHardwareGeneration.X15:
+                        case HydraulicDeviceHardwareGeneration.Dcv4:
                             {
                                 // Axis valves accept the spool, pressure and pQ modes, plus the
                                 // axis, force and flow modes.
@@ -424,7 +424,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             {
                 // This returns null without caching while the profile is NONE. A parameter found
                 // earlier stays cached and is returned again once the profile changes back.
-                if (this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE)
+                if (this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None)
                 {
                     return null;
                 }
@@ -449,7 +449,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     this._gainSignalConditioning = null;
                 }
-                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE) || (this.DeviceModel.StageType == StageType.DualStage))
+                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None) || (this.DeviceModel.StageType == StageType.DualStage))
                 {
                     this._gainSignalConditioning = null;
                 }
@@ -489,7 +489,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     this._characteristicSignalConditioning = null;
                 }
-                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE) || (this.DeviceModel.StageType == StageType.DualStage))
+                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None) || (this.DeviceModel.StageType == StageType.DualStage))
                 {
                     this._characteristicSignalConditioning = null;
                 }
@@ -525,7 +525,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             {
                 // The check runs before the cache, so the cached dead band stays hidden, not
                 // discarded, while the profile is NONE or the stage is DualStage.
-                if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE) || (this.DeviceModel.StageType == StageType.DualStage))
+                if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None) || (this.DeviceModel.StageType == StageType.DualStage))
                 {
                     return null;
                 }
@@ -565,7 +565,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     this._zeroCorrectionSignalConditioning = null;
                 }
-                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE) || (this.DeviceModel.StageType == StageType.DualStage))
+                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None) || (this.DeviceModel.StageType == StageType.DualStage))
                 {
                     this._zeroCorrectionSignalConditioning = null;
                 }
@@ -600,7 +600,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     this._pilotZeroCorrectionSignalConditioning = null;
                 }
-                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.NONE) || (this.DeviceModel.StageType == StageType.SingleStage))
+                else if ((this.DeviceModel.VdmaProfileVersion == VdmaProfileVersion.None) || (this.DeviceModel.StageType == StageType.SingleStage))
                 {
                     this._pilotZeroCorrectionSignalConditioning = null;
                 }

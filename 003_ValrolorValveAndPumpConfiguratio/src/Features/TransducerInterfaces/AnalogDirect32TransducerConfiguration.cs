@@ -1,5 +1,4 @@
 using Valrolor.Common;
-using Valrolor.Common.Devices;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.TransducerInterfaces
 {

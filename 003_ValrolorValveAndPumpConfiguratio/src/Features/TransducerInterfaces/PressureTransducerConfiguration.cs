@@ -318,8 +318,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 					this.MaxPressureSensorValueCalcParameter.SetWriteLock(value);
 					this.MaxPressureSensorValueCalcParameter.DeviceShell.Write(
 						this.MaxPressureSensorValueCalcParameter,
-						this.MaxPressureSensorValueCalcParameter.ToByteArray(value),
-						performFinalize: true);
+						this.MaxPressureSensorValueCalcParameter.ToByteArray(value));
 				}
 				else
 				{
@@ -360,8 +359,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 					this.MaxSystemPressureValueCalcParameter.SetWriteLock(value);
 					this.MaxSystemPressureValueCalcParameter.DeviceShell.Write(
 						this.MaxSystemPressureValueCalcParameter,
-						this.MaxSystemPressureValueCalcParameter.ToByteArray(value),
-						performFinalize: true);
+						this.MaxSystemPressureValueCalcParameter.ToByteArray(value));
 				}
 				else
 				{
@@ -437,8 +435,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 					integerParameter.SetWriteLock(this.MaxSystemPressureValue);
 					integerParameter.DeviceShell.Write(
 						integerParameter,
-						integerParameter.ToByteArray(this.MaxSystemPressureValue),
-						performFinalize: true);
+						integerParameter.ToByteArray(this.MaxSystemPressureValue));
 				}
 				else
 				{
@@ -450,8 +447,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 						doubleParameter.SetWriteLock(this.MaxSystemPressureValue);
 						doubleParameter.DeviceShell.Write(
 							doubleParameter,
-							doubleParameter.ToByteArray((double)this.MaxSystemPressureValue),
-							performFinalize: true);
+							doubleParameter.ToByteArray((double)this.MaxSystemPressureValue));
 					} // End if.
 				} // End if.
 			} // End if.
@@ -481,8 +477,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 						integerParameter.SetWriteLock(decimalValue);
 						integerParameter.DeviceShell.Write(
 							integerParameter,
-							integerParameter.ToByteArray(decimalValue),
-							performFinalize: true);
+							integerParameter.ToByteArray(decimalValue));
 					}
 					else
 					{
@@ -495,8 +490,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 							doubleParameter.SetWriteLock(doubleValue);
 							doubleParameter.DeviceShell.Write(
 								doubleParameter,
-								doubleParameter.ToByteArray(doubleValue),
-								performFinalize: true);
+								doubleParameter.ToByteArray(doubleValue));
 						} // End if.
 					} // End if.
 				} // End if.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Valrolor.ValveAndPumpConfigurationSoftware.DeviceInterfaces;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.TransducerStructures
 {

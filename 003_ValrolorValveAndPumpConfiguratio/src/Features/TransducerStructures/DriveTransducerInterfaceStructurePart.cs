@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Valrolor.ValveAndPumpConfigurationSoftware.DeviceInterfaces;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Services;
-using Valrolor.ValveAndPumpConfigurationSoftware.Mvvm;
 using static System.String;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.TransducerStructures

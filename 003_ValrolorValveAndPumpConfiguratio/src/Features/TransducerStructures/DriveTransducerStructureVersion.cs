@@ -21,6 +21,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
         /// <summary>
         /// DriveTransducerStructure with 324 bit
         /// </summary>
-        Size324Version
+        Size324Version,
+        Size52Version,
+        Size52PWMVersion
     }
 }

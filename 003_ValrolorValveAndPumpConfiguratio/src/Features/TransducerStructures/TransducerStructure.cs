@@ -1,5 +1,3 @@
-using Valrolor.Common.Devices;
-using Valrolor.ValveAndPumpConfigurationSoftware.Services.Features.TransducerStructures;
 using System;
 using System.Collections.Generic;
 using System.Linq;

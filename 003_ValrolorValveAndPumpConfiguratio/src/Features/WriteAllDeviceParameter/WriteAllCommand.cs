@@ -1,6 +1,5 @@
 using Valrolor.Common;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLine;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.TransferFunctions;
 using System;
 using System.Collections.Generic;
 

@@ -107,6 +107,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Pro
             }
         }
         
+        public static string CanOpen {
+            get {
+                return ResourceManager.GetString("CanOpen", resourceCulture);
+            }
+        }
+        
         public static string DigitalInputDescription {
             get {
                 return ResourceManager.GetString("DigitalInputDescription", resourceCulture);
@@ -152,6 +158,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Pro
         public static string EnablingSignalInputName {
             get {
                 return ResourceManager.GetString("EnablingSignalInputName", resourceCulture);
+            }
+        }
+        
+        public static string EtherCat {
+            get {
+                return ResourceManager.GetString("EtherCat", resourceCulture);
             }
         }
         
@@ -245,6 +257,24 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Pro
             }
         }
         
+        public static string Powerlink {
+            get {
+                return ResourceManager.GetString("Powerlink", resourceCulture);
+            }
+        }
+        
+        public static string Profibus {
+            get {
+                return ResourceManager.GetString("Profibus", resourceCulture);
+            }
+        }
+        
+        public static string Profinet {
+            get {
+                return ResourceManager.GetString("Profinet", resourceCulture);
+            }
+        }
+        
         public static string PumpLVDTInputDescription {
             get {
                 return ResourceManager.GetString("PumpLVDTInputDescription", resourceCulture);
@@ -257,6 +287,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Pro
             }
         }
         
+        public static string Sercos {
+            get {
+                return ResourceManager.GetString("Sercos", resourceCulture);
+            }
+        }
+        
         public static string SingleLvdtInputDescription {
             get {
                 return ResourceManager.GetString("SingleLvdtInputDescription", resourceCulture);
@@ -266,6 +302,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs.Pro
         public static string SingleLvdtInputName {
             get {
                 return ResourceManager.GetString("SingleLvdtInputName", resourceCulture);
+            }
+        }
+        
+        public static string Varan {
+            get {
+                return ResourceManager.GetString("Varan", resourceCulture);
             }
         }
     }
