@@ -273,8 +273,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             var values = new List<long>();
             // Invalid bytes are stored as null so that they survive the per-element reversal and
             // still mark the right element afterwards.
-            var byteOrder = ByteOrder.LittleEndian; // since the bytes were reversed in overloaded function the
-                                                    // bytes are already converted from 'network byte order' to 'host byte order'
+            var byteOrder = DeviceShell.BlockByteOrder == ByteOrder.BigEndian ? ByteOrder.BigEndian : ByteOrder.LittleEndian; // little-endian blocks were reversed in overloaded function,
+                                                    // so their bytes are already converted from 'network byte order' to 'host byte order'
             InvalidIndices.Clear();
             for (var i = 0; (i + limit) <= bytes.Count; i = i + limit)
             {

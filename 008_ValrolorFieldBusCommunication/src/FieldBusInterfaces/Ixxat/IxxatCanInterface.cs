@@ -943,6 +943,13 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                         continue;
                     }
 
+                    // A node's SDO server has one channel: a further SDO transfer waits until the started one has ended
+                    if (pendingTransmission is IServiceDataObjectTransmission && pendingTransmission.StartTimeStamp == DateTime.MinValue && TransmissionQueue.PendingTransmissions.OfType<ICanOpenTransmission>()
+                        .Any(x => x is IServiceDataObjectTransmission && x.InvolvedNodeId == pendingTransmission.InvolvedNodeId && x.StartTimeStamp != DateTime.MinValue && !x.IsComplete))
+                    {
+                        continue;
+                    }
+
                     // Last communication
                     if (pendingTransmission.LastCommunicationTimeStamp == DateTime.MinValue)
                     {
