@@ -43,6 +43,12 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         {
             get
             {
+                // After a protocol switch the data come from the plain upload.
+                if (SwitchProtocolTransmission != null)
+                {
+                    return SwitchProtocolTransmission.Data;
+                }
+
                 // Initiate data is non-empty only on the side that supplies the value. That side
                 // returns its own buffer instead of the received segments.
                 if (InitiateTransmission.Data.Count > 0)

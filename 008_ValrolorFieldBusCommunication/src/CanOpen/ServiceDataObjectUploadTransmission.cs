@@ -82,6 +82,11 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 // A segmented transfer is not complete when the initiate part ends; its segments
                 // still have to arrive.
                 this.IsComplete = this.InitiateTransmission.IsComplete && this.InitiateTransmission.TransferType == ServiceDataObjectTransferType.Expedited;  // segmented transmission has to be completed with SDO segment messages
+                if (!this.IsComplete && this.HandleTransmissionRequested)
+                {
+                    // the first segment is requested as after an initiate response in ProcessMessage
+                    this.SegmentTransmissions.Add(new ServiceDataObjectUploadSegmentTransmission(this.ServerNodeId, false, this.ServerCobId, this.ClientCobId));
+                }
             }
         }
 
