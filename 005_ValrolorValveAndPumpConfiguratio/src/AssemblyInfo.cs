@@ -13,4 +13,4 @@ using System.Windows.Markup;
 [assembly: InternalsVisibleTo("Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests")]
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 [assembly: XmlnsDefinition("clr-namespace:Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls;assembly=Valrolor.ValveAndPumpConfigurationSoftware.UI", "Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls")]
-[assembly: NeutralResourcesLanguage("en-US", UltimateResourceFallbackLocation.Satellite)]
+[assembly: NeutralResourcesLanguage("en-US", UltimateResourceFallbackLocation.MainAssembly)]

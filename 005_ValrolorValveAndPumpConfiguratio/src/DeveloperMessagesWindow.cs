@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using Valrolor.Common;
 using Valrolor.Windows;
-using Valrolor.Windows.Controls;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI

@@ -9,7 +9,6 @@ using Valrolor.Windows;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.FieldBusCommunication;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Properties;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.ExternalDisplayWindow;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterList;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application;
@@ -42,7 +41,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             EmergencyButtonCommand = new DelegateCommand<HydraulicDeviceModel>(
                 x => x != null && x.StateMachine != null,
                 x => { x.StateMachine.CurrentControlWordSource = Devices.Features.StateMachine.StateMachineControlWordSource.Local;
-                       x.StateMachine.CurrentState = Devices.Features.StateMachine.StateMachineState.Error;});
+                       x.StateMachine.CurrentState = Devices.Features.StateMachine.StateMachineState.Disabled;});
 
             ShowDeveloperMessagesWindowCommand = new DelegateCommand(() => DeveloperMessagesWindow.ShowDeveloperMessagesWindow());            
         }
@@ -126,7 +125,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             }
             private set
             {
-                ApplicationSettings.Set<MainViewModel, string>( value, () => OnPropertyChanged( x => x.CurrentLocalizationCultureName ) );
+                ApplicationSettings.Set<MainViewModel, string>( value, () => OnPropertyChanged<MainViewModel>(x => x.CurrentLocalizationCultureName ) );
             }
         }
         public bool AreLicenseTermsAccepted
@@ -137,7 +136,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             }
             set
             {
-                ApplicationSettings.Set<MainViewModel, bool>( value, () => OnPropertyChanged( x => x.AreLicenseTermsAccepted ) );
+                ApplicationSettings.Set<MainViewModel, bool>( value, () => OnPropertyChanged<MainViewModel>(x => x.AreLicenseTermsAccepted ) );
             }
         }
 
@@ -153,7 +152,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             set
             {
                 ApplicationSettings.Set<MainViewModel, bool>(value, () => 
-                    { OnPropertyChanged(x => x.IsContinuousUpdateEnabledAsDefault);
+                    { OnPropertyChanged<MainViewModel>(x => x.IsContinuousUpdateEnabledAsDefault);
                         if ( CurrentScreen == ApplicationScreen.MainScreen )
                         {
                             DeviceParameterMonitor.Current.IsPaused = !IsContinuousUpdateEnabledAsDefault; 
@@ -171,9 +170,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             {
                 ApplicationSettings.Set<MainViewModel, bool>( value, () =>
                 {
-                    OnPropertyChanged( x => x.IsDeviceScanEnabledAsDefault );
+                    OnPropertyChanged<MainViewModel>(x => x.IsDeviceScanEnabledAsDefault );
 
-                    FieldBusGateway.Current.IsFieldBusInterfaceDeviceScanDisabledAsDefault = IsDeviceScanEnabledAsDefault ? (bool?)null : false;
+                    FieldBusGateway.Current.IsFieldBusInterfaceDeviceScanDisabledAsDefault = IsDeviceScanEnabledAsDefault ? (bool?)null : true;
                 } );
             }
         }
@@ -185,12 +184,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
             }
             set
             {
-                ApplicationSettings.Set<MainViewModel, bool>( value, () => OnPropertyChanged( x => x.AutoConnect ) );
+                ApplicationSettings.Set<MainViewModel, bool>( value, () => OnPropertyChanged<MainViewModel>(x => x.AutoConnect ) );
             }
         }
 
         /// <summary>
-        /// Gets or sets the update frequency after reconnect in Hz.
+        /// Gets or sets the days between update checks at start-up (0: no check).
         /// </summary>
         public string UpdateFrequency
         {
@@ -206,7 +205,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 }
 
                 ApplicationSettings.Set<MainViewModel, string>(value, () =>
-					{ OnPropertyChanged(x => x.UpdateFrequency); });
+					{ OnPropertyChanged<MainViewModel>(x => x.UpdateFrequency); });
             }
         }
 
@@ -224,7 +223,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 }
 
                 ApplicationSettings.Set<MainViewModel, string>(value, () =>
-                    { OnPropertyChanged(x => x.GrpcPassword); });
+                    { OnPropertyChanged<MainViewModel>(x => x.GrpcPassword); });
             }
         }
 
@@ -302,7 +301,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != _showDeveloperMessages)
                 {
                     _showDeveloperMessages = value;
-                    OnPropertyChanged(x => x.ShowDeveloperMessages);
+                    OnPropertyChanged<MainViewModel>(x => x.ShowDeveloperMessages);
                 }
             }
         }
@@ -322,7 +321,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != _selectedItem)
                 {
                     _selectedItem = value;
-                    OnPropertyChanged(x => x.SelectedItem);
+                    OnPropertyChanged<MainViewModel>(x => x.SelectedItem);
                 }
             }
         }
@@ -342,17 +341,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != _currentScreen)
                 {
                     _currentScreen = value;
-                    OnPropertyChanged(x => x.CurrentScreen);
+                    OnPropertyChanged<MainViewModel>(x => x.CurrentScreen);
 
                     if (_currentScreen == ApplicationScreen.MainScreen)
                     {
                         SelectedItem = new MainScreenItem();
                         if (SelectedDeviceShell != null && SelectedDeviceShell.DeviceModel != null)
                         {
-                            if (SelectedDeviceShell.DeviceModel.State == DeviceModelState.Reduced)
+                            if (SelectedDeviceShell.DeviceModel.State == DeviceModelState.ReInitializeRequired)
                             {
-                                SelectedDeviceShell.DeviceModel.State = DeviceModelState.Full;
-                                SelectedDeviceShell.DeviceModel.ReInitialize(SelectedDeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel);
+                                SelectedDeviceShell.DeviceModel.State = DeviceModelState.Initialized;
+                                SelectedDeviceShell.DeviceModel.ReInitialize(SelectedDeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel, true);
                             }
                             else
                             {
@@ -362,7 +361,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                     }
                     else
                     {
-                        DeviceShellDetector.Current.DeviceShells.ToList().ForEach(x => { if( x.DeviceModel?.State == DeviceModelState.Full) { x.DeviceModel.State = DeviceModelState.Reduced; } });
+                        DeviceShellDetector.Current.DeviceShells.ToList().ForEach(x => { if( x.DeviceModel?.State == DeviceModelState.Initialized) { x.DeviceModel.State = DeviceModelState.ReInitializeRequired; } });
                         SelectedItem = new StartScreenItem();
                     }
                 }
@@ -381,7 +380,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != _parameterListContext)
                 {
                     _parameterListContext = value;
-                    OnPropertyChanged(x => x.ParameterListContext);
+                    OnPropertyChanged<MainViewModel>(x => x.ParameterListContext);
                 }
             }
         }
@@ -402,12 +401,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != this.UserLevel)
                 {
                     _userLevel = value;
-                    OnPropertyChanged(x => x.UserLevel);
-                    OnPropertyChanged(x => x.IsMinInUserLevelValrolor);
-                    OnPropertyChanged(x => x.IsMinInUserLevelTeststand);
-                    OnPropertyChanged(x => x.IsMinInUserLevelFwDeveloper);
-                    OnPropertyChanged(x => x.IsMinInUserLevelDebug);
-                    OnPropertyChanged(x => x.IsMinInUserLevelDeveloper);
+                    OnPropertyChanged<MainViewModel>(x => x.UserLevel);
+                    OnPropertyChanged<MainViewModel>(x => x.IsMinInUserLevelValrolor);
+                    OnPropertyChanged<MainViewModel>(x => x.IsMinInUserLevelTeststand);
+                    OnPropertyChanged<MainViewModel>(x => x.IsMinInUserLevelFwDeveloper);
+                    OnPropertyChanged<MainViewModel>(x => x.IsMinInUserLevelDebug);
+                    OnPropertyChanged<MainViewModel>(x => x.IsMinInUserLevelDeveloper);
                     if (StoreUserLevel)
                     {
                         ApplicationSettings.Set<MainViewModel, UserLevel>(value, null, "UserLevel");
@@ -428,7 +427,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 if (value != _storeUserLevel)
                 {
                     _storeUserLevel = value;
-                    OnPropertyChanged(x => x.StoreUserLevel);
+                    OnPropertyChanged<MainViewModel>(x => x.StoreUserLevel);
                     if (StoreUserLevel)
                     {
                         ApplicationSettings.Set<MainViewModel, UserLevel>(this.UserLevel, null, "UserLevel");
@@ -457,7 +456,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                 {
                     if (_selectedDeviceShell != null)
                     {
-                        _selectedDeviceShell.IsSelected = false;
+                        ((DeviceShell)_selectedDeviceShell).IsSelected = false;
                         _selectedDeviceShell.PropertyChanged -= OnSelectedDeviceShellPropertyChanged;
                     }
 
@@ -478,15 +477,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                         ViewModelBase.CloseAllWindows();
 
                         _selectedDeviceShell = value;
-                        OnPropertyChanged(x => x.SelectedDeviceShell);
+                        OnPropertyChanged<MainViewModel>(x => x.SelectedDeviceShell);
                         if (CurrentScreen == ApplicationScreen.MainScreen)
                         {
                             if (SelectedDeviceShell != null && SelectedDeviceShell.DeviceModel != null)
                             {
-                                if (SelectedDeviceShell.DeviceModel.State == DeviceModelState.Reduced)
+                                if (SelectedDeviceShell.DeviceModel.State == DeviceModelState.ReInitializeRequired)
                                 {
-                                    SelectedDeviceShell.DeviceModel.State = DeviceModelState.Full;
-                                    SelectedDeviceShell.DeviceModel.ReInitialize(SelectedDeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel);
+                                    SelectedDeviceShell.DeviceModel.State = DeviceModelState.Initialized;
+                                    SelectedDeviceShell.DeviceModel.ReInitialize(SelectedDeviceShell.DeviceModel.AccessLevelMonitor.CurrentAccessLevel, true);
                                 }
                                 else
                                 {
@@ -506,7 +505,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
 
                     if (_selectedDeviceShell != null)
                     {
-                        _selectedDeviceShell.IsSelected = true;
+                        ((DeviceShell)_selectedDeviceShell).IsSelected = true;
                         _selectedDeviceShell.PropertyChanged += OnSelectedDeviceShellPropertyChanged;
                     }
                 }
@@ -516,7 +515,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
         private void OnSelectedDeviceShellPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
             if (args.PropertyName == "DeviceConnectionType" &&
-                SelectedDeviceShell.DeviceConnectionType == DeviceConnectionType.NotReachable &&
+                SelectedDeviceShell.DeviceConnectionType == DeviceConnectionType.Offline &&
                 CurrentScreen == ApplicationScreen.MainScreen)
             {
                 var msgBoxService = Ioc.Default.GetService<IMsgBoxService>();

@@ -59,7 +59,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI
                     if(deviceShell.DeviceModel != null && 
                         deviceShell.DeviceModel.ConfigurationChangeMonitor != null &&
                         deviceShell.DeviceModel.ConfigurationChangeMonitor.IsConfigurationChanged &&
-                        deviceShell.DeviceConnectionType != DeviceConnectionType.Simulated)
+                        deviceShell.DeviceConnectionType != DeviceConnectionType.Virtual)
                     {
                         isAnyConfigurationChanged = true;
                         break;

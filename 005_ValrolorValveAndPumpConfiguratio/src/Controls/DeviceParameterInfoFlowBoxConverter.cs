@@ -51,14 +51,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
                         // When DeviceShell is null, the comparison is false, so the
                         // protocol-specific rows are skipped.
-                        if (deviceParameter.DeviceShell?.DeviceFieldbusOdiProtocol == FieldbusOdiProtocolType.Profinet)
+                        if ((deviceParameter.DeviceShell as DeviceShell)?.DeviceFieldbusOdiProtocol == FieldbusOdiProtocolType.ProfinetOdi)
                         {
                             paragraph.Inlines.Add(new Run(Properties.Resources.DeviceParameterInfoToggleButton_SlotIndexLabel.Trim() + " ") { FontWeight = FontWeights.Bold });
                             paragraph.Inlines.Add(SetTextBinding(new Run(), deviceParameter, "AllProfibusAddressesString"));
                             paragraph.Inlines.Add(new LineBreak());
                         }
 
-                        if (deviceParameter.DeviceShell?.DeviceFieldbusOdiProtocol == FieldbusOdiProtocolType.SercosIII)
+                        if ((deviceParameter.DeviceShell as DeviceShell)?.DeviceFieldbusOdiProtocol == FieldbusOdiProtocolType.SercosOdi)
                         {
                             paragraph.Inlines.Add(new Run(Properties.Resources.DeviceParameterInfoToggleButton_IdnLabel.Trim() + " ") { FontWeight = FontWeights.Bold });
                             paragraph.Inlines.Add(SetTextBinding(new Run(), deviceParameter, "AllSercosAddressesString"));

@@ -202,7 +202,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
                 return DeviceSpecificGenerationContentType.X15;
 
-            else if (DeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.DCV4)
+            else if (DeviceModel.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4)
 
                 return DeviceSpecificGenerationContentType.DCV4;
 

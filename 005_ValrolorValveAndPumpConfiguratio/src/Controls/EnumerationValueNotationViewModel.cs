@@ -27,8 +27,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                     // also throws here.
                     Commit(
                         deviceParameter: ValueNotation.DeviceParameter,
-                        value: ValueNotation.ParseString(
-                            text: _selectedValue.LocalizedDescription.ToString()));
+                        objectValue: ValueNotation.ParseString(
+                            stringValue: _selectedValue.LocalizedDescription.ToString()));
 
                     Update(true);
                 }
@@ -59,11 +59,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                 .DeviceParameter
                 .DeviceShell
                 .Read(
-                    parameter: ValueNotation.DeviceParameter,
-                    forceParsing: true,
-                    forceRefresh: true,
-                    ignoreLog: true,
-                    successAction: x => Update(true));
+                    deviceParameter: ValueNotation.DeviceParameter,
+                    readShadowParameter: true,
+                    handlePreConditions: true,
+                    addCommunicationLogEntry: false,
+                    successCompleteAction: (x, y) => Update(true));
         }
 
         public EnumerationValueNotation ValueNotation { get; private set; }

@@ -5,6 +5,7 @@ using System;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Globalization;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {

@@ -4,6 +4,7 @@ using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using System;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {

@@ -412,9 +412,9 @@ public class LabeledDeviceParameterFactorControl : Control
         if (((DeviceParameter)numeratorDeviceParameter2).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
             ((DeviceParameter)numeratorDeviceParameter2).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter2,
-                numeratorDeviceParameter2.ToByteArray(num), autoSave: true, isSaveAndRestartRequired: true,
-                isSaveAndReconnectRequired: true, isSaveAndSetFactoryDefaultsRequired: true,
-                isSaveAndRecalibrateDeviceRequired: true, null, delegate
+                numeratorDeviceParameter2.ToByteArray(num), writeShadowParameter: true, handlePreConditions: true,
+                readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
+                readAfterFailedWrite: true, null, delegate
                 {
                     // The denominator is written only from inside this callback of the numerator
                     // write. The other callback given to the numerator write only clears the flag.
@@ -426,18 +426,18 @@ public class LabeledDeviceParameterFactorControl : Control
                     {
                         ((DeviceParameter)denominatorDeviceParameter).DeviceShell.Write(
                             (DeviceParameter)denominatorDeviceParameter,
-                            denominatorDeviceParameter.ToByteArray(denominator), autoSave: true,
-                            isSaveAndRestartRequired: true, isSaveAndReconnectRequired: true,
-                            isSaveAndSetFactoryDefaultsRequired: true, isSaveAndRecalibrateDeviceRequired: true,
-                            delegate { IsUpdateInProgress = false; }, null, null, null, isWriteLoggingEnabled: false,
-                            isForwardedToRedundant: true);
+                            denominatorDeviceParameter.ToByteArray(denominator), writeShadowParameter: true,
+                            handlePreConditions: true, readInfluencedDeviceParameter: true,
+                            addCommunicationLogEntry: true, readAfterFailedWrite: true,
+                            delegate { IsUpdateInProgress = false; }, null, null, null, forceUpdateCommunicationLog: false,
+                            useParentBlockParameter: true);
                     }
                     else
                     {
                         IsUpdateInProgress = false;
                     }
-                }, delegate { IsUpdateInProgress = false; }, null, isWriteLoggingEnabled: false,
-                isForwardedToRedundant: true);
+                }, delegate { IsUpdateInProgress = false; }, null, forceUpdateCommunicationLog: false,
+                useParentBlockParameter: true);
         }
         else
         {
@@ -566,9 +566,9 @@ public class LabeledDeviceParameterFactorControl : Control
         if (((DeviceParameter)numeratorDeviceParameter2).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
             ((DeviceParameter)numeratorDeviceParameter2).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter2,
-                numeratorDeviceParameter2.ToByteArray(num2), autoSave: true, isSaveAndRestartRequired: true,
-                isSaveAndReconnectRequired: true, isSaveAndSetFactoryDefaultsRequired: true,
-                isSaveAndRecalibrateDeviceRequired: true, null, delegate
+                numeratorDeviceParameter2.ToByteArray(num2), writeShadowParameter: true, handlePreConditions: true,
+                readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
+                readAfterFailedWrite: true, null, delegate
                 {
                     DeviceParameterErrorDecorationService.CurrentContext =
                         "LabeledDeviceParameterFactorControl.Denominator";
@@ -576,18 +576,18 @@ public class LabeledDeviceParameterFactorControl : Control
                     {
                         ((DeviceParameter)denominatorDeviceParameter).DeviceShell.Write(
                             (DeviceParameter)denominatorDeviceParameter,
-                            denominatorDeviceParameter.ToByteArray(denominator), autoSave: true,
-                            isSaveAndRestartRequired: true, isSaveAndReconnectRequired: true,
-                            isSaveAndSetFactoryDefaultsRequired: true, isSaveAndRecalibrateDeviceRequired: true,
-                            delegate { IsUpdateInProgress = false; }, null, null, null, isWriteLoggingEnabled: false,
-                            isForwardedToRedundant: true);
+                            denominatorDeviceParameter.ToByteArray(denominator), writeShadowParameter: true,
+                            handlePreConditions: true, readInfluencedDeviceParameter: true,
+                            addCommunicationLogEntry: true, readAfterFailedWrite: true,
+                            delegate { IsUpdateInProgress = false; }, null, null, null, forceUpdateCommunicationLog: false,
+                            useParentBlockParameter: true);
                     }
                     else
                     {
                         IsUpdateInProgress = false;
                     }
-                }, delegate { IsUpdateInProgress = false; }, null, isWriteLoggingEnabled: false,
-                isForwardedToRedundant: true);
+                }, delegate { IsUpdateInProgress = false; }, null, forceUpdateCommunicationLog: false,
+                useParentBlockParameter: true);
         }
         else
         {

@@ -82,11 +82,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
         "DeviceModelState",
         typeof(DeviceModelState?), typeof(LabeledDeviceParameterPanelHeadline),
         new PropertyMetadata(null, (s, a) => {
-                                     // Names are resolved again only when the state becomes Ready.
+                                     // Names are resolved again only when the state becomes Initialized.
                                      // Other states leave the assigned list and its subscriptions
                                      // as they are.
                                      if ((s as LabeledDeviceParameterPanelHeadline)?.DeviceModelState ==
-                                         Devices.DeviceModelState.Ready)
+                                         Devices.DeviceModelState.Initialized)
                                        (s as LabeledDeviceParameterPanelHeadline)?.updateAssignedDeviceParameter();
                                    }));
       ShowPlaceholderProperty = DependencyProperty.Register(

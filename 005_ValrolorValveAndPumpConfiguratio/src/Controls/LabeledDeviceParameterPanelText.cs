@@ -62,10 +62,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
         "DeviceModelState",
         typeof(DeviceModelState?), typeof(LabeledDeviceParameterPanelText),
         new PropertyMetadata(null, (s, a) => {
-                                     // Only the change to Ready resolves the names again; other
+                                     // Only the change to Initialized resolves the names again; other
                                      // states keep the current parameters and subscriptions.
                                      if ((s as LabeledDeviceParameterPanelText)?.DeviceModelState ==
-                                         Devices.DeviceModelState.Ready)
+                                         Devices.DeviceModelState.Initialized)
                                        (s as LabeledDeviceParameterPanelText)
                                          ?.updateAssignedDeviceParameter();
                                    }));

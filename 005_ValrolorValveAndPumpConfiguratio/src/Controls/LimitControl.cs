@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {

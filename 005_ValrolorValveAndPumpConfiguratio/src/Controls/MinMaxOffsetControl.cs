@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Controls.Primitives;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {

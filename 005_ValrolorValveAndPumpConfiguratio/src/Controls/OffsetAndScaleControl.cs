@@ -1,9 +1,11 @@
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {
@@ -198,6 +200,36 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
             {
                 FactorParameter.DeviceShell.Write(FactorParameter, FactorParameter.ToByteArray());
                 _isDragFactorActive = false;
+            }
+        }
+
+        /// <summary>
+        /// Inverts the path converters' drawing (x = scale(input) + 25, y = 225 - scale(output)).
+        /// The offset follows the mouse height; the factor becomes the slope from the offset to
+        /// the mouse, with the fraction's denominator kept.
+        /// </summary>
+        private void handleMovement()
+        {
+            var position = getCurrentPosition();
+            Func<double, double> unscale = v => ShowHundredPercentScale
+                ? v * HundredPercentValue / 100 - HundredPercentValue
+                : v * HundredPercentValue / 50 - 2 * HundredPercentValue;
+            var output = unscale(225 - position.Y);
+
+            if (_isDragOffsetActive)
+            {
+                OffsetParameter.Value = Math.Max(Math.Min((long)Math.Round(output), OffsetParameter.MaxValue), OffsetParameter.MinValue);
+            }
+
+            if (_isDragFactorActive && FactorParameter.ValueNotations.OfType<FractionValueNotation>().LastOrDefault() is FractionValueNotation fraction)
+            {
+                var input = unscale(position.X - 25);
+                var denominator = long.Parse(fraction.ConvertToString(FactorParameter.Value, false).Split('/')[1]);
+                if (input != 0 && denominator != 0)
+                {
+                    var numerator = (long)Math.Round((output - OffsetParameter.Value) / input * denominator);
+                    FactorParameter.Value = (long)(decimal)fraction.ParseString(numerator + "/" + denominator);
+                }
             }
         }
 

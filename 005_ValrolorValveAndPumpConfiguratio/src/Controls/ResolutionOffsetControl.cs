@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
+using Path = System.Windows.Shapes.Path;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls;
 
@@ -173,8 +174,8 @@ public class ResolutionOffsetControl : Control
         {
             // The write runs only on release, so dragging sends no device traffic.
             ResolutionParameter.DeviceShell.Write(ResolutionParameter, ResolutionParameter.ToByteArray(),
-              writeToDevice: true, freezeDisplay: true, reloadValues: true, doLog: false,
-              showErrorMessages: true);
+              writeShadowParameter: true, handlePreConditions: true, readInfluencedDeviceParameter: true, addCommunicationLogEntry: false,
+              readAfterFailedWrite: true);
 
             _isDragResolutionActive = false;
         }
@@ -182,8 +183,8 @@ public class ResolutionOffsetControl : Control
         if (_isDragOffsetActive)
         {
             OffsetParameter.DeviceShell.Write(OffsetParameter, OffsetParameter.ToByteArray(),
-              writeToDevice: true, freezeDisplay: true, reloadValues: true, doLog: false,
-              showErrorMessages: true);
+              writeShadowParameter: true, handlePreConditions: true, readInfluencedDeviceParameter: true, addCommunicationLogEntry: false,
+              readAfterFailedWrite: true);
 
             _isDragOffsetActive = false;
         }

@@ -6,7 +6,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 {
 
     /// <summary>
-    /// Toggle button that carries a signal conditioning type for its style. The default is I100.
+    /// Toggle button that carries a signal conditioning type for its style. The default is None.
     /// </summary>
     public class SignalConditioningControl : ToggleButton
     {
@@ -16,7 +16,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
         public static readonly DependencyProperty TypeProperty = DependencyProperty.Register("Type",
         typeof(SignalConditioningType),
             typeof(SignalConditioningControl),
-            new UIPropertyMetadata(SignalConditioningType.I100));
+            new UIPropertyMetadata(SignalConditioningType.None));
         public SignalConditioningType Type
         {
             get { return (SignalConditioningType)GetValue(TypeProperty); }

@@ -10,8 +10,6 @@ using System.Windows.Media.Effects;
 using Valrolor.Common;
 using Valrolor.FieldBusCommunication;
 using Valrolor.FieldBusCommunication.CanOpen;
-using Valrolor.FieldBusCommunication.DeviceFamily;
-using Valrolor.FieldBusCommunication.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls;
 using Valrolor.Windows;

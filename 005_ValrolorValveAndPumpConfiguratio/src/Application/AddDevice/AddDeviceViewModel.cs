@@ -102,10 +102,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 x =>
                 {
                     // Going back from the step after ConfigureValveOptions skips that step for
-                    // hardware generation One. The step arithmetic relies on the steps being
+                    // hardware generation Div. The step arithmetic relies on the steps being
                     // consecutive enum values.
                     var newStep = x.ConfigurationStep - 1;
-                    if (newStep == ConfigurationStep.ConfigureValveOptions && HydraulicDeviceModel.GetHardwareVersionByFirmwareVersion(x.FirmwareVersion) == HydraulicDeviceHardwareGeneration.One)
+                    if (newStep == ConfigurationStep.ConfigureValveOptions && HydraulicDeviceModel.GetHardwareVersionByFirmwareVersion(x.FirmwareVersion) == HydraulicDeviceHardwareGeneration.Div)
                     {
                         newStep = newStep - 1;
                     }
@@ -116,10 +116,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 x => x is { } && x.ConfigurationStep != ConfigurationStep.DeviceIdentification,
                 x =>
                 {
-                    // This mirrors BackStepCommand: for generation One firmware the step number
+                    // This mirrors BackStepCommand: for generation Div firmware the step number
                     // advances by two, so ConfigureValveOptions is never shown.
                     var newStep = x.ConfigurationStep + 1;
-                    if (newStep == ConfigurationStep.ConfigureValveOptions && HydraulicDeviceModel.GetHardwareVersionByFirmwareVersion(x.FirmwareVersion) == HydraulicDeviceHardwareGeneration.One)
+                    if (newStep == ConfigurationStep.ConfigureValveOptions && HydraulicDeviceModel.GetHardwareVersionByFirmwareVersion(x.FirmwareVersion) == HydraulicDeviceHardwareGeneration.Div)
                     {
                         newStep = newStep + 1;
                     }
@@ -156,7 +156,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
         public AddDeviceViewModel()
         {
             _configurationStep = ConfigurationStep.SelectDeviceType;
-            _fieldBusType = FieldBusType.Ethernet;
+            _fieldBusType = FieldBusType.EtherCat;
             _vendorIdString = "40";
             _productCodeString = "0";
             _revisionNumberString = "0";
@@ -205,7 +205,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _configurationStep)
                 {
                     _configurationStep = value;
-                    OnPropertyChanged(x => x.ConfigurationStep);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.ConfigurationStep);
                 }
             }
         }
@@ -225,11 +225,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _deviceType)
                 {
                     _deviceType = value;
-                    OnPropertyChanged(x => x.DeviceType);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.DeviceType);
                     // The FieldBusType and FirmwareVersion getters depend on the device type, so
                     // bindings must re-read them.
-                    OnPropertyChanged(x => x.FieldBusType);
-                    OnPropertyChanged(x => x.FirmwareVersion);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FieldBusType);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FirmwareVersion);
 
                     if (DeviceType == DeviceType.RadialPistonPump)
                     {
@@ -260,11 +260,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                     {
                         BitOperations.SetBit(ref _deviceCapability, 15, false);
                     }
-                    OnPropertyChanged(x => x.DeviceCapability);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.DeviceCapability);
                     // Reset to null so the getter derives a new default for the new type: false
                     // for RadialPistonPump, true for the others.
                     _internalPressureSensorConfigured = null;
-                    OnPropertyChanged(x => x.InternalPressureSensorConfigured);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.InternalPressureSensorConfigured);
                 }
             }
         }
@@ -286,8 +286,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _fieldBusType)
                 {
                     _fieldBusType = value;
-                    OnPropertyChanged(x => x.FieldBusType);
-                    OnPropertyChanged(x => x.FirmwareVersion);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FieldBusType);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FirmwareVersion);
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _firmwareVersion)
                 {
                     _firmwareVersion = value;
-                    OnPropertyChanged(x => x.FirmwareVersion);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FirmwareVersion);
                 }
             }
         }
@@ -338,7 +338,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _description)
                 {
                     _description = value;
-                    OnPropertyChanged(x => x.Description);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.Description);
                 }
             }
         }
@@ -357,7 +357,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _modelName)
                 {
                     _modelName = value;
-                    OnPropertyChanged(x => x.ModelName);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.ModelName);
                 }
             }
         }
@@ -376,7 +376,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _deviceCapability)
                 {
                     _deviceCapability = value;
-                    OnPropertyChanged(x => x.DeviceCapability);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.DeviceCapability);
                 }
             }
         }
@@ -402,7 +402,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _valveOptionsConfiguration)
                 {
                     _valveOptionsConfiguration = value;
-                    OnPropertyChanged(x => x.ValveOptionsConfiguration);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.ValveOptionsConfiguration);
                 }
             }
         }
@@ -425,7 +425,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _internalPressureSensorConfigured)
                 {
                     _internalPressureSensorConfigured = value;
-                    OnPropertyChanged(x => x.InternalPressureSensorConfigured);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.InternalPressureSensorConfigured);
                     if (InternalPressureSensorConfigured)
                     {
                         PressureSensorsConfigurationType = PressureSensorsConfigurationType.None;
@@ -448,7 +448,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _pressureSensorsConfigurationType)
                 {
                     _pressureSensorsConfigurationType = value;
-                    OnPropertyChanged(x => x.PressureSensorsConfigurationType);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.PressureSensorsConfigurationType);
                     if (PressureSensorsConfigurationType != PressureSensorsConfigurationType.None)
                     {
                         InternalPressureSensorConfigured = false;
@@ -487,7 +487,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         VendorId = long.Parse(value);
                     }
                     _vendorIdString = value;
-                    OnPropertyChanged(x => x.VendorIdString);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.VendorIdString);
                 }
             }
         }
@@ -516,7 +516,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         ProductCode = long.Parse(value);
                     }
                     _productCodeString = value;
-                    OnPropertyChanged(x => x.ProductCodeString);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.ProductCodeString);
                 }
             }
         }
@@ -545,7 +545,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         RevisionNumber = long.Parse(value);
                     }
                     _revisionNumberString = value;
-                    OnPropertyChanged(x => x.RevisionNumberString);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.RevisionNumberString);
                 }
             }
         }
@@ -574,7 +574,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         SerialNumber = long.Parse(value);
                     }
                     _serialNumberString = value;
-                    OnPropertyChanged(x => x.SerialNumberString);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.SerialNumberString);
                 }
             }
         }
@@ -595,7 +595,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _isConnected)
                 {
                     _isConnected = value;
-                    OnPropertyChanged(x => x.IsConnected);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.IsConnected);
                 }
             }
         }
@@ -614,7 +614,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (value != _address)
                 {
                     _address = value;
-                    OnPropertyChanged(x => x.Address);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.Address);
                 }
             }
         }
@@ -635,7 +635,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 if (!ReferenceEquals(value, _fieldBusInterface))
                 {
                     _fieldBusInterface = value;
-                    OnPropertyChanged(x => x.FieldBusInterface);
+                    OnPropertyChanged<AddDeviceViewModel>(x => x.FieldBusInterface);
                 }
             }
         }
@@ -693,9 +693,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                     () =>
                     {
                         // The current level is saved so it can be restored at the end. The
-                        // parameter writes below run at VatServiceCode.
+                        // parameter writes below run at Level4.
                         var currentAccessLevel = hydDeviceModel.AccessLevelMonitor.CurrentAccessLevel;
-                        hydDeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.VatServiceCode, null);
+                        hydDeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.Level4, null);
 
                         // A stored configuration matching the selected name takes precedence.
                         // Otherwise, for example when the "-" entry is selected, the built-in
@@ -725,13 +725,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                             hydDeviceModel.DeviceConfiguration.PressureSensorsConfiguration = PressureSensorsConfigurationType;
                         }
 
-                        // Only TransducerInterface1 gets its inputs routed. The external
+                        // Inputs are routed only when the transducer interface is available. The external
                         // AnalogInput2 is the default. The internal transducer replaces it when
                         // configured, and a matching PressureSensorsConfiguration case overrides
                         // both, because the switch runs last.
-                        if (hydDeviceModel.DeviceConfiguration?.TransducerInterface == SoftwareOptionsSoftwareFeaturesTransducerInterface.TransducerInterface1)
+                        if (hydDeviceModel.DeviceConfiguration?.TransducerInterface == SoftwareOptionsSoftwareFeaturesTransducerInterface.TransducerInterfaceAvailable)
                         {
-                            var analogInput2 = hydDeviceModel.ExternalInputs?.AnalogInput2;
+                            Input analogInput2 = hydDeviceModel.ExternalInputs?.AnalogInput2;
                             Input pressureSensor2 = null;
                             Input pressureSensor3 = null;
                             if (hydDeviceModel.DeviceConfiguration.InternalPressureSensorConfigured)
@@ -740,20 +740,20 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                             }
                             switch (hydDeviceModel.DeviceConfiguration.PressureSensorsConfiguration)
                             {
-                                case PressureSensorsConfigurationType.InternalSensorsABP:
+                                case PressureSensorsConfigurationType.All:
                                     analogInput2 = hydDeviceModel.InternalInputs?.InternalPressureSensorA;
                                     pressureSensor2 = hydDeviceModel.InternalInputs?.InternalPressureSensorB;
                                     pressureSensor3 = hydDeviceModel.InternalInputs?.InternalPressureSensorP;
                                     break;
-                                case PressureSensorsConfigurationType.InternalSensorsAP:
+                                case PressureSensorsConfigurationType.NoB:
                                     analogInput2 = hydDeviceModel.InternalInputs?.InternalPressureSensorA;
                                     pressureSensor2 = hydDeviceModel.InternalInputs?.InternalPressureSensorP;
                                     break;
-                                case PressureSensorsConfigurationType.InternalSensorsAB:
+                                case PressureSensorsConfigurationType.NoP:
                                     analogInput2 = hydDeviceModel.InternalInputs?.InternalPressureSensorA;
                                     pressureSensor2 = hydDeviceModel.InternalInputs?.InternalPressureSensorB;
                                     break;
-                                case PressureSensorsConfigurationType.InternalSensorsPB:
+                                case PressureSensorsConfigurationType.NoA:
                                     analogInput2 = hydDeviceModel.InternalInputs?.InternalPressureSensorP;
                                     pressureSensor2 = hydDeviceModel.InternalInputs?.InternalPressureSensorB;
                                     break;
@@ -846,7 +846,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         FirmwareVersionProvider.GetFirmwareVersion(bareFileName).SaveFirmwareXml(data, false);
                         // Raised so bindings re-read the bus type and, through it, the offered
                         // firmware versions.
-                        OnPropertyChanged(x => x.FieldBusType);
+                        OnPropertyChanged<AddDeviceViewModel>(x => x.FieldBusType);
                     }
                 }
                 catch
@@ -858,7 +858,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                         if (!string.IsNullOrEmpty(data))
                         {
                             FirmwareVersionProvider.GetFirmwareVersion(bareFileName).SaveFirmwareXml(data, false);
-                            OnPropertyChanged(x => x.FieldBusType);
+                            OnPropertyChanged<AddDeviceViewModel>(x => x.FieldBusType);
                         }
                     }
                 }
@@ -908,7 +908,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                             // The new name is selected before the list change is raised, so the
                             // rebuilt list already contains it.
                             ValveOptionsConfiguration = bareFileName;
-                            OnPropertyChanged(x => x.AvailableValveOptionsConfigurations);
+                            OnPropertyChanged<AddDeviceViewModel>(x => x.AvailableValveOptionsConfigurations);
                         }
                     }
                 }
@@ -946,7 +946,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
         }
 
         /// <summary>
-        /// Builds tab-separated "name value" lines ending in CRLF. Generation One and any unlisted
+        /// Builds tab-separated "name value" lines ending in CRLF. Generation Div and any unlisted
         /// generation return an empty string, which makes the caller skip parsing.
         /// </summary>
         private string createOfflineInitializationLogFileContent(HydraulicDeviceModel hydraulicDeviceModel)
@@ -954,7 +954,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
             var fileContent = "";
             switch (HydraulicDeviceModel.GetHardwareVersionByFirmwareVersion(FirmwareVersion))
             {
-                case HydraulicDeviceHardwareGeneration.Two:
+                case HydraulicDeviceHardwareGeneration.Nvce:
                     fileContent += @"vlvopt[0]	0xfd01" + "\r\n";
                     fileContent += @"vlvopt[1]	0x8007" + "\r\n";
                     fileContent += @"vlvopt[2]	0x8041" + "\r\n";
@@ -967,7 +967,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                     fileContent += @"vlvopt[9]	0x1700" + "\r\n";
                     fileContent += @"vlvopt[10]	0x0000" + "\r\n";
                     break;
-                case HydraulicDeviceHardwareGeneration.Three:
+                case HydraulicDeviceHardwareGeneration.X15:
                     fileContent += @"vlvopt[0]	0xfd01" + "\r\n";
                     fileContent += @"vlvopt[1]	0x8007" + "\r\n";
                     fileContent += @"vlvopt[2]	0x8042" + "\r\n";
@@ -992,7 +992,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                     fileContent += @"vlvopt[21]	0x1802" + "\r\n";
                     fileContent += @"vlvopt[22]	0x0000" + "\r\n";
                     break;
-                case HydraulicDeviceHardwareGeneration.Four:
+                case HydraulicDeviceHardwareGeneration.Dcv4:
                     // This case writes the device parameters directly and leaves fileContent
                     // empty, so the caller skips the log-file step for this generation.
                     CopyManbrdoptBehindVlvopt(hydraulicDeviceModel);

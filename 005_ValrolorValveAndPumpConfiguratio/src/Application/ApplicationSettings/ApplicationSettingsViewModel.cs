@@ -83,10 +83,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
                                                                                }
                                                                            },
                                                                            LocalizedString.Yes,
-                                                                           isDefault: true, isCancel: false),
+                                                                           isDefaultButton: true, isCancelButton: false),
                                                                            new MessageWindowButton(null,
                                                                            LocalizedString.No,
-                                                                           isDefault: false, isCancel: true));
+                                                                           isDefaultButton: false, isCancelButton: true));
 
                     // Show Message
                     ViewModelBase.ShowDialogWindow(messageWindow, x);

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Valrolor.Windows;
 using Valrolor.Common;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.Message;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Maintenance.Results;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationSettings
 {

@@ -25,10 +25,10 @@ public class ChangeModeIdViewModel : ViewModelBase
     private const int StoreParametersSignature = 0x65766173;
 
     /// <summary>
-    /// Enabled only when a device shell is selected and its connection type is not NoDevice.
+    /// Enabled only when a device shell is selected and its connection type is not Virtual.
     /// </summary>
     public static DelegateCommand<MainViewModel> ShowChangeModeIdWindowCommand { get; private set; } = new(
-        x => x is not null && x.SelectedDeviceShell is not null && x.SelectedDeviceShell.DeviceConnectionType is not DeviceConnectionType.NoDevice,
+        x => x is not null && x.SelectedDeviceShell is not null && x.SelectedDeviceShell.DeviceConnectionType is not DeviceConnectionType.Virtual,
         x => ShowDialogWindow(new ChangeModeIdWindow(x), App.CurrentApp.MainWindow));
     public DelegateCommand<Dispatcher> ChangeModeIdCommand { get; }
     public DelegateCommand<Window> CloseWindowCommand { get; private set; }
@@ -47,7 +47,7 @@ public class ChangeModeIdViewModel : ViewModelBase
         {
             if (a.PropertyName == (nameof(CurrentModeIdParameter.Value)))
             {
-                OnPropertyChanged(x => x.CurrentModeId);
+                OnPropertyChanged<ChangeModeIdViewModel>(x => x.CurrentModeId);
             }
         };
         ChangeModeIdCommand = new DelegateCommand<Dispatcher>(executeChangeModeIdCommand);
@@ -64,7 +64,7 @@ public class ChangeModeIdViewModel : ViewModelBase
             if (value != _isExecutionInProgress)
             {
                 _isExecutionInProgress = value;
-                OnPropertyChanged(x => x.IsExecutionInProgress);
+                OnPropertyChanged<ChangeModeIdViewModel>(x => x.IsExecutionInProgress);
             }
         }
     }
@@ -79,7 +79,7 @@ public class ChangeModeIdViewModel : ViewModelBase
             if (value != _storeCommunicationParameter)
             {
                 _storeCommunicationParameter = value;
-                OnPropertyChanged(x => x.StoreCommunicationParameter);
+                OnPropertyChanged<ChangeModeIdViewModel>(x => x.StoreCommunicationParameter);
             }
         }
     }
@@ -94,7 +94,7 @@ public class ChangeModeIdViewModel : ViewModelBase
             if (value != _restartCommunication)
             {
                 _restartCommunication = value;
-                OnPropertyChanged(x => x.RestartCommunication);
+                OnPropertyChanged<ChangeModeIdViewModel>(x => x.RestartCommunication);
             }
         }
     }
@@ -119,7 +119,7 @@ public class ChangeModeIdViewModel : ViewModelBase
             if (value != _selectedModeId)
             {
                 _selectedModeId = value;
-                OnPropertyChanged(x => x.SelectedModeId);
+                OnPropertyChanged<ChangeModeIdViewModel>(x => x.SelectedModeId);
             }
         }
     }
@@ -134,7 +134,7 @@ public class ChangeModeIdViewModel : ViewModelBase
             // address is not an IntegerDeviceParameter.
             if(_currentModeIdParameter is null)
             {
-                ensureIntegerDeviceParameter(new CanOpenAddress(CurrentModeIdIndex, ValueSubIndex), IntegerDataType.Unsigned8);
+                ensureIntegerDeviceParameter(new CanOpenAddress(CurrentModeIdIndex, ValueSubIndex), IntegerDataType.Unsigned08);
                 _currentModeIdParameter = MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(CurrentModeIdIndex, ValueSubIndex) as IntegerDeviceParameter;
             }
             return _currentModeIdParameter;
@@ -149,7 +149,7 @@ public class ChangeModeIdViewModel : ViewModelBase
     {
         get
         {
-            ensureIntegerDeviceParameter(new CanOpenAddress(ModeIdIndex, ValueSubIndex), IntegerDataType.Unsigned8);
+            ensureIntegerDeviceParameter(new CanOpenAddress(ModeIdIndex, ValueSubIndex), IntegerDataType.Unsigned08);
             return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(ModeIdIndex, ValueSubIndex) as IntegerDeviceParameter;
         }
     }
@@ -174,7 +174,7 @@ public class ChangeModeIdViewModel : ViewModelBase
         {
             // Created on first use. Any change to the collection raises PropertyChanged for
             // ExecutionLog.
-            return _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged(x => x.ExecutionLog)));
+            return _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged<ChangeModeIdViewModel>(x => x.ExecutionLog)));
         }
     }
 
@@ -305,7 +305,7 @@ public class ChangeModeIdViewModel : ViewModelBase
         {
             return deviceParameter.LastDownloadTransmission.AbortCode.ToString();
         }
-        else if (MainViewModel.SelectedDeviceShell.DeviceConnectionType is not DeviceConnectionType.NoDevice)
+        else if (MainViewModel.SelectedDeviceShell.DeviceConnectionType is not DeviceConnectionType.Virtual)
         {
             return Resources.ChangeModeIdViewModel_UnknownErrorMessage;
         }

@@ -30,7 +30,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     {
       // Enabled only when a device shell is selected and it is connected.
       ShowChangeNodeIdAndBitRateWindowCommand = new DelegateCommand<MainViewModel>(
-        x => x != null && x.SelectedDeviceShell != null && x.SelectedDeviceShell.DeviceConnectionType != DeviceConnectionType.NotConnected,
+        x => x != null && x.SelectedDeviceShell != null && x.SelectedDeviceShell.DeviceConnectionType != DeviceConnectionType.Virtual,
         x => ViewModelBase.ShowDialogWindow(new ChangeNodeIdAndBitRateWindow(x), App.CurrentApp.MainWindow));
     }
 
@@ -64,15 +64,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       // follows the device.
       MainViewModel.SelectedDeviceShell.PropertyChanged += (s, a) =>
       {
-        if (a.PropertyName == "Address") OnPropertyChanged(x => x.CurrentNodeId);
+        if (a.PropertyName == "Address") OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.CurrentNodeId);
       };
 
       // The selected device must use a CanOpenInterface. Otherwise this is null and the next line
       // throws.
       CanOpenInterface = MainViewModel.SelectedDeviceShell.FieldBusInterface as CanOpenInterface;
-      // Only fixed rates are offered. The two auto-baud modes and ProgrammableNotStarted are
-      // removed.
-      AvailableBitRates = CanOpenInterface.AvailableSelectableBitRates.Where(x => x != CanOpenBitRate.AutoBaudrateScanMode && x != CanOpenBitRate.AutoBaudrateToggleMode && x != CanOpenBitRate.ProgrammableNotStarted).ToList();
+      // Only fixed rates are offered: the selectable rates leave out the automatic modes.
+      AvailableBitRates = CanOpenInterface.AvailableSelectableBitRates.ToList();
     }
 
     #endregion
@@ -113,7 +112,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
         if (value == _currentWorkflowStep) return;
         _currentWorkflowStep = value;
         reset();
-        OnPropertyChanged(x => x.CurrentWorkflowStep);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.CurrentWorkflowStep);
       }
     }
 
@@ -127,7 +126,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _isExecutionInProgress) return;
         _isExecutionInProgress = value;
-        OnPropertyChanged(x => x.IsExecutionInProgress);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.IsExecutionInProgress);
       }
     }
 
@@ -141,7 +140,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _changeAllBitRates) return;
         _changeAllBitRates = value;
-        OnPropertyChanged(x => x.ChangeAllBitRates);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.ChangeAllBitRates);
       }
     }
     public bool StoreCommunicationParameter
@@ -154,7 +153,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _storeCommunicationParameter) return;
         _storeCommunicationParameter = value;
-        OnPropertyChanged(x => x.StoreCommunicationParameter);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.StoreCommunicationParameter);
       }
     }
     public bool RestartCommunication
@@ -167,7 +166,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _restartCommunication) return;
         _restartCommunication = value;
-        OnPropertyChanged(x => x.RestartCommunication);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.RestartCommunication);
       }
     }
 
@@ -181,7 +180,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedVendorId) return;
         _selectedVendorId = value;
-        OnPropertyChanged(x => x.SelectedVendorId);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedVendorId);
       }
     }
     public int SelectedProductCode
@@ -194,7 +193,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedProductCode) return;
         _selectedProductCode = value;
-        OnPropertyChanged(x => x.SelectedProductCode);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedProductCode);
       }
     }
     public int SelectedRevisionNumber
@@ -207,7 +206,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedRevisionNumber) return;
         _selectedRevisionNumber = value;
-        OnPropertyChanged(x => x.SelectedRevisionNumber);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedRevisionNumber);
       }
     }
     public int SelectedSerialNumber
@@ -220,7 +219,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedSerialNumber) return;
         _selectedSerialNumber = value;
-        OnPropertyChanged(x => x.SelectedSerialNumber);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedSerialNumber);
       }
     }
 
@@ -234,7 +233,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedDelayTime) return;
         _selectedDelayTime = value;
-        OnPropertyChanged(x => x.SelectedDelayTime);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedDelayTime);
       }
     }
 
@@ -248,7 +247,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedNodeId) return;
         _selectedNodeId = value;
-        OnPropertyChanged(x => x.SelectedNodeId);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedNodeId);
       }
     }
     public CanOpenBitRate SelectedBitRate
@@ -261,7 +260,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         if (value == _selectedBitRate) return;
         _selectedBitRate = value;
-        OnPropertyChanged(x => x.SelectedBitRate);
+        OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.SelectedBitRate);
       }
     }
     #endregion
@@ -282,7 +281,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       {
         // Adds the entry first if the list lacks it, so Find below does not return null. Node ids
         // are unsigned 8-bit.
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x3002, 0x00), IntegerDataType.UnsignedInteger8);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x3002, 0x00), IntegerDataType.Unsigned08);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x3002, 0x00) as IntegerDeviceParameter;
       }
     }
@@ -290,7 +289,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     {
       get
       {
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x5B00, 0x00), IntegerDataType.UnsignedInteger8);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x5B00, 0x00), IntegerDataType.Unsigned08);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x5B00, 0x00) as IntegerDeviceParameter;
       }
     }
@@ -300,7 +299,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       get
       {
         // Bit rate entries are added as unsigned 32-bit.
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x3003, 0x00), IntegerDataType.UnsignedInteger32);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x3003, 0x00), IntegerDataType.Unsigned32);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x3003, 0x00) as IntegerDeviceParameter;
       }
     }
@@ -308,7 +307,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     {
       get
       {
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x5B01, 0x00), IntegerDataType.UnsignedInteger32);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x5B01, 0x00), IntegerDataType.Unsigned32);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x5B01, 0x00) as IntegerDeviceParameter;
       }
     }
@@ -317,7 +316,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     /// Created on first use. The collection raises ExecutionLog change notifications when it is
     /// modified.
     /// </summary>
-    public NotifyChangeCollection<ExecutionLogItem> ExecutionLog => _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged(x => x.ExecutionLog)));
+    public NotifyChangeCollection<ExecutionLogItem> ExecutionLog => _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.ExecutionLog)));
     #endregion
 
     #region private readonly properties
@@ -343,7 +342,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     {
       get
       {
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x1010, 0x02), IntegerDataType.UnsignedInteger32);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x1010, 0x02), IntegerDataType.Unsigned32);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x1010, 0x02) as IntegerDeviceParameter;
       }
     }
@@ -351,7 +350,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     {
       get
       {
-        ensureIntegerDeviceParameter(new CanOpenAddress(0x1010, 0x01), IntegerDataType.UnsignedInteger32);
+        ensureIntegerDeviceParameter(new CanOpenAddress(0x1010, 0x01), IntegerDataType.Unsigned32);
         return MainViewModel.SelectedDeviceShell.DeviceParameterList.Find(0x1010, 0x01) as IntegerDeviceParameter;
       }
     }
@@ -459,7 +458,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
         // matching the identity fields.
         if (ChangeAllBitRates)
         {
-          lssSwitchStateGlobal(LayerSettingState.Configuring, () =>
+          lssSwitchStateGlobal(LayerSettingState.Configuration, () =>
           {
             lssConfigureBitTimingParameters(() =>
             {
@@ -655,7 +654,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
         // success callback. If restart is off or fails, the host interface stays at the old rate.
         NewBitRate = SelectedBitRate;
         // The device entry takes BitRate values, not CanOpenBitRate, so the value is mapped first.
-        // An unmapped rate is written as NotSet.
+        // An unmapped rate is written as Unknown.
         BitRateParameter.SetWriteLock((int)CanOpenBitRate2BitRate(SelectedBitRate));
         BitRateParameter.DeviceShell.Write(BitRateParameter, BitRateParameter.ToByteArray((int)CanOpenBitRate2BitRate(SelectedBitRate)), true, true, true, true, true, null, x =>
         {
@@ -674,30 +673,30 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
 
     /// <summary>
     /// Maps the CANopen rate enum to BitRate. Every value not listed, including the auto-baud
-    /// modes, becomes NotSet.
+    /// modes, becomes Unknown.
     /// </summary>
     public BitRate CanOpenBitRate2BitRate(CanOpenBitRate canOpenBitRate)
     {
       switch (canOpenBitRate)
       {
-        case CanOpenBitRate.BitRate1MBit:
-          return BitRate.BitRate1MBit;
-        case CanOpenBitRate.BitRate800kBit:
-          return BitRate.BitRate800kBit;
-        case CanOpenBitRate.BitRate500kBit:
-          return BitRate.BitRate500kBit;
-        case CanOpenBitRate.BitRate250kBit:
-          return BitRate.BitRate250kBit;
-        case CanOpenBitRate.BitRate125kBit:
-          return BitRate.BitRate125kBit;
-        case CanOpenBitRate.BitRate50kBit:
-          return BitRate.BitRate50kBit;
-        case CanOpenBitRate.BitRate20kBit:
-          return BitRate.BitRate20kBit;
-        case CanOpenBitRate.BitRate10kBit:
-          return BitRate.BitRate10kBit;
+        case CanOpenBitRate.BitRate1000KBit:
+          return BitRate.Rate1000KBit;
+        case CanOpenBitRate.BitRate800KBit:
+          return BitRate.Rate800KBit;
+        case CanOpenBitRate.BitRate500KBit:
+          return BitRate.Rate500KBit;
+        case CanOpenBitRate.BitRate250KBit:
+          return BitRate.Rate250KBit;
+        case CanOpenBitRate.BitRate125KBit:
+          return BitRate.Rate125KBit;
+        case CanOpenBitRate.BitRate50KBit:
+          return BitRate.Rate50KBit;
+        case CanOpenBitRate.BitRate20KBit:
+          return BitRate.Rate20KBit;
+        case CanOpenBitRate.BitRate10KBit:
+          return BitRate.Rate10KBit;
         default:
-          return BitRate.NotSet;
+          return BitRate.Unknown;
       }
     }
     private void storeParameters()
@@ -759,7 +758,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
       if (deviceParameter != null && deviceParameter.LastDownloadTransmission != null && deviceParameter.LastDownloadTransmission.AbortCode != null)
         return deviceParameter.LastDownloadTransmission.AbortCode.ToString();
 
-      if (MainViewModel.SelectedDeviceShell.DeviceConnectionType != DeviceConnectionType.NotConnected)
+      if (MainViewModel.SelectedDeviceShell.DeviceConnectionType != DeviceConnectionType.Virtual)
         return Resources.ChangeNodeIdAndBitRateViewModel_UnknownErrorMessage;
 
       return Resources.ChangeNodeIdAndBitRateViewModel_NoConnectedErrorMessage;

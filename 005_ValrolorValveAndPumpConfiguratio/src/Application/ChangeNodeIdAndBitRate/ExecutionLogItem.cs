@@ -12,7 +12,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
 
         public bool IsErrorMessage { get; private set; }
 
-        public ExecutionLogItem(LocalizedString message, bool isErrorMessage)
+        public ExecutionLogItem(LocalizedString message, bool isErrorMessage = false)
         {
             Message = message;
             IsErrorMessage = isErrorMessage;

@@ -12,6 +12,7 @@ using System.Threading;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.DeviceList
 {
+    using ApplicationSettings = Valrolor.Common.ApplicationSettings;
     /// <summary>
     /// Lists all the connected devices.
     /// </summary>
@@ -124,6 +125,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.DeviceList
             // This is the default view, so other bindings to the same collection share this sort.
             DeviceShells = CollectionViewSource.GetDefaultView(DeviceShellDetector.Current.DeviceShells);
             DeviceShells.SortDescriptions.Add(new SortDescription(nameof(DeviceShell.SortIndex), ListSortDirection.Ascending));
+            DeviceShells.Filter = FilterDeviceShells;
 
             // Live sorting moves items when SortIndex changes, which the scroll commands depend
             // on. Without it the view would not reorder on those changes.
@@ -165,7 +167,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.DeviceList
         {
             // Stored under the MainViewModel settings scope and defaults to false.
             get { return ApplicationSettings.Get<MainViewModel, bool>(false, nameof(ShowOnlyValrolorDevices)); }
-            set { ApplicationSettings.Set<MainViewModel, bool>(value, () => OnPropertyChanged(), nameof(ShowOnlyValrolorDevices)); }
+            set { ApplicationSettings.Set<MainViewModel, bool>(value, () => { OnPropertyChanged(); DeviceShells.Refresh(); }, nameof(ShowOnlyValrolorDevices)); }
         }
 
         #endregion

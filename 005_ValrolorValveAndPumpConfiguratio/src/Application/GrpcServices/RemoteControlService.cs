@@ -8,15 +8,12 @@ using Valrolor.FieldBusCommunication;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.DeviceList;
 using System.ComponentModel;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInterface.CommandLineHelpMenu;
 using Valrolor.Common;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.Workspaces.DeviceViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Workspaces.DeviceViewModels;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
 {
@@ -342,7 +339,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             }
             foreach (var fieldBusInterface in FieldBusGateway.Current.FieldBusInterfaces)
             {
-                response.FieldBusInterfaces.Add(new FieldBusInterface()
+                response.FieldBusInterfaces.Add(new ValveAndPumpConfigurationSoftware.Services.Generated.FieldBusInterface()
                 {
                     Identifier = fieldBusInterface.UniqueId
                 });
@@ -369,7 +366,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             if (canOpenInterface is CanOpenInterface)
             {
                 var canOpenInterfaceCasted = (CanOpenInterface)canOpenInterface;
-                response.CanOpenInterfaceStatus = new Services.Generated.CanOpenInterfaceStatus()
+                response.CanOpenInterfaceStatus = new ValveAndPumpConfigurationSoftware.Services.Generated.CanOpenInterfaceStatus()
                 {
                     CanOpenBitRate = Convert(canOpenInterfaceCasted.BitRate)
                 };
@@ -443,7 +440,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
                 {
                     continue;
                 }
-                response.Devices.Add(new Services.Generated.Device()
+                response.Devices.Add(new ValveAndPumpConfigurationSoftware.Services.Generated.Device()
                 {
                     Identifier = deviceShell.UniqueId
                 });
@@ -488,7 +485,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
         private Task WaitForDeviceIsInitialized(IDeviceModel deviceModel)
         {
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-            if (deviceModel.State == DeviceModelState.Detected || deviceModel.State == DeviceModelState.Ready)
+            if (deviceModel.State == DeviceModelState.Uninitialized || deviceModel.State == DeviceModelState.Initialized)
             {
                 tcs.SetResult(true);
             }
@@ -499,7 +496,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
                 {
                     if(e.PropertyName == nameof(deviceModel.State))
                     {
-                        if (deviceModel.State == DeviceModelState.Detected || deviceModel.State == DeviceModelState.Ready)
+                        if (deviceModel.State == DeviceModelState.Uninitialized || deviceModel.State == DeviceModelState.Initialized)
                         {
                             tcs.SetResult(true);
                             deviceModel.PropertyChanged -= handler;
@@ -528,9 +525,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             PropertyChangedEventHandler handler = null;
             handler = (object s, PropertyChangedEventArgs e) =>
             {
-                if (e.PropertyName == nameof(canOpenInterface.IsStarted))
+                if (e.PropertyName == nameof(canOpenInterface.CommunicationState))
                 {
-                    if(canOpenInterface.IsStarted)
+                    if(canOpenInterface.CommunicationState == CommunicationState.Started)
                     {
                         tcs.SetResult(true);
                         canOpenInterface.PropertyChanged -= handler;
@@ -558,21 +555,21 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             switch (canOpenBitrate)
             {
                 case CanOpenBitrate.Bitrate125Kb:
-                    return CanOpenBitRate.BitRate125KBd;
+                    return CanOpenBitRate.BitRate125KBit;
                 case CanOpenBitrate.Bitrate250Kb:
-                    return CanOpenBitRate.BitRate250KBd;
+                    return CanOpenBitRate.BitRate250KBit;
                 case CanOpenBitrate.Bitrate500Kb:
-                    return CanOpenBitRate.BitRate500KBd;
+                    return CanOpenBitRate.BitRate500KBit;
                 case CanOpenBitrate.Bitrate1Mb:
-                    return CanOpenBitRate.BitRate1MBd;
+                    return CanOpenBitRate.BitRate1000KBit;
                 case CanOpenBitrate.Bitrate50Kb:
-                    return CanOpenBitRate.BitRate50KBd;
+                    return CanOpenBitRate.BitRate50KBit;
                 case CanOpenBitrate.Bitrate20Kb:
-                    return CanOpenBitRate.BitRate20KBd;
+                    return CanOpenBitRate.BitRate20KBit;
                 case CanOpenBitrate.Bitrate10Kb:
-                    return CanOpenBitRate.BitRate10KBd;
+                    return CanOpenBitRate.BitRate10KBit;
                 case CanOpenBitrate.AutomaticBitrateDetection:
-                    return CanOpenBitRate.AutomaticBitrateDetection;
+                    return CanOpenBitRate.AutoActive;
                 default:
                     return (CanOpenBitRate)(-1);
             }
@@ -586,21 +583,21 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
         {
             switch (canOpenBitrate)
             {
-                case CanOpenBitRate.BitRate125KBd:
+                case CanOpenBitRate.BitRate125KBit:
                     return CanOpenBitrate.Bitrate125Kb;
-                case CanOpenBitRate.BitRate250KBd:
+                case CanOpenBitRate.BitRate250KBit:
                     return CanOpenBitrate.Bitrate250Kb;
-                case CanOpenBitRate.BitRate500KBd:
+                case CanOpenBitRate.BitRate500KBit:
                     return CanOpenBitrate.Bitrate500Kb;
-                case CanOpenBitRate.BitRate1MBd:
+                case CanOpenBitRate.BitRate1000KBit:
                     return CanOpenBitrate.Bitrate1Mb;
-                case CanOpenBitRate.BitRate50KBd:
+                case CanOpenBitRate.BitRate50KBit:
                     return CanOpenBitrate.Bitrate50Kb;
-                case CanOpenBitRate.BitRate20KBd:
+                case CanOpenBitRate.BitRate20KBit:
                     return CanOpenBitrate.Bitrate20Kb;
-                case CanOpenBitRate.BitRate10KBd:
+                case CanOpenBitRate.BitRate10KBit:
                     return CanOpenBitrate.Bitrate10Kb;
-                case CanOpenBitRate.AutomaticBitrateDetection:
+                case CanOpenBitRate.AutoActive:
                     return CanOpenBitrate.AutomaticBitrateDetection;
                 default:
                     return CanOpenBitrate.Unknown;
@@ -613,7 +610,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
         /// </summary>
         private bool IsGrpcPasswordCorrect(string pw)
         {
-            var grpcPasswordFromConfig = ApplicationSettings.Get<MainViewModel, string>("MoVaPuCo", "GrpcPassword");
+            var grpcPasswordFromConfig = Common.ApplicationSettings.Get<MainViewModel, string>("MoVaPuCo", "GrpcPassword");
             return pw?.Equals(grpcPasswordFromConfig) ?? false;
         }
     }

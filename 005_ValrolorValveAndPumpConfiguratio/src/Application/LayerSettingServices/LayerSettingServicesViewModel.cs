@@ -451,7 +451,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.LayerSetting
                 // Messages that are neither Received nor Transmitted get "[-]". Each message adds
                 // two entries, the tagged message and its indented description, so 3 messages
                 // produce 6 log lines.
-                var state = message.ProcessingState == FieldBusMessageState.Received ? "[r]" : message.ProcessingState == FieldBusMessageState.Transmitted ? "[s]" : "[-]";
+                var state = message.ProcessingState == FieldBusMessageState.Received ? "[r]" : message.ProcessingState == FieldBusMessageState.Send ? "[s]" : "[-]";
                 AddLogMessage(new CanOpenLogMessage(state + ": " + message));
                 AddLogMessage(new CanOpenLogMessage("     (" + message.Description + ")"));
             }
@@ -681,9 +681,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.LayerSetting
                 {
                     var autoResetEvent = new AutoResetEvent(false);
 
-                    // Only the slave COB-ID is passed to the global switch-state transmission.
+                    // Only the master COB-ID is passed to the global switch-state transmission.
                     var layerSettingSwitchStateGlobalTransmission = new LayerSettingSwitchStateGlobalTransmission(switchState,
-                                                                                                                   selectedCanOpenInterface.CobIdConfiguration.LayerSettingSlaveCobId,
+                                                                                                                   selectedCanOpenInterface.CobIdConfiguration.LayerSettingMasterCobId,
                                                                                                                    (x) => { autoResetEvent.Set(); });
 
                     selectedCanOpenInterface.Add(layerSettingSwitchStateGlobalTransmission);

@@ -23,6 +23,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
 		/// <summary>
 		/// Valve communication over Profibus, Sercos, ...
 		/// </summary>
-		NonCanOpen
+		NonCanOpen,
+
+		/// <summary>
+		/// Valve communication over CAN Open layer setting services.
+		/// </summary>
+		LSS
 	}
 }

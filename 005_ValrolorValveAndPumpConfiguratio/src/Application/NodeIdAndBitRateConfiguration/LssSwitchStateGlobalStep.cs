@@ -22,7 +22,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         /// </summary>
         public LssSwitchStateGlobalStep(
             IDeviceShell device,
-            LayerSettingState newState = LayerSettingState.waiting)
+            LayerSettingState newState = LayerSettingState.Waiting)
         {
             Device = device;
             NewState = newState;
@@ -34,7 +34,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
 
         public override bool Execute()
         {
-            ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description; }, NewState == LayerSettingState.waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
+            ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description; }, NewState == LayerSettingState.Waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
 
             AutoResetEvent resetEvent = new AutoResetEvent(false);
 
@@ -73,7 +73,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             if (_layerSettingSwitchStateGlobalTransmission.IsComplete)
             {
                 //Transmission completed
-                ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description + " " + Resources.ChangeStep_DoneMessage; }, NewState == LayerSettingState.waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
+                ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description + " " + Resources.ChangeStep_DoneMessage; }, NewState == LayerSettingState.Waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
                 MessageLog = _layerSettingSwitchStateGlobalTransmission.MessageLog;
 
                 // Pauses 500 ms after the state change, longer than the other steps, before the
@@ -88,7 +88,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             else
             {
                 //Transmission failed
-                ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description + " " + Resources.ChangeStep_FailedMessage; }, NewState == LayerSettingState.waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
+                ExecutionLogMessage = new LocalizedString(() => { return Resources.LssSwitchStateGlobalStep_Description + " " + Resources.ChangeStep_FailedMessage; }, NewState == LayerSettingState.Waiting ? Resources.LssStateWaiting : Resources.LssStateConfiguration);
                 MessageLog = _layerSettingSwitchStateGlobalTransmission.MessageLog;
 
                 resetEvent.Dispose();

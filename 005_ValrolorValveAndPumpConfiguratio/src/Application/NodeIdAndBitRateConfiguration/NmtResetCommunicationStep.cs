@@ -4,7 +4,6 @@ using Valrolor.Common;
 using Valrolor.FieldBusCommunication.CanOpen;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.DS402.Local;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration.Properties;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration

@@ -64,8 +64,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             // interface.
             ShowNodeIdAndBitRateConfigurationWindowCommand = new DelegateCommand<DeviceShell>(
                 x => x != null &&
-                     x != null && x.DeviceConnectionType != DeviceConnectionType.None &&
-                     x.DeviceConnectionInterface != DeviceConnectionInterfaces.VciCenterboard,
+                     x != null && x.DeviceConnectionType != DeviceConnectionType.Virtual &&
+                     x.DeviceConnectionInterface != DeviceConnectionInterfaces.Virtual,
                 x => ShowDialogWindow(new NodeIdAndBitRateConfigurationWindow(x), App.CurrentApp.MainWindow)
                 );
         }
@@ -134,7 +134,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         public DelegateCommand<Window> ExecuteChangeBitRateCommand { get; private set; }
 
         /// <summary>
-        /// True if the state machine is in in <see cref="StateMachineState.SwitchOnDisabled"/> or <see cref="StateMachineState.NotReadyToSwitchOn"/>.
+        /// True if the state machine is in in <see cref="StateMachineState.Init"/> or <see cref="StateMachineState.NotReady"/>.
         /// This is needed for connection mode LSS.
         /// </summary>
         public bool IsInInitStateMachineState
@@ -143,7 +143,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             {
                 // Only these two states count as the init state that LSS needs.
                 StateMachineState state = Devices.Features.StateMachine.StateMachine.GetCurrentState(this.StatusWordParameter);
-                return state == StateMachineState.SwitchOnDisabled || state == StateMachineState.NotReadyToSwitchOn;
+                return state == StateMachineState.Init || state == StateMachineState.NotReady;
             }
         }
 
@@ -180,7 +180,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
                     OnPropertyChanged(nameof(IsLssProtocolSupported));
                     if (!IsLssProtocolSupported && ChangeMode == NodeIdAndBitRateChangeMode.LSS)
                     {
-                        if (Device.FieldBusType == FieldBusType.CANopen)
+                        if (Device.FieldBusType == FieldBusType.CanOpen)
                         {
                             ChangeMode = NodeIdAndBitRateChangeMode.CanOpen;
                         }
@@ -452,11 +452,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
                     return null;
                 }
                 return ccan.AvailableSelectableBitRates.Where(x =>
-                        x != CanOpenBitRate.AutoBitRate &&
-                        x != CanOpenBitRate.AutomaticDetectionPause &&
-                        x != CanOpenBitRate.AutomaticDetectionProgress &&
-                        x != CanOpenBitRate.BitRate_10000 &&
-                        x != CanOpenBitRate.BitRate_20000).ToList();
+                        x != CanOpenBitRate.AutoActive &&
+                        x != CanOpenBitRate.BitRate10KBit &&
+                        x != CanOpenBitRate.BitRate20KBit).ToList();
             }
         }
 
@@ -607,15 +605,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         {
             switch (Device.DeviceConnectionInterface)
             {
-                case DeviceConnectionInterfaces.VciDriver:
+                case DeviceConnectionInterfaces.LocalCAN:
                     ConnectionMode = ConnectionMode.Local;
                     break;
 
-                case DeviceConnectionInterfaces.CanOpen:
+                case DeviceConnectionInterfaces.CANopen:
                     ConnectionMode = ConnectionMode.CanOpen;
                     break;
 
-                case DeviceConnectionInterfaces.VciCenterboard:
+                case DeviceConnectionInterfaces.Virtual:
                     ConnectionMode = ConnectionMode.NonCanOpen;
                     break;
 
@@ -626,15 +624,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
                     }
                     else
                     {
-                        if (Device.FieldBusType != FieldBusType.CANopen)
+                        if (Device.FieldBusType != FieldBusType.CanOpen)
                         {
                             ConnectionMode = ConnectionMode.Local;
                         }
 
-                        // LDS hardware uses LSS when the probe succeeded. Other hardware uses the
-                        // local service interface when one of its parameters exists. Both fall
-                        // back to CANopen.
-                        if (getDeviceHardwareGeneration() == HydraulicDeviceHardwareGeneration.Lds)
+                        // Hardware whose options declare CANopen LSS support uses LSS when the probe
+                        // succeeded. Other hardware uses the local service interface when one of its
+                        // parameters exists. Both fall back to CANopen.
+                        if (new DeviceConfiguration(Device).IsCanOpenLssSupported)
                         {
                             ConnectionMode = IsLssProtocolSupported ? ConnectionMode.LSS : ConnectionMode.CanOpen;
                         }
@@ -718,8 +716,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             }
 
             CurrentNodeId = Device.CurrentFieldBusDevice?.Address ?? 0;
-            // Falls back to AutoBitRate when the interface is not CANopen.
-            CurrentBitRate = (Device.FieldBusInterface as CanOpenInterface)?.BitRate ?? CanOpenBitRate.AutoBitRate;
+            // Falls back to AutoActive when the interface is not CANopen.
+            CurrentBitRate = (Device.FieldBusInterface as CanOpenInterface)?.BitRate ?? CanOpenBitRate.AutoActive;
 
             NewNodeId = CurrentNodeId;
             NewBitRate = CurrentBitRate;
@@ -734,7 +732,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         {
             // Only for devices without a connection, a zero id is replaced in the parameter values
             // before it is shown.
-            if (Device.DeviceConnectionType == DeviceConnectionType.None)
+            if (Device.DeviceConnectionType == DeviceConnectionType.Virtual)
             {
                 // preconfigure for primary devices
                 if (WideCanNodeIdParameter?.Value == 0)
@@ -768,7 +766,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             else
             {
                 // Used when the device has no bit rate parameter.
-                CurrentBitRate = CanOpenBitRate.BitRate_500000;
+                CurrentBitRate = CanOpenBitRate.BitRate500KBit;
             }
 
             if (WideCanModuleIdParameter != null)
@@ -788,7 +786,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         /// </summary>
         private void initializeForProfibus()
         {
-            if (Device.DeviceConnectionType == DeviceConnectionType.None)
+            if (Device.DeviceConnectionType == DeviceConnectionType.Virtual)
             {
                 // preconfigure for primary devices
                 if (ProfibusNodeIdParameter?.Value == 0)
@@ -826,7 +824,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
 
         private void initializeForLocalCan()
         {
-            if (Device.DeviceConnectionType == DeviceConnectionType.None)
+            if (Device.DeviceConnectionType == DeviceConnectionType.Virtual)
             {
                 // preconfigure for primary devices
                 if (LocalCanNodeIdParameter?.Value == 0)
@@ -858,7 +856,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             }
             else
             {
-                CurrentBitRate = CanOpenBitRate.BitRate_500000;
+                CurrentBitRate = CanOpenBitRate.BitRate500KBit;
             }
 
             if (LocalCanModuleIdParameter != null)
@@ -1026,7 +1024,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
                 new LssConfigureBitTimingParametersStep(Device, NewBitRate),
                 new LssStoreConfigurationStep(Device),
                 new LssActivateBitTimingParametersStep(Device),
-                new LssSwitchStateGlobalStep(Device, LayerSettingState.WaitingState) { ExecuteOnFail = true },
+                new LssSwitchStateGlobalStep(Device, LayerSettingState.Waiting) { ExecuteOnFail = true },
                 new NmtResetCommunicationStep(Device),
                 ChangeBitRate ? new ChangeMasterBitRateStep(Device, NewBitRate) : null,
                 new WaitForChangedBitRateStep(Device, NewBitRate)
@@ -1036,7 +1034,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         }
 
         /// <summary>
-        /// The parameter takes the bit rate as a plain number, for example BitRate_250000 becomes
+        /// The parameter takes the bit rate as a plain number, for example BitRate250KBit becomes
         /// 250000.
         /// </summary>
         private void executeChangeBitRateCanOpen()
@@ -1157,56 +1155,56 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
         }
 
         /// <summary>
-        /// Rates without a matching enum value map to AutoBitRate. For example, 100000 gives
-        /// AutoBitRate.
+        /// Rates without a matching enum value map to AutoActive. For example, 100000 gives
+        /// AutoActive.
         /// </summary>
         private static CanOpenBitRate integerToCanOpenBitRate(long value)
         {
             switch (value)
             {
                 case 10000:
-                    return CanOpenBitRate.BitRate_10000;
+                    return CanOpenBitRate.BitRate10KBit;
                 case 20000:
-                    return CanOpenBitRate.BitRate_20000;
+                    return CanOpenBitRate.BitRate20KBit;
                 case 50000:
-                    return CanOpenBitRate.BitRate_50000;
+                    return CanOpenBitRate.BitRate50KBit;
                 case 125000:
-                    return CanOpenBitRate.BitRate_125000;
+                    return CanOpenBitRate.BitRate125KBit;
                 case 250000:
-                    return CanOpenBitRate.BitRate_250000;
+                    return CanOpenBitRate.BitRate250KBit;
                 case 500000:
-                    return CanOpenBitRate.BitRate_500000;
+                    return CanOpenBitRate.BitRate500KBit;
                 case 800000:
-                    return CanOpenBitRate.BitRate_800000;
+                    return CanOpenBitRate.BitRate800KBit;
                 case 1000000:
-                    return CanOpenBitRate.BitRate_1000000;
+                    return CanOpenBitRate.BitRate1000KBit;
                 default:
-                    return CanOpenBitRate.AutoBitRate;
+                    return CanOpenBitRate.AutoActive;
             }
         }
 
         /// <summary>
-        /// Enum values that are not plain rates map to 0. For example, AutoBitRate gives 0.
+        /// Enum values that are not plain rates map to 0. For example, AutoActive gives 0.
         /// </summary>
         private static int integerToCanOpenBitRate(CanOpenBitRate bitRate)
         {
             switch (bitRate)
             {
-                case CanOpenBitRate.BitRate_10000:
+                case CanOpenBitRate.BitRate10KBit:
                     return 10000;
-                case CanOpenBitRate.BitRate_20000:
+                case CanOpenBitRate.BitRate20KBit:
                     return 20000;
-                case CanOpenBitRate.BitRate_50000:
+                case CanOpenBitRate.BitRate50KBit:
                     return 50000;
-                case CanOpenBitRate.BitRate_125000:
+                case CanOpenBitRate.BitRate125KBit:
                     return 125000;
-                case CanOpenBitRate.BitRate_250000:
+                case CanOpenBitRate.BitRate250KBit:
                     return 250000;
-                case CanOpenBitRate.BitRate_500000:
+                case CanOpenBitRate.BitRate500KBit:
                     return 500000;
-                case CanOpenBitRate.BitRate_800000:
+                case CanOpenBitRate.BitRate800KBit:
                     return 800000;
-                case CanOpenBitRate.BitRate_1000000:
+                case CanOpenBitRate.BitRate1000KBit:
                     return 1000000;
                 default:
                     return 0;

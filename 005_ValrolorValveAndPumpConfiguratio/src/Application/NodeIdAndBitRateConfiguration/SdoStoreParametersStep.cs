@@ -53,12 +53,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             DeviceParameter.DeviceShell.Write(
                 DeviceParameter,
                 DeviceParameter.ToByteArray(NewValue),
-                verifyIfProtocolSupportsConfirmation: true,
-                checkRevision: true,
-                updateCacheValue: true,
-                useCacheValue: false,
-                logParameterEvents: true,
-                successCallback:
+                writeShadowParameter: true,
+                handlePreConditions: true,
+                readInfluencedDeviceParameter: true,
+                readAfterFailedWrite: false,
+                addCommunicationLogEntry: true,
+                successCompleteAction:
                 delegate
                 {
                     // The callback may arrive after the timeout, when the event is already

@@ -76,12 +76,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             DeviceParameter.DeviceShell.Write(
                 DeviceParameter,
                 DeviceParameter.ToByteArray(NewValue),
-                verifyIfProtocolSupportsConfirmation: true,
-                checkRevision: true,
-                updateCacheValue: true,
-                useCacheValue: false,
-                logParameterEvents: true,
-                successCallback:
+                writeShadowParameter: true,
+                handlePreConditions: true,
+                readInfluencedDeviceParameter: true,
+                readAfterFailedWrite: false,
+                addCommunicationLogEntry: true,
+                successCompleteAction:
                 delegate
                 {
                     // A callback that arrives after the timeout hits a disposed event and throws

@@ -5,7 +5,6 @@ using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration.Properties;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using VerificationResult = Valrolor.ValveAndPumpConfigurationSoftware.Devices.VerificationResult;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration
 {

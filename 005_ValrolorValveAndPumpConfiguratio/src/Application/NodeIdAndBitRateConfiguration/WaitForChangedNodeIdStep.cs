@@ -2,7 +2,6 @@ using Valrolor.Common;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration.Properties;
 using System.Threading;
-using VerificationResult = Valrolor.ValveAndPumpConfigurationSoftware.Devices.VerificationResult;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration
 {

@@ -3,7 +3,6 @@ using Valrolor.Common;
 using Valrolor.FieldBusCommunication.CanOpen;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration.Properties;
-using VerificationResult = Valrolor.ValveAndPumpConfigurationSoftware.Devices.VerificationResult;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBitRateConfiguration
 {
@@ -61,7 +60,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             {
                 // For other connection types no read is issued; the loop only waits for Value to
                 // change.
-                if (DeviceParameter.DeviceShell.DeviceConnectionType == DeviceConnectionType.Sdo)
+                if (DeviceParameter.DeviceShell.DeviceConnectionType == DeviceConnectionType.Online)
                     // SDO upload is automatically triggered for bit rate (no problem), but it must be explicitly triggered for node ID
                 {
                     if (initiatedUploadAfterSdoRetransmissionTimedOut == false ||
@@ -70,9 +69,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
                     {
                         DeviceParameter.DeviceShell.Read(
                             DeviceParameter,
-                            useCacheValue: true,
-                            checkRevision: true,
-                            logParameterEvents: true);
+                            readShadowParameter: true,
+                            handlePreConditions: true,
+                            addCommunicationLogEntry: true);
                         initiatedUploadAfterSdoRetransmissionTimedOut = true;
                     }
                 }

@@ -9,6 +9,7 @@ using System.Windows;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterList
 {
+    using ApplicationSettings = Valrolor.Common.ApplicationSettings;
     public partial class ParameterListViewModel : ViewModelBase
     {
         #region Constructors
@@ -74,7 +75,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
             // exists.
             MainViewModel.ParameterListContext = ParameterListContext.Default;
 
-            SelectDeviceParameterCommand = new DelegateCommand<ITreeItem>(xx);
+            SelectDeviceParameterCommand = new DelegateCommand<ITreeItem>(x => SelectedTreeItem = x);
 
             // canExecute and execute share one method. With the flag set it returns before
             // changing anything, so the canExecute path has no side effects. The "as" cast yields
@@ -127,7 +128,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     // the CANopen one is null. With both null, pdo is null and the helper returns
                     // false.
                     var pdo =
-                        (x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.CanOpenReceiveProcessDataObjects ??
+                        (IProcessDataObjects)(x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.CanOpenReceiveProcessDataObjects ??
                         (x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.EtherCatReceiveProcessDataObjects;
 
                     return executeAddToMappableRpdoParameterCommand(true, pdo, x as DeviceParameter);
@@ -137,7 +138,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     // Repeats the lookup without the type guard. A model that is not
                     // IHydraulicDeviceModel leaves pdo null, and the helper then does nothing.
                     var pdo =
-                        ((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.CanOpenReceiveProcessDataObjects ??
+                        (IProcessDataObjects)((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.CanOpenReceiveProcessDataObjects ??
                         ((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.EtherCatReceiveProcessDataObjects;
 
                     executeAddToMappableRpdoParameterCommand(false, pdo, x as DeviceParameter);
@@ -149,7 +150,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     if (!(x?.DeviceShell?.DeviceModel is IHydraulicDeviceModel)) return false;
 
                     var pdo =
-                        (x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.CanOpenTransmitProcessDataObjects ??
+                        (IProcessDataObjects)(x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.CanOpenTransmitProcessDataObjects ??
                         (x.DeviceShell.DeviceModel as IHydraulicDeviceModel)?.EtherCatTransmitProcessDataObjects;
                     
                     return executeAddToMappableTpdoParameterCommand(true, pdo, x as DeviceParameter);
@@ -157,7 +158,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                 execute: x =>
                 {
                     var pdo =
-                        ((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.CanOpenTransmitProcessDataObjects ??
+                        (IProcessDataObjects)((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.CanOpenTransmitProcessDataObjects ??
                         ((x?.DeviceShell?.DeviceModel) as IHydraulicDeviceModel)?.EtherCatTransmitProcessDataObjects;
 
                     executeAddToMappableTpdoParameterCommand(false, pdo, x as DeviceParameter);

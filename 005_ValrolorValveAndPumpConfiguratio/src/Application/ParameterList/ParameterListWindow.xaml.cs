@@ -1,6 +1,4 @@
 using Valrolor.Windows;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Driver;
-using Valrolor.ValveAndPumpConfigurationSoftware.Devices.ValveAndPump;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterList
 {

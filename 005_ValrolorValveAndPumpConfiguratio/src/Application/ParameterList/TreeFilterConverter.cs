@@ -227,11 +227,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                             // it matches any of them. Integer and Unsigned are told apart by
                             // DataType, and IntegerDataType values outside these eight match
                             // neither flag.
-                            filteredTreeItems = filteredTreeItems.Where(x => (isIntegerDataTypeFilterActive && x.DeviceParameter is IntegerDeviceParameter && (((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Integer8 ||
+                            filteredTreeItems = filteredTreeItems.Where(x => (isIntegerDataTypeFilterActive && x.DeviceParameter is IntegerDeviceParameter && (((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Integer08 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Integer16 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Integer32 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Integer64)) ||
-                                (isUnsignedDataTypeFilterActive && x.DeviceParameter is IntegerDeviceParameter && (((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Unsigned8 ||
+                                (isUnsignedDataTypeFilterActive && x.DeviceParameter is IntegerDeviceParameter && (((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Unsigned08 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Unsigned16 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Unsigned32 ||
                                 ((IntegerDeviceParameter)x.DeviceParameter).DataType == IntegerDataType.Unsigned64)) ||
@@ -246,10 +246,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                             filteredTreeItems = filteredTreeItems.Where(x => x.DeviceParameter.IsCanOpenPdoMappable).ToList();
                         }
 
-                        // Filter on forceable:
+                        // Filter on modified:
                         if (isForceOnlyFilterActive)
                         {
-                            filteredTreeItems = filteredTreeItems.Where(x => x.DeviceParameter.ValueState == DeviceParameterValueState.Forced).ToList();
+                            filteredTreeItems = filteredTreeItems.Where(x => x.DeviceParameter.ValueState == DeviceParameterValueState.ChangedValue).ToList();
                         }
 
                         // Filter on group:

@@ -11,7 +11,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
     /// <summary>
     /// Grouping item within a TreeView.
     /// </summary>
-    public class TreeItemGroup : NotifyPropertyChangedItem, ITreeItem
+    public class TreeItemGroup : NotifyPropertyChangedItem, ITreeItem, IIdentifiable
     {
         //! \name Variables
         //@{
@@ -41,7 +41,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
         {
             // The expansion state lives in SessionSettings for the session, not in a field of this
             // item.
-            get => SessionSettings.Get(this, (TreeItemGroup x) => x.IsExpanded);
+            get => SessionSettings.Get(this, (TreeItemGroup x) => x.IsExpanded, false);
             set
             {
                 // Setting the current value does nothing: no session write, no notification and no

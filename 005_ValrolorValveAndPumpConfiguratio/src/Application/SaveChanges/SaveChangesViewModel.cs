@@ -131,7 +131,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
                 DeviceShellDetector.Current.DeviceShells.Where
                 (
                    x => (x.DeviceModel?.ConfigurationChangeMonitor?.IsConfigurationChanged ?? false)
-                        && x.DeviceConnectionType != DeviceConnectionType.NotConnected
+                        && x.DeviceConnectionType != DeviceConnectionType.Offline
                 ).Select
                 (
 					x => new SaveItem(x)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using telrotia.DataStorage;
 using Valrolor.Common;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger;
@@ -93,54 +94,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
                 TriggerConfiguration = new ConfigurationSetTriggerItem()
             };
 
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-            deviceModel.DeviceShell.Read(
-                deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter);
+            deviceModel.DeviceShell.ReadWaiting(
+                deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter);
             // Copies only after all six reads, so every trigger value comes from the reads above.
             configurationSet.TriggerConfiguration.Reference = deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter.Value;
             configurationSet.TriggerConfiguration.Type = deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter.Value;
@@ -159,22 +124,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
             {
                 ConfigurationSetChannelItem channelConfigurationSet = new ConfigurationSetChannelItem();
 
-                deviceModel.DeviceShell.Read(
-                channel.ReferenceDeviceParameter,
-                withErrorMessage: true,
-                askBeforeReading: true,
-                showProgressDialog: true,
-                readProgressCallback: null,
-                communicationCompletedCallback: null,
-                returnCallback: null);
-                deviceModel.DeviceShell.Read(
-                   channel.EnableDeviceParameter,
-                   withErrorMessage: true,
-                   askBeforeReading: true,
-                   showProgressDialog: true,
-                   readProgressCallback: null,
-                   communicationCompletedCallback: null,
-                   returnCallback: null);
+                deviceModel.DeviceShell.ReadWaiting(
+                channel.ReferenceDeviceParameter);
+                deviceModel.DeviceShell.ReadWaiting(
+                   channel.EnableDeviceParameter);
                 channelConfigurationSet.Number = channel.ChannelNumber;
                 channelConfigurationSet.Reference = channel.ReferenceDeviceParameter.Value;
                 channelConfigurationSet.Enable = channel.EnableDeviceParameter.Value;
@@ -203,98 +156,32 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
             deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Reference);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Reference),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.ReferenceDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Reference));
 
             deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Type);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Type),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.TypeDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Type));
 
             deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Level);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Level),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.LevelDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Level));
 
             deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Coupling);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Coupling),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.CouplingDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Coupling));
 
             deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Slope);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Slope),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.SlopeDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Slope));
 
             deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter.SetWriteLock(configurationSet.TriggerConfiguration.Position);
             deviceModel.DeviceShell.Write(
                 deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter,
-                deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Position),
-                withErrorMessage: true,
-                askBeforeWriting: true,
-                askForConfirmation: true,
-                showProgressDialog: true,
-                showSuccessMessage: true,
-                writeProgressCallback: null,
-                writeSuccessCallback: null,
-                readableWritableCheckFailedCallback: null,
-                communicationFailedCallback: null,
-                stopRetryingOnFirstFailure: false,
-                checkReadableWritableState: true);
+                deviceModel.DataLogger.TriggerConfiguration.PositionDeviceParameter.ToByteArray(configurationSet.TriggerConfiguration.Position));
 
             deviceModel.DataLogger.TriggerConfiguration.TriggerPositionInMilliseconds = configurationSet.TriggerConfiguration.TriggerPosition;
 
@@ -310,33 +197,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
                     channel.ReferenceDeviceParameter.SetWriteLock(channelConfiguration.Reference);
                     deviceModel.DeviceShell.Write(
                         channel.ReferenceDeviceParameter,
-                        channel.ReferenceDeviceParameter.ToByteArray(channelConfiguration.Reference),
-                        withErrorMessage: true,
-                        askBeforeWriting: true,
-                        askForConfirmation: true,
-                        showProgressDialog: true,
-                        showSuccessMessage: true,
-                        writeProgressCallback: null,
-                        writeSuccessCallback: null,
-                        readableWritableCheckFailedCallback: null,
-                        communicationFailedCallback: null,
-                        stopRetryingOnFirstFailure: false,
-                        checkReadableWritableState: true);
+                        channel.ReferenceDeviceParameter.ToByteArray(channelConfiguration.Reference));
                     channel.EnableDeviceParameter.SetWriteLock(channelConfiguration.Enable);
                     deviceModel.DeviceShell.Write(
                         channel.EnableDeviceParameter,
-                        channel.EnableDeviceParameter.ToByteArray(channelConfiguration.Enable),
-                        withErrorMessage: true,
-                        askBeforeWriting: true,
-                        askForConfirmation: true,
-                        showProgressDialog: true,
-                        showSuccessMessage: true,
-                        writeProgressCallback: null,
-                        writeSuccessCallback: null,
-                        readableWritableCheckFailedCallback: null,
-                        communicationFailedCallback: null,
-                        stopRetryingOnFirstFailure: false,
-                        checkReadableWritableState: true);
+                        channel.EnableDeviceParameter.ToByteArray(channelConfiguration.Enable));
                     // Inverse of the export scaling, e.g. 50 -> 8192. A NaN or out-of-range double
                     // makes the decimal cast throw OverflowException.
                     channel.OffsetParameter.Value = (decimal)(channelConfiguration.Offset * 16384d / 100d);
@@ -470,5 +335,46 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
         /// Milliseconds, taken from TriggerPositionInMilliseconds.
         /// </summary>
         public int TriggerPosition { get; set; }
+    }
+
+    /// <summary>
+    /// A stored data-logger configuration: division length, trigger and channel settings of one
+    /// device type. The id joins DeviceType and Name, so the same name can exist once per device
+    /// type.
+    /// </summary>
+    [XmlRoot("DataLoggerDataStorageConfiguration")]
+    public class ConfigurationSet : IGenericObject
+    {
+        public string Name { get; set; }
+
+        public string DeviceType { get; set; }
+
+        public int DivisionLength { get; set; }
+
+        public ConfigurationSetTriggerItem TriggerConfiguration { get; set; }
+
+        public List<ConfigurationSetChannelItem> ChannelConfigurations { get; set; }
+
+        string IGenericObject.GenericObjectId => DeviceType + "_" + Name;
+    }
+
+    [XmlRoot("DataLoggerChannelDataStorageConfiguration")]
+    public class ConfigurationSetChannelItem
+    {
+        public int Number { get; set; }
+
+        public long Enable { get; set; }
+
+        public long Reference { get; set; }
+
+        /// <summary>
+        /// Percent of 16384.
+        /// </summary>
+        public double Offset { get; set; }
+
+        /// <summary>
+        /// Percent of 16384.
+        /// </summary>
+        public double DivisionHeight { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Valrolor.Common;
-using Valrolor.UserInterfaceToolkit.WPF;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger;
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterList;
@@ -82,7 +81,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 
 			// Initialize switch data logger state command.
 			DataLoggerViewModel.SwitchDataLoggerStateCommand = new DelegateCommand<DataLogger>(
-					x => x != null && x.DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Physical,
+					x => x != null && x.DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Online,
 					x => {
 						// This is enabled only while the device connection is physical. Otherwise
 						// it flips between started and stopped.
@@ -142,19 +141,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 						// false for the background, the channel colours given in their getters,
 						// 1.8 for LineWidth and 4.2 for LineWidthMouseOver.
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(ShowWhiteBackground));
-						x.OnPropertyChanged(y => y.ShowWhiteBackground);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.ShowWhiteBackground);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(ColorChannel1));
-						x.OnPropertyChanged(y => y.ColorChannel1);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.ColorChannel1);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(ColorChannel2));
-						x.OnPropertyChanged(y => y.ColorChannel2);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.ColorChannel2);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(ColorChannel3));
-						x.OnPropertyChanged(y => y.ColorChannel3);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.ColorChannel3);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(ColorChannel4));
-						x.OnPropertyChanged(y => y.ColorChannel4);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.ColorChannel4);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(LineWidth));
-						x.OnPropertyChanged(y => y.LineWidth);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.LineWidth);
 						ApplicationSettings.Remove<DataLoggerViewModel>(nameof(LineWidthMouseOver));
-						x.OnPropertyChanged(y => y.LineWidthMouseOver);
+						x.OnPropertyChanged<DataLoggerViewModel>(y => y.LineWidthMouseOver);
 					}
 				);
 
@@ -458,7 +457,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 				// again does not refresh bindings.
 				if (value != _measurementCounter) {
 					_measurementCounter = value;
-					this.OnPropertyChanged(x => x.MeasurementCounter);
+					this.OnPropertyChanged<DataLoggerViewModel>(x => x.MeasurementCounter);
 				}
 			}
 		}
@@ -473,7 +472,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 				return ApplicationSettings.Get<DataLoggerViewModel, bool>(false, nameof(ShowWhiteBackground));
 			}
 			set {
-				ApplicationSettings.Set<DataLoggerViewModel, bool>(value, () => this.OnPropertyChanged(x => x.ShowWhiteBackground), nameof(ShowWhiteBackground));
+				ApplicationSettings.Set<DataLoggerViewModel, bool>(value, () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.ShowWhiteBackground), nameof(ShowWhiteBackground));
 			}
 		}
 
@@ -490,7 +489,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			set {
 				// Color.ToString gives the hex form that ColorConverter parses in the getter, so a
 				// stored value reads back as the same colour.
-				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged(x => x.ColorChannel1), nameof(ColorChannel1));
+				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.ColorChannel1), nameof(ColorChannel1));
 			}
 		}
 
@@ -502,7 +501,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 				return (Color)ColorConverter.ConvertFromString(ApplicationSettings.Get<DataLoggerViewModel, string>("#FF4DAF4A", nameof(ColorChannel2)));
 			}
 			set {
-				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged(x => x.ColorChannel2), nameof(ColorChannel2));
+				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.ColorChannel2), nameof(ColorChannel2));
 			}
 		}
 
@@ -514,7 +513,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 				return (Color)ColorConverter.ConvertFromString(ApplicationSettings.Get<DataLoggerViewModel, string>("#FFFFA500", nameof(ColorChannel3)));
 			}
 			set {
-				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged(x => x.ColorChannel3), nameof(ColorChannel3));
+				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.ColorChannel3), nameof(ColorChannel3));
 			}
 		}
 
@@ -526,7 +525,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 				return (Color)ColorConverter.ConvertFromString(ApplicationSettings.Get<DataLoggerViewModel, string>("#FF3778EB", nameof(ColorChannel4)));
 			}
 			set {
-				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged(x => x.ColorChannel4), nameof(ColorChannel4));
+				ApplicationSettings.Set<DataLoggerViewModel, string>(value.ToString(), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.ColorChannel4), nameof(ColorChannel4));
 			}
 		}
 
@@ -540,7 +539,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			set {
 				// Widths are capped at 20 before they are stored, so a value of 25 is stored as
 				// 20. There is no lower bound, so zero or negative values are kept.
-				ApplicationSettings.Set<DataLoggerViewModel, double>(Math.Min(value, 20), () => this.OnPropertyChanged(x => x.LineWidth), nameof(LineWidth));
+				ApplicationSettings.Set<DataLoggerViewModel, double>(Math.Min(value, 20), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.LineWidth), nameof(LineWidth));
 			}
 		}
 
@@ -553,7 +552,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			}
 			set {
 				// The same cap of 20 applies as for LineWidth. A value of 30 is stored as 20.
-				ApplicationSettings.Set<DataLoggerViewModel, double>(Math.Min(value, 20), () => this.OnPropertyChanged(x => x.LineWidthMouseOver), nameof(LineWidthMouseOver));
+				ApplicationSettings.Set<DataLoggerViewModel, double>(Math.Min(value, 20), () => this.OnPropertyChanged<DataLoggerViewModel>(x => x.LineWidthMouseOver), nameof(LineWidthMouseOver));
 			}
 		}
 
@@ -567,7 +566,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			set {
 				if (value != _isConfigurationSetNamePopupOpened) {
 					_isConfigurationSetNamePopupOpened = value;
-					this.OnPropertyChanged(x => x.IsConfigurationSetNamePopupOpened);
+					this.OnPropertyChanged<DataLoggerViewModel>(x => x.IsConfigurationSetNamePopupOpened);
 
 					// Decide whether to reset the name.
 					if (this.IsConfigurationSetNamePopupOpened == false) {
@@ -589,7 +588,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			set {
 				if (value != _configurationSetName) {
 					_configurationSetName = value;
-					this.OnPropertyChanged(x => x.ConfigurationSetName);
+					this.OnPropertyChanged<DataLoggerViewModel>(x => x.ConfigurationSetName);
 				}
 			}
 		}
@@ -604,7 +603,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			set {
 				if (value != _selectedConfigurationSet) {
 					_selectedConfigurationSet = value;
-					this.OnPropertyChanged(x => x.SelectedConfigurationSet);
+					this.OnPropertyChanged<DataLoggerViewModel>(x => x.SelectedConfigurationSet);
 				}
 			}
 		}

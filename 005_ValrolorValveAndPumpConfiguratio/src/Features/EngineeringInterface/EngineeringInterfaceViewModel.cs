@@ -294,7 +294,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
                     if (commandLineCommand is UnknownCommand || commandLineCommand is HelpCommand)
                     {
                         MessageCommand errorCommand = new MessageCommand();
-                        commandLineCommand.Execute();
+                        commandLineCommand.Execute(null, null, null);
                         commandLineCommand.Results.ToList().ForEach(x => errorCommand.Add(x));
                     }
 
@@ -330,7 +330,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
                                                            resetEvent.Set();
                                                            this.ScrollToBottomMarker++;
                                                            return;
-                                                       });
+                                                       }, null, null);
                         }
                     }
                 }
@@ -392,7 +392,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
                 // DeviceModel.DeviceShell without a null check.
                 List<DeviceParameter> changedParameters =
                     this.DeviceModel.DeviceShell.DeviceParameterList.GetAll()
-                        .Where(x => x.IsConfigurationChanging && x.ValueState == DeviceParameterValueState.Changes &&
+                        .Where(x => x.IsConfigurationChanging && x.ValueState == DeviceParameterValueState.ChangedValue &&
                                     !(x is IntegerDataBlockDeviceParameter))
                         .OrderBy(x => x.FirmwareXmlIndex)
                         .ToList();

@@ -43,7 +43,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                 if (value != _isExecuting)
                 {
                     _isExecuting = value;
-                    OnPropertyChanged(x => x.IsExecuting);
+                    OnPropertyChanged<ExportViewModel>(x => x.IsExecuting);
                 }
             }
         }
@@ -56,7 +56,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                 if (value != _fileExists)
                 {
                     _fileExists = value;
-                    OnPropertyChanged(x => x.FileExists);
+                    OnPropertyChanged<ExportViewModel>(x => x.FileExists);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                 if (value != _fileSelected)
                 {
                     _fileSelected = value;
-                    OnPropertyChanged(x => x.FileSelected);
+                    OnPropertyChanged<ExportViewModel>(x => x.FileSelected);
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                 if (value != _overrideExistingFile)
                 {
                     _overrideExistingFile = value;
-                    OnPropertyChanged(x => x.OverrideExistingFile);
+                    OnPropertyChanged<ExportViewModel>(x => x.OverrideExistingFile);
 
                     // Only switching the override on resets ExportCommand. Switching it off leaves
                     // it as it is.
@@ -147,7 +147,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                         OverrideExistingFile = FileExists == false;
                     }
 
-                    OnPropertyChanged(x => x.FilePath);
+                    OnPropertyChanged<ExportViewModel>(x => x.FilePath);
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
 
         static ExportViewModel()
         {
-            ShowExportOverlayWindowCommand = new DelegateCommand<DeviceShell>(x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.Ready && x.DeviceModel is HydraulicDeviceModel, x => ShowDialogWindow(new ExportOverlayWindow(x.DeviceModel as IHydraulicDeviceModel), App.CurrentApp.MainWindow));
+            ShowExportOverlayWindowCommand = new DelegateCommand<DeviceShell>(x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.Initialized && x.DeviceModel is HydraulicDeviceModel, x => ShowDialogWindow(new ExportOverlayWindow(x.DeviceModel as IHydraulicDeviceModel), App.CurrentApp.MainWindow));
         }
 
         public ExportViewModel(IHydraulicDeviceModel deviceModel)

@@ -420,11 +420,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.FaultReactions
         {
             get
             {
-                // Editing is always allowed on Dcv32, at test stand user level or above, or at
+                // Editing is always allowed on Dcv4, at test stand user level or above, or at
                 // Factory access or above. Otherwise it is allowed only while bit 3 is clear.
-                if (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv32 ||
+                if (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4 ||
                     MainViewModel?.IsMinInUserLevelTeststand == true ||
-                    DeviceModel?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Factory)
+                    DeviceModel?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level4)
                 {
                     return true;
                 }

@@ -149,7 +149,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.FaultReactions
         /// <summary>
         /// If true, show multi DIV speeds data columns
         /// </summary>
-        public bool ShowDivColumns => DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.DirectOperatedDigital;
+        public bool ShowDivColumns => DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Div;
 
         /// <summary>
         /// If true, show all NVCE data columns
@@ -160,19 +160,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.FaultReactions
         /// If true, show NVCE/X15 data columns
         /// </summary>
         public bool ShowNvceOrX15Columns => (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Nvce) ||
-                                            (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.NvceX15);
+                                            (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.X15);
 
         /// <summary>
         /// If true, show NVCE/X15 or DCV4 data columns
         /// </summary>
         public bool ShowNvceOrX15OrDcv4Columns => (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Nvce) ||
-                                                  (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.NvceX15) ||
+                                                  (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.X15) ||
                                                   (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4);
 
         /// <summary>
         /// If true, show DIV or DCV4 data columns
         /// </summary>
-        public bool ShowDivOrDcv4Columns => (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.DirectOperatedDigital) ||
+        public bool ShowDivOrDcv4Columns => (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Div) ||
                                             (DeviceModel?.HardwareGeneration == HydraulicDeviceHardwareGeneration.Dcv4);
 
         /// <summary>
@@ -184,42 +184,42 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.FaultReactions
         /// If true, show all NVCE/X15 data columns and current user is at least a 'valrolor' level user
         /// </summary>
         public bool ShowNvceOrX15ColumnsMinLevel2 => ShowNvceOrX15Columns &&
-                                                     (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Valrolor) ||
+                                                     (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level2) ||
                                                       (MainViewModel?.IsMinInUserLevelValrolor == true));
 
         /// <summary>
         /// If true, show all NVCE/X15 or DCV4 data columns and current user is at least a 'valrolor' level user
         /// </summary>
         public bool ShowNvceOrX15OrDcv4ColumnsMinLevel2 => ShowNvceOrX15OrDcv4Columns &&
-                                                           (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Valrolor) ||
+                                                           (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level2) ||
                                                             (MainViewModel?.IsMinInUserLevelValrolor == true));
 
         /// <summary>
         /// If true, show all DCV4 data columns and current user is at least a 'valrolor' level user
         /// </summary>
         public bool ShowDcv4ColumnsMinLevel2 => ShowDcv4Columns &&
-                                                (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Valrolor) ||
+                                                (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level2) ||
                                                  (MainViewModel?.IsMinInUserLevelValrolor == true));
 
         /// <summary>
         /// If true, show all NVCE/X15 data columns and current user is at least a 'teststand' level user
         /// </summary>
         public bool ShowNvceOrX15ColumnsMinLevel3 => ShowNvceOrX15Columns &&
-                                                     (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Teststand) ||
+                                                     (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level3) ||
                                                       (MainViewModel?.IsMinInUserLevelTeststand == true));
 
         /// <summary>
         /// If true, show all NVCE/X15 or DCV4 data columns and current user is at least a 'teststand' level user
         /// </summary>
         public bool ShowNvceOrX15OrDcv4ColumnsMinLevel3 => ShowNvceOrX15OrDcv4Columns &&
-                                                           (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Teststand) ||
+                                                           (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level3) ||
                                                             (MainViewModel?.IsMinInUserLevelTeststand == true));
 
         /// <summary>
         /// If true, show all NVCE data columns and current user is at least a 'firmware developer' level user
         /// </summary>
         public bool ShowNvceColumnsMinLevel4 => ShowNvceColumns &&
-                                                (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.FirmwareDeveloper) ||
+                                                (((DeviceModel)?.AccessLevelMonitor?.CurrentAccessLevel >= AccessLevel.Level4) ||
                                                  (MainViewModel?.IsMinInUserLevelFwDeveloper == true));
     }
 

@@ -2,7 +2,6 @@ using System.Linq;
 
 using Valrolor.FieldBusCommunication;
 using Valrolor.FieldBusCommunication.CanOpen;
-using Valrolor.FieldBusCommunication.FieldBusGateways;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
 using Valrolor.Windows;
 

@@ -1,6 +1,5 @@
 using Valrolor.FieldBusCommunication.CanOpen;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunicationOverview.CustomControls;
 using Valrolor.Windows;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunicationOverview

@@ -36,7 +36,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Hardware
                         // The image is rebuilt through the application dispatcher, so the
                         // BitmapImage belongs to the UI thread even when the change is raised on
                         // another thread.
-                        Application.Current.Dispatcher.Invoke(() =>
+                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {
                             SymbolImage = CreateSymbolImage(DeviceModel);
                             // SymbolImage has a plain private setter that raises nothing, so the
@@ -126,13 +126,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Hardware
 
             switch (deviceModel.DeviceConfiguration.SymbolSource)
             {
-                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.EnableEntriesAreExternallyGeneratedCommands:
+                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.Ee:
                     return string.Format(schemaResourceName, "Ee");
-                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.EnableEntriesAreInternallyGeneratedCommands:
+                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.Ei:
                     return string.Format(schemaResourceName, "Ei");
-                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.InterruptEntriesAreExternallyGeneratedCommands:
+                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.Ie:
                     return string.Format(schemaResourceName, "Ie");
-                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.InterruptEntriesAreInternallyGeneratedCommands:
+                case ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations.DeviceConfiguration.HydraulicSymbolSource.Ii:
                     return string.Format(schemaResourceName, "Ii");
             }
 

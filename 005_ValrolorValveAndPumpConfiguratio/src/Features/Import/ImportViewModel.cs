@@ -32,7 +32,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
             // Enabled only for a ready HydraulicDeviceModel. The dialog opens modally over the
             // main window.
             ShowImportOverlayWindowCommand = new DelegateCommand<DeviceShell>(
-                x => (x != null) && (x.DeviceModel != null) && (x.DeviceModel.State == DeviceModelState.Ready) && (x.DeviceModel is HydraulicDeviceModel),
+                x => (x != null) && (x.DeviceModel != null) && (x.DeviceModel.State == DeviceModelState.Initialized) && (x.DeviceModel is HydraulicDeviceModel),
                 x => ViewModelBase.ShowDialogWindow(new ImportOverlayWindow(x.DeviceModel as IHydraulicDeviceModel), App.CurrentApp.MainWindow));
         }
 
@@ -119,12 +119,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                 if (value != ImportCommand.ImportAllParameter)
                 {
                     ImportCommand.ImportAllParameter= value;
-                    OnPropertyChanged(x => x.ImportAllParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportAllParameter);
                     // The group getters OR in ImportAllParameter, so their displayed values change
                     // along with it.
-                    OnPropertyChanged(x => x.ImportApplicationParameter);
-                    OnPropertyChanged(x => x.ImportCommunicationParameter);
-                    OnPropertyChanged(x => x.ImportManufacturerParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportApplicationParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportCommunicationParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportManufacturerParameter);
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -143,7 +143,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                         ImportAllParameter = false;
                     }
                     ImportCommand.ImportApplicationParameter = value;
-                    OnPropertyChanged(x => x.ImportApplicationParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportApplicationParameter);
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -160,7 +160,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                         ImportAllParameter = false;
                     }
                     ImportCommand.ImportCommunicationParameter = value;
-                    OnPropertyChanged(x => x.ImportCommunicationParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportCommunicationParameter);
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -177,7 +177,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                         ImportAllParameter = false;
                     }
                     ImportCommand.ImportManufacturerParameter = value;
-                    OnPropertyChanged(x => x.ImportManufacturerParameter);
+                    OnPropertyChanged<ImportViewModel>(x => x.ImportManufacturerParameter);
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -191,7 +191,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                 if (value != _isExecuting)
                 {
                     _isExecuting = value;
-                    OnPropertyChanged(x => x.IsExecuting);
+                    OnPropertyChanged<ImportViewModel>(x => x.IsExecuting);
                 }
             }
         }
@@ -229,7 +229,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                         this.DirectoryName = Path.GetDirectoryName(_filePath);
                         ApplicationSettings.Set<ImportViewModel, string>(_filePath, null, "FilePath");
                     }
-                    OnPropertyChanged(x => x.FilePath);
+                    OnPropertyChanged<ImportViewModel>(x => x.FilePath);
                     ImportCommand.Analyze(_filePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -244,7 +244,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                 if (value != ImportCommand.IgnoreRefuseWriteFlag)
                 {
                     ImportCommand.IgnoreRefuseWriteFlag= value;
-                    OnPropertyChanged(x => x.IgnoreRefuseWriteFlag);
+                    OnPropertyChanged<ImportViewModel>(x => x.IgnoreRefuseWriteFlag);
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
                 }
             }
@@ -258,7 +258,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
                 {
 
                     ImportCommand.IgnoreWriteProtection= value;
-                    OnPropertyChanged(x => x.IgnoreWriteProtection);
+                    OnPropertyChanged<ImportViewModel>(x => x.IgnoreWriteProtection);
                     // Every setter passes the current IgnoreWriteProtection to Analyze, so results
                     // always reflect the override.
                     ImportCommand.Analyze(FilePath, () => CommandManager.InvalidateRequerySuggested(), IgnoreWriteProtection);
@@ -267,11 +267,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
         }
 
         /// <summary>
-        /// The override checkboxes appear only for high enough user levels or a password-protected
-        /// JTAG connection.
+        /// The override checkboxes appear only for high enough user levels (the device layer knows
+        /// no password-protected JTAG connection).
         /// </summary>
-        public bool ShowIgnoreRefuseWriteFlagCheckBox => ((MainViewModel.IsMinInUserLevelFwDeveloper) || (MainViewModel.SelectedDeviceShell.DeviceConnectionType == DeviceConnectionType.JtagWithPswd));
-        public bool ShowIgnoreWriteProtectionCheckBox => ((MainViewModel.IsMinInUserLevelTeststand) || (MainViewModel.SelectedDeviceShell.DeviceConnectionType == DeviceConnectionType.JtagWithPswd));
+        public bool ShowIgnoreRefuseWriteFlagCheckBox => (MainViewModel.IsMinInUserLevelFwDeveloper);
+        public bool ShowIgnoreWriteProtectionCheckBox => (MainViewModel.IsMinInUserLevelTeststand);
 
         public Devices.Features.Import.ImportCommand ImportCommand { get; }
 

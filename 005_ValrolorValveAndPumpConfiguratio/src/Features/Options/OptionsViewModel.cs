@@ -14,7 +14,6 @@ using Valrolor.ValveAndPumpConfigurationSoftware.Devices;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import;
 using Valrolor.Windows;
-using CommandManager=Valrolor.Windows.CommandManager;
 using OpenFileDialog=Microsoft.Win32.OpenFileDialog;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Options
@@ -144,22 +143,22 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Options
         {
             get
             {
-                if (ParameterManager.OptionsType == OptionsType.MainBoard )
+                if (ParameterManager.OptionsType == OptionsType.MainBoardOptions )
                 {
                     return "Mainboard Identification EEPROM " + (AreOptionsAvailable ? $"(revision: 0x{ParameterManager.RevisionNumber:X4})" : "(not supported)");
                 }
 
-                if ( ParameterManager.OptionsType == OptionsType.DaughterBoard)
+                if ( ParameterManager.OptionsType == OptionsType.DaughterBoardOptions)
                 {
                     return "Daughter board Identification EEPROM " + (AreOptionsAvailable ? $"(revision: 0x{ParameterManager.RevisionNumber:X4})" : "(not supported)");
                 }
 
-                if ( ParameterManager.OptionsType == OptionsType.ExtensionBoard)
+                if ( ParameterManager.OptionsType == OptionsType.ExtensionBoardOptions)
                 {
                     return "Extension board Identification EEPROM " + (AreOptionsAvailable ? $"(revision: 0x{ParameterManager.RevisionNumber:X4})" : "(not supported)");
                 }
 
-                if (ParameterManager.OptionsType == OptionsType.Mechanic)
+                if (ParameterManager.OptionsType == OptionsType.MechanicOptions)
                 {
                     return "Mechanical Options " + (AreOptionsAvailable ? $"(revision: 0x{ParameterManager.RevisionNumber:X4})" : "(not supported)");
                 }
@@ -180,22 +179,22 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Options
         {
             get
             {
-                if (ParameterManager.OptionsType == OptionsType.MainBoard)
+                if (ParameterManager.OptionsType == OptionsType.MainBoardOptions)
                 {
                     return ("");
                 }
 
-                if (ParameterManager.OptionsType == OptionsType.DaughterBoard)
+                if (ParameterManager.OptionsType == OptionsType.DaughterBoardOptions)
                 {
                     return ("");
                 }
 
-                if (ParameterManager.OptionsType == OptionsType.ExtensionBoard)
+                if (ParameterManager.OptionsType == OptionsType.ExtensionBoardOptions)
                 {
                     return ("");
                 }
 
-                if (ParameterManager.OptionsType == OptionsType.Mechanic)
+                if (ParameterManager.OptionsType == OptionsType.MechanicOptions)
                 {
                     return ("");
                 }

@@ -251,12 +251,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
         /// </summary>
         public bool IsNotesAreaExpanded
         {
-            get { return ApplicationSettings.Get(true); }
+            get { return ApplicationSettings.Get<PdoConfigurationViewModel, bool>(true); }
             set
             {
                 // The value is kept in ApplicationSettings, not in this instance; the callback
                 // raises the change notification.
-                ApplicationSettings.Set(value, () => this.OnPropertyChanged(x => x.IsNotesAreaExpanded));
+                ApplicationSettings.Set<PdoConfigurationViewModel, bool>(value, () => this.OnPropertyChanged<PdoConfigurationViewModel>(x => x.IsNotesAreaExpanded));
             }
         }
 
@@ -267,10 +267,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
         {
             // When off, the mappable, byte size and last-used checks in the commands below all
             // pass, and the flag is also passed on to MapApplicationObject.
-            get { return ApplicationSettings.Get(true); }
+            get { return ApplicationSettings.Get<PdoConfigurationViewModel, bool>(true); }
             set
             {
-                ApplicationSettings.Set(value, () => this.OnPropertyChanged(x => x.IsValidationModeOn));
+                ApplicationSettings.Set<PdoConfigurationViewModel, bool>(value, () => this.OnPropertyChanged<PdoConfigurationViewModel>(x => x.IsValidationModeOn));
             }
         }
 
@@ -291,7 +291,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                 {
                     _isUpdateActive = value;
 
-                    this.OnPropertyChanged(x => x.IsUpdateActive);
+                    this.OnPropertyChanged<PdoConfigurationViewModel>(x => x.IsUpdateActive);
                 }
             }
         }
@@ -301,10 +301,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
         /// </summary>
         public bool IsDataAreaExpanded
         {
-            get { return ApplicationSettings.Get(true); }
+            get { return ApplicationSettings.Get<PdoConfigurationViewModel, bool>(true); }
             set
             {
-                ApplicationSettings.Set(value, () => this.OnPropertyChanged(x => x.IsDataAreaExpanded));
+                ApplicationSettings.Set<PdoConfigurationViewModel, bool>(value, () => this.OnPropertyChanged<PdoConfigurationViewModel>(x => x.IsDataAreaExpanded));
             }
         }
 
@@ -319,10 +319,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                 {
                     switch (this.ProcessDataObjects.Type)
                     {
-                        case ProcessDataObjectType.ReceivePDO:
+                        case ProcessDataObjectType.ReceiveProcessDataObject:
                             { return Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguration.Properties.Resources.PdoConfigurationOverlayWindow_ReceivePdoTitle; }
 
-                        case ProcessDataObjectType.TransmitPDO:
+                        case ProcessDataObjectType.TransmitProcessDataObject:
                             { return Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguration.Properties.Resources.PdoConfigurationOverlayWindow_TransmitPdoTitle; }
 
                         // A null ProcessDataObjects or any other type gets the generic title.

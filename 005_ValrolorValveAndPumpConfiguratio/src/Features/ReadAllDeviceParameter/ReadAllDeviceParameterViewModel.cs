@@ -17,7 +17,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.ReadAllDevicePa
         static ReadAllDeviceParameterViewModel()
         {
             ShowReadAllDeviceParameterOverlayWindowCommand = new DelegateCommand<DeviceShell>(
-                x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.IsConnected,
+                x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.Initialized,
                 x => ViewModelBase.ShowDialogWindow(
                     new ReadAllDeviceParameterOverlayWindow(x.DeviceModel),
                     App.CurrentApp.MainWindow));

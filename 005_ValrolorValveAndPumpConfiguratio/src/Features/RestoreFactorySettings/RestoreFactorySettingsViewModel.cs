@@ -18,7 +18,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.RestoreFactoryS
             // Can-execute needs a non-null shell whose device model is connected; the dialog then
             // opens modally over the main window.
             ShowRestoreFactorySettingsOverlayWindowCommand = new DelegateCommand<DeviceShell>(
-                x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.IsConnected,
+                x => x != null && x.DeviceModel != null && x.DeviceModel.State == DeviceModelState.Initialized,
                 x => ViewModelBase.ShowDialogWindow(
                     new RestoreFactorySettingsOverlayWindow(x.DeviceModel),
                     App.CurrentApp.MainWindow));

@@ -12,12 +12,14 @@ using Valrolor.Windows;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalConditionings
 {
-    public class PositionSignalConditioningsContentUserControl :
+    public partial class PositionSignalConditioningsContentUserControl :
         SignalConditioningsContentUserControl,
         IComponentConnector
     {
+#if false // generated members: the markup compiler now makes them from the .xaml
         internal ControllerBlockControl PositionSignalConditioningsControllerBlock;
         private bool _contentLoaded;
+#endif
 
         static PositionSignalConditioningsContentUserControl() => PositionSignalConditioningsContentUserControl.UpdateHyridFlowCommand = new DelegateCommand<HybridCorrectionSignalConditioning>((Predicate<HybridCorrectionSignalConditioning>) (x => x != null), (Action<HybridCorrectionSignalConditioning>) (x => x.UpdateHybridFlow()));
 
@@ -28,6 +30,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
             this.InitializeComponent();
         }
 
+#if false // generated members: the markup compiler now makes them from the .xaml
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
         public void InitializeComponent()
@@ -55,5 +58,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
             else
                 this._contentLoaded = true;
         }
+#endif
     }
 }

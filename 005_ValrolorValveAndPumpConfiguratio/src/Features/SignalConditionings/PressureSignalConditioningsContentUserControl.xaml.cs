@@ -10,18 +10,21 @@ using Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalConditionings
 {
-    public class PressureSignalConditioningsContentUserControl :
+    public partial class PressureSignalConditioningsContentUserControl :
         SignalConditioningsContentUserControl,
         IComponentConnector
     {
+#if false // generated members: the markup compiler now makes them from the .xaml
         internal ControllerBlockControl PressureSignalConditioningsControllerBlock;
         private bool _contentLoaded;
+#endif
 
         public PressureSignalConditioningsContentUserControl()
         {
             this.InitializeComponent();
         }
 
+#if false // generated members: the markup compiler now makes them from the .xaml
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
         public void InitializeComponent()
@@ -49,5 +52,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
             else
                 this._contentLoaded = true;
         }
+#endif
     }
 }

@@ -8,15 +8,18 @@ using System.Windows.Markup;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalConditionings
 {
-    public class SignalConditioningsGroupUserControl : UserControl, IComponentConnector
+    public partial class SignalConditioningsGroupUserControl : UserControl, IComponentConnector
     {
+#if false // generated members: the markup compiler now makes them from the .xaml
         private bool _contentLoaded;
+#endif
 
         public SignalConditioningsGroupUserControl()
         {
             this.InitializeComponent();
         }
 
+#if false // generated members: the markup compiler now makes them from the .xaml
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.13.0")]
         public void InitializeComponent()
@@ -34,5 +37,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
         {
             this._contentLoaded = true;
         }
+#endif
     }
 }

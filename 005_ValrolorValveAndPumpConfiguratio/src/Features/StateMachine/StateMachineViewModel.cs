@@ -41,34 +41,34 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine
                                                                                                                      x.CurrentControlWordSource = StateMachineControlWordSource.Local;
                                                                                                                  });
 
-            // Init is not offered from Lock, Error or Stopped, nor when the state is already Init.
-            InitClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Init && x.CurrentState != StateMachineState.Lock && x.CurrentState != StateMachineState.Error && x.CurrentState != StateMachineState.Stopped,
+            // Init is not offered from FaultReaction, Fault or FaultHold, nor when the state is already Init.
+            InitClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Init && x.CurrentState != StateMachineState.FaultReaction && x.CurrentState != StateMachineState.Fault && x.CurrentState != StateMachineState.FaultHold,
                                                                                                x =>
                                                                                                {
                                                                                                    DeviceParameterErrorDecorationService.CurrentContext = StateMachineState.Init;
                                                                                                    x.CurrentState = StateMachineState.Init;
                                                                                                });
 
-            // Disabled is not offered from Off, Error or Stopped, nor when already Disabled.
-            DisabledClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Disabled && x.CurrentState != StateMachineState.Off && x.CurrentState != StateMachineState.Error && x.CurrentState != StateMachineState.Stopped,
+            // Disabled is not offered from NotReady, Fault or FaultHold, nor when already Disabled.
+            DisabledClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Disabled && x.CurrentState != StateMachineState.NotReady && x.CurrentState != StateMachineState.Fault && x.CurrentState != StateMachineState.FaultHold,
                                                                                                x =>
                                                                                                {
                                                                                                    DeviceParameterErrorDecorationService.CurrentContext = StateMachineState.Disabled;
                                                                                                    x.CurrentState = StateMachineState.Disabled;
                                                                                                });
 
-            // Hold is not offered from Off, Lock or Stopped; unlike Init and Disabled it stays
-            // available from Error.
-            HoldClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Hold && x.CurrentState != StateMachineState.Off && x.CurrentState != StateMachineState.Lock && x.CurrentState != StateMachineState.Stopped,
+            // Hold is not offered from NotReady, FaultReaction or FaultHold; unlike Init and Disabled it stays
+            // available from Fault.
+            HoldClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Hold && x.CurrentState != StateMachineState.NotReady && x.CurrentState != StateMachineState.FaultReaction && x.CurrentState != StateMachineState.FaultHold,
                                                                                                x =>
                                                                                                {
                                                                                                    DeviceParameterErrorDecorationService.CurrentContext = StateMachineState.Hold;
                                                                                                    x.CurrentState = StateMachineState.Hold;
                                                                                                });
 
-            // Active is not offered from Off, Lock or Error; unlike the other state commands it
-            // stays available from Stopped.
-            ActiveClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Active && x.CurrentState != StateMachineState.Off && x.CurrentState != StateMachineState.Lock && x.CurrentState != StateMachineState.Error,
+            // Active is not offered from NotReady, FaultReaction or Fault; unlike the other state commands it
+            // stays available from FaultHold.
+            ActiveClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentState != StateMachineState.Active && x.CurrentState != StateMachineState.NotReady && x.CurrentState != StateMachineState.FaultReaction && x.CurrentState != StateMachineState.Fault,
                                                                                                  x =>
                                                                                                  {
                                                                                                      DeviceParameterErrorDecorationService.CurrentContext = StateMachineState.Active;
@@ -82,11 +82,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine
                                                                                                                   x.CurrentSetPointsSource = StateMachineSetPointsSource.Local;
                                                                                                               });
 
-            SetPointsSourceBusClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentSetPointsSource != StateMachineSetPointsSource.Bus,
+            SetPointsSourceBusClickCommand = new DelegateCommand<Devices.Features.StateMachine.StateMachine>(x => x != null && x.CurrentSetPointsSource != StateMachineSetPointsSource.FieldBus,
                                                                                                              x =>
                                                                                                              {
-                                                                                                                 DeviceParameterErrorDecorationService.CurrentContext = StateMachineSetPointsSource.Bus;
-                                                                                                                 x.CurrentSetPointsSource = StateMachineSetPointsSource.Bus;
+                                                                                                                 DeviceParameterErrorDecorationService.CurrentContext = StateMachineSetPointsSource.FieldBus;
+                                                                                                                 x.CurrentSetPointsSource = StateMachineSetPointsSource.FieldBus;
                                                                                                              });
 
             // Only opens the popup; nothing here sets the flag back to false. The parameter must

@@ -175,7 +175,7 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                                 if (item.Tag.ToString() == deviceControlMode.ToString())
                                 {
                                     item.Visibility = Visibility.Visible;
-                                    if (deviceControlMode == DigitalControlValveControlMode.StrokeRingPositionOpenLoop)
+                                    if (deviceControlMode == DigitalControlValveControlMode.SpoolPositionOpenLoop)
                                     {
                                         if (deviceModel.StartupConfiguration.DefaultControlModeParameter?.Value == 1)
                                         {
@@ -183,7 +183,7 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                                             break;
                                         }
                                     }
-                                    if (deviceControlMode == DigitalControlValveControlMode.StrokeRingPositionClosedLoop)
+                                    if (deviceControlMode == DigitalControlValveControlMode.SpoolPositionClosedLoop)
                                     {
                                         if (deviceModel.StartupConfiguration.DefaultControlModeParameter?.Value == 2)
                                         {
@@ -253,7 +253,7 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                                 if (item.Tag.ToString() == deviceControlMode.ToString())
                                 {
                                     item.Visibility = Visibility.Visible;
-                                    if (deviceControlMode == AxisControlValveControlMode.StrokeRingPositionOpenLoop)
+                                    if (deviceControlMode == AxisControlValveControlMode.SpoolPositionOpenLoop)
                                     {
                                         if (deviceModel.StartupConfiguration.DefaultControlModeParameter?.Value == 1)
                                         {
@@ -261,7 +261,7 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                                             break;
                                         }
                                     }
-                                    if (deviceControlMode == AxisControlValveControlMode.StrokeRingPositionClosedLoop)
+                                    if (deviceControlMode == AxisControlValveControlMode.SpoolPositionClosedLoop)
                                     {
                                         if (deviceModel.StartupConfiguration.DefaultControlModeParameter?.Value == 2)
                                         {
@@ -369,8 +369,8 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                                     deviceModel.DeviceShell!.Write(deviceModel.StartupConfiguration.DefaultControlModeParameter, deviceModel.StartupConfiguration.DefaultControlModeParameter.ToByteArray(2));
                                     break;
                                 // Spool position reuses the stroke ring codes 1 and 2. Load-time
-                                // preselection matches those codes only against the stroke ring
-                                // modes.
+                                // preselection matches them against the stroke ring modes for
+                                // pumps and against the spool position modes for valves.
                                 case "SpoolPositionOpenLoop":
                                     deviceModel.StartupConfiguration.DefaultControlModeParameter!.SetWriteLock(1);
                                     deviceModel.DeviceShell!.Write(deviceModel.StartupConfiguration.DefaultControlModeParameter, deviceModel.StartupConfiguration.DefaultControlModeParameter.ToByteArray(1));
@@ -535,7 +535,7 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
         if (DeviceModel != null)
         {
             // A disconnected device gets its own message and no write is attempted.
-            if (DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Disconnected)
+            if (DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Offline)
             {
                 errorTextBlock.Text = Properties.Resources.StoreParametersOverlayWindow_DeviceNotConnectedErrorMessage;
                 errorBorder.Visibility = Visibility.Visible;
@@ -553,14 +553,14 @@ public partial class StoreParametersOverlayWindow : ValrolorWindow
                 // Dispatcher.Invoke blocks the calling thread until the UI thread has run the
                 // action.
                 DeviceModel.DeviceShell.Write(device_store_all_parameters, device_store_all_parameters.ToByteArray(1702257011),
-                    writeCompletedCallback: p => successBorder.Dispatcher.Invoke(new Action(() =>
+                    successCompleteAction: p => successBorder.Dispatcher.Invoke(new Action(() =>
                     {
                         // The configuration is marked as revisioned only after the write
                         // succeeded. A failed store leaves the change monitor untouched.
                         DeviceModel.ConfigurationChangeMonitor.MarkAsRevisionedState();
                         successBorder.Visibility = Visibility.Visible;
                     })),
-                    writeFailedCallback: p => errorBorder.Dispatcher.Invoke(new Action(() =>
+                    failCompleteAction: p => errorBorder.Dispatcher.Invoke(new Action(() =>
                     {
                         // Shows the transfer's abort code when one was returned, and the general
                         // message otherwise.

@@ -17,7 +17,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StoreParameters
         {
             // Enabled only for a connected hydraulic device; a null shell, another model type or
             // any other state keeps the command disabled.
-            ShowStoreParametersOverlayWindowCommand = new DelegateCommand<DeviceShell>(x => x != null && x.DeviceModel is HydraulicDeviceModel && x.DeviceModel.State == DeviceModelState.Connected,
+            ShowStoreParametersOverlayWindowCommand = new DelegateCommand<DeviceShell>(x => x != null && x.DeviceModel is HydraulicDeviceModel && x.DeviceModel.State == DeviceModelState.Initialized,
                                          x =>
                                          {
                                              // The overlay opens as a dialog owned by the

@@ -62,7 +62,7 @@ public class CommunicationProfibusNetworkManagementViewModel : NotifyPropertyCha
             VpcstsParameter.PropertyChanged += (s, a) => {
                                                             // All five state flags derive from Value alone, so
                                                             // each of them is re-raised when Value changes.
-                                                            if (a.PropertyName == nameof(DeviceParameter.Value))
+                                                            if (a.PropertyName == nameof(IntegerDeviceParameter.Value))
                                                             {
                                                                 OnPropertyChanged<CommunicationProfibusNetworkManagementViewModel>(x => x.IsBaudSearchActive);
                                                                 OnPropertyChanged<CommunicationProfibusNetworkManagementViewModel>(x => x.IsBaudControlActive);

@@ -7,7 +7,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
 {
     using Devices;
     using Valrolor.Common;
-    using UI.ViewModels;
     using UI.Services;
     using System.Windows.Data;
     using System.Globalization;
@@ -189,7 +188,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
             {
                 // The derived value applies only to bus connections. For other connection types,
                 // bit 16 is returned as stored.
-                if (this.DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Bus)
+                if (this.DeviceModel.DeviceShell.DeviceConnectionType == DeviceConnectionType.Online)
                 {
                     if (this.IsBitSet(17) ||
                         this.IsBitSet(18) ||

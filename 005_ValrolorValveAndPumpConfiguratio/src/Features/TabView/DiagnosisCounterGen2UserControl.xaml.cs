@@ -2,7 +2,6 @@ using System.Windows.Controls;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
 {
-    using UI.ViewModels;
 
     /// <summary>
     /// View logic for diagnosis counter GEN2 control

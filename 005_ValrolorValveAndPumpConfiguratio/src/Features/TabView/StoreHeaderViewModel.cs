@@ -107,7 +107,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                     {
                         // Writing identity headers needs manufacturer engineer access; the
                         // callback runs once that level is granted.
-                        DeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.ManufacturersEngineer, () =>
+                        DeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.Level3, () =>
                         {
                             // Basically this piece of code is run in its own thread.
                             // The 'new Thread' here is for safety only as all the code used here are blocking anyway.
@@ -128,7 +128,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                                             // first callback re-reads both board versions; the
                                             // others set ErrorMessage to empty or to the messages
                                             // joined by CRLF.
-                                            new BootLoaderCommand(DeviceModel.DeviceShell, BootLoaderCommandSpecifier.StoreHeaderValuesCommand).Execute(
+                                            new BootLoaderCommand(DeviceModel.DeviceShell, BootLoaderCommandSpecifier.Save).Execute(
                                                 () =>
                                                 {
                                                     updateMainboardVersion();
@@ -162,7 +162,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                     // Unlike Step 1, there is no state check here.
                     if (DeviceModel.DeviceShell.DeviceParameterList.Find("pareepopt") is StringDeviceParameter parameter)
                     {
-                        DeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.ManufacturersEngineer, () =>
+                        DeviceModel.AccessLevelMonitor.ChangeAccessLevel(AccessLevel.Level3, () =>
                         {
                             // One parameter object carries all three fields, so each SetWriteLock
                             // waits in the previous write's completion callback. Field 0 is
@@ -252,7 +252,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedPcbType)
                 {
                     _selectedPcbType = value;
-                    OnPropertyChanged(x => x.SelectedPcbType);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedPcbType);
                 }
             }
         }
@@ -265,7 +265,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedSerialNumber)
                 {
                     _selectedSerialNumber = value;
-                    OnPropertyChanged(x => x.SelectedSerialNumber);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedSerialNumber);
                 }
             }
         }
@@ -278,7 +278,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedHardwareRevision)
                 {
                     _selectedHardwareRevision = value;
-                    OnPropertyChanged(x => x.SelectedHardwareRevision);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedHardwareRevision);
                 }
             }
         }
@@ -291,7 +291,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedVariantNumber)
                 {
                     _selectedVariantNumber = value;
-                    OnPropertyChanged(x => x.SelectedVariantNumber);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedVariantNumber);
                 }
             }
         }
@@ -304,7 +304,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _currentMainboardVersion)
                 {
                     _currentMainboardVersion = value;
-                    OnPropertyChanged(x => x.CurrentMainboardVersion);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.CurrentMainboardVersion);
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _currentDaughterBoardVersion)
                 {
                     _currentDaughterBoardVersion = value;
-                    OnPropertyChanged(x => x.CurrentDaughterBoardVersion);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.CurrentDaughterBoardVersion);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _newExtensionBoardPcbTypeValue)
                 {
                     _newExtensionBoardPcbTypeValue = value;
-                    OnPropertyChanged(x => x.NewExtensionBoardPcbTypeValue);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.NewExtensionBoardPcbTypeValue);
                 }
             }
         }
@@ -343,7 +343,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _newExtensionBoardPcbTypeDescription)
                 {
                     _newExtensionBoardPcbTypeDescription = value;
-                    OnPropertyChanged(x => x.NewExtensionBoardPcbTypeDescription);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.NewExtensionBoardPcbTypeDescription);
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _errorMessage)
                 {
                     _errorMessage = value;
-                    OnPropertyChanged(x => x.ErrorMessage);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.ErrorMessage);
                 }
             }
         }
@@ -369,7 +369,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedHeaderRevision)
                 {
                     _selectedHeaderRevision = value;
-                    OnPropertyChanged(x => x.SelectedHeaderRevision);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedHeaderRevision);
                 }
             }
         }
@@ -382,7 +382,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedDataRevision)
                 {
                     _selectedDataRevision = value;
-                    OnPropertyChanged(x => x.SelectedDataRevision);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedDataRevision);
                 }
             }
         }
@@ -396,7 +396,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 if (value != _selectedHardwareLocation)
                 {
                     _selectedHardwareLocation = value;
-                    OnPropertyChanged(x => x.SelectedHardwareLocation);
+                    OnPropertyChanged<StoreHeaderViewModel>(x => x.SelectedHardwareLocation);
 
                     // Rebuilds the PCB type list and resets the selection to its first entry.
                     updatePcbTypes();

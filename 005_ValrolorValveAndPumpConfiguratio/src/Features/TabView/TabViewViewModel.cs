@@ -30,7 +30,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
         static TabViewViewModel()
         {
             ShowTabViewWindowCommand = new DelegateCommand<MainViewModel>(
-                canExecute: x => x != null && x.SelectedDeviceShell != null && x.SelectedDeviceShell.DeviceModel != null && x.SelectedDeviceShell.DeviceModel.State == DeviceModelState.Online,
+                canExecute: x => x != null && x.SelectedDeviceShell != null && x.SelectedDeviceShell.DeviceModel != null && x.SelectedDeviceShell.DeviceModel.State == DeviceModelState.Initialized,
                 execute: x =>
                 {
                     ShowWindow<TabViewWindow>(() => { return new TabViewWindow(x); }, App.CurrentApp.MainWindow, true);

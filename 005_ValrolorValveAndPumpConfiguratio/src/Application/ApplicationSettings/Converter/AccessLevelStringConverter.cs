@@ -48,17 +48,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
                 // argument of this method is never used.
                 switch ((AccessLevel)value)
                 {
-                    // Keys run Level0 to Level4 from OpLevel to FactoryLevel; a member added to
+                    // Keys run Level0 to Level4 with the members; a member added to
                     // AccessLevel needs its own case and resource key, or it shows nothing.
-                    case AccessLevel.OpLevel:
+                    case AccessLevel.Level0:
                         return Resources.AccessLevelStringConverter_Level0;
-                    case AccessLevel.SetupLevel:
+                    case AccessLevel.Level1:
                         return Resources.AccessLevelStringConverter_Level1;
-                    case AccessLevel.ToolingLevel:
+                    case AccessLevel.Level2:
                         return Resources.AccessLevelStringConverter_Level2;
-                    case AccessLevel.OEMLevel:
+                    case AccessLevel.Level3:
                         return Resources.AccessLevelStringConverter_Level3;
-                    case AccessLevel.FactoryLevel:
+                    case AccessLevel.Level4:
                         return Resources.AccessLevelStringConverter_Level4;
                     // Also reached by numbers cast to AccessLevel that match none of the listed
                     // members.

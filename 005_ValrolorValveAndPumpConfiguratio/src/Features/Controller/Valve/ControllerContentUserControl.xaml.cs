@@ -1,5 +1,4 @@
 using Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Sensors;
-using Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Setup;
 using System;
 using System.Windows;
 using System.Windows.Controls;

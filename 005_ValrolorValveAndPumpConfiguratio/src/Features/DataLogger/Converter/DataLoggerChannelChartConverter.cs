@@ -158,7 +158,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger.Conv
                         if (channel.IsEnabled && channel.ChannelData != null)
                         {
                             List<KeyValuePair<double, double?>> data = channel.ChannelData.ToList();
-                            DeviceParameter parameter = channel.ChannelDeviceParameter;
+                            DeviceParameter deviceParameter = channel.ChannelDeviceParameter;
 
                             var valueNotation = channel.ChannelDeviceParameter.SelectedValueNotation;
 
@@ -173,11 +173,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger.Conv
                             {
                                 // The factors are divided by 100 because the helpers produce
                                 // percentages.
-                                result.Add(convert(data, parameter, ((AnalogValueNotation)valueNotation), offset, height, factorX / 100d, factorY / 100d));
+                                result.Add(convert(data, deviceParameter, ((AnalogValueNotation)valueNotation), offset, height, factorX / 100d, factorY / 100d));
                             }
                             else
                             {
-                                result.Add(convert(data, parameter, offset, height, factorX / 100d, factorY / 100d));
+                                result.Add(convert(data, deviceParameter, offset, height, factorX / 100d, factorY / 100d));
                             }
 
 

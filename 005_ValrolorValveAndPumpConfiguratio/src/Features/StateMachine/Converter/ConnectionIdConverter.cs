@@ -40,7 +40,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine.Co
                     // Sources with no case here keep index 0, the same as Local.
                     switch (deviceModel.StateMachine.ActiveSetPointsSource)
                     {
-                        case StateMachineSetPointsSource.Hold:
+                        case StateMachineSetPointsSource.HoldConfiguration:
                             index = 9;
                             // The position is counted from the end of the hold list. Example: with
                             // 3 hold set-points, the first one has reversed index 2, giving 9 + 3

@@ -56,9 +56,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine.Co
                             }
 
                             break;
-                        // In Simulate neither analog nor digital is in use, so both buttons offer
+                        // In Unknown neither analog nor digital is in use, so both buttons offer
                         // a switch.
-                        case StateMachineSetPointsSource.Simulate:
+                        case StateMachineSetPointsSource.Unknown:
                             switch (parameter.ToString())
                             {
                                 case "Local":

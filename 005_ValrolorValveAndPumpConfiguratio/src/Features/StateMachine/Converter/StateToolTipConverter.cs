@@ -58,9 +58,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine.Co
                             break;
                         // In each fault state, one button carries the acknowledge tool-tip and the
                         // other three share the other-fault text. The acknowledge button is Init
-                        // for ControlFault, Disabled for OperationFault, Hold for Fault and Active
-                        // for OperationFaultWithHold.
-                        case StateMachineState.ControlFault:
+                        // for NotReady, Disabled for FaultReaction, Hold for Fault and Active
+                        // for FaultHold.
+                        case StateMachineState.NotReady:
                             switch (parameter.ToString())
                             {
                                 case "Init":
@@ -92,7 +92,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine.Co
                             }
 
                             break;
-                        case StateMachineState.OperationFault:
+                        case StateMachineState.FaultReaction:
                             switch (parameter.ToString())
                             {
                                 case "Disabled":
@@ -156,7 +156,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.StateMachine.Co
                             }
 
                             break;
-                        case StateMachineState.OperationFaultWithHold:
+                        case StateMachineState.FaultHold:
                             switch (parameter.ToString())
                             {
                                 case "Active":

@@ -1,0 +1,9 @@
+namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.LayerSettingServices
+{
+    public class CanOpenLogMessage : LogMessage
+    {
+        public CanOpenLogMessage(string message) : base(message)
+        {
+        }
+    }
+}
