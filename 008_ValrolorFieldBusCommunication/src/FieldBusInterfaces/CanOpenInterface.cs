@@ -17,6 +17,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces
 		#region Members
 
 		private int _busLoad;
+		private bool _isStarted;
 
 		private CanOpenBitRate? _bitRateDetectionBitRate;
 
@@ -45,6 +46,25 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces
 				{
 					this._busLoad = value;
 					OnPropertyChanged<CanOpenInterface>(x => x.BusLoad);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Whether the CAN line of the interface is started.
+		/// </summary>
+		public bool IsStarted
+		{
+			get
+			{
+				return this._isStarted;
+			}
+			protected set
+			{
+				if (value != this._isStarted)
+				{
+					this._isStarted = value;
+					OnPropertyChanged<CanOpenInterface>(x => x.IsStarted);
 				}
 			}
 		}

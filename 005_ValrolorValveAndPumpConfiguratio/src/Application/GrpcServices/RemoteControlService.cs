@@ -525,9 +525,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             PropertyChangedEventHandler handler = null;
             handler = (object s, PropertyChangedEventArgs e) =>
             {
-                if (e.PropertyName == nameof(canOpenInterface.CommunicationState))
+                if (e.PropertyName == nameof(canOpenInterface.IsStarted))
                 {
-                    if(canOpenInterface.CommunicationState == CommunicationState.Started)
+                    if(canOpenInterface.IsStarted)
                     {
                         tcs.SetResult(true);
                         canOpenInterface.PropertyChanged -= handler;

@@ -633,7 +633,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                                         // If detection then finds nothing, the line stays stopped
                                         // here. Only a successful detection or a later active
                                         // probe starts it again.
-                                        if (IsCanControlStarted)
+                                        if (IsStarted)
                                         {
                                             // Temporary stop can control, Ixxat DetectBaud only works on sockets that are not started
                                             StopIxxat(canControl);
@@ -816,6 +816,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                         Logger.Add(new LogEntry(canControl.GetType(), string.Format("{0}: Stop", UniqueId)));
                         canControl.StopLine();
                         IsCanControlStarted = false;
+                        IsStarted = false;
                     }
 
                     // First initialize, start and stop once
@@ -829,12 +830,14 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
 
                     // Initialize again with actual bit rate
                     IsCanControlStarted = false;
+                    IsStarted = false;
                     Logger.Add(new LogEntry(canControl.GetType(), string.Format("{0}: Start with bit rate {1}", UniqueId, Convert(bitRate))));
                     canControl.InitLine(CanOperatingModes.Standard, bitRate);
                     canControl.StartLine();
                     // Set only after StartLine returns. If any step throws, the flag stays false
                     // and the fixed-rate case retries on the next control pass.
                     IsCanControlStarted = true;
+                    IsStarted = true;
                 }
                 catch (Exception e)
                 {
@@ -871,6 +874,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                         canControl.StopLine();
 
                         IsCanControlStarted = false;
+                        IsStarted = false;
                     }
                     catch (Exception e)
                     {
