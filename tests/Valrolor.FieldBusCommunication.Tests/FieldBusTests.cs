@@ -7,6 +7,7 @@ using Ixxat.Vci4.Bal.Can;
 using Ixxat.Vci4.Simulation;
 using SimulatedHydraulicDevice;
 using Valrolor.Common;
+using Valrolor.Tests;
 using Valrolor.FieldBusCommunication.CanOpen;
 using Valrolor.FieldBusCommunication.EtherCat;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
@@ -19,21 +20,6 @@ using Xunit;
 
 namespace Valrolor.FieldBusCommunication.Tests
 {
-    /// <summary>Collections that report their changes, as the program's collection factory makes them.</summary>
-    public class ObservableCollectionFactory : ICollectionFactory
-    {
-        private class ObservableDataCollection<T> : ObservableCollection<T>, IDataCollection<T>
-        {
-            public object SyncRoot => ((ICollection)Items).SyncRoot;
-            public void AddRange(IEnumerable<T> collection) => collection.ToList().ForEach(Add);
-            public void RemoveRange(IEnumerable<T> collection) => collection.ToList().ForEach(x => Remove(x));
-            public void Reset(IEnumerable<T> collection) { Clear(); AddRange(collection ?? new T[0]); }
-        }
-
-        public IDataCollection<T> Create<T>() => new ObservableDataCollection<T>();
-        public ReadOnlyCollection<T> Create<T>(out Collection<T> collection) => new ReadOnlyCollection<T>(collection = new Collection<T>());
-    }
-
     /// <summary>The Ixxat provider started below the driver check, its interface on the virtual adapter at 500 kBit/s.</summary>
     public sealed class CanBus : IDisposable
     {

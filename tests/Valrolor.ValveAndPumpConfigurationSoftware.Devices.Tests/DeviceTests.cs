@@ -9,6 +9,7 @@ using Ixxat.Vci4.Simulation;
 using SimulatedHydraulicDevice;
 using telrotia.DataStorage;
 using Valrolor.Common;
+using Valrolor.Tests;
 using Valrolor.FieldBusCommunication;
 using Valrolor.FieldBusCommunication.CanOpen;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
@@ -28,21 +29,6 @@ using Xunit;
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
 {
-    /// <summary>Collections that report their changes, as the program's collection factory makes them.</summary>
-    public class ObservableCollectionFactory : ICollectionFactory
-    {
-        private class ObservableDataCollection<T> : ObservableCollection<T>, IDataCollection<T>
-        {
-            public object SyncRoot => ((ICollection)Items).SyncRoot;
-            public void AddRange(IEnumerable<T> collection) => collection.ToList().ForEach(Add);
-            public void RemoveRange(IEnumerable<T> collection) => collection.ToList().ForEach(x => Remove(x));
-            public void Reset(IEnumerable<T> collection) { Clear(); AddRange(collection ?? new T[0]); }
-        }
-
-        public IDataCollection<T> Create<T>() => new ObservableDataCollection<T>();
-        public ReadOnlyCollection<T> Create<T>(out Collection<T> collection) => new ReadOnlyCollection<T>(collection = new Collection<T>());
-    }
-
     /// <summary>
     /// The simulated valve on the virtual bus, the gateway started with the Ixxat provider added below its driver check
     /// (WMI, false under Mono), and device detection started as App.OnStartup does.

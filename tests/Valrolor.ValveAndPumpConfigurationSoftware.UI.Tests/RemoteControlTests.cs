@@ -8,6 +8,7 @@ using Ixxat.Vci4.Bal.Can;
 using Ixxat.Vci4.Simulation;
 using SimulatedHydraulicDevice;
 using Valrolor.Common;
+using Valrolor.Tests;
 using Valrolor.FieldBusCommunication;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces;
 using Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat;
@@ -19,21 +20,6 @@ using FieldBusInterface = Valrolor.ValveAndPumpConfigurationSoftware.Services.Ge
 
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests
 {
-    /// <summary>Collections that report their changes, as the program's collection factory makes them.</summary>
-    public class ObservableCollectionFactory : ICollectionFactory
-    {
-        private class ObservableDataCollection<T> : ObservableCollection<T>, IDataCollection<T>
-        {
-            public object SyncRoot => ((ICollection)Items).SyncRoot;
-            public void AddRange(IEnumerable<T> collection) => collection.ToList().ForEach(Add);
-            public void RemoveRange(IEnumerable<T> collection) => collection.ToList().ForEach(x => Remove(x));
-            public void Reset(IEnumerable<T> collection) { Clear(); AddRange(collection ?? new T[0]); }
-        }
-
-        public IDataCollection<T> Create<T>() => new ObservableDataCollection<T>();
-        public ReadOnlyCollection<T> Create<T>(out Collection<T> collection) => new ReadOnlyCollection<T>(collection = new Collection<T>());
-    }
-
     /// <summary>
     /// The simulated valve behind the gateway, started below its scan of the assemblies (under Mono the scan throws
     /// past its try at the WPF assemblies beside these tests): its state as the start sets it, then the Ixxat provider
