@@ -19,7 +19,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Converter
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return true.Equals(value) ? System.Convert.ChangeType(parameter, targetType.IsEnum ? typeof(int) : targetType) : Binding.DoNothing;
+            return true.Equals(value) ? (targetType.IsEnum ? Enum.ToObject(targetType, parameter) : System.Convert.ChangeType(parameter, targetType)) : Binding.DoNothing;
         }
 
         #endregion

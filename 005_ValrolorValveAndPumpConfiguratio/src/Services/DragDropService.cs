@@ -467,7 +467,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
   /// <summary>
   /// The event arguments passed on <see cref="DragDropService"/> for drag and drop handling.
   /// </summary>
-  public class DragDropServiceDropEventArgs : EventArgs
+  public class DragDropServiceDropEventArgs : telrotia.Windows.DragDrop.DropCommandEventArgs
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="DragDropServiceDropEventArgs"/> class.
@@ -475,6 +475,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
     /// <param name="dragItem">The drag item.</param>
     /// <param name="dropItem">The drop item.</param>
     public DragDropServiceDropEventArgs(object dragItem, object dropItem)
+      : base(dragItem, dropItem)
     {
       // Either value may be null. The drag item is null when the drag carried no data object.
       DragItem = dragItem;

@@ -293,6 +293,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
 
         public ParameterListContext ParameterListContext { get; private set; }
 
+        /// <summary>
+        /// The rows TreeFilterConverter filters and sorts: one tree item per parameter of the
+        /// selected device.
+        /// </summary>
+        public IList<ITreeItem> TreeItems => MainViewModel?.SelectedDeviceShell?.DeviceParameterList.GetAll()
+            .Select(x => (ITreeItem)new TreeItem(x, x.CanOpenAddress, x.ProfibusAddress, x.SercosAddress)).ToList();
+
         public Window CurrentWindow { get; private set; }
 
         /// <summary>
