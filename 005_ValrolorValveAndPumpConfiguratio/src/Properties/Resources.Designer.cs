@@ -552,6 +552,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Start screen.
+        /// </summary>
+        public static string MainWindow_StartScreenButtonText {
+            get {
+                return ResourceManager.GetString("MainWindow_StartScreenButtonText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Valrolor Configuration Tool.
         /// </summary>
         public static string MainWindow_Title {

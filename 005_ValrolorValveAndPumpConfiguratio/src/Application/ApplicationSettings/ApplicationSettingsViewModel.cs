@@ -66,6 +66,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
 
                                                                                        // Delete ModelFiles on AppData
                                                                                        DeleteModelFiles();
+                                                                                       HelpVideos.HelpVideosViewModel.ResetSoftware();
                                                                                    };
 
                                                                                    backgroundWorker.RunWorkerCompleted += (s, a) =>

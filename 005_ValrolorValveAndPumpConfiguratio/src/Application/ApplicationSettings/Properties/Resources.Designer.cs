@@ -121,7 +121,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Check for a new software version on Moogs application website..
+        ///   Looks up a localized string similar to Check for a new software version on Valrolor's application website..
         /// </summary>
         public static string ApplicationSettingsWindow_CheckForUpdateLabel1 {
             get {
@@ -323,11 +323,38 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Start gRPC.
+        /// </summary>
+        public static string ApplicationSettingsWindow_Internal_StartGrpcButtonText {
+            get {
+                return ResourceManager.GetString("ApplicationSettingsWindow_Internal_StartGrpcButtonText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stop gRPC.
+        /// </summary>
+        public static string ApplicationSettingsWindow_Internal_StopGrpcButtonText {
+            get {
+                return ResourceManager.GetString("ApplicationSettingsWindow_Internal_StopGrpcButtonText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Store developer access level password in database and unlocks tabs for developer access..
         /// </summary>
         public static string ApplicationSettingsWindow_Internal_StoreDeveloperPasswordTooltip {
             get {
                 return ResourceManager.GetString("ApplicationSettingsWindow_Internal_StoreDeveloperPasswordTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Store user level.
+        /// </summary>
+        public static string ApplicationSettingsWindow_Internal_StoreUserLevelCheckBoxText {
+            get {
+                return ResourceManager.GetString("ApplicationSettingsWindow_Internal_StoreUserLevelCheckBoxText", resourceCulture);
             }
         }
         
