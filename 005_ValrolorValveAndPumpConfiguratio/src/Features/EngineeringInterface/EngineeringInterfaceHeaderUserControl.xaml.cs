@@ -12,7 +12,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
     public partial class EngineeringInterfaceHeaderUserControl : UserControl
     {
         /// <summary>
-        /// Header has no logic. Its XAML holds only an empty Grid.
+        /// Header has no logic. Its XAML holds only the CAN messages check box.
         /// </summary>
         public EngineeringInterfaceHeaderUserControl()
         {

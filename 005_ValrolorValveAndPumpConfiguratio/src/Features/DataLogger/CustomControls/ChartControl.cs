@@ -313,7 +313,7 @@ public class ChartControl : Shape
 
                     points = [.. points.SkipWhile(x => x == null)];
                     Point? previousPoint = null;
-                    foreach (var item in points.Skip(1))
+                    foreach (var item in points)
                     {
                         if (item == null)
                         {
