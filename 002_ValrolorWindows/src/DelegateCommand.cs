@@ -6,7 +6,7 @@ namespace Valrolor.Windows
 	/// <summary>
 	/// Command built from delegates. CanExecuteChanged is CommandManager.RequerySuggested, so
 	/// CommandManager.InvalidateRequerySuggested makes every bound control query CanExecute again.
-	/// Without canExecute the command can always execute.
+	/// Without canExecute the command can always execute. Execute runs only where CanExecute holds.
 	/// </summary>
 	public class DelegateCommand : ICommand
 	{
@@ -34,7 +34,7 @@ namespace Valrolor.Windows
 
 		public void Execute(object parameter) => Execute();
 
-		public void Execute() => _execute();
+		public void Execute() { if (CanExecute(null)) _execute(); }
 	}
 
 	/// <summary>
@@ -65,6 +65,6 @@ namespace Valrolor.Windows
 
 		public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter is T value ? value : default) ?? true;
 
-		public void Execute(object parameter) => _execute(parameter is T value ? value : default);
+		public void Execute(object parameter) { if (CanExecute(parameter)) _execute(parameter is T value ? value : default); }
 	}
 }

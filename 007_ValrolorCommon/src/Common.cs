@@ -232,6 +232,29 @@ namespace Valrolor.Common
         }
     }
 
+    public class IsolatedExecutionContext<T> : IDisposable where T: MarshalByRefObject
+    {
+        public IsolatedExecutionContext()
+        {
+            this.Domain = AppDomain.CreateDomain("Isolated:" + Guid.NewGuid().ToString(), null, AppDomain.CurrentDomain.SetupInformation);
+            Type type = typeof(T);
+            this.Item = (T) this.Domain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName);
+        }
+
+        public T Item { get; }
+
+        private AppDomain Domain { get; set; }
+
+        public void Dispose()
+        {
+            if (this.Domain != null)
+            {
+                AppDomain.Unload(this.Domain);
+                this.Domain = null;
+            }
+        }
+    }
+
     public class NotifyChangeCollection<T> : Collection<T>, INotifyChangeCollection, ICollection, IEnumerable, INotifyPropertyChanged
     {
         private bool _isSupsendedChangeOccurred;
@@ -401,6 +424,59 @@ namespace Valrolor.Common
 
         public override string Message =>
             this.LocalizedMessage.ToString();
+    }
+
+    public static class PasswordService
+    {
+        public static string Decrypt(string key, string encryptedPassword)
+        {
+            try
+            {
+                using (Aes aes = Aes.Create())
+                {
+                    Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(key, Encoding.UTF8.GetBytes("SALT_PLACEHOLDER"));
+                    aes.Key = bytes.GetBytes(aes.KeySize / 8);
+                    aes.IV = bytes.GetBytes(aes.BlockSize / 8);
+                    ICryptoTransform transform = aes.CreateDecryptor(aes.Key, aes.IV);
+                    using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(encryptedPassword)))
+                    {
+                        using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Read))
+                        {
+                            using (StreamReader reader = new StreamReader(stream2))
+                            {
+                                return reader.ReadToEnd();
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public static string Encrypt(string key, string password)
+        {
+            using (Aes aes = Aes.Create())
+            {
+                Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(key, Encoding.UTF8.GetBytes("SALT_PLACEHOLDER"));
+                aes.Key = bytes.GetBytes(aes.KeySize / 8);
+                aes.IV = bytes.GetBytes(aes.BlockSize / 8);
+                ICryptoTransform transform = aes.CreateEncryptor(aes.Key, aes.IV);
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Write))
+                    {
+                        using (StreamWriter writer = new StreamWriter(stream2))
+                        {
+                            writer.Write(password);
+                        }
+                        return Convert.ToBase64String(stream.ToArray());
+                    }
+                }
+            }
+        }
     }
 
     public static class SessionSettings
@@ -591,6 +667,20 @@ namespace Valrolor.Common
             return obj2;
         }
 
+        public static ReturnType Get<ClassType, ReturnType>(Expression<Func<ClassType, object>> property, ReturnType defaultValue) => 
+            Get<ClassType, ReturnType>(null, property, defaultValue);
+
+        public static ReturnType Get<ClassType, ReturnType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property, ReturnType defaultValue)
+        {
+            bool flag;
+            object obj2 = @get(identifiable, property, out flag);
+            if (!flag)
+            {
+                obj2 = defaultValue;
+            }
+            return (ReturnType) obj2;
+        }
+
         private static string getKey<ClassType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property)
         {
             string key = ensureKey(typeof(ClassType), identifiable, property);
@@ -618,6 +708,27 @@ namespace Valrolor.Common
                 }
                 return key;
             }
+        }
+
+        private static string getPropertyName<ClassType>(Expression<Func<ClassType, object>> property)
+        {
+            if (property != null)
+            {
+                MemberExpression body = null;
+                if (property.Body.NodeType == ExpressionType.Convert)
+                {
+                    body = ((UnaryExpression) property.Body).Operand as MemberExpression;
+                }
+                else if (property.Body.NodeType == ExpressionType.MemberAccess)
+                {
+                    body = property.Body as MemberExpression;
+                }
+                if (body != null)
+                {
+                    return body.Member.Name;
+                }
+            }
+            return null;
         }
 
         protected abstract IList<string> GetAllKeys();
@@ -679,6 +790,26 @@ namespace Valrolor.Common
             }
         }
 
+        public static void Set<ClassType, ReturnType>(Expression<Func<ClassType, object>> property, ReturnType value, Action changedAction = null)
+        {
+            Set(null, property, value, changedAction);
+        }
+
+        public static void Set<ClassType, ReturnType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property, ReturnType value, Action changedAction = null)
+        {
+            string key = getKey(identifiable, property);
+            if (key != null)
+            {
+                bool flag;
+                object oldValue = @get(identifiable, property, out flag);
+                Current.SetValue(key, value);
+                if ((((oldValue != null) && !oldValue.Equals(value)) || ((value != null) && !value.Equals(oldValue))) && (changedAction != null))
+                {
+                    changedAction();
+                }
+            }
+        }
+
         protected abstract void SetValue(string key, object value);
 
         public static MemoryApplicationSettings Current
@@ -688,5 +819,12 @@ namespace Valrolor.Common
             set => 
                 (_current = value ?? new MemoryApplicationSettings());
         }
+    }
+
+    public class ArrayListApplicationSettings : ApplicationSettingsBase
+    {
+        [SettingsSerializeAs(SettingsSerializeAs.Binary), UserScopedSetting, DefaultSettingValue("")]
+        public ArrayList ArrayList =>
+            ((ArrayList) this["ArrayList"]);
     }
 }

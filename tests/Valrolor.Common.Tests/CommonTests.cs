@@ -29,14 +29,14 @@ namespace Valrolor.Common.Tests
         [Fact]
         public void ApplicationSettingsSurviveSaveAndLoadInBothStyles()
         {
-            var panel = new Panel { Mode = Mode.On, IsActive = false, Path = "/tmp/x" };
+            var panel = new Panel { Mode = Mode.On, IsActive = false, Path = "logs/x.log" };
             ApplicationSettings.Save();
             ApplicationSettings.Clear();
             Assert.Equal(Mode.Off, panel.Mode);
             ApplicationSettings.Load();
             Assert.Equal(Mode.On, panel.Mode);
             Assert.False(panel.IsActive);
-            Assert.Equal("/tmp/x", panel.Path);
+            Assert.Equal("logs/x.log", panel.Path);
             Assert.False(ApplicationSettings.Get<Panel, bool>(panel, true, "IsActive"));
         }
 

@@ -471,7 +471,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
                 DeviceListViewModel.SelectDeviceShellCommand.Execute(device);
             });
 
-            // Blocks until the device is Detected or Ready. If that takes more than 20 seconds,
+            // Blocks until the device is Uninitialized or Initialized. If that takes more than 20 seconds,
             // the task is cancelled and Wait throws.
             WaitForDeviceIsInitialized(device.DeviceModel).Wait();
 
@@ -479,7 +479,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
         }
 
         /// <summary>
-        /// A device already Detected or Ready completes at once with no subscription. Otherwise the
+        /// A device already Uninitialized or Initialized completes at once with no subscription. Otherwise the
         /// handler removes itself on success.
         /// </summary>
         private Task WaitForDeviceIsInitialized(IDeviceModel deviceModel)

@@ -59,8 +59,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
             ExecuteExportCommand = new DelegateCommand<Window>(x => !IsExecuting && !string.IsNullOrEmpty(FilePath) && FileSelected && !string.IsNullOrEmpty(Path.GetFileName(FilePath)) && (!FileExists || OverrideExistingFile),
                 x =>
                 {
-                    // Repeated here because TextBoxCommitCommand calls Execute without checking
-                    // CanExecute first.
+                    // Part of CanExecute, which Execute checks first, repeated here.
                     if (!IsExecuting && !string.IsNullOrEmpty(FilePath) && (!FileExists || OverrideExistingFile))
                     {
                         ErrorMessage = null;

@@ -93,8 +93,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger {
 			DataLoggerViewModel.SetAsDataLoggerTriggerParameterCommand = new DelegateCommand<DragDropServiceDropEventArgs>(
 					x => (x.DragItem is IntegerDeviceParameter || x.DragItem is DoubleDeviceParameter) && (x.DragItem as DeviceParameter).CanOpenAddress != null && x.DropItem is DataLoggerTriggerConfiguration,
 					x => {
-						// Execute checks the drag and drop types again because it can be called
-						// without a prior CanExecute. A parameter whose CanOpenAddress is null is
+						// Execute checks the drag and drop types again, as CanExecute (checked first)
+						// does. A parameter whose CanOpenAddress is null is
 						// never assigned.
 						if (x.DragItem is DeviceParameter && (x.DragItem as DeviceParameter).CanOpenAddress != null && x.DropItem is DataLoggerTriggerConfiguration) {
 							(x.DropItem as DataLoggerTriggerConfiguration).ChangeTriggerDeviceParameter(x.DragItem as DeviceParameter);

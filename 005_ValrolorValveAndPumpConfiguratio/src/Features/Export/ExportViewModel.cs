@@ -216,7 +216,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
                 // Ensure the filepath is up to date (e.g. in case the user has entered it manually in the TextBox and hadn't press Enter key)
                 FilePath = FullFilePath;
 
-                // The checks are repeated because TextBoxCommitCommand calls Execute directly.
+                // The checks repeat part of CanExecute, which Execute checks first.
                 if (IsExecuting == false && string.IsNullOrEmpty(FilePath) == false && (FileExists == false || OverrideExistingFile == true))
                 {
                     IsExecuting = true;

@@ -75,8 +75,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
 
             this.ExecuteImportCommand = new DelegateCommand(() => !this.IsExecuting && this.ImportCommand.IsFileValid, () =>
             {
-                // The guard is repeated because Execute can be invoked without a prior CanExecute
-                // check.
+                // The guard repeats CanExecute, which Execute checks first.
                 if (this.IsExecuting || (this.ImportCommand.IsFileValid == false))
                 {
                     return;

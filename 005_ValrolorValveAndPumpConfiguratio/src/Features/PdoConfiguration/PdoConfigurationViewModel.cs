@@ -45,9 +45,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                      ((x.DropItem as PdoConfigurationViewModel).ProcessDataObjects?.MappableDeviceParameterList?.Items?.Contains(x.DragItem as DeviceParameter) == false),
                 x =>
                 {
-                    // Execute repeats the type and read-only tests so a direct call that skips
-                    // CanExecute cannot cast the wrong item or change a read-only bus; the
-                    // duplicate test is done only in CanExecute.
+                    // Execute repeats the type and read-only tests of CanExecute, which Execute
+                    // checks first; the duplicate test is done only in CanExecute.
                     if ((x.DragItem is DeviceParameter) && (x.DropItem is PdoConfigurationViewModel) && (!(x.DropItem as PdoConfigurationViewModel).ReadOnly))
                         (x.DropItem as PdoConfigurationViewModel).ProcessDataObjects.MappableDeviceParameterList.AddDeviceParameter(x.DragItem as DeviceParameter);
                 });
