@@ -48,15 +48,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunica
                     // Acting only on a real change keeps the stored list free of duplicates and
                     // avoids resynchronizing needlessly. Each branch reads the list, edits it,
                     // writes the whole list back, and then refreshes the overview.
-                    // GlobalCommunicationOverviewUserControl.CurrentViewModel must be set before
-                    // any toggle.
+                    // Until the overview has been shown there is no CurrentViewModel to refresh;
+                    // it reads the stored list when it is created.
                     if (value && !IsChecked)
                     {
                         var configurationItem = new ConfigurationItem(FieldBusInterface);
                         var configuredTransmissionTypes = configurationItem.ConfiguredTransmissionTypes;
                         configuredTransmissionTypes.Add(Type);
                         configurationItem.ConfiguredTransmissionTypes = configuredTransmissionTypes;
-                        GlobalCommunicationOverviewUserControl.CurrentViewModel.Synchronize(FieldBusInterface);
+                        GlobalCommunicationOverviewUserControl.CurrentViewModel?.Synchronize(FieldBusInterface);
                     }
                     else if (!value && IsChecked)
                     {
@@ -64,7 +64,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunica
                         var configuredTransmissionTypes = configurationItem.ConfiguredTransmissionTypes;
                         configuredTransmissionTypes.Remove(Type);
                         configurationItem.ConfiguredTransmissionTypes = configuredTransmissionTypes;
-                        GlobalCommunicationOverviewUserControl.CurrentViewModel.Synchronize(FieldBusInterface);
+                        GlobalCommunicationOverviewUserControl.CurrentViewModel?.Synchronize(FieldBusInterface);
                     }
                 }
             }

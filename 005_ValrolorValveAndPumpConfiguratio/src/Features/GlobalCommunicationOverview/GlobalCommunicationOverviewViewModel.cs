@@ -22,7 +22,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunica
         {
             ClearCommand = new DelegateCommand(() => CommunicationEntries.Clear());
 
-            CommunicationEntries = new(() => OnPropertyChanged<GlobalCommunicationOverviewViewModel>(x => x.CommunicationEntries));
+            // The factory's collection raises CollectionChanged, so the bound list shows each entry
+            // added from a receive callback.
+            CommunicationEntries = CollectionFactory.Create<CommunicationEntry>();
 
             // Must exist before the gateway subscription and the first synchronization below,
             // since both read and fill it.
@@ -63,7 +65,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunica
         /// <summary>
         /// Gets the communication entries
         /// </summary>
-        public NotifyChangeCollection<CommunicationEntry> CommunicationEntries { get; }
+        public IDataCollection<CommunicationEntry> CommunicationEntries { get; }
 
         // Private Properties (1) 
 

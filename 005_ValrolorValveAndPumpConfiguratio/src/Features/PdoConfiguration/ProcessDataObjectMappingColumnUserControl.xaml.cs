@@ -56,11 +56,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                         return; 
                     }
 
-#pragma warning disable CS0618 // Type or member is obsolete
-                    // The picker needs the MainViewModel of the hosting window. Without one
-                    // nothing opens and the click stays unhandled.
-                    if (ViewModelBase.FindParent<Window>(this) is Window window && window.DataContext is MainViewModel mainViewModel)
-#pragma warning restore CS0618 // Type or member is obsolete
+                    // The picker needs the MainViewModel, the main window's DataContext (the
+                    // windows hosting this view hold the device model). Without one nothing opens
+                    // and the click stays unhandled.
+                    if (App.CurrentApp.MainWindow?.DataContext is MainViewModel mainViewModel)
                     {
                         var ioContext = selectedProcessDataObjectMappingViewModel.ProcessDataObjectViewModel.PdoConfigurationViewModel.ProcessDataObjects;
                         // Set different parameter list context here
