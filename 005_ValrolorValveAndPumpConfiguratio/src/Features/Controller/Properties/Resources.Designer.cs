@@ -152,7 +152,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Controller.Prop
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PilotSetPointValue.
+        ///   Looks up a localized string similar to Pilot set point value.
         /// </summary>
         public static string MasterPumpUserControl_PilotSetPointValue {
             get {
