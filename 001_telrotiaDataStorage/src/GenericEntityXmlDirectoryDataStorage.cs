@@ -19,9 +19,8 @@ namespace telrotia.DataStorage
       }
       
       PathName = pathName;
-      // One trailing backslash is removed so that joins with @"\" do not double the separator. For
-      // example, "C:\data\" becomes "C:\data".
-      if (PathName.EndsWith(@"\"))
+      // One trailing separator is removed. For example, "C:\data\" becomes "C:\data".
+      if (PathName.EndsWith(Path.DirectorySeparatorChar.ToString()))
       {
         PathName = PathName.Substring(0, PathName.Length - 1);
       }
@@ -223,7 +222,7 @@ namespace telrotia.DataStorage
     private GenericEntityXmlFileDataStorage getGenericEntityXmlFileDataStorage(string applicationKey, string fullClassName)
     {
       string directoryName = getDirectoryName(applicationKey);
-      string fileName = directoryName + @"\" + fullClassName + ".xml";
+      string fileName = Path.Combine(directoryName, fullClassName + ".xml");
       if (!isWithin(directoryName, fileName))
       {
         throw new ArgumentException("invalid full class name", "fullClassName");
@@ -276,13 +275,13 @@ namespace telrotia.DataStorage
             }
           }
 
-          return PathName + @"\" + Guid.NewGuid().ToString();
+          return Path.Combine(PathName, Guid.NewGuid().ToString());
         }
       }
 
       // A plain key maps straight to a subfolder. Keys such as ".." that resolve outside PathName
       // are rejected.
-      string applicationDirectoryName = PathName + @"\" + applicationKey;
+      string applicationDirectoryName = Path.Combine(PathName, applicationKey);
       if (!isWithin(PathName, applicationDirectoryName))
       {
         throw new ArgumentException("invalid application key", "applicationKey");

@@ -24,8 +24,7 @@ namespace telrotia.DataStorage.Tests
         protected override ClientCredentials ServiceAdministratorCredentials => null;
     }
 
-    // XmlDirectoryDataStorage joins paths with @"\" (Windows) and does not run here; SQL Server needs a server;
-    // the encrypted XmlFileDataStorage needs bcrypt.dll/AesCng (Windows).
+    // SQL Server needs a server; the encrypted XmlFileDataStorage needs bcrypt.dll/AesCng (Windows).
     public class DataStorageTests
     {
         private static void SaveFindSelectDelete(IDataStorage storage)
@@ -54,6 +53,21 @@ namespace telrotia.DataStorage.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void XmlDirectoryDataStorage_SavesFindsSelectsDeletesAndKeepsItInTheDirectory()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                SaveFindSelectDelete(new XmlDirectoryDataStorage("app", directory));
+                Assert.Equal("two", Assert.Single(new XmlDirectoryDataStorage("app", directory).Select<Item>()).Text);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
             }
         }
 
