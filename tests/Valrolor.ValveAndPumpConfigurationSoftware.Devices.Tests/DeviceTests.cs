@@ -259,8 +259,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             var cusint = Find<IntegerDeviceParameter>("cusint");
             dataLogger.Channels[0].ChangeChannelDeviceParameter(cusint);
             Valve.Until(() => (long)Node.GetValue(0x3107, 1) == 1);
-            // The device has finished a recording of 4 samples (32-bit channel values in 16-bit memory cells)
-            Node.SetValue(0x3104, 0, 4L);
+            // The device has finished a recording of 3 samples (32-bit channel values in 16-bit memory cells) in a longer memory
+            Node.SetValue(0x3104, 0, 3L);
             Node.SetValue(0x3105, 0, new byte[] { 0, 0, 0, 5, 0, 0, 0, 6, 0, 0, 0, 7, 0, 0, 0, 8 });
             Node.SetValue(0x3101, 0, 3L);
             dataLogger.IsStarted = true;
@@ -273,7 +273,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
                 dataLogger.IsStarted = false;
             }
             var record = dataLogger.RecordHistory.First();
-            Assert.Equal(new double?[] { 5, 6, 7, 8 }, DataLoggerRecordParser.ParseChannelData(record, false, out _)[0].Select(x => x.Value));
+            Assert.Equal(new double?[] { 5, 6, 7 }, DataLoggerRecordParser.ParseChannelData(record, false, out _)[0].Select(x => x.Value));
 
             var file = TempFile("records.xml");
             dataLogger.ExportDataLoggerRecords(file);

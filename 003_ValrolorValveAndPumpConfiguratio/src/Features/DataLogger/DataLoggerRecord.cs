@@ -34,13 +34,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
             DataLoggerMemoryDataType = dataLogger.FirstMemoryDeviceParameter.DataType;
             SampleStartOffset = (int)dataLogger.SampleStartOffsetDeviceParameter.NumericValue;
 
-            // Keeps number-of-samples times bytes-per-sample entries, capped at the values
-            // available. Example: 100 samples, an Integer16 channel and an Unsigned8 channel with
-            // non-Unsigned16 memory gives 2 + 1 = 3, so 300 entries. Channels must not be empty,
+            // Keeps the entries that number-of-samples times bytes-per-sample fill (an Unsigned16
+            // memory entry holds two bytes), capped at the values available. Example: 100 samples,
+            // an Integer16 channel and an Unsigned8 channel with non-Unsigned16 memory gives
+            // 2 + 1 = 3, so 300 entries. Channels must not be empty,
             // because Aggregate without a seed throws on an empty sequence.
+            var entryByteLength = DataLoggerMemoryDataType == IntegerDataType.Unsigned16 ? 2 : 1;
             DataLoggerMemory = new List<long?>(dataLogger.ValuesWithInvalidIndices.Take(Math.Min(dataLogger.ValuesWithInvalidIndices.Count,
-                (int)dataLogger.NumberOfSamplesDeviceParameter.NumericValue *
-                ChannelParameterTypes.Select(x => CalcByteLength(DataLoggerMemoryDataType, x)).Aggregate((a, b) => a + b))));
+                ((int)dataLogger.NumberOfSamplesDeviceParameter.NumericValue *
+                ChannelParameterTypes.Select(x => CalcByteLength(DataLoggerMemoryDataType, x)).Aggregate((a, b) => a + b) + entryByteLength - 1) / entryByteLength)));
 
             // A trigger setting whose parameter is absent is stored as null rather than failing.
             TriggerReferenceParameterValue = dataLogger.TriggerConfiguration.ReferenceDeviceParameter?.Value;
