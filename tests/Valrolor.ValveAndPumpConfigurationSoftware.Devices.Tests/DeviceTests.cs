@@ -187,6 +187,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             Assert.Contains(File.ReadAllLines(file), x => x.StartsWith("cusint ") && x.EndsWith("\t77"));
 
             Write(cusint, 78);
+            // One element is written through its block, then the device's block changes
+            Run("cusblk[1] " + Find<IntegerDeviceParameter>("cusblk[1]").Value);
+            Node.SetValue(0x2203, 0, new byte[16]);
+            Shell.ReadWaiting(Find<IntegerDataBlockDeviceParameter>("cusblk"));
             var import = new Features.Import.ImportCommand(Model);
             Await(done => import.Analyze(file, done));
             Assert.True(import.IsFileValid);

@@ -142,8 +142,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             }
 
             // Completion is reported right after the write is issued. The success and failure
-            // callbacks may run later and add their results afterwards.
-            WriteDeviceParameter?.DeviceShell?.Write(WriteDeviceParameter, byteValue, true, true, false, true, true, null, 
+            // callbacks may run later and add their results afterwards. The written parameter's
+            // lock is released by the write, a block element's lock when its block is written.
+            WriteDeviceParameter?.DeviceShell?.Write(WriteDeviceParameter, byteValue, true, true, false, true, true, x => DeviceParameter.ReleaseWriteLock(), 
             x =>
             {
                 var localizedStr = new LocalizedString(() => Properties.Resources.WriteParameterCommand_DoneMessage);
