@@ -234,7 +234,7 @@ namespace Valrolor.FieldBusCommunication
                             // add this code, so we at least have a stable communication with all Valrolor native FBCs. 
                             try
                             {
-                                return x.DefinedTypes.Select(y => y.AsType());
+                                return x.DefinedTypes.Select(y => y.AsType()).ToList();
                             }
                             catch (Exception ex)
                             {

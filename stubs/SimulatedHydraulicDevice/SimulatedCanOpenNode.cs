@@ -18,7 +18,7 @@ namespace SimulatedHydraulicDevice
 
         private readonly object _sync = new object();
         private readonly VirtualCanBus _bus;
-        private readonly SdoServer _sdoServer;
+        private SdoServer _sdoServer;
         private readonly Dictionary<int, byte[]> _stored;
         private readonly uint?[] _selective = new uint?[4];
         private readonly uint[] _remoteSlave = new uint[6];
@@ -217,6 +217,7 @@ namespace SimulatedHydraulicDevice
                 SetBitRate(BitConverter.ToInt32(bitRate, 0));
             }
             _lssConfigurationState = false;
+            _sdoServer = new SdoServer(Dictionary);     // transfers in progress end with the reset
             BootUp();
         }
 

@@ -237,6 +237,8 @@ namespace Valrolor.FieldBusCommunication.Tests
                 Func<NetworkManagementProducerState?> heartbeat = () => Received<NetworkManagementHeartbeatTransmission>(0x13).LastOrDefault()?.ProducerState;
                 Run(done => new NetworkManagementNodeControlTransmission(NetworkManagementCommandSpecifier.Start, 0x13, CobIds.NetworkManagementBroadcastCobId, done));
                 Until(() => heartbeat() == NetworkManagementProducerState.Operational);
+                // A segmented upload the reset below breaks off
+                VirtualCanBus.Current.Transmit(this, new VirtualCanFrame(0x613, new byte[] { 0x40, 0x0A, 0x10, 0, 0, 0, 0, 0 }));
                 Run(done => new NetworkManagementNodeControlTransmission(NetworkManagementCommandSpecifier.Stop, 0x13, CobIds.NetworkManagementBroadcastCobId, done));
                 Until(() => heartbeat() == NetworkManagementProducerState.Stopped);
 
@@ -244,6 +246,7 @@ namespace Valrolor.FieldBusCommunication.Tests
                 Run(done => new NetworkManagementNodeControlTransmission(NetworkManagementCommandSpecifier.ResetNode, 0x13, CobIds.NetworkManagementBroadcastCobId, done));
                 Until(() => Received<NetworkManagementBootUpTransmission>(0x13).Count > bootUps);
                 Until(() => heartbeat() == NetworkManagementProducerState.PreOperational);
+                Assert.Equal(BitConverter.GetBytes(100), Run(done => new ServiceDataObjectUploadTransmission(0x13, 0x2200, 0, CobIds.TransmitServiceDataCobId, CobIds.ReceiveServiceDataCobId, done)).Data);
             }
         }
 

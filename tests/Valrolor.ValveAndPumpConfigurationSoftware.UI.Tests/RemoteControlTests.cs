@@ -21,9 +21,8 @@ using FieldBusInterface = Valrolor.ValveAndPumpConfigurationSoftware.Services.Ge
 namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests
 {
     /// <summary>
-    /// The simulated valve behind the gateway, started below its scan of the assemblies (under Mono the scan throws
-    /// past its try at the WPF assemblies beside these tests): its state as the start sets it, then the Ixxat provider
-    /// added as the scan adds it below its WMI driver check. RemoteControlService runs on a server at 127.0.0.1
+    /// The simulated valve behind the started gateway, the Ixxat provider added as the gateway's scan adds it below its
+    /// WMI driver check. RemoteControlService runs on a server at 127.0.0.1
     /// (GrpcControl's own start lies behind the domain check).
     /// </summary>
     public sealed class RemoteControlServer : IDisposable
@@ -38,7 +37,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests
             VirtualCanBus.Current.Bitrate = CanBitrate.Cia500KBit;
             Node = new SimulatedCanOpenNode(0x20);
             Node.Start();
-            typeof(FieldBusItemBase).GetProperty(nameof(FieldBusItemBase.CommunicationState)).GetSetMethod(true).Invoke(FieldBusGateway.Current, new object[] { CommunicationState.Started });
+            FieldBusGateway.Current.StartCommunication();
+            Until(() => FieldBusGateway.Current.CommunicationState == CommunicationState.Started);
             typeof(FieldBusGateway).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FieldBusGateway.Current, new object[] { _provider });
             Interface = Until(() => FieldBusGateway.Current.FieldBusInterfaces.OfType<IxxatCanInterface>().FirstOrDefault());
             Interface.BitRate = CanOpenBitRate.BitRate500KBit;
@@ -69,11 +69,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests
             _channel.ShutdownAsync().Wait();
             _server.ShutdownAsync().Wait();
             DeviceShellDetector.Current.StopDeviceDetection();
-            _provider.StopCommunication();
+            FieldBusGateway.Current.StopCommunication();
+            Until(() => FieldBusGateway.Current.CommunicationState == CommunicationState.Stopped, 15000);
             Node.Dispose();
         }
 
-        private static T Until<T>(Func<T> probe, int milliseconds = 5000)
+        internal static T Until<T>(Func<T> probe, int milliseconds = 5000)
         {
             var watch = Stopwatch.StartNew();
             var value = probe();

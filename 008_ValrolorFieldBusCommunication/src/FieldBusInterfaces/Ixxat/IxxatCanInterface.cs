@@ -834,8 +834,8 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                     Logger.Add(new LogEntry(canControl.GetType(), string.Format("{0}: Start with bit rate {1}", UniqueId, Convert(bitRate))));
                     canControl.InitLine(CanOperatingModes.Standard, bitRate);
                     canControl.StartLine();
-                    // Set only after StartLine returns. If any step throws, the flag stays false
-                    // and the fixed-rate case retries on the next control pass.
+                    // Set only after StartLine returns. If a step after the first stop throws, both
+                    // flags are false and the fixed-rate case retries on the next control pass.
                     IsCanControlStarted = true;
                     IsStarted = true;
                 }
