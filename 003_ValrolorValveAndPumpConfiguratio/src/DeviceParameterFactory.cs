@@ -320,6 +320,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         existingChildDeviceParameter.SingleElement = y.SingleElement;
                         existingChildDeviceParameter.ParentArrayDeviceParameter = existingArrayDeviceParameter;
                         existingChildDeviceParameterList.Remove(existingChildDeviceParameter);
+                        // The dropped new child may stand in the shell list's search cache under this name.
+                        deviceShell.DeviceParameterList.ClearCache(y);
                     }
                     else
                     {

@@ -179,6 +179,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
         [Fact]
         public void ExportedParametersImportIntoAChangedDevice()
         {
+            // The model's parameter list is built a second time, as a model initialised again (after a failure, or a new model on the shell) builds it
+            typeof(DeviceShell).Assembly.GetType(typeof(DeviceShell).Namespace + ".DeviceParameterFactory").GetMethod("EnsureDeviceParameterList")
+                .Invoke(null, new object[] { Shell, Model.FirmwareVersion.GetFirmwareXml(), null, new Action<decimal>(x => { }), null });
             var file = TempFile("export.txt");
             var cusint = Find<IntegerDeviceParameter>("cusint");
             Write(cusint, 77);
