@@ -166,15 +166,15 @@ public class ChangeModeIdViewModel : ViewModelBase
     public MainViewModel MainViewModel { get; }
     public CanOpenInterface CanOpenInterface { get; }
 
-    private NotifyChangeCollection<ExecutionLogItem>? _executionLog;
+    private IDataCollection<ExecutionLogItem>? _executionLog;
 
-    public NotifyChangeCollection<ExecutionLogItem> ExecutionLog
+    public IDataCollection<ExecutionLogItem> ExecutionLog
     {
         get
         {
-            // Created on first use. Any change to the collection raises PropertyChanged for
-            // ExecutionLog.
-            return _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged<ChangeModeIdViewModel>(x => x.ExecutionLog)));
+            // Created on first use. The collection raises its own collection change
+            // notifications, so a list bound to it follows each entry.
+            return _executionLog ?? (_executionLog = CollectionFactory.Create<ExecutionLogItem>());
         }
     }
 

@@ -92,7 +92,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     private int _selectedDelayTime;
     private int _selectedNodeId;
     private CanOpenBitRate _selectedBitRate;
-    private NotifyChangeCollection<ExecutionLogItem> _executionLog;
+    private IDataCollection<ExecutionLogItem> _executionLog;
 
     #endregion
 
@@ -313,10 +313,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ChangeNodeId
     }
 
     /// <summary>
-    /// Created on first use. The collection raises ExecutionLog change notifications when it is
-    /// modified.
+    /// Created on first use. The collection raises its own collection change notifications, so a
+    /// list bound to it follows each entry.
     /// </summary>
-    public NotifyChangeCollection<ExecutionLogItem> ExecutionLog => _executionLog ?? (_executionLog = new NotifyChangeCollection<ExecutionLogItem>(() => OnPropertyChanged<ChangeNodeIdAndBitRateViewModel>(x => x.ExecutionLog)));
+    public IDataCollection<ExecutionLogItem> ExecutionLog => _executionLog ?? (_executionLog = CollectionFactory.Create<ExecutionLogItem>());
     #endregion
 
     #region private readonly properties
