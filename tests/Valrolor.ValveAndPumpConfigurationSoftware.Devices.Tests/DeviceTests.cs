@@ -362,7 +362,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
 
         private void ResetNode()
         {
+            var device = Shell.CurrentFieldBusDevice;
             Shell.SendNetworkManagementNodeControlTransmissionWaiting(NetworkManagementCommandSpecifier.ResetNode);
+            // The reset is only sent: the program drops the node on its boot-up message and finds it again where it booted
+            Valve.Until(() => Shell.CurrentFieldBusDevice != null && Shell.CurrentFieldBusDevice != device && Model.State == DeviceModelState.Initialized, 20000);
             ChangeAccessLevel(AccessLevel.Level1);     // the reset node is back at its lowest level
         }
 

@@ -254,7 +254,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 {
                     try
                     {
-                        Thread.CurrentThread.Name = "ExportCommand.ExecuteThread";
+                        Thread.CurrentThread.Name ??= "ExportCommand.ExecuteThread";
                         // Any old file is removed before the long-running reads, so a failed run
                         // does not leave a stale export behind.
                         if (File.Exists(filePath))
@@ -588,7 +588,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                 worker.WorkerReportsProgress = true;
                 worker.DoWork += (s, a) =>
                 {
-                    Thread.CurrentThread.Name = "ExportCommand.AnalyzeThread";
+                    Thread.CurrentThread.Name ??= "ExportCommand.AnalyzeThread";
                     MessageCommand cmd = new MessageCommand();
                     InfoMessageCommandResult info = new InfoMessageCommandResult(new LocalizedString(() => Resources.ExportCommand_Loading));
                     cmd.Add(info);

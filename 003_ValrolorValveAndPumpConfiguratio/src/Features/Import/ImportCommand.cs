@@ -189,7 +189,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
                 worker.WorkerReportsProgress = true;
                 worker.DoWork += delegate
                     {
-                        Thread.CurrentThread.Name = "ImportCommand.Analyze";
+                        Thread.CurrentThread.Name ??= "ImportCommand.Analyze";
                         // If the file is missing, the worker returns without adding a message, and
                         // IsFileValid stays false.
                         if (File.Exists(FilePath) == false)
@@ -379,7 +379,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
                     {
                         try
                         {
-                            Thread.CurrentThread.Name = "ImportCommand.ExecuteThread";
+                            Thread.CurrentThread.Name ??= "ImportCommand.ExecuteThread";
 
                             System.Threading.AutoResetEvent resetEvent = new AutoResetEvent(false);
                             // If the file changed since the last analysis, it is analysed again

@@ -110,7 +110,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ReadAllDev
                 // Start the background task
                 worker.DoWork += delegate (object s, DoWorkEventArgs args)
                 {
-                    Thread.CurrentThread.Name = $"{nameof(ReadAllDeviceParameterCommand)}.Execute";
+                    Thread.CurrentThread.Name ??= $"{nameof(ReadAllDeviceParameterCommand)}.Execute";
 
                     var loadingCommand = new ReadAllCommand();
 

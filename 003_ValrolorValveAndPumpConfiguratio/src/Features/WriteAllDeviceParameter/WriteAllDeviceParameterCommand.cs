@@ -111,7 +111,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.WriteAllDe
                 worker.WorkerReportsProgress = true;
                 worker.DoWork += (s, a) =>
                     {
-                        Thread.CurrentThread.Name = "WriteAllDeviceParameterCommand.Execute";
+                        Thread.CurrentThread.Name ??= "WriteAllDeviceParameterCommand.Execute";
 
                         var progressCmd = new WriteAllCommand();
                         var loadingMsg = new InfoMessageCommandResult(new LocalizedString(() => Resources.WriteAllDeviceParameterCommand_Loading));
