@@ -114,7 +114,7 @@ namespace telrotia.DataStorage {
       }
       var currentAdministratorUserName = ServiceAdministratorCredentials != null && ServiceAdministratorCredentials.UserName != null ? ServiceAdministratorCredentials.UserName.UserName : null;
       var currentAdministratorPassWord = ServiceAdministratorCredentials != null && ServiceAdministratorCredentials.UserName != null ? ServiceAdministratorCredentials.UserName.Password : null;
-      if(administratorCredentials.UserName.UserName == currentAdministratorUserName && administratorCredentials.UserName.Password == currentAdministratorPassWord) {
+      if(currentAdministratorUserName != null && administratorCredentials.UserName.UserName == currentAdministratorUserName && administratorCredentials.UserName.Password == currentAdministratorPassWord) {
         return GenericEntityDataStorage.FindApplicationKeys(); 
       }
       return new List<string>();
