@@ -163,7 +163,8 @@ namespace telrotia.DataStorage
             string serviceAdminPassword = this.ServiceAdministratorCredentials != null &&
                                           this.ServiceAdministratorCredentials.UserName != null ? this.ServiceAdministratorCredentials.UserName.Password : null;
 
-            if (administratorCredentials.UserName.UserName == serviceAdminName &&
+            if (serviceAdminName != null &&
+                administratorCredentials.UserName.UserName == serviceAdminName &&
                 administratorCredentials.UserName.Password == serviceAdminPassword)
             {
                 return this.GenericEntityDataStorage.FindApplicationKeys();
