@@ -90,6 +90,7 @@ namespace telrotia.DataStorage {
 			if (string.IsNullOrEmpty(applicationKey) || string.IsNullOrEmpty(fullClassName)) {
 				return result;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(applicationKey) && _dataStorage[applicationKey].ContainsKey(fullClassName)) {
 				foreach (GenericEntity genericEntity in _dataStorage[applicationKey][fullClassName].Values) {
 					result.Add(genericEntity);
@@ -106,6 +107,7 @@ namespace telrotia.DataStorage {
 			if (genericEntity == null) {
 				return;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(genericEntity.ApplicationKey) && _dataStorage[genericEntity.ApplicationKey].ContainsKey(genericEntity.FullClassName) && _dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].ContainsKey(genericEntity.EntityId)) {
 				_dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].Remove(genericEntity.EntityId);
 			}
@@ -119,9 +121,11 @@ namespace telrotia.DataStorage {
 			if (genericEntities == null || genericEntities.Count == 0) {
 				return;
 			}
-			foreach (GenericEntity genericEntity in genericEntities) {
-				if (_dataStorage.ContainsKey(genericEntity.ApplicationKey) && _dataStorage[genericEntity.ApplicationKey].ContainsKey(genericEntity.FullClassName) && _dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].ContainsKey(genericEntity.EntityId)) {
-					_dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].Remove(genericEntity.EntityId);
+			lock (_lock) {
+				foreach (GenericEntity genericEntity in genericEntities) {
+					if (_dataStorage.ContainsKey(genericEntity.ApplicationKey) && _dataStorage[genericEntity.ApplicationKey].ContainsKey(genericEntity.FullClassName) && _dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].ContainsKey(genericEntity.EntityId)) {
+						_dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].Remove(genericEntity.EntityId);
+					}
 				}
 			}
 		}
@@ -135,6 +139,7 @@ namespace telrotia.DataStorage {
 			if (string.IsNullOrEmpty(applicationKey) || string.IsNullOrEmpty(fullClassName)) {
 				return;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(applicationKey) && _dataStorage[applicationKey].ContainsKey(fullClassName)) {
 				_dataStorage[applicationKey][fullClassName].Clear();
 			}
@@ -148,6 +153,7 @@ namespace telrotia.DataStorage {
 			if (string.IsNullOrEmpty(applicationKey)) {
 				return;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(applicationKey)) {
 				_dataStorage[applicationKey].Clear();
 			}
@@ -162,6 +168,7 @@ namespace telrotia.DataStorage {
 			if (string.IsNullOrEmpty(applicationKey)) {
 				return result;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(applicationKey)) {
 				foreach (string fullClassName in _dataStorage[applicationKey].Keys) {
 					if (!result.Contains(fullClassName)) {
@@ -177,6 +184,7 @@ namespace telrotia.DataStorage {
 		/// </summary>
 		public IList<string> FindApplicationKeys() {
 			IList<string> result = new List<string>();
+			lock (_lock)
 			foreach (string applicationKey in _dataStorage.Keys) {
 				if (!result.Contains(applicationKey)) {
 					result.Add(applicationKey);
