@@ -136,6 +136,7 @@ namespace telrotia.DataStorage
                 return genericEntities;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(applicationKey) &&
                 this._dataStorage[applicationKey].ContainsKey(fullClassName))
             {
@@ -163,6 +164,7 @@ namespace telrotia.DataStorage
                 return;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(genericEntity.ApplicationKey) &&
                 this._dataStorage[genericEntity.ApplicationKey].ContainsKey(genericEntity.FullClassName) &&
                 this._dataStorage[genericEntity.ApplicationKey][genericEntity.FullClassName].ContainsKey(genericEntity.EntityId))
@@ -182,6 +184,7 @@ namespace telrotia.DataStorage
                 return;
             }
 
+            lock (this._lock)
             foreach (GenericEntity genericEntity in genericEntities)
             {
                 if (this._dataStorage.ContainsKey(genericEntity.ApplicationKey) &&
@@ -206,6 +209,7 @@ namespace telrotia.DataStorage
                 return;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(applicationKey) && this._dataStorage[applicationKey].ContainsKey(fullClassName))
             {
                 this._dataStorage[applicationKey][fullClassName].Clear();
@@ -223,6 +227,7 @@ namespace telrotia.DataStorage
                 return;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(applicationKey))
             {
                 this._dataStorage[applicationKey].Clear();
@@ -247,6 +252,7 @@ namespace telrotia.DataStorage
                 return fullClassNames;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(applicationKey))
             {
                 foreach (string fullClassName in this._dataStorage[applicationKey].Keys)
@@ -269,6 +275,7 @@ namespace telrotia.DataStorage
         {
             IList<string> applicationKeys = new List<string>();
 
+            lock (this._lock)
             foreach (string applicationKey in this._dataStorage.Keys)
             {
                 if (!applicationKeys.Contains(applicationKey))
