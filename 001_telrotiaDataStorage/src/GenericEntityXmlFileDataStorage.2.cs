@@ -140,7 +140,7 @@ namespace telrotia.DataStorage
           File.WriteAllText(FileNameDat, xmlData);
 
           // Delete old one if any
-          if (File.Exists(FileNameXml))
+          if (FileNameXml != FileNameDat && File.Exists(FileNameXml))
           {
             File.Delete(FileNameXml);
           }
