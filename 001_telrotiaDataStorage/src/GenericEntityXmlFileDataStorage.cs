@@ -461,12 +461,12 @@ namespace telrotia.DataStorage
                     File.WriteAllText(fileName, enc);
 
                     // Try Clean Up Old File Structures
-                    if (File.Exists(FileNameXml))
+                    if (FileNameXml != fileName && File.Exists(FileNameXml))
                     {
                         File.Delete(FileNameXml);
                     }
 
-                    if (File.Exists(FileNameDat))
+                    if (FileNameDat != fileName && File.Exists(FileNameDat))
                     {
                         File.Delete(FileNameDat);
                     }
@@ -511,6 +511,10 @@ namespace telrotia.DataStorage
                             }
                         }
                     }
+                    catch (IOException)
+                    {
+                        throw;
+                    }
                     catch (Exception)
                     {
                         HandleCorruptApplicationDataStorageFile(FileNameEnc);
@@ -540,6 +544,10 @@ namespace telrotia.DataStorage
                                 HandleCorruptApplicationDataStorageFile(FileNameDat);
                             }
                         }
+                    }
+                    catch (IOException)
+                    {
+                        throw;
                     }
                     catch (Exception)
                     {
