@@ -42,12 +42,16 @@ namespace Valrolor.Windows.ConnectionLines
             // Compute the points once before any layout event, so the first render has a geometry.
             updatePoints();
 
-            // These handlers are never removed. The line holds on to both elements, and they hold
-            // on to it, for as long as either lives.
-            StartElement.LayoutUpdated += (s, a) => updatePoints();
-            EndElement.LayoutUpdated += (s, a) => updatePoints();
-            StartElement.IsVisibleChanged += (s, a) => InvalidateVisual();
-            EndElement.IsVisibleChanged += (s, a) => InvalidateVisual();
+            // The handlers are removed while the line is unloaded and attached again when it is
+            // loaded, so a line taken off its canvas no longer follows the elements. On loading the
+            // points are computed again, since layout passes while unloaded were not followed.
+            attachElementHandlers();
+            Loaded += (s, a) =>
+            {
+                attachElementHandlers();
+                updatePoints();
+            };
+            Unloaded += (s, a) => detachElementHandlers();
             String groupNames = null;
             // Group names from both ends are merged, the end's first, so hovering either element's
             // group also highlights the line.
@@ -161,6 +165,33 @@ namespace Valrolor.Windows.ConnectionLines
         #endregion
 
         #region Methods
+
+        private void onElementLayoutUpdated(object sender, EventArgs e)
+        {
+            updatePoints();
+        }
+
+        private void onElementIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            InvalidateVisual();
+        }
+
+        private void attachElementHandlers()
+        {
+            detachElementHandlers();
+            StartElement.LayoutUpdated += onElementLayoutUpdated;
+            EndElement.LayoutUpdated += onElementLayoutUpdated;
+            StartElement.IsVisibleChanged += onElementIsVisibleChanged;
+            EndElement.IsVisibleChanged += onElementIsVisibleChanged;
+        }
+
+        private void detachElementHandlers()
+        {
+            StartElement.LayoutUpdated -= onElementLayoutUpdated;
+            EndElement.LayoutUpdated -= onElementLayoutUpdated;
+            StartElement.IsVisibleChanged -= onElementIsVisibleChanged;
+            EndElement.IsVisibleChanged -= onElementIsVisibleChanged;
+        }
         
         protected override void OnRender(DrawingContext drawingContext)
         {
