@@ -436,8 +436,8 @@ namespace Valrolor.Windows.ConnectionLines
 
                     foreach (var groupLineData in groupLineDatas)
                     {
-                        ///The next number above the lower number of the current line, taken from all computed lines
-                        Int32 minimumDifference = groupLineDatas.SelectMany(x => x.Points).Select(x => x.Number).OrderBy(x => x).FirstOrDefault(x => x > groupLineData.Points.Select(y => y.Number).OrderBy(y => y).First());
+                        ///The next number above the lower number of the current line, taken from all points of the group
+                        Int32 minimumDifference = connectionGroup.Select(x => new PointData(x.Value.Key, x.Value.Value, x.Key).Number).OrderBy(x => x).FirstOrDefault(x => x > groupLineData.Points.Select(y => y.Number).OrderBy(y => y).First());
 
                         ///Only lines ending at that next number are kept
                         if (groupLineData.Points.Select(x => x.Number).OrderBy(x => x).Last() == minimumDifference)
