@@ -86,7 +86,7 @@ namespace Valrolor.Windows.Services
                         // find and detach exactly the instance that was added.
                         if (GetIsTriggerElement(s))
                         {
-                            var d = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.IsMouseOverProperty, typeof(MouseGroupService));
+                            var d = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.IsMouseOverProperty, typeof(UIElement));
                             if (d != null)
                             {
                                 d.AddValueChanged(s, _onIsTriggerElementEventHandler);
@@ -94,7 +94,7 @@ namespace Valrolor.Windows.Services
                         }
                         else
                         {
-                            var d = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.IsMouseOverProperty, typeof(MouseGroupService));
+                            var d = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.IsMouseOverProperty, typeof(UIElement));
                             if (d != null)
                             {
                                 d.RemoveValueChanged(s, _onIsTriggerElementEventHandler);
