@@ -57,7 +57,7 @@ namespace Valrolor.Windows.Services
 					{
 						// Handlers are attached only when IsTriggerElement turns true and detached
 						// when it turns false.
-						var mouseIsOverProperty = DependencyPropertyDescriptor.FromProperty(WpfControls.Primitives.ButtonBase.IsMouseOverProperty, typeof(MouseGroupService));
+						var mouseIsOverProperty = DependencyPropertyDescriptor.FromProperty(WpfControls.Primitives.ButtonBase.IsMouseOverProperty, s.GetType());
 						if (mouseIsOverProperty != null)
 						{
 							mouseIsOverProperty.AddValueChanged(s, _onIsTriggerElementEventHandler);
@@ -65,7 +65,7 @@ namespace Valrolor.Windows.Services
 					}
 					else
 					{
-						var mouseIsOverProperty = DependencyPropertyDescriptor.FromProperty(WpfControls.Primitives.ButtonBase.IsMouseOverProperty, typeof(MouseGroupService));
+						var mouseIsOverProperty = DependencyPropertyDescriptor.FromProperty(WpfControls.Primitives.ButtonBase.IsMouseOverProperty, s.GetType());
 						if (mouseIsOverProperty != null)
 						{
 							mouseIsOverProperty.RemoveValueChanged(s, _onIsTriggerElementEventHandler);
