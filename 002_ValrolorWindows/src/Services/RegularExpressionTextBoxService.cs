@@ -163,8 +163,8 @@ namespace Valrolor.Windows.Services
         }
 
         /// <summary>
-        /// Non-text data always cancels the paste. Only the pasted text itself is validated, not
-        /// the whole box after pasting. When PasteTrimString is set, matches of it are removed
+        /// Non-text data always cancels the paste. The whole box text after pasting is validated,
+        /// with the pasted text replacing the selection. When PasteTrimString is set, matches of it are removed
         /// before validating. The flag then tells TextChanged to strip them from the box too, since
         /// the pasted data object is not altered here.
         /// </summary>
@@ -177,6 +177,8 @@ namespace Valrolor.Windows.Services
             }
             
             string pastingText = Convert.ToString(args.DataObject.GetData(DataFormats.Text));
+            TextBox pasteTarget = ((TextBox )(sender));
+            pastingText = pasteTarget.Text.Substring(0, pasteTarget.SelectionStart) + pastingText + pasteTarget.Text.Substring(pasteTarget.SelectionStart + pasteTarget.SelectionLength);
             string trimString = GetPasteTrimString((sender as DependencyObject));
             if (!string.IsNullOrEmpty(trimString))
             {
@@ -208,7 +210,7 @@ namespace Valrolor.Windows.Services
                     if (!string.IsNullOrEmpty(trimString))
                     {
                         string pastedText = textBox.Text;
-                        if (pastedText.Contains(trimString))
+                        if (Regex.IsMatch(pastedText, trimString))
                         {
                             // The trim string is again applied as a pattern, over the whole box
                             // text.
