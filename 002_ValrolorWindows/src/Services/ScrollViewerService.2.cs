@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
@@ -21,8 +22,8 @@ namespace Valrolor.Windows.Services
             // Fires when ItemsSource changes on a ListBox with AutoScrollToBottom on, so a
             // replacement collection is watched as well.
             var listBox = (ListBox)s;
-            // A fresh delegate is made on every call, so the -= below is given a different
-            // instance from the one added earlier and cannot match it.
+            // A fresh delegate is made on every call; the one added earlier is kept in
+            // CollectionChangedHandlers so the -= below can remove it.
             var handler = new NotifyCollectionChangedEventHandler((s1, a1) =>
             {
                 try
@@ -76,21 +77,41 @@ namespace Valrolor.Windows.Services
             // The collection stored here is the one subscribed to earlier, so it can be detached
             // before the new source is recorded.
             var item = GetNotifyCollectionChangedItemsSource(listBox);
-            if (item != null)
+            if (item != null && CollectionChangedHandlers.TryGetValue(listBox, out var oldHandler))
             {
-                item.CollectionChanged -= handler;
+                item.CollectionChanged -= oldHandler;
             }
+            CollectionChangedHandlers.Remove(listBox);
             item = listBox.ItemsSource as INotifyCollectionChanged;
             SetNotifyCollectionChangedItemsSource(listBox, item);
             if (item != null)
             {
                 item.CollectionChanged += handler;
             }
+            CollectionChangedHandlers.Add(listBox, handler);
         };
 
+        private static readonly ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler> CollectionChangedHandlers =
+            new ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler>();
+
+        private static void detachCollectionChangedHandler(ListBox listBox)
+        {
+            var item = GetNotifyCollectionChangedItemsSource(listBox);
+            if (item != null && CollectionChangedHandlers.TryGetValue(listBox, out var handler))
+            {
+                item.CollectionChanged -= handler;
+            }
+            CollectionChangedHandlers.Remove(listBox);
+        }
+
+        private static void onListBoxUnloaded(object sender, RoutedEventArgs e)
+        {
+            NextScrollToEndTimes.Remove((ListBox)sender);
+        }
+
         /// <summary>
-        /// Keyed by ListBox and never pruned, so each ListBox that has ever scrolled stays
-        /// referenced by this dictionary.
+        /// Keyed by ListBox; an entry is removed when its ListBox unloads or auto-scroll is
+        /// turned off.
         /// </summary>
         private static Dictionary<ListBox, DateTime> NextScrollToEndTimes = new Dictionary<ListBox, DateTime>();
 
@@ -124,14 +145,19 @@ namespace Valrolor.Windows.Services
         {
             if (sender is ListBox listBox)
             {
-                // Turning the property off only stops watching ItemsSource changes; the handler
-                // already attached to the current collection stays subscribed.
+                // Turning the property off stops watching ItemsSource changes and detaches the
+                // handler attached to the current collection.
                 if (!GetAutoScrollToBottom(sender))
                 {
                     unregisterItemsSourceChangedHandler(listBox);
+                    detachCollectionChangedHandler(listBox);
+                    listBox.Unloaded -= onListBoxUnloaded;
+                    NextScrollToEndTimes.Remove(listBox);
                     return;
                 }
                 registerItemsSourceChangedHandler(listBox);
+                listBox.Unloaded -= onListBoxUnloaded;
+                listBox.Unloaded += onListBoxUnloaded;
                 // Same scroll logic as the shared handler, attached to the collection the ListBox
                 // holds when the property is switched on.
                 var handler = new NotifyCollectionChangedEventHandler((s1, a1) =>
@@ -173,24 +199,26 @@ namespace Valrolor.Windows.Services
                     }
                 });
 
+                detachCollectionChangedHandler(listBox);
                 var item = listBox.ItemsSource as INotifyCollectionChanged;
                 SetNotifyCollectionChangedItemsSource(listBox, item);
                 if (item != null)
                 {
                     item.CollectionChanged += handler;
                 }
+                CollectionChangedHandlers.Add(listBox, handler);
             }
         }
 
         private static void registerItemsSourceChangedHandler(UIElement element)
         {
-            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ScrollViewerService))?.
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ItemsControl))?.
                 AddValueChanged(element, _onItemsSourceChangedEventHandler);
         }
 
         private static void unregisterItemsSourceChangedHandler(UIElement element)
         {
-            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ScrollViewerService))?.
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ItemsControl))?.
                 RemoveValueChanged(element, _onItemsSourceChangedEventHandler);
         }
 
