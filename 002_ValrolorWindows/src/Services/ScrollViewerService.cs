@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Valrolor.Windows.Services
 {
@@ -104,6 +105,7 @@ namespace Valrolor.Windows.Services
                                                                                                                                                    {
                                                                                                                                                    }
                                                                                                                                                  };
+                                                                                   collectionChangedHandler = CollectionChangedHandlers.GetValue(listBox, k => collectionChangedHandler);
                                                                                    // prevItemsSource first holds the collection
                                                                                    // recorded last time, then is reused for the new
                                                                                    // one.
@@ -127,6 +129,11 @@ namespace Valrolor.Windows.Services
         /// </summary>
         private static Dictionary<ListBox, DateTime> NextScrollToEndTimes = new Dictionary<ListBox, DateTime>();
 
+        /// <summary>
+        /// The collection change handler used for each list box, so the same instance is attached and detached.
+        /// </summary>
+        private static readonly ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler> CollectionChangedHandlers = new ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler>();
+
         public static bool GetAutoScrollToBottom(DependencyObject obj)
         {
             return ((bool )(obj.GetValue(AutoScrollToBottomProperty)));
@@ -148,7 +155,7 @@ namespace Valrolor.Windows.Services
         }
 
         /// <summary>
-        /// Turning the behavior off only detaches the ItemsSource watcher. Turning it on attaches
+        /// Turning the behavior off detaches the ItemsSource watcher and the collection handler. Turning it on attaches
         /// the watcher and also subscribes to the current collection straight away. The watcher
         /// fires only on later ItemsSource changes.
         /// </summary>
@@ -160,10 +167,20 @@ namespace Valrolor.Windows.Services
                 if (!(GetAutoScrollToBottom(sender)))
                 {
                     unregisterItemsSourceChangedHandler(listBox);
+                    NotifyCollectionChangedEventHandler attachedHandler;
+                    INotifyCollectionChanged attachedSource = GetNotifyCollectionChangedItemsSource(listBox);
+                    if ((attachedSource != null) && CollectionChangedHandlers.TryGetValue(listBox, out attachedHandler))
+                    {
+                        attachedSource.CollectionChanged -= attachedHandler;
+                    }
+                    SetNotifyCollectionChangedItemsSource(listBox, null);
+                    listBox.Unloaded -= onListBoxUnloaded;
+                    NextScrollToEndTimes.Remove(listBox);
                     return;
                 }
                 
                 registerItemsSourceChangedHandler(listBox);
+                listBox.Unloaded += onListBoxUnloaded;
                 // Same additions/Reset and one-second throttle logic as the handler inside
                 // _onItemsSourceChangedEventHandler.
                 NotifyCollectionChangedEventHandler collectionChangedHandler = (s1, a1) =>
@@ -203,6 +220,7 @@ namespace Valrolor.Windows.Services
                                                                                  {
                                                                                  }
                                                                                };
+                collectionChangedHandler = CollectionChangedHandlers.GetValue(listBox, k => collectionChangedHandler);
                 // Recorded so the ItemsSource watcher knows which collection was attached before
                 // it.
                 INotifyCollectionChanged itemsSource = (listBox.ItemsSource as INotifyCollectionChanged);
@@ -218,14 +236,19 @@ namespace Valrolor.Windows.Services
         {
             // AddValueChanged gives ItemsSource change notification without subclassing ListBox.
             // FromProperty can return null, hence the null-conditional call.
-            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ScrollViewerService));
+            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ItemsControl));
             dpd?.AddValueChanged(element, _onItemsSourceChangedEventHandler);
         }
         
         private static void unregisterItemsSourceChangedHandler(UIElement element)
         {
-            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ScrollViewerService));
+            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ItemsControl));
             dpd?.RemoveValueChanged(element, _onItemsSourceChangedEventHandler);
+        }
+
+        private static void onListBoxUnloaded(object sender, RoutedEventArgs e)
+        {
+            NextScrollToEndTimes.Remove((ListBox)sender);
         }
         
         /// <summary>
