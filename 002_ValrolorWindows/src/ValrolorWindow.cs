@@ -145,8 +145,8 @@ namespace Valrolor.Windows
 
 			// This runs on every WindowState change but acts only when the window is maximized and
 			// borderless.
-			DependencyPropertyDescriptor.FromProperty(WindowStateProperty, typeof(ValrolorWindow))
-				.AddValueChanged(this,
+			var windowStateDescriptor = DependencyPropertyDescriptor.FromProperty(WindowStateProperty, typeof(ValrolorWindow));
+			EventHandler windowStateChanged =
 					(s, a) =>
 					{
 						// When a window is maximized, there's an infuriating bug that allows the mouse to be
@@ -161,7 +161,9 @@ namespace Valrolor.Windows
 							WindowStyle = WindowStyle.SingleBorderWindow;
 							WindowStyle = WindowStyle.None;
 						}
-					});
+					};
+			windowStateDescriptor.AddValueChanged(this, windowStateChanged);
+			Closed += (s, a) => windowStateDescriptor.RemoveValueChanged(this, windowStateChanged);
 		}
 
 		/// <summary>
