@@ -149,16 +149,16 @@ namespace Valrolor.Windows
       /// </summary>
       public void SizeToFit()
       {
-         // The limits come from the virtual screen, which covers all monitors, scaled by the
-         // device factor.
+         // The limits come from the virtual screen, which covers all monitors, in
+         // device-independent units like the window's own size.
          int pixelX, pixelY;
 
          // retrieve the transformation factors for the current Window
          transformToPixels(Window, 1, 1, out pixelX, out pixelY);
 
          // retrieve the width of the supported virtual screen
-         Window.Height = Math.Min(Window.Height, SystemParameters.VirtualScreenHeight * pixelY);
-         Window.Width = Math.Min(Window.Width, SystemParameters.VirtualScreenWidth * pixelX);
+         Window.Height = Math.Min(Window.Height, SystemParameters.VirtualScreenHeight);
+         Window.Width = Math.Min(Window.Width, SystemParameters.VirtualScreenWidth);
       }
 
       /// <summary>
@@ -175,12 +175,12 @@ namespace Valrolor.Windows
          // right-hand limit wins and Left ends up left of the screen. For example, with virtual
          // left 0, width 1920, window width 800 and Left 1500, the result is Min(1500, 1120) =
          // 1120.
-         Window.Left = Math.Min(Math.Max(Window.Left, SystemParameters.VirtualScreenLeft * pixelX),
-             SystemParameters.VirtualScreenLeft * pixelX +
-             SystemParameters.VirtualScreenWidth * pixelX - Window.Width);
-         Window.Top = Math.Min(Math.Max(Window.Top, SystemParameters.VirtualScreenTop * pixelY),
-             SystemParameters.VirtualScreenTop * pixelY +
-             SystemParameters.VirtualScreenHeight * pixelY - Window.Height);
+         Window.Left = Math.Min(Math.Max(Window.Left, SystemParameters.VirtualScreenLeft),
+             SystemParameters.VirtualScreenLeft +
+             SystemParameters.VirtualScreenWidth - Window.Width);
+         Window.Top = Math.Min(Math.Max(Window.Top, SystemParameters.VirtualScreenTop),
+             SystemParameters.VirtualScreenTop +
+             SystemParameters.VirtualScreenHeight - Window.Height);
       }
 
       /// <summary>
