@@ -45,8 +45,8 @@ namespace Valrolor.Windows
 		{
 			// These are whole-number device scale factors: 1 at 100% scaling, 2 at 200%.
 			transformToPixels(Window, 1, 1, out int width, out int height);
-			Window.Height = Math.Min(Window.Height, SystemParameters.VirtualScreenHeight * height);
-			Window.Width = Math.Min(Window.Width, SystemParameters.VirtualScreenWidth * width);
+			Window.Height = Math.Min(Window.Height, SystemParameters.VirtualScreenHeight);
+			Window.Width = Math.Min(Window.Width, SystemParameters.VirtualScreenWidth);
 		}
 
 		public void MoveIntoView()
@@ -54,8 +54,8 @@ namespace Valrolor.Windows
 			transformToPixels(Window, 1, 1, out int width, out int height);
 			// Keeps the window inside the virtual screen: with the screen spanning 0 to 1920 and a
 			// window 800 wide, Left ends up between 0 and 1120.
-			Window.Left = Math.Min(Math.Max(Window.Left, SystemParameters.VirtualScreenLeft * width), SystemParameters.VirtualScreenLeft * width + SystemParameters.VirtualScreenWidth * width - Window.ActualWidth);
-			Window.Top = Math.Min(Math.Max(Window.Top, SystemParameters.VirtualScreenTop * height), SystemParameters.VirtualScreenTop * height + SystemParameters.VirtualScreenHeight * height - Window.ActualHeight);
+			Window.Left = Math.Min(Math.Max(Window.Left, SystemParameters.VirtualScreenLeft), SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - Window.ActualWidth);
+			Window.Top = Math.Min(Math.Max(Window.Top, SystemParameters.VirtualScreenTop), SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - Window.ActualHeight);
 		}
 
 		public void Save()
