@@ -156,7 +156,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 if (stringValue == string.Empty) throw new LocalizedException(new LocalizedString(() => Resources.ValueNotation_EmptyStringErrorMessage));
                 // The unit is removed and the number is parsed culture-invariantly, so an input
                 // such as "5.00V" is accepted.
-                if (!double.TryParse(GetInvariantDoubleString(stringValue.Replace(Unit, "")), NumberStyles.Float, CultureInfo.InvariantCulture, out double newValue)) // try to parse it in culture independent mode
+                if (!double.TryParse(GetInvariantDoubleString(string.IsNullOrEmpty(Unit) ? stringValue : stringValue.Replace(Unit, "")), NumberStyles.Float, CultureInfo.InvariantCulture, out double newValue)) // try to parse it in culture independent mode
                     throw new LocalizedException(new LocalizedString(() => Resources.AnalogValueNotation_InvalidAnalogValueErrorMessage));
                 else
                 {
