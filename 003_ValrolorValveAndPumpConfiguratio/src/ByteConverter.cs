@@ -268,7 +268,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				case IntegerDataType.Integer16:
 					IList<byte> bytesList16 = bytes.ToList();
 					while(bytesList16.Count < 2)
-						bytesList16.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList16.Count - 1) : 0, 0);
+						bytesList16.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList16.Count : 0, 0);
 
 					// Inputs longer than the type keep only the first bytes in reading order, so
 					// extra bytes at the end are ignored.
@@ -277,14 +277,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				case IntegerDataType.Integer32:
 					IList<byte> bytesList32 = bytes.ToList();
 					while(bytesList32.Count < 4)
-						bytesList32.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList32.Count - 1) : 0, 0);
+						bytesList32.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList32.Count : 0, 0);
 
 					result = BitConverter.ToInt32(byteOrder == ByteOrder.LittleEndian ? bytesList32.Take(4).ToArray() : bytesList32.Reverse().Take(4).ToArray(), 0);
 					break;
 				case IntegerDataType.Integer64:
 					IList<byte> bytesList64 = bytes.ToList();
 					while(bytesList64.Count < 8)
-						bytesList64.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList64.Count - 1) : 0, 0);
+						bytesList64.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList64.Count : 0, 0);
 
 					result = BitConverter.ToInt64(byteOrder == ByteOrder.LittleEndian ? bytesList64.Take(8).ToArray() : bytesList64.Reverse().Take(8).ToArray(), 0);
 					break;
@@ -307,21 +307,21 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 				case IntegerDataType.Unsigned16:
 					IList<byte> bytesList16 = bytes.ToList();
 					while(bytesList16.Count < 2)
-						bytesList16.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList16.Count - 1) : 0, 0);
+						bytesList16.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList16.Count : 0, 0);
 
 					result = BitConverter.ToUInt16(byteOrder == ByteOrder.LittleEndian ? bytesList16.Take(2).ToArray() : bytesList16.Reverse().Take(2).ToArray(), 0);
 					break;
 				case IntegerDataType.Unsigned32:
 					IList<byte> bytesList32 = bytes.ToList();
 					while(bytesList32.Count < 4)
-						bytesList32.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList32.Count - 1) : 0, 0);
+						bytesList32.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList32.Count : 0, 0);
 
 					result = BitConverter.ToUInt32(byteOrder == ByteOrder.LittleEndian ? bytesList32.Take(4).ToArray() : bytesList32.Reverse().Take(4).ToArray(), 0);
 					break;
 				case IntegerDataType.Unsigned64:
 					IList<byte> bytesList64 = bytes.ToList();
 					while(bytesList64.Count < 8)
-						bytesList64.Insert(byteOrder == ByteOrder.LittleEndian ? Math.Max(0, bytesList64.Count - 1) : 0, 0);
+						bytesList64.Insert(byteOrder == ByteOrder.LittleEndian ? bytesList64.Count : 0, 0);
 
 					result = BitConverter.ToUInt64(byteOrder == ByteOrder.LittleEndian ? bytesList64.Take(8).ToArray() : bytesList64.Reverse().Take(8).ToArray(), 0);
 					break;
