@@ -259,10 +259,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // Set before waking the thread so the loop condition fails on its next check.
                     _isDisposing = true;
                     _resetEvent.Set();
-                    // Waits at most one second for the worker, then disposes the event even if the
-                    // thread is still running.
-                    _addThread.Join(1000);
-                    _resetEvent.Dispose();
+                    // Waits at most one second for the worker; the event is disposed only once the
+                    // thread has ended.
+                    if (_addThread.Join(1000) == true)
+                    {
+                        _resetEvent.Dispose();
+                    }
                 }
                 IsDisposed = true;
             }
