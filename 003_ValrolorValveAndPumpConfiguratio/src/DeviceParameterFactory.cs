@@ -100,7 +100,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // elements are not scanned.
                 var faultReactionElements = elements.OfType<SingleElement>().Where(x => x.Name != null && x.Name.StartsWith("FAU"));
                 var faultReactionElementsInArrays = elements.OfType<ArrayElement>().SelectMany(x => x.Elements).Where(x => x.Name != null && x.Name.StartsWith("FAU"));
-                var allFaultReactionElements = faultReactionElements.Concat(faultReactionElementsInArrays).OrderBy(x => x.DefaultValue);
+                var allFaultReactionElements = faultReactionElements.Concat(faultReactionElementsInArrays).OrderBy(x => int.Parse(x.DefaultValue));
 
                 var faultReactionElementParameterNameList = new List<string>();
 
@@ -109,8 +109,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // The "%d" placeholder is replaced by how many fault reactions with the same
                     // ParameterName were already accepted. Elements with names "Fault %d" and
                     // default values "1", "2" and "4" become "Fault 0", "Fault 1" and "Fault 2".
-                    // Because the order comes from sorting the DefaultValue strings, "16" sorts
-                    // before "2".
+                    // The order comes from sorting the DefaultValue numbers, so "2" sorts
+                    // before "16".
                     var description = faultReactionElement.ParameterName.Replace("%d", faultReactionElementParameterNameList.Count(x => x == faultReactionElement.ParameterName).ToString());
 
                     // int.Parse throws when a "FAU" element has a default value that is null or
