@@ -121,6 +121,13 @@ public class DeviceParameterList : Collection<IDeviceParameter>, IDeviceParamete
 		_allCache = null;
 		_nonChildCache = null;
 		removeFromSearchCache(this, deviceParameter);
+		lock (_searchCache)
+		{
+			foreach (string key in _searchCache.Where(x => ReferenceEquals(x.Value, deviceParameter)).Select(x => x.Key).ToList())
+			{
+				_searchCache.Remove(key);
+			}
+		}
 	}
 
 	public IList<DeviceParameter> GetAll()
@@ -175,9 +182,12 @@ public class DeviceParameterList : Collection<IDeviceParameter>, IDeviceParamete
 		}
 
 		// Cache keys are always lower-case, so lookups ignore case.
-		if (_searchCache.ContainsKey(searchString.ToLowerInvariant()))
+		lock (_searchCache)
 		{
-			return _searchCache[searchString.ToLowerInvariant()];
+			if (_searchCache.TryGetValue(searchString.ToLowerInvariant(), out DeviceParameter cached))
+			{
+				return cached;
+			}
 		}
 
 		ushort index = 0;
