@@ -119,6 +119,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 return;
             }
 
+            this.IsStopRequested = false;
             this.StopEvent = new AutoResetEvent(false);
             this.MonitorThread = new Thread(() =>
             {
