@@ -1023,14 +1023,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
          var internalCompleteAction = new Action<DeviceParameter>(
                 x =>
                 {
+                   var completedNow = false;
                    lock (((ICollection)unreadList).SyncRoot)
                    {
                       unreadList.Remove(x);
+                      var wasComplete = isComplete;
                       // Reading stops after all 64 bytes arrive, or earlier once a subindex
                       // reports "object does not exist", which marks the end of the string.
                       isComplete = isComplete ||
                                !unreadList.Any() ||
                                ServiceDataObjectAbortCode.ObjectDoesNotExistError.Equals(x.LastUploadTransmission?.AbortCode);
+                      completedNow = !wasComplete && isComplete;
                    }
 
                    try
@@ -1051,7 +1054,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                          lastTransmission = x.LastUploadTransmission;
                       }
 
-                      if (isComplete)
+                      if (completedNow)
                       {
                          if (!errorOccurred)
                          {
@@ -1074,7 +1077,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                    }
                    finally
                    {
-                      if (isComplete)
+                      if (completedNow)
                       {
                          try
                          {
@@ -1146,7 +1149,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                      tmpTransmissionIdList = Write(
                      blockDP, blockDP.ToByteArray(), true,
                      true,
-                     true).ToList();
+                     true,
+                     true,
+                     true,
+                     y => completeAction?.Invoke(deviceParameter),
+                     y => successCompleteAction?.Invoke(deviceParameter),
+                     y => failCompleteAction?.Invoke(deviceParameter)).ToList();
 
                      return tmpTransmissionIdList;
                   }
@@ -2021,7 +2029,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                           (z.LastUploadTransmission.AbortCode != null &&
                            !z.LastUploadTransmission.AbortCode.Equals(ServiceDataObjectAbortCode
                                .ObjectDoesNotExistError) &&
-                           !z.LastUploadTransmission.AbortCode.Equals(ServiceDataObjectAbortCode.UnsupportedAccessError))))
+                           !z.LastUploadTransmission.AbortCode.Equals(ServiceDataObjectAbortCode.UnsupportedAccessError) &&
+                           !z.LastUploadTransmission.AbortCode.Equals(ServiceDataObjectAbortCode.SubIndexDoesNotExistError))))
                   {
                      Thread.Sleep(1000);
                      InitializeDeviceModel(true);
