@@ -85,15 +85,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
             DetectionResetEvent = new AutoResetEvent(false);
 
+            IsDeviceDetectionStarted = true;
+
             (FieldBusGateway.Current.FieldBusDevices as INotifyCollectionChanged).CollectionChanged += FieldBusGateway_DeviceCollectionChanged;
 
             DetectionThread = new Thread(() =>
                 {
                     Thread.CurrentThread.Name = "DeviceShellDetectorThread";
-
-                    // Set on the worker thread, so a second Start before the thread runs can still
-                    // create another thread.
-                    IsDeviceDetectionStarted = true;
 
                     while (_isStopRequested == false)
                     {
@@ -118,10 +116,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
             _isStopRequested = true;
 
-            // Wakes the worker so it sees the stop flag; Join waits up to one second and does not
-            // guarantee the thread has ended.
+            // Wakes the worker so it sees the stop flag; Join waits until the thread has ended.
             DetectionResetEvent.Set();
-            DetectionThread.Join(1000);
+            DetectionThread.Join();
 
             DetectionResetEvent.Dispose();
             DetectionResetEvent = null;
@@ -364,6 +361,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                                                      ScrollableDeviceShells.Remove(x);
                                                      DeviceShells.Remove(x);
+                                                     InitializedDeviceShells.Remove(x);
+                                                     x.PropertyChanged -= OnDeviceShellPropertyChanged;
+                                                     x.Dispose();
                                                  }
                                              });
                     });
