@@ -65,15 +65,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             _isStopRequested = false;
 
             DetectionResetEvent = new AutoResetEvent(false);
+            // Set before the thread starts, so a second start cannot create another thread and a
+            // stop right after this start still stops it.
+            IsDeviceDetectionStarted = true;
             (FieldBusGateway.Current.FieldBusDevices as INotifyCollectionChanged).CollectionChanged += FieldBusGateway_DeviceCollectionChanged;
 
             DetectionThread = new Thread(() =>
             {
                 Thread.CurrentThread.Name = "DeviceShellDetectorThread";
 
-                // The flag is set on the detection thread, so it becomes true only once the thread
-                // is running.
-                IsDeviceDetectionStarted = true;
                 while (!_isStopRequested)
                 {
                     // A pass runs after each wake-up, and the event wakes the thread at least
@@ -102,9 +102,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             // could start another pass instead of exiting.
             _isStopRequested = true;
             DetectionResetEvent.Set();
-            // The wait for the detection thread is bounded at one second, so stopping cannot hang
-            // on a slow pass.
-            DetectionThread.Join(1000);
+            // The wait for the detection thread lasts until its current pass ends, so the event is
+            // not disposed while the thread still uses it.
+            DetectionThread.Join();
             DetectionResetEvent.Dispose();
             DetectionResetEvent = null;
             DetectionThread = null;
@@ -173,7 +173,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     {
                         deviceShell.FieldBusDevices.ToList().ForEach(x =>
                          {
-                             x.FieldBusInterface.Remove(x);
+                             x.FieldBusInterface?.Remove(x);
                          });
                     }
 
@@ -307,11 +307,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         // every lost device.
                         if (x.Remove(y))
                         {
+                            x.PropertyChanged -= OnDeviceShellPropertyChanged;
+                            InitializedDeviceShells.Remove(x);
                             StatusReporter.Current.UnRegister(x);
                             Status.AddMessage("DeviceShells", "Remove disconnected device shell with id {0}", x.UniqueId);
                             DeviceShells.Remove(x);
                         }
                     });
+                    if (!DeviceShells.Contains(x))
+                    {
+                        x.Dispose();
+                    }
                 });
 
                 // Add field bus device to device shell list and create new device shell with device type unknown
