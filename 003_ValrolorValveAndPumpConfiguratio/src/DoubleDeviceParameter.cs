@@ -55,7 +55,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
         public override decimal NumericValue
         {
-            get => (decimal)Value;
+            get
+            {
+                try
+                {
+                    return (decimal)Value;
+                }
+                catch (OverflowException)
+                {
+                    return Value > 0 ? decimal.MaxValue - 1 : decimal.MinValue + 1;
+                }
+            }
             // Goes through Value, so the write lock applies here too.
             internal set => Value = (double)value;
         }
@@ -454,7 +464,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         /// <param name="value">New value.</param>
         private void SetValue(double value)
         {
-            if (Math.Abs(value - (_value ?? 0.0)) > 0)
+            if (_value == null || Math.Abs(value - _value.Value) > 0)
             {
                 var oldValue = Value;
                 var oldValueState = ValueState;
