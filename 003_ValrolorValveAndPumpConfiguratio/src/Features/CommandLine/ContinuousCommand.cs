@@ -38,8 +38,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             this.Results.Add(new ExecutionMessageCommandResult(new LocalizedString(() => this.ToString()), this.IsRemoteControlCommand));
 
             // A device model that is not an IHydraulicDeviceModel, or a null shell, makes the cast
-            // yield null and this dereference throw.
-            if ((this.DeviceShell?.DeviceModel as IHydraulicDeviceModel).CustomDeviceParameterList == null || this.DeviceParameter == null)
+            // yield null and this check fail.
+            if ((this.DeviceShell?.DeviceModel as IHydraulicDeviceModel)?.CustomDeviceParameterList == null || this.DeviceParameter == null)
             {
                 // With a null parameter, the message gets a null name.
                 var message = new LocalizedString(() => Resources.ContinuousCommand_UnableToExecuteErrorMessage, this.DeviceParameter?.InternalName);
