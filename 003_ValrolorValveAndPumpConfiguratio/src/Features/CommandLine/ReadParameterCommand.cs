@@ -118,7 +118,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             // that really goes to the device; it must apply the same filters as the loop below,
             // otherwise no callback ever sees itself as last and the success/fail callbacks are
             // never invoked for device reads.
-            var deviceParameterListToReadFromDevice = DeviceParameterList.Where(x => x.IsReadable && ReadValueFromDevice && x.DeviceShell?.DeviceConnectionType != DeviceConnectionType.Offline).ToList();
+            var deviceParameterListToReadFromDevice = DeviceParameterList.Where(x => x.IsReadable && ReadValueFromDevice && x.DeviceShell?.DeviceConnectionType != DeviceConnectionType.Virtual).ToList();
             var failActionParameter = new List<string>();
             var successActionParameter = new List<string>();
 
@@ -242,7 +242,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             }
 
             // When nothing goes to the device (all unreadable, last known values, or
-            // offline/virtual shells), no read callback will ever fire, so the aggregated
+            // virtual shells), no read callback will ever fire, so the aggregated
             // callbacks are raised here synchronously instead.
             if (!deviceParameterListToReadFromDevice.Any())
             {
