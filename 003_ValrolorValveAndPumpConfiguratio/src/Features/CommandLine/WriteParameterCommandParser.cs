@@ -31,7 +31,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             }
             // A bare name with nothing after it is not a write. String parameters also accept
             // trailing blanks alone as a value, because only the leading side is trimmed for them.
-            if(first != command.TrimStart(new char[] {  }) || !(deviceParameter is StringDeviceParameter) && first != command.Trim())
+            if(first != command.TrimStart(new char[] {  }) && (deviceParameter is StringDeviceParameter || first != command.Trim()))
             {
                 if(deviceParameter != null)
                 {
