@@ -237,7 +237,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     return "";
                 }
-                return $"{SignalName}|1)";
+                return $"{SignalName}|1";
             }
         }
 
