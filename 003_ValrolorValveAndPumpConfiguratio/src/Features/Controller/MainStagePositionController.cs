@@ -224,7 +224,7 @@ public class MainStagePositionController : NotifyPropertyChangedItem
             }
 
             // Gated by IsEffective, unlike SwitchOver, which always returns its output name.
-            return $"{SignalName}|1)";
+            return $"{SignalName}|1";
         }
     }
 
