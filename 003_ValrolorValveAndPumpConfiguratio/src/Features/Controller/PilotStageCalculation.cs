@@ -374,8 +374,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 else
                 {
                     // Output pin 1 of this block. For example, it yields
-                    // "PilotStageCalculation|1)" with the closing parenthesis kept in the text.
-                    return $"{SignalName}|1)";
+                    // "PilotStageCalculation|1".
+                    return $"{SignalName}|1";
                 }
             }
         }
