@@ -329,7 +329,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 }
                 else
                 {
-                    return $"{SignalName}|1)";
+                    return $"{SignalName}|1";
                 }
             }
         }
