@@ -80,8 +80,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 }
             };
 
-            // Only this fault status word is monitored. IsErrorActive follows its changes and
-            // stays false until the first value change.
+            // Only this fault status word is monitored. IsErrorActive takes its current value and
+            // then follows its changes.
             _fausts2Parameter = deviceModel.DeviceShell.DeviceParameterList.Find("fausts[2]") as IntegerDeviceParameter;
             if (_fausts2Parameter != null)
             {
@@ -92,6 +92,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                         updateFaultStates();
                     }
                 };
+                updateFaultStates();
             }
 
             TypeDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("splmontyp") as NumericDeviceParameter;
@@ -433,8 +434,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 if (!IsEffective)
                     return "";
 
-                // The closing parenthesis inside the string is part of the returned name.
-                return $"{SignalName}|1)";
+                // Port 1 of this block.
+                return $"{SignalName}|1";
             }
         }
 
