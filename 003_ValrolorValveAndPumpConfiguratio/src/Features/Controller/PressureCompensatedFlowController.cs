@@ -311,9 +311,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                     return "";
                 }
 
-                // The result has the form "<type name>|1)". For example,
-                // "PressureCompensatedFlowController|1)", including the closing bracket.
-                return $"{SignalName}|1)";
+                // The result has the form "<type name>|1". For example,
+                // "PressureCompensatedFlowController|1".
+                return $"{SignalName}|1";
             }
         }
 
