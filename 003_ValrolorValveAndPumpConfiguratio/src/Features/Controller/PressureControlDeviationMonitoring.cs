@@ -25,12 +25,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 {
                     if (a.PropertyName == "Value")
                     {
-                        // IsErrorActive is recomputed only here, so it keeps its initial false
-                        // until the first Value change arrives.
+                        // IsErrorActive is recomputed here on each Value change, after the
+                        // initial evaluation below.
                         updateFaultStates();
                     }
                 };
             }
+            updateFaultStates();
             // Each Find result is null when the parameter is missing or is not numeric.
             TypeDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("prsmontyp") as NumericDeviceParameter;
             DelayTimeDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("prsmontim") as NumericDeviceParameter;
