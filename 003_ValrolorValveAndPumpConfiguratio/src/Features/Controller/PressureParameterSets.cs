@@ -193,7 +193,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         /// <summary>
         /// der Name des Ausgangssignals für diesen Regler, falls er effektiv verwendet wird, sonst leer
         /// </summary>
-        public string EffectiveOutputSignalName => (IsEffective ? $"{SignalName}|1)" : "");
+        public string EffectiveOutputSignalName => (IsEffective ? $"{SignalName}|1" : "");
 
         /// <summary>
         /// der Name der Signal-Variable für diesen Regler
