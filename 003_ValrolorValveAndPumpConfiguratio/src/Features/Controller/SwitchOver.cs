@@ -447,7 +447,7 @@ public class SwitchOver : NotifyPropertyChangedItem
         get
         {
             // Unlike the other Effective* getters, this is never gated by IsEffective.
-            return $"{SignalName}|1)";
+            return $"{SignalName}|1";
         }
     }
 
