@@ -94,23 +94,23 @@ public class ValveController : HydraulicDeviceController
 
         // This must be initialized first because of the transparent parameter editors
         var pressureParameterSets = new Collection<PressureParameterSet>();
-        // Set numbers run from 1 to 16 and are used directly as child indexes, so set i takes
-        // array element i, unlike the number minus one used elsewhere.
+        // Set numbers run from 1 to 16 and map to zero-based child indexes, so set i takes
+        // array element i - 1.
         for (var i = 1; i <= 16; i++)
         {
             var pressureParameterSet = new ValvePressureParameterSet(i, deviceModel);
             // The bound check skips sets whose index lies beyond the array length, leaving their
-            // ramp slope null; with a 16-element array, set 16 gets none.
-            if (rampSlopeParameterSet is not null && i < rampSlopeParameterSet.ChildDeviceParameterList.Count)
+            // ramp slope null.
+            if (rampSlopeParameterSet is not null && i - 1 < rampSlopeParameterSet.ChildDeviceParameterList.Count)
             {
-                pressureParameterSet.RampSlopeDeviceParameter = rampSlopeParameterSet.ChildDeviceParameterList[i] as NumericDeviceParameter;
+                pressureParameterSet.RampSlopeDeviceParameter = rampSlopeParameterSet.ChildDeviceParameterList[i - 1] as NumericDeviceParameter;
             }
 
-            // The same index rule applies to switching mode: a set gets a value only when i is
+            // The same index rule applies to switching mode: a set gets a value only when i - 1 is
             // below the child count.
-            if (switchingModeParameterSet is not null && i < switchingModeParameterSet.ChildDeviceParameterList.Count)
+            if (switchingModeParameterSet is not null && i - 1 < switchingModeParameterSet.ChildDeviceParameterList.Count)
             {
-                pressureParameterSet.SwitchingModeDeviceParameter = switchingModeParameterSet.ChildDeviceParameterList[i] as NumericDeviceParameter;
+                pressureParameterSet.SwitchingModeDeviceParameter = switchingModeParameterSet.ChildDeviceParameterList[i - 1] as NumericDeviceParameter;
             }
 
             pressureParameterSets.Add(pressureParameterSet);
