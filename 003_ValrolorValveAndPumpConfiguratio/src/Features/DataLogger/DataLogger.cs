@@ -146,7 +146,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                     {
                         if(IsStarted)
                         {
-                            DataLoggerResetEvent = new AutoResetEvent(false);
+                            var resetEvent = new AutoResetEvent(false);
+                            DataLoggerResetEvent = resetEvent;
                             // The worker thread runs a state machine, NotStarted -> Recording ->
                             // ReadingData -> Analyzing, and back to Recording or NotStarted. It
                             // loops until IsStarted is cleared, and any exception restarts the
@@ -155,7 +156,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                             {
                                 var readingStatus = false;
                                 DataLoggerState = DataLoggerState.NotStarted;
-                                while(IsStarted)
+                                while(IsStarted && DataLoggerResetEvent == resetEvent)
                                 {
                                     try
                                     {
@@ -164,7 +165,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                                         // another one.
                                         ConfigurationChangeOccurred = false;
                                         IgnoreTracesCounter = 0;
-                                        while(IsStarted)
+                                        while(IsStarted && DataLoggerResetEvent == resetEvent)
                                         {
                                             if(DataLoggerState == DataLoggerState.NotStarted)
                                             {
@@ -198,6 +199,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                                                     // readingStatus prevents a second status read while
                                                     // one is still pending. The callback wakes the
                                                     // thread so it does not wait for the full timeout.
+                                                    readingStatus = true;
                                                     StatusDeviceParameter.DeviceShell.Read(StatusDeviceParameter, true, true, true, x => 
                                                     {
                                                         readingStatus = false;
@@ -263,20 +265,28 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                                                 // The wait is bounded by RecordHistorySize, so 100
                                                 // ms. The thread also wakes earlier when a read
                                                 // callback or IsStarted = false sets the event.
-                                                DataLoggerResetEvent.WaitOne(RecordHistorySize);
+                                                resetEvent.WaitOne(RecordHistorySize);
                                             }
                                         }
                                     }
-                                    catch {}
+                                    catch (Exception ex)
+                                    {
+                                        System.Diagnostics.Trace.WriteLine(ex);
+                                        readingStatus = false;
+                                        resetEvent.WaitOne(RecordHistorySize);
+                                    }
                                 }
                                 // The event and the thread reference are released under the same
                                 // lock that callbacks use before calling Set, so no callback can
                                 // signal an event after it has been disposed.
                                 lock(_dataLoggerLock)
                                 {
-                                    DataLoggerResetEvent?.Dispose();
-                                    DataLoggerResetEvent = null;
-                                    DataLoggerThread = null;
+                                    resetEvent.Dispose();
+                                    if(DataLoggerResetEvent == resetEvent)
+                                    {
+                                        DataLoggerResetEvent = null;
+                                        DataLoggerThread = null;
+                                    }
                                 }
                             });
                             DataLoggerThread.Start();
@@ -576,13 +586,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                         // the parameters of the connected device. The first unknown reference
                         // shows an error and cancels the whole import, and the history stays
                         // cleared.
-                        if (DeviceParameter.CalcReferencedParameter(recordHistoryItem.TriggerReferenceParameterValue.Value, DeviceModel.DeviceShell) == null)
+                        if (recordHistoryItem.TriggerReferenceParameterValue != null && DeviceParameter.CalcReferencedParameter(recordHistoryItem.TriggerReferenceParameterValue.Value, DeviceModel.DeviceShell) == null)
                         {
                             importError = true;
                         }
                         foreach(var referenceParameterValue in recordHistoryItem.ChannelReferenceParameterValues)
                         {
-                            if (DeviceParameter.CalcReferencedParameter(referenceParameterValue.Value, DeviceModel.DeviceShell) == null)
+                            if (referenceParameterValue != null && DeviceParameter.CalcReferencedParameter(referenceParameterValue.Value, DeviceModel.DeviceShell) == null)
                             {
                                 importError = true;
                                 break;
