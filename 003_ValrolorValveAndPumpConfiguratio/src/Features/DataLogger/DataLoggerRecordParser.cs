@@ -201,9 +201,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                     // If both samples exist before and after the end of the requested time range, calculate a value approximately at the position of the end of the requested time range.
                     if (firstSampleInRecordBeforeLastRequestedSample != null && firstSampleInRecordAfterLastRequestedSample != null)
                     {
-                        // Note that this is measured from the sample after the window end, not
-                        // from the sample before it.
-                        var beforeLastRequestedSampleDivisionLengthMultiplier = (firstSampleInRecordAfterLastRequestedSample.Value.Key - lastRequestedSampleTime) / sampleRateMilliseconds;
+                        // Note that this is measured from the sample before the window end, like
+                        // the fraction at the window start.
+                        var beforeLastRequestedSampleDivisionLengthMultiplier = (lastRequestedSampleTime - firstSampleInRecordBeforeLastRequestedSample.Value.Key) / sampleRateMilliseconds;
 
                         if (firstSampleInRecordBeforeLastRequestedSample.Value.Value == null || firstSampleInRecordAfterLastRequestedSample.Value.Value == null)
                         {
@@ -266,11 +266,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                 divisionTimeStamps.Add(triggerPosition);
                 for (int i = 1; i <= 9; i++)
                 {
-                    // Interior marks here are spaced by one sample period, not by one division.
-                    divisionTimeStamps.Add(firstRequestedSampleTime + (i * (nextSampleTime - triggerPosition)));
+                    // Interior marks here split the span of the recorded samples into ten divisions.
+                    divisionTimeStamps.Add(triggerPosition + (i * numberOfSamples * sampleRateMilliseconds / 10d));
                 }
 
-                divisionTimeStamps.Add(nextSampleTime);
+                divisionTimeStamps.Add(triggerPosition + (numberOfSamples * sampleRateMilliseconds));
             }
 
             return dataLoggerChannelSampleLists;
