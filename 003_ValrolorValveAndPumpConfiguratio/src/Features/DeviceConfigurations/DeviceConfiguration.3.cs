@@ -1117,7 +1117,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                         result = DiverseSoftwareOptionsDeviceGeneration.DCV2;
                     }
                 }
-                else if (_productTypeOptions.HasValue)
+                if (result == DiverseSoftwareOptionsDeviceGeneration.NotFound && _productTypeOptions.HasValue)
                 {
                     result = _productTypeOptions.Value;
                 }
@@ -1144,8 +1144,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                 }
                 return result;
             }
-            // The setter writes bits 6..11 only. While bit 0 of group 128 has a value, the written
-            // generation is not what the getter returns.
+            // The setter writes bits 6..11 only. While bit 0 of group 128 is clear, the getter
+            // returns DCV2 whatever generation is written.
             set => _productTypeOptions.SetValue(value);
         }
         /// <summary>
@@ -1533,19 +1533,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
         {
             if (optionsType == OptionsType.MainBoardOptions)
             {
-                MainBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
+                return MainBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
             }
             else if (optionsType == OptionsType.DaughterBoardOptions)
             {
-                DaughterBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
+                return DaughterBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
             }
             else if (optionsType == OptionsType.ExtensionBoardOptions)
             {
-                ExtensionBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
+                return ExtensionBoardOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
             }
             else if (optionsType == OptionsType.ModelOptions)
             {
-                MechanicOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
+                return MechanicOptions.FirstOrDefault(x => x.GroupNumber == groupNumber);
             }
 
             // The merged lists are searched electronic, mechanical, then software. Their group
