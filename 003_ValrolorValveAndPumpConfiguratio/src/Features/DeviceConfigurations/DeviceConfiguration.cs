@@ -2384,7 +2384,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                 {
                     productType = (this._productTypeOptionsSubIndex0.Value == false) ? DiverseSoftwareOptionsDeviceGeneration.DCV2 : productType;
                 }
-                else if (this._productTypeOptions.HasValue)
+                if (productType == DiverseSoftwareOptionsDeviceGeneration.NotFound && this._productTypeOptions.HasValue)
                 {
                     productType = this._productTypeOptions.Value;
                 }
@@ -2412,7 +2412,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConf
                     }
                 }
 
-                return DiverseSoftwareOptionsDeviceGeneration.NotFound;
+                return productType;
             }
 
             set
