@@ -141,7 +141,9 @@ public class OptionsParameterManager : NotifyPropertyChangedItem
         if (!isValidGroupNumber) return;
         if (subIndex is < 0 or > 3) return;
         var isLowerRange = true;
-        var parameters = DataDeviceParameter.ToList();
+        // The revision slot (element 0, group 253 sub index 0) keeps its place: it is neither an
+        // insert position nor shifted.
+        var parameters = DataDeviceParameter.Where(x => !ReferenceEquals(x, RevisionDeviceParameter)).ToList();
         var entries = parameters.Select(x => new Tuple<int, int, IntegerDeviceParameter>(GetGroupNumber(x.Value), GetSubIndex(x.Value), x)).ToList();
         // The two group ranges are ordered separately, so only entries from the new group's own
         // range decide where it goes.
