@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                     // Only the label is updated. If no pilot item was created, this call has
                     // nothing to rename.
                     var localizedStringKey = (deviceModel as IHydraulicDeviceModel)?.StageType == Devices.StageType.DualStage ? "DeviceStatus_PilotPositionDeviation" : "DeviceStatus_PositionDeviation";
-                    PilotPositionDeviationInformationItem.UpdateName(Properties.Resources.ResourceManager, localizedStringKey);
+                    PilotPositionDeviationInformationItem?.UpdateName(Properties.Resources.ResourceManager, localizedStringKey);
                 }
             };
 
@@ -82,7 +82,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                 // The first child is skipped, so index 0 of this list is the first real element.
                 // Its "num" attribute caps how many elements are used.
                 var predefinedErrorFieldDeviceParameterList = _predefinedErrorFieldArrayDeviceParameter.ChildDeviceParameterList.OfType<DeviceParameter>().Skip(1).ToList();
-                Int32 preerrfldNum = Convert.ToInt32(predefinedErrorFieldDeviceParameterList[0].Attributes["num"]);
+                Int32 preerrfldNum = predefinedErrorFieldDeviceParameterList.Count > 0 ? Convert.ToInt32(predefinedErrorFieldDeviceParameterList[0].Attributes["num"]) : 0;
                 if (predefinedErrorFieldDeviceParameterList.Count > 0)
                 {
                     IntegerDeviceParameter predefinedErrorFieldNumberDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("preerrnum") as IntegerDeviceParameter;
@@ -100,7 +100,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                                 {
                                     if (i < predefinedErrorFieldNumberDeviceParameter.Value)
                                     {
-                                        _deviceParameterMonitorList.Add(predefinedErrorFieldDeviceParameterList[i]);
+                                        if (!_deviceParameterMonitorList.Contains(predefinedErrorFieldDeviceParameterList[i]))
+                                        {
+                                            _deviceParameterMonitorList.Add(predefinedErrorFieldDeviceParameterList[i]);
+                                        }
                                     }
                                     else if (_deviceParameterMonitorList.Contains(predefinedErrorFieldDeviceParameterList[i]))
                                     {
@@ -376,7 +379,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                 {
                     ErrorInformationItems.Clear();
                     var predefinedErrorFieldDeviceParameterList = _predefinedErrorFieldArrayDeviceParameter.ChildDeviceParameterList.OfType<DeviceParameter>().Skip(1).ToList();
-                    Int32 succFaultsAvail = Convert.ToInt32(predefinedErrorFieldDeviceParameterList[0].Attributes["num"]);
+                    Int32 succFaultsAvail = predefinedErrorFieldDeviceParameterList.Count > 0 ? Convert.ToInt32(predefinedErrorFieldDeviceParameterList[0].Attributes["num"]) : 0;
                     var numberOfErrorsNumeric = (Int32)NumberOfErrorsDeviceParameter.Value;
                     // Shows at most as many entries as the device reports in preerrnum, and never
                     // more than the array's "num" attribute allows. Example: preerrnum 7 and num 5
