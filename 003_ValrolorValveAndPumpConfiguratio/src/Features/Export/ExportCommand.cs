@@ -97,7 +97,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
             get => _exportApplicationParameter || _exportAllParameter;
             set
             {
-                if (value != _exportApplicationParameter)
+                if (value != ExportApplicationParameter)
                 {
                     // Deselecting a single group also clears "all"; otherwise the getter would
                     // keep reporting the group as selected.
@@ -121,7 +121,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
             get => _exportCommunicationParameter || _exportAllParameter;
             set
             {
-                if (value != _exportCommunicationParameter)
+                if (value != ExportCommunicationParameter)
                 {
                     if (!value)
                     {
@@ -141,7 +141,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
             get => _exportManufacturerParameter || _exportAllParameter;
             set
             {
-                if (value != _exportManufacturerParameter)
+                if (value != ExportManufacturerParameter)
                 {
                     if (!value)
                     {
@@ -359,16 +359,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
                             // device (1000 ms).
                             if (commandResultsToAdd.Count >= 150)
                             {
-                                lock (((ICollection)Commands).SyncRoot)
-                                {
-                                    if (ApplicationContext.SynchronizationContext == null)
+                                if (ApplicationContext.SynchronizationContext == null)
+                                    lock (((ICollection)Commands).SyncRoot)
+                                    {
                                         Commands.AddRange(commandResultsToAdd);
-                                    else
-                                        ApplicationContext.SynchronizationContext.Send(z =>
+                                    }
+                                else
+                                    ApplicationContext.SynchronizationContext.Send(z =>
+                                    {
+                                        lock (((ICollection)Commands).SyncRoot)
                                         {
                                             Commands.AddRange(commandResultsToAdd);
-                                        }, null);
-                                }
+                                        }
+                                    }, null);
 
                                 commandResultsToAdd.Clear();
                                 if (DeviceModel?.DeviceShell?.DeviceConnectionType == DeviceConnectionType.Virtual)
@@ -392,16 +395,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Export
 
                         // Flushes the last partial batch, which holds fewer than 150 commands and
                         // may be empty.
-                        lock (((ICollection)Commands).SyncRoot)
-                        {
-                            if (ApplicationContext.SynchronizationContext == null)
+                        if (ApplicationContext.SynchronizationContext == null)
+                            lock (((ICollection)Commands).SyncRoot)
+                            {
                                 Commands.AddRange(commandResultsToAdd);
-                            else
-                                ApplicationContext.SynchronizationContext.Send(z =>
+                            }
+                        else
+                            ApplicationContext.SynchronizationContext.Send(z =>
+                            {
+                                lock (((ICollection)Commands).SyncRoot)
                                 {
                                     Commands.AddRange(commandResultsToAdd);
-                                }, null);
-                        }
+                                }
+                            }, null);
 
                         ExecutionProgress = 100;
                         completeEvent.Dispose();
