@@ -245,10 +245,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
                                         var cmd = parseCommand(trimComments(line));
                                         if (cmd != null)
                                         {
-                                            // This test looks at the raw line, so only a semicolon
-                                            // in the very first column makes a line count as a
+                                            // This test skips leading whitespace, so a semicolon
+                                            // after any indentation makes a line count as a
                                             // comment.
-                                            if (line.StartsWith(";"))
+                                            if (line.TrimStart().StartsWith(";"))
                                             {
                                                 commentsCount++;
                                             }
@@ -702,7 +702,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Import
                     while (!sr.EndOfStream)
                     {
                         var line = sr.ReadLine();
-                        if (line.StartsWith(";"))
+                        if (line.TrimStart().StartsWith(";"))
                         {
                             continue;
                         }
