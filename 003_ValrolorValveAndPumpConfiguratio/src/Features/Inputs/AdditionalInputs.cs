@@ -169,13 +169,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         // add as SDO
         SortedList<string, FieldBusInput> sortedList = new SortedList<string, FieldBusInput>();
         // Key is index as four hex digits followed by subindex as two, e.g. index 0x2001 subindex
-        // 3 gives "200103"; a missing address counts as 0. Two items with the same address would
-        // make SortedList.Add throw.
-        Items.ToList().ForEach(x => sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", x.ValueDeviceParameter.CanOpenAddress?.Index ?? 0, x.ValueDeviceParameter.CanOpenAddress?.SubIndex ?? 0), x));
-        // A parameter that is not numeric becomes null here and the key lookup on the next line
-        // fails.
+        // 3 gives "200103"; a missing address counts as 0. The position in Items is appended so
+        // items sharing an address get distinct keys and keep their order.
+        Items.ToList().Select((x, i) => new { Input = x, Position = i }).ToList().ForEach(p => sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D10}", p.Input.ValueDeviceParameter.CanOpenAddress?.Index ?? 0, p.Input.ValueDeviceParameter.CanOpenAddress?.SubIndex ?? 0, p.Position), p.Input));
+        // A parameter that is not numeric cannot become a fieldbus input and is ignored.
+        if (!(deviceParameter is NumericDeviceParameter))
+        {
+          return;
+        }
         FieldBusInput additionalInput = new FieldBusInput(FieldBusInputType.CanOpenSdo, deviceParameter as NumericDeviceParameter);
-        string key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", additionalInput.ValueDeviceParameter.CanOpenAddress?.Index ?? 0, additionalInput.ValueDeviceParameter.CanOpenAddress?.SubIndex ?? 0);
+        string key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D10}", additionalInput.ValueDeviceParameter.CanOpenAddress?.Index ?? 0, additionalInput.ValueDeviceParameter.CanOpenAddress?.SubIndex ?? 0, Items.Count);
         sortedList.Add(key, additionalInput);
         // insert the added additional input at the resulting index so that the list remains always order, even if a parameter is changed several times from sending to receiving or vice versa
         Items.Insert(sortedList.IndexOfKey(key), additionalInput);
