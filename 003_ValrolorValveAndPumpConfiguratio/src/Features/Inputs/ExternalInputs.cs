@@ -112,10 +112,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         }
       };
 
-      updateList();
-
-      // The fault-status parameters are looked up after the first updateList call. That first
-      // rebuild therefore puts null entries in the monitor list; the next rebuild replaces them.
+      // The fault-status parameters are looked up before the first updateList call, so the
+      // first rebuild already puts them in the monitor list.
       _fausts0Parameter = deviceModel.DeviceShell.DeviceParameterList.Find("fausts[0]") as IntegerDeviceParameter;
       if (_fausts0Parameter != null)
       {
@@ -139,6 +137,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             }
           };
       }
+      updateList();
+
       // Applies the current fault bits once, so the flags are correct before any fault-status
       // value changes.
       updateFaultStates();
@@ -686,8 +686,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
     private void updateFaultStatesInBackground()
     {
-      // Every change of either fault-status word starts a new thread. This method takes no lock,
-      // so two updates may run at the same time.
+      // Every change of either fault-status word starts a new thread. The lock in
+      // updateFaultStates makes the updates run one at a time.
       new Thread(() =>
       {
         updateFaultStates();
@@ -697,6 +697,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
     // Read fault states
     private void updateFaultStates()
     {
+      lock (Items.SyncRoot)
+      {
       // If a word was not found, the flags it would set keep their previous values.
       if (_fausts0Parameter is object)
       {
@@ -759,6 +761,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
           AnalogInput4.IsCurrentTooLowDetected = BitOperations.IsBitSet(_fausts1Parameter.Value, 3);
           AnalogInput4.IsCircuitFailureDetected = BitOperations.IsBitSet(_fausts1Parameter.Value, 8);
         }
+      }
       }
     }
     #endregion
