@@ -129,13 +129,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
         private void updateList()
         {
-            // The monitor list is cleared and refilled inside this lock, yet it is handed out to
-            // the monitor service without this lock.
+            // The monitor list is cleared and refilled inside this lock, and the monitor service
+            // receives a copy taken under this lock.
             lock(Items.SyncRoot)
             {
-                // The monitor list is cleared on every call, but the per-input parameters are
-                // added again only when Items was reset. When nothing changed, only the control
-                // interface parameter stays monitored.
+                // The monitor list is cleared on every call and refilled with the control
+                // interface parameter and the per-input parameters.
                 _deviceParameterMonitorList.Clear();
 
                 IntegerDeviceParameter controlInterface = _deviceModel.DeviceShell.DeviceParameterList.Find("actcomitf") as IntegerDeviceParameter;
@@ -298,10 +297,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 {
                     // Reset replaces the whole collection in sorted key order.
                     Items.Reset(list.Values);
-                    list.ToList().ForEach(x => {
-                        _deviceParameterMonitorList.Add(x.Value.ValueDeviceParameter);
-                    });
                 }
+
+                list.ToList().ForEach(x => {
+                    _deviceParameterMonitorList.Add(x.Value.ValueDeviceParameter);
+                });
             }
         }
 
@@ -332,7 +332,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
         /// </summary>
         IList<DeviceParameter> IDeviceParameterMonitorItem.DeviceParameterMonitorList
         {
-            get { return _deviceParameterMonitorList; }
+            get
+            {
+                lock (Items.SyncRoot)
+                {
+                    return new List<DeviceParameter>(_deviceParameterMonitorList);
+                }
+            }
         }
 
         /// <summary>
