@@ -102,12 +102,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
 
                 // The insert position comes from a key of 4 hex digits for the index and 2 for the
                 // subindex, e.g. index 0x2001 subindex 3 gives "200103", so Items stay ordered by
-                // CANopen address. A missing address counts as 0. SortedList.Add throws on a
-                // duplicate key, so two entries at the same address throw here.
+                // CANopen address. A missing address counts as 0. An 8 digit running number is
+                // appended so entries at the same address keep their order and the new one goes last.
                 var sortedList = new SortedList<string, FieldBusOutput>();
-                Items.ToList().ForEach(x => { sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", x.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, x.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0), x); });
+                Items.ToList().ForEach(x => { sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D8}", x.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, x.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0, sortedList.Count), x); });
                 var item1 = new FieldBusOutput(FieldBusOutputType.CanOpenSdo, deviceParameter);
-                var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}", item1.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, item1.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0);
+                var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D8}", item1.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, item1.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0, sortedList.Count);
                 sortedList.Add(key, item1);
                 Items.Insert(sortedList.IndexOfKey(key), item1);
             }
