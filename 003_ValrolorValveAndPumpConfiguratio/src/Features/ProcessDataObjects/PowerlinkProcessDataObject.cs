@@ -41,9 +41,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDat
                     NumberOfMappedApplicationObjectsDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1600, 0x00) as IntegerDeviceParameter;
                     // Entries are collected from subindex 1 until the first missing or non-integer
                     // parameter, so the mappings are contiguous.
-                    for (byte subIndex = 1; subIndex <= 0xFF; subIndex++)
+                    for (int subIndex = 1; subIndex <= 0xFF; subIndex++)
                     {
-                        var mappingDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1600, subIndex) as IntegerDeviceParameter;
+                        var mappingDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1600, (byte)subIndex) as IntegerDeviceParameter;
                         if (mappingDeviceParameter == null)
                         {
                             break;
@@ -55,9 +55,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDat
                 case ProcessDataObjectType.TransmitProcessDataObject:
                     // get device parameters
                     NumberOfMappedApplicationObjectsDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1A00, 0x00) as IntegerDeviceParameter;
-                    for (byte subIndex = 1; subIndex <= 0xFF; subIndex++)
+                    for (int subIndex = 1; subIndex <= 0xFF; subIndex++)
                     {
-                        var mappingDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1A00, subIndex) as IntegerDeviceParameter;
+                        var mappingDeviceParameter = DeviceModel.DeviceShell.DeviceParameterList.Find(0x1A00, (byte)subIndex) as IntegerDeviceParameter;
                         if (mappingDeviceParameter == null)
                         {
                             break;
