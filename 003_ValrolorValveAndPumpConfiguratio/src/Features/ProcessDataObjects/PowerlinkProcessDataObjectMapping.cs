@@ -153,11 +153,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDat
                             hex += string.Format(CultureInfo.InvariantCulture, "{0:X4}", 0x08);
                             break;
 
-                        // Unlike the other types, the two length fields differ here: 0x10 and
-                        // 0x18.
+                        // Like the other types, both length fields are the same here: 0x10 and
+                        // 0x10.
                         case IntegerDataType.Integer16:
                             hex += string.Format(CultureInfo.InvariantCulture, "{0:X4}", 0x10);
-                            hex += string.Format(CultureInfo.InvariantCulture, "{0:X4}", 0x18);
+                            hex += string.Format(CultureInfo.InvariantCulture, "{0:X4}", 0x10);
                             break;
 
                         case IntegerDataType.Integer32:
