@@ -93,10 +93,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ReadAllDev
         /// </summary>
         public void Execute(Action completeAction = null)
         {
-            // Clears output from any earlier run. IsCanceled and IsComplete are not reset, so each
-            // instance is meant for a single run.
+            // Clears output and state from any earlier run, so the same instance can be executed
+            // again.
             Commands.Clear();
             ExecutionProgress = 0;
+            IsCanceled = false;
+            IsComplete = false;
 
             // Live monitoring and device detection are paused before the read starts, and only the
             // RunWorkerCompleted handler lifts the pause again.
@@ -224,7 +226,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ReadAllDev
                     DeviceModel?.DeviceShell?.FieldBusInterface?.DeviceDetector?.RemovePauseRequester(this);
                     DeviceParameterMonitor.Current.IsPausedTemporarily = false;
 
-                    if (!IsCanceled)
+                    if (args.Error != null)
+                    {
+                        var errorCommand = new ReadAllCommand();
+
+                        errorCommand.Add(new ErrorMessageCommandResult(new LocalizedString(() => args.Error.Message)));
+
+                        lock ((Commands as System.Collections.ICollection).SyncRoot)
+                        {
+                            Commands.Add(errorCommand);
+                        }
+                    }
+                    else if (!IsCanceled)
                     {
                         var readAllCommand = new ReadAllCommand();
 
