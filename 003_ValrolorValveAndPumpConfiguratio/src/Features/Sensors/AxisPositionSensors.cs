@@ -185,9 +185,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
         {
             foreach (AxisPositionSensor item in Items)
             {
-                // Old sensor instances are detached from their interfaces and handlers before they
-                // are dropped. New instances are created below.
-                item.TransducerInterface = null;
+                // Old parameter-driven sensor instances are detached from their interfaces and
+                // handlers before they are dropped. New instances are created below. Manually added
+                // sensors are kept and only lose their handlers here.
+                if (!_additionalAxisPositionSensors.Contains(item))
+                {
+                    item.TransducerInterface = null;
+                }
                 item.PropertyChanged -= axisPositionSensor_PropertyChanged;
             }
             // Notifications are suspended while the collection is cleared and refilled, and turned
@@ -229,6 +233,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                                 {
                                     if (deviceAxisPositionSensor.TransducerInterface == transducerInterface)
                                     {
+                                        deviceAxisPositionSensor.TransducerInterface = null;
                                         _additionalAxisPositionSensors.Remove(deviceAxisPositionSensor);
                                         break;
                                     }
