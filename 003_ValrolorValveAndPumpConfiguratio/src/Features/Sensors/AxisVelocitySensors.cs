@@ -178,9 +178,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
         {
             foreach (AxisVelocitySensor item in Items)
             {
-                // Old sensors are detached from their interfaces and handlers, since the rebuild
-                // creates new instances.
-                item.TransducerInterface = null;
+                // Old parameter-driven sensors are detached from their interfaces, since the rebuild
+                // creates new instances. Manual sensors keep theirs. All are detached from handlers.
+                if (!_additionalAxisVelocitySensors.Contains(item))
+                {
+                    item.TransducerInterface = null;
+                }
                 item.PropertyChanged -= axisVelocitySensor_PropertyChanged;
             }
             // Notifications are suspended while the collection is cleared and refilled.
@@ -216,6 +219,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                                     if (deviceAxisVelocitySensor.TransducerInterface == transducerInterface)
                                     {
                                         _additionalAxisVelocitySensors.Remove(deviceAxisVelocitySensor);
+                                        deviceAxisVelocitySensor.TransducerInterface = null;
                                         break;
                                     }
                                 }
