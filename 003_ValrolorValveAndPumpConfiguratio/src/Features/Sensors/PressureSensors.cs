@@ -167,9 +167,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
         {
             foreach (PressureSensor pressureSensor in Items)
             {
-                // Detaching the interface removes the old sensor from the interface's consumers
-                // and stops its error events.
-                pressureSensor.TransducerInterface = null;
+                // Detaching the interface removes an old referenced sensor from the interface's
+                // consumers and stops its error events; hand-added sensors keep theirs.
+                if (!_additionalPressureSensors.Contains(pressureSensor))
+                    pressureSensor.TransducerInterface = null;
                 pressureSensor.PropertyChanged -= pressureSensor_PropertyChanged;
             }
 
@@ -215,6 +216,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                                         // A referenced interface replaces a hand-added sensor for
                                         // it, so the same interface never appears twice; leaving
                                         // at once keeps the iteration valid after Remove.
+                                        pressureSensor.TransducerInterface = null;
                                         _additionalPressureSensors.Remove(pressureSensor);
                                         break;
                                     }
