@@ -127,7 +127,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
             {
                 // Detaching the interface removes the consumer link and error events of the old
                 // sensor.
-                rotationSpeedSensor.TransducerInterface = null;
+                if (!_additionalRotationSpeedSensors.Contains(rotationSpeedSensor))
+                    rotationSpeedSensor.TransducerInterface = null;
                 rotationSpeedSensor.PropertyChanged -= rotationSpeedSensor_PropertyChanged;
             }
 
@@ -168,6 +169,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Sensors
                                         // A referenced interface replaces a hand-added sensor for
                                         // it; leaving at once keeps the iteration valid after
                                         // Remove.
+                                        rotationSpeedSensor.TransducerInterface = null;
                                         _additionalRotationSpeedSensors.Remove(rotationSpeedSensor);
                                         break;
                                     }
