@@ -385,8 +385,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     return "";
                 }
 
-                // The output name is the type name with the "|1)" suffix appended.
-                return $"{SignalName}|1)";
+                // The output name is the type name with the "|1" suffix appended.
+                return $"{SignalName}|1";
             }
         }
 
