@@ -249,7 +249,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     return "";
                 }
 
-                return $"{SignalName}|1)";
+                return $"{SignalName}|1";
             }
         }
 
@@ -265,7 +265,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
             get
             {
                 // Uses the runtime type name, so the output signal is named after this class, for
-                // example "FlowSetPointConditionings|1)".
+                // example "FlowSetPointConditionings|1".
                 return this.GetType().Name;
             }
         }
