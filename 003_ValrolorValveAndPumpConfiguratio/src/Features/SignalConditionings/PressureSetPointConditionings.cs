@@ -309,7 +309,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                     return "";
                 }
 
-                return $"{SignalName}|1)";
+                return $"{SignalName}|1";
             }
         }
 
