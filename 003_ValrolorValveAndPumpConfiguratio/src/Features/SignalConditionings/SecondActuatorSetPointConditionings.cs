@@ -406,7 +406,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 }
                 else
                 {
-                    return $"{this.SignalName}|1)";
+                    return $"{this.SignalName}|1";
                 }
             }
         }
