@@ -83,8 +83,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
         public ArrayDeviceParameter StructureParameter
         {
             // The structure is reached through the parent array of its first element, so this
-            // throws if no parameter named "drvtrdstc[0]" exists.
-            get { return _structureParameter ?? (_structureParameter = DeviceModel.DeviceShell.DeviceParameterList.Find("drvtrdstc[0]").ParentArrayDeviceParameter); }
+            // returns null if no parameter named "drvtrdstc[0]" exists.
+            get { return _structureParameter ?? (_structureParameter = DeviceModel.DeviceShell.DeviceParameterList.Find("drvtrdstc[0]")?.ParentArrayDeviceParameter); }
         }
 
         /// <summary>
