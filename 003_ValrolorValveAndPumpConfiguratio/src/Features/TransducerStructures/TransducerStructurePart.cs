@@ -81,6 +81,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 if (IsUpdateInProgress)
                     return;
                 IsUpdateInProgress = true;
+                try
+                {
 
                 // Takes `take` entries starting at index `skip`, flattens them to bytes and
                 // reverses the whole sequence. For byte-based blocks this turns big-endian storage
@@ -101,9 +103,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
 
                 // If the bytes cannot be converted, the parameter falls back to 0.
                 deviceParameter.Value = ByteConverter.ToInt(bytes1, dataType, ByteOrder.LittleEndian) ?? 0;
-                // The flag is not reset if an exception is thrown, which would block all later
-                // updates.
-                IsUpdateInProgress = false;
+                }
+                finally
+                {
+                    // The flag is reset even if an exception is thrown, so later updates still run.
+                    IsUpdateInProgress = false;
+                }
             }
         }
 
@@ -122,6 +127,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 if (IsUpdateInProgress)
                     return;
                 IsUpdateInProgress = true;
+                try
+                {
                 var bytes = ByteConverter.FromInt(deviceParameter.Value, dataType, ByteOrder.LittleEndian);
                 var changedList = new List<IntegerDeviceParameter>();
                 // Single-byte types are always written one byte per entry, even in word-based
@@ -165,7 +172,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 {
                         x.RaiseValueChangedEvent();
                 });
-                IsUpdateInProgress = false;
+                }
+                finally
+                {
+                    IsUpdateInProgress = false;
+                }
             }
         }
 
