@@ -112,9 +112,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
         {
             get
             {
-                // If "vlvtrdstc[0]" is not found, Find returns null and this throws instead of
-                // returning null.
-                return _structureParameter ?? (_structureParameter = DeviceModel.DeviceShell.DeviceParameterList.Find("vlvtrdstc[0]").ParentArrayDeviceParameter);
+                // If "vlvtrdstc[0]" is not found, Find returns null and this returns null.
+                if (_structureParameter == null)
+                {
+                    var firstEntry = DeviceModel.DeviceShell.DeviceParameterList.Find("vlvtrdstc[0]");
+                    if (firstEntry != null)
+                        _structureParameter = firstEntry.ParentArrayDeviceParameter;
+                }
+                return _structureParameter;
             }
         }
 
