@@ -94,6 +94,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.WriteAllDe
             // instance can be executed again.
             this.Commands.Clear();
             this.ExecutionProgress = 0;
+            this.IsCanceled = false;
+            this.IsComplete = false;
 
             // Background parameter polling and device detection are paused for the whole run so
             // they do not compete with the writes for the field bus. Both are resumed only in
@@ -229,7 +231,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.WriteAllDe
 
                     // Counts error results over all displayed commands, including the loading
                     // message command.
-                    var errors = Commands.SelectMany(x => x.Results).OfType<ErrorMessageCommandResult>().Count();
+                    var errors = Commands.SelectMany(x => x.Results).OfType<ErrorMessageCommandResult>().Count() + (a.Error != null ? 1 : 0);
 
                     if (errors > 0)
                     {
