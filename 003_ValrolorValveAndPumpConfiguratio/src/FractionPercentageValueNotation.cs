@@ -109,7 +109,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         break;
                 }
 
-                if (limit * -1 <= dValue && dValue <= limit)
+                if (limit > 0 || dValue == 0)
                 {
                     double div, enumerator;
                     // Each doubling of the magnitude halves the denominator so that the numerator
