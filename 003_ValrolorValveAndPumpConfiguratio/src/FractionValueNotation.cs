@@ -106,7 +106,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 case IntegerDataType.Unsigned64:
                 case IntegerDataType.Integer64:
                     // An arithmetic shift on long keeps the sign of the upper 32 bits.
-                    return (decimal)(int)((long)value >> 32);
+                    return (decimal)(int)(toBits(value) >> 32);
             }
 
             // An unknown data type shows as zero.
@@ -131,10 +131,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                 case IntegerDataType.Unsigned64:
                 case IntegerDataType.Integer64:
-                    return (decimal)(int)((long)value & 0xFFFFFFFF);
+                    return (decimal)(int)(toBits(value) & 0xFFFFFFFF);
             }
 
             return decimal.Zero;
+        }
+
+        private static long toBits(decimal value)
+        {
+            return value < 0 ? (long)value : unchecked((long)(ulong)value);
         }
 
         private object getValue(string numeratorValue, string denominatorValue)
@@ -161,12 +166,25 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             {
                 case IntegerDataType.Unsigned08:
                 case IntegerDataType.Integer08:
-                    // The numerator is not range-checked at 8 or 16 bits. Extra high bits are
-                    // masked off, so 17/1 becomes 0x11 and then reads back as 1 / 1.
+                    // Both parts must fit in their nibble (0..15, read back without sign), so
+                    // 17/1 or 1/16 is refused instead of being masked to another value.
+                    if (nValue < 0 || nValue > 0x0F || dValue < 0 || dValue > 0x0F)
+                    {
+                        throw new LocalizedException(
+                            new LocalizedString(() => Valrolor.ValveAndPumpConfigurationSoftware.Devices.Properties.Resources.FractionValueNotation_ValueOutOfRangeErrorMessage));
+                    }
+
                     return (decimal)(((nValue << 4) | (dValue & 0x0F)) & 0xFF);
 
                 case IntegerDataType.Unsigned16:
                 case IntegerDataType.Integer16:
+                    // Both parts must fit in a signed byte, as they are read back.
+                    if (nValue < sbyte.MinValue || nValue > sbyte.MaxValue || dValue < sbyte.MinValue || dValue > sbyte.MaxValue)
+                    {
+                        throw new LocalizedException(
+                            new LocalizedString(() => Valrolor.ValveAndPumpConfigurationSoftware.Devices.Properties.Resources.FractionValueNotation_ValueOutOfRangeErrorMessage));
+                    }
+
                     return (decimal)(((nValue << 8) | (dValue & 0xFF)) & 0xFFFF);
 
                 case IntegerDataType.Unsigned32:
