@@ -104,8 +104,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             }
 
             // Every "0x" is removed, not only a leading one. Leading zeros are trimmed so padded
-            // input does not count as extra bytes.
-            string hexProcessed = stringValue.Replace("0x", string.Empty).TrimStart('0');
+            // input does not count as extra bytes, except for data blocks, whose element
+            // boundaries depend on every digit.
+            string hexProcessed = stringValue.Replace("0x", string.Empty);
+            if (!(this.DeviceParameter is IntegerDataBlockDeviceParameter))
+            {
+                hexProcessed = hexProcessed.TrimStart('0');
+            }
             // Input made of only zeros trims to empty, so it is restored to "0". Empty input stays
             // empty and is rejected below per parameter type.
             if (hexProcessed.Length == 0 && stringValue.Length > 0)
