@@ -533,8 +533,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         }
 
                         // Continues on a fresh thread so the read callback returns promptly.
-                        // Exceptions thrown there are not caught, unlike in the branch below.
-                        new Thread(() => initializeDeviceParameterListFromFirmwareXml(accessLevel)).Start();
+                        // Exceptions thrown there are recorded, as in the branch below.
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                initializeDeviceParameterListFromFirmwareXml(accessLevel);
+                            }
+                            catch (Exception exception)
+                            {
+                                InitializationException = exception;
+                                State = DeviceModelState.FailedInitialize;
+                            }
+                        }).Start();
                     },
                     x =>
                     {
@@ -544,7 +555,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
                         // A failed read still continues initialization; a missing description is
                         // then detected and reported as FailedInitialize.
-                        new Thread(() => initializeDeviceParameterListFromFirmwareXml(accessLevel)).Start();
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                initializeDeviceParameterListFromFirmwareXml(accessLevel);
+                            }
+                            catch (Exception exception)
+                            {
+                                InitializationException = exception;
+                                State = DeviceModelState.FailedInitialize;
+                            }
+                        }).Start();
                     });
                 // Returns at once; all further work happens in the read callbacks.
                 return;
