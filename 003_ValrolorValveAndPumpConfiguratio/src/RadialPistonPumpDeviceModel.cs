@@ -37,7 +37,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // SlaveMode from the supported list. This handler also runs before
                     // InitializeDeviceModelFeatures, so the capability parameter is looked up
                     // again on every call.
-                    this.updateSupportedControlModes(DeviceShell.DeviceParameterList.Find("devcap") as IntegerDeviceParameter);
+                    IntegerDeviceParameter deviceCapabilitiyDeviceParameter = DeviceShell.DeviceParameterList.Find("devcap") as IntegerDeviceParameter;
+                    if (deviceCapabilitiyDeviceParameter != null)
+                    {
+                        this.updateSupportedControlModes(deviceCapabilitiyDeviceParameter);
+                    }
                 }
                 // IsControlModeActivatable depends on these three properties. It is re-announced
                 // here because it has no setter of its own.
@@ -684,8 +688,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         /// <summary>
         /// Rebuilds SupportedControlModes from the capability parameter and the operation type,
         /// then moves the current and selected modes onto supported entries. The parameter must not
-        /// be null because its Value is read without a check. The constructor's handler passes the
-        /// result of Find without testing it.
+        /// be null because its Value is read without a check. The constructor's handler tests the
+        /// result of Find before passing it.
         /// </summary>
         private void updateSupportedControlModes(IntegerDeviceParameter deviceCapabilitiyDeviceParameter)
         {
