@@ -114,15 +114,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 			if (File.Exists(filePath))
 			{
 				writeUserPermissions(userPermissions, filePath);
+				_userPermissions = null;
 				OnPropertyChanged<UserLevelMonitor>(x => x.UserPermissions);
 				OnPropertyChanged<UserLevelMonitor>(x => x.AvailableAccessLevel);
 				OnPropertyChanged<UserLevelMonitor>(x => x.DefaultAccessLevel);
 			}
 
-			filePath = Path.GetFullPath(@".\..\..\..\..\permissions.enc");
+			filePath = Path.GetFullPath(@".\..\..\permissions.enc");
 			if (File.Exists(filePath))
 			{
 				writeUserPermissions(userPermissions, filePath);
+				_userPermissions = null;
 				OnPropertyChanged<UserLevelMonitor>(x => x.UserPermissions);
 				OnPropertyChanged<UserLevelMonitor>(x => x.AvailableAccessLevel);
 				OnPropertyChanged<UserLevelMonitor>(x => x.DefaultAccessLevel);
