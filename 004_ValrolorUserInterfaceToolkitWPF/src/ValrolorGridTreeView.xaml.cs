@@ -55,7 +55,7 @@ namespace Valrolor.UserInterfaceToolkit.WPF
 
         public static readonly DependencyProperty AllowsColumnReorderProperty =
           DependencyProperty.Register("AllowsColumnReorder", typeof(bool),
-              typeof(ValrolorGridTreeView), new UIPropertyMetadata(null));
+              typeof(ValrolorGridTreeView), new UIPropertyMetadata(false));
 
         public bool ShowColumnHeader
         {
