@@ -141,6 +141,9 @@ namespace Valrolor.UserInterfaceToolkit.WPF
         [DllImport("gdi32", ExactSpelling = true, CharSet = CharSet.Auto, SetLastError = true)]
         internal static extern IntPtr CombineRgn(IntPtr inhrgnDest, IntPtr inhrgnSrc1, IntPtr inhrgnSrc2, int infnCombineMode);
 
+        [DllImport("gdi32.dll")]
+        internal static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("user32.dll")]
         internal static extern int SetWindowRgn(IntPtr hWnd, IntPtr hRgn, bool bRedraw);
 
@@ -578,7 +581,7 @@ namespace Valrolor.UserInterfaceToolkit.WPF
                 };
             }
 
-            // The left and top thumbs also shift the Canvas offset, while the right and bottom
+            // The left and top thumbs also move the window's Left or Top, while the right and bottom
             // thumbs change only the size.
             var leftThumb = Template.FindName("PART_LeftThumb", this) as Thumb;
             if (leftThumb != null)
@@ -909,6 +912,13 @@ namespace Valrolor.UserInterfaceToolkit.WPF
                     CombineRgn(bottomRegion, bottomLeftRoundedRegion, bottomRectRegion, 2);
 
                     CombineRgn(wpfRegion, topRegion, bottomRegion, 2);
+
+                    DeleteObject(topRegion);
+                    DeleteObject(topLeftRoundedRegion);
+                    DeleteObject(topRectRegion);
+                    DeleteObject(bottomRegion);
+                    DeleteObject(bottomLeftRoundedRegion);
+                    DeleteObject(bottomRectRegion);
                 }
 
                 // After a successful SetWindowRgn the system owns wpfRegion, so it must not be
@@ -919,7 +929,7 @@ namespace Valrolor.UserInterfaceToolkit.WPF
 
         /// <summary>
         /// A positive horizontal change shrinks the width, which never drops below MinWidth. The
-        /// Canvas left offset then moves by the actual change: width 500 dragged by -20 becomes 520
+        /// window's Left then moves by the actual change: width 500 dragged by -20 becomes 520
         /// and the offset falls by 20. With width 300, MinWidth 280 and a drag of +50, the width
         /// becomes 280 and the offset rises by only 20.
         /// </summary>
@@ -932,10 +942,10 @@ namespace Valrolor.UserInterfaceToolkit.WPF
                 newWidth = MinWidth;
             }
 
-            var offsetX = Canvas.GetLeft(this);
+            var offsetX = Left;
 
             Width = Math.Max(0, newWidth);
-            Canvas.SetLeft(this, offsetX - (newWidth - prevWidth));
+            Left = offsetX - (newWidth - prevWidth);
         }
 
         /// <summary>
@@ -953,8 +963,8 @@ namespace Valrolor.UserInterfaceToolkit.WPF
 
             Height = Math.Max(0, newHeight);
 
-            var offsetY = Canvas.GetTop(this);
-            Canvas.SetTop(this, offsetY - (newHeight - prevHeight));
+            var offsetY = Top;
+            Top = offsetY - (newHeight - prevHeight);
         }
 
         /// <summary>
