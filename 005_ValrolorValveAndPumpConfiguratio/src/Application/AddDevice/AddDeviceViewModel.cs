@@ -852,7 +852,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 catch
                 {
                     using (var inputStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    using (var reader = new StreamReader(inputStream, new UTF7Encoding()))
+                    using (var reader = new StreamReader(inputStream, Encoding.GetEncoding("ISO-8859-1")))
                     {
                         var data = reader.ReadToEnd();
                         if (!string.IsNullOrEmpty(data))
@@ -888,7 +888,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.AddDevice
                 try
                 {
                     using (var inputStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    using (var reader = new StreamReader(inputStream, new UTF7Encoding()))
+                    using (var reader = new StreamReader(inputStream, Encoding.GetEncoding("ISO-8859-1")))
                     {
                         var data = reader.ReadToEnd();
                         if (!string.IsNullOrEmpty(data))
