@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ApplicationS
         private void UpdateFrequencyTextBox_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox textbox = sender as TextBox;
-            bool validInput = UInt32.TryParse(textbox.Text.Insert(textbox.SelectionStart, e.Text),
+            bool validInput = UInt32.TryParse(textbox.Text.Remove(textbox.SelectionStart, textbox.SelectionLength).Insert(textbox.SelectionStart, e.Text),
                                               out UInt32 result);
             if (validInput)
             {
