@@ -31,10 +31,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.FieldBusInte
                 var fileName = Properties.Resources.NoIxxatHelpWindow_ApplicationInstructionFilePathPdf;
                 // UseShellExecute is required so Windows opens the PDF with its associated viewer.
                 // Without it, .NET tries to run the file itself.
-                Process.Start(new ProcessStartInfo(fileName)
+                try
                 {
-                    UseShellExecute = true
-                });
+                    Process.Start(new ProcessStartInfo(fileName)
+                    {
+                        UseShellExecute = true
+                    });
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // The instruction file may not be present; there is nothing to open.
+                }
             });          
         }
     }
