@@ -169,8 +169,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
                 return Task.FromResult(response);
             }
 
-            // All writes are started before any wait, so they run concurrently. WaitAll accepts at
-            // most 64 handles, which caps the number of values one call can write.
+            // All writes are started before any wait, so they run concurrently. Each event is
+            // waited on in turn, so the number of values one call can write is not capped.
             var resetEvents = new List<AutoResetEvent>();
             foreach (var writeCommand in writeCommands)
             {
@@ -192,8 +192,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             }
             if (resetEvents.Any())
             {
-                var waitHandles = resetEvents.ToArray();
-                WaitHandle.WaitAll(waitHandles);
+                foreach (var waitHandle in resetEvents)
+                {
+                    waitHandle.WaitOne();
+                }
             }
 
             // Same precedence as reads: any abort wins; otherwise the status of the first write is
@@ -401,8 +403,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             // Changing the bit rate restarts the interface, and the wait ends when it reports
             // IsStarted again. If that does not happen within 20 seconds, the task is cancelled
             // and Wait throws.
-            canOpenInterface.BitRate = Convert(request.BitRate);
-            WaitForBitRateIsChanged(canOpenInterface).Wait();
+            var newBitRate = Convert(request.BitRate);
+            var waitTask = canOpenInterface.BitRate != newBitRate ? WaitForBitRateIsChanged(canOpenInterface) : Task.CompletedTask;
+            canOpenInterface.BitRate = newBitRate;
+            waitTask.Wait();
             // The interface's actual rate is read back, so the client sees what was really
             // applied.
             response.BitRate = Convert(canOpenInterface.BitRate);
