@@ -16,7 +16,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.HelpVideos
             bool closeAfterStop = false;
             this.InitializeComponent();
             this.DataContext = new HelpVideosViewModel();
-            App.CurrentApp.MainWindow.Closing += (s, a) =>
+            CancelEventHandler mainWindowClosing = (s, a) =>
             {
                 if (closeAfterStop)
                 {
@@ -26,6 +26,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.HelpVideos
                 this.Close();
                 a.Cancel = true;
             };
+            App.CurrentApp.MainWindow.Closing += mainWindowClosing;
+            this.Closed += (s, a) => App.CurrentApp.MainWindow.Closing -= mainWindowClosing;
             this.Closing += (s, a) =>
             {
                 this.stopVideoThreadSafe();
