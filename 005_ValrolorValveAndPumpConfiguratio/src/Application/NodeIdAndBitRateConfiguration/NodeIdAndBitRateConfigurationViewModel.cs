@@ -1058,7 +1058,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
             {
                 new MessageStep(new LocalizedString(() => Resources.NodeIdAndBitRateConfigurationWindow_ChangeLocalCanBitRate)),
                 new SdoWriteIntegerDeviceParameterStep(LocalCanBitRateParameter, integerToCanOpenBitRate(NewBitRate)) { IgnoreWriteError = true },  // Write error may be ok because the bit rate has actually been changed
-                ChangeBitRate ? new ChangeMasterBitRateStep(Device, NewBitRate) : null,
                 new SdoStoreParametersStep(StoreParameter),
                 new NmtResetCommunicationStep(Device),
                 ChangeBitRate ? new ChangeMasterBitRateStep(Device, NewBitRate) : null,
