@@ -95,8 +95,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
                             foreach(var item in UnsavedDevices)
                             {
                                 item.StateMessage = new LocalizedString(() => Resources.SaveChangesOverlayWindow_PendingState);
+                                item.IsErrorOccurred = false;
                             }
 
+                            var pending = new CountdownEvent(UnsavedDevices.Count);
                             foreach (var item in UnsavedDevices)
                             {
                                 Thread.Sleep(_waitInMs);
@@ -105,14 +107,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
 
                                 Thread.Sleep(_waitInMs);
 
-                                saveDevice(item);
+                                saveDevice(item, () => pending.Signal());
                             }
+                            pending.Wait();
+                            pending.Dispose();
                         };
 
                         worker.RunWorkerCompleted += delegate (object? s, RunWorkerCompletedEventArgs a)
                         {
-                            // IsErrorOccurred starts false, so a row whose write callback has not
-                            // run yet counts as saved here.
+                            // Every write callback of this save has run by now, so the flags
+                            // reflect this save only.
                             if (UnsavedDevices.All(y => !y.IsErrorOccurred))
                             {
                                 x.Close();
@@ -158,6 +162,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
 
 		private static void saveDevice(SaveItem saveItem)
 		{
+            saveDevice(saveItem, null);
+        }
+
+		private static void saveDevice(SaveItem saveItem, Action? done)
+		{
             if (saveItem?.Device?.DeviceModel is HydraulicDeviceModel hydraulicDevice)
             {
                 if (hydraulicDevice.DeviceShell.DeviceParameterList.Find("stopar[0]") is IntegerDeviceParameter stopar)
@@ -176,11 +185,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
                             // Resetting the flag lets a later SaveDeviceCommand clear an earlier
                             // failure.
                             saveItem.IsErrorOccurred = false;
+                            done?.Invoke();
                         },
                         (x) =>
                         {
                             saveItem.StateMessage = new LocalizedString(() => Resources.SaveChangesOverlayWindow_ErrorState);
                             saveItem.IsErrorOccurred = true;
+                            done?.Invoke();
                         },
                         null, false, true
                     );
@@ -192,6 +203,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
                     saveItem.StateMessage = new LocalizedString(() =>
                         Resources.SaveChangesOverlayWindow_InvalidDeviceTypeState);
                     saveItem.IsErrorOccurred = true;
+                    done?.Invoke();
                 }
             }
             else
@@ -199,6 +211,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.SaveChanges
                 saveItem.StateMessage = new LocalizedString(() =>
                     Resources.SaveChangesOverlayWindow_InvalidDeviceTypeState);
                 saveItem.IsErrorOccurred = true;
+                done?.Invoke();
             }
         }
 
