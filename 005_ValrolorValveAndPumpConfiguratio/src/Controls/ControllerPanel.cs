@@ -38,10 +38,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
             // and 250 sum to 450, so with AvailableWidth 500 the panel still stacks.
             var requiredWidth = Math.Max(600, InternalChildren.OfType<UIElement>().Aggregate(0.0, (a, b) => a + b.DesiredSize.Width));
             var totalWidth = AvailableWidth < requiredWidth
-                             ? Math.Max(AvailableWidth, InternalChildren.OfType<UIElement>().Max(x => x.DesiredSize.Width))
+                             ? Math.Max(AvailableWidth, InternalChildren.OfType<UIElement>().Select(x => x.DesiredSize.Width).DefaultIfEmpty(0.0).Max())
                              : InternalChildren.OfType<UIElement>().Aggregate(0.0, (a, b) => a + b.DesiredSize.Width);
             var totalHeight = AvailableWidth >= requiredWidth
-                              ? InternalChildren.OfType<UIElement>().Max(x => x.DesiredSize.Height)
+                              ? InternalChildren.OfType<UIElement>().Select(x => x.DesiredSize.Height).DefaultIfEmpty(0.0).Max()
                               : InternalChildren.OfType<UIElement>().Aggregate(0.0, (a, b) => a + b.DesiredSize.Height);
             // Never reports more than the parent offered.
             var result = new Size(Math.Min(totalWidth, availableSize.Width), Math.Min(totalHeight, availableSize.Height));
