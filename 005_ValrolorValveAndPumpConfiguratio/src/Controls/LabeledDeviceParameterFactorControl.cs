@@ -230,19 +230,27 @@ public class LabeledDeviceParameterFactorControl : Control
     }
 
     /// <summary>
-    /// The text is reformatted in the new culture. IsUpdateInProgress is not set here, so the
-    /// reformatted text is parsed back and written like user input. Invoke waits for the UI thread,
+    /// The text is reformatted in the new culture. IsUpdateInProgress is held while doing so, so the
+    /// reformatted text only refreshes the display. Invoke waits for the UI thread,
     /// unlike the BeginInvoke used for Value changes.
     /// </summary>
     private void CurrentEnvironment_CurrentLocalizationCultureChanged(object sender, EventArgs args)
     {
         if (base.Dispatcher.CheckAccess())
         {
-            UpdatePercentageValueString();
+            RefreshPercentageValueString();
             return;
         }
 
-        base.Dispatcher.Invoke(new Action(delegate { UpdatePercentageValueString(); }));
+        base.Dispatcher.Invoke(new Action(delegate { RefreshPercentageValueString(); }));
+    }
+
+    private void RefreshPercentageValueString()
+    {
+        bool wasUpdateInProgress = IsUpdateInProgress;
+        IsUpdateInProgress = true;
+        UpdatePercentageValueString();
+        IsUpdateInProgress = wasUpdateInProgress;
     }
 
     /// <summary>
@@ -293,8 +301,8 @@ public class LabeledDeviceParameterFactorControl : Control
                 currentEnvironment.CurrentLocalizationCulture, out var result))
         {
             // Unparsable text is replaced by the current PercentageValue formatted in the current
-            // culture. The same re-entry through the property callback then applies that value.
-            UpdatePercentageValueString();
+            // culture. Only the display is refreshed; nothing is written to the device.
+            RefreshPercentageValueString();
             return;
         }
 
@@ -458,7 +466,7 @@ public class LabeledDeviceParameterFactorControl : Control
         if (!decimal.TryParse(PercentageValueString, NumberStyles.Float,
                 currentEnvironment.CurrentLocalizationCulture, out var result))
         {
-            UpdatePercentageValueString();
+            RefreshPercentageValueString();
             return;
         }
 
