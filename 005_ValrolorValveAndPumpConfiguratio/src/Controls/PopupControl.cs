@@ -385,7 +385,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                 if (PopupWindow == null) { return; }
                 if (IsVisible)
                 {
-                    IsClosedByInvisibility = StaysOpen;
+                    IsClosedByInvisibility = false;
                     PopupWindow.Close();
                 }
                 else
@@ -431,6 +431,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
                     wrk1.RunWorkerCompleted += (s1, a1) =>
                     {
+                        if (PopupWindow == null || PopupWindow.IsKeyboardFocusWithin || StaysOpen || isChildPopupWindowOpened() || PopupWindow.NumberOfOpenChildContextMenus != 0) { return; }
                         // The owner is read before Show is set to false. Show = false closes the
                         // window synchronously and nulls PopupWindow, so reading it afterwards
                         // would fail.
