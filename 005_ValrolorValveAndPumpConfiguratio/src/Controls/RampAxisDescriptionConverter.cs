@@ -160,7 +160,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                         {
                             returnValue = getAxisDescription(bp4, bp4Prefix);
                         }
-                        else if (parameter?.ToString() == "3")
+                        else if (parameter?.ToString().Replace("-", "") == "3")
                         {
                             returnValue = getAxisDescription(rttbp, rttbpPrefix);
                         }
