@@ -36,7 +36,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
             // Width is the widest child, capped at the available width. Height always takes
             // everything offered.
-            return new Size(Math.Min(availableSize.Width, InternalChildren.OfType<UIElement>().Max(x => x.DesiredSize.Width)), availableSize.Height);
+            return new Size(Math.Min(availableSize.Width, InternalChildren.OfType<UIElement>().Select(x => x.DesiredSize.Width).DefaultIfEmpty(0).Max()), availableSize.Height);
         }
 
         protected override System.Windows.Size ArrangeOverride(System.Windows.Size finalSize)
