@@ -38,7 +38,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Controller
             // First() and Last() from throwing on an empty list.
             ControllerViewModel.SelectPreviousPressureParameterSetCommand = new DelegateCommand<HydraulicDeviceModel>(x => x != null && x.Controller != null && x.Controller.PressureParameterSets.Any(), x =>
             {
-                if (x.Controller.SelectedPressureParameterSet == x.Controller.PressureParameterSets.First())
+                if (x.Controller.PressureParameterSets.IndexOf(x.Controller.SelectedPressureParameterSet) <= 0)
                 {
                     x.Controller.SelectedPressureParameterSet = x.Controller.PressureParameterSets.Last();
                 }
