@@ -97,7 +97,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.CustomDevicePar
                 Items = new List<CustomDeviceParameterList.ConfigurationSetItem>()
             };
 
-            deviceModel.CustomDeviceParameterList.ToList().ForEach(
+            deviceModel.CustomDeviceParameterList.Where(x => x != null && x.DeviceParameter.CanOpenAddress != null).ToList().ForEach(
                 x => configurationSet.Items.Add(new ConfigurationSetItem()
                 {
                     CanOpenAddressString = x.DeviceParameter.CanOpenAddress.ToString(),
