@@ -56,14 +56,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
 
             // FileSelected rejects a bare folder such as "C:\logs\". An existing file blocks
             // export until OverrideExistingFile is set.
-            ExecuteExportCommand = new DelegateCommand<Window>(x => !IsExecuting && !string.IsNullOrEmpty(FilePath) && FileSelected && !string.IsNullOrEmpty(Path.GetFileName(FilePath)) && (!FileExists || OverrideExistingFile),
+            ExecuteExportCommand = new DelegateCommand<Window>(x => !IsExecuting && !_exportRunning && !string.IsNullOrEmpty(FilePath) && FileSelected && !string.IsNullOrEmpty(Path.GetFileName(FilePath)) && (!FileExists || OverrideExistingFile),
                 x =>
                 {
                     // Part of CanExecute, which Execute checks first, repeated here.
-                    if (!IsExecuting && !string.IsNullOrEmpty(FilePath) && (!FileExists || OverrideExistingFile))
+                    if (!IsExecuting && !_exportRunning && !string.IsNullOrEmpty(FilePath) && (!FileExists || OverrideExistingFile))
                     {
                         ErrorMessage = null;
                         IsExecuting = true;
+                        _exportRunning = true;
 
                         // Use background worker to keep the UI for the cancel button
                         using (var backgroundWorker = new BackgroundWorker())
@@ -78,6 +79,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
                             backgroundWorker.RunWorkerCompleted += (s, a) =>
                                 {
                                     ParentViewModel.MeasurementCounter++;
+                                    _exportRunning = false;
                                     IsExecuting = false;
 
                                     if (a.Result != null)
@@ -112,6 +114,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.DataLogger
         public DelegateCommand<Window> ExecuteExportCommand { get; private set; }
         public DelegateCommand CancelExportCommand { get; private set; }
         public DelegateCommand<Window> CloseCommand { get; private set; }
+
+        private bool _exportRunning;
 
         private bool _isExecuting;
         public bool IsExecuting
