@@ -162,7 +162,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Export
             {
                 string path = FilePath;
 
-                if (isFilePathValid(path) == true && string.IsNullOrEmpty(Path.GetDirectoryName(path)) == true)
+                if (string.IsNullOrEmpty(path) == false && string.IsNullOrEmpty(Path.GetDirectoryName(path)) == true)
                 {
                     path = Path.Combine(DirectoryName, path);
                 }
