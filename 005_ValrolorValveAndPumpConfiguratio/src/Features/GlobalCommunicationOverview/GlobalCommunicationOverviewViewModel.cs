@@ -20,7 +20,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.GlobalCommunica
 
         public GlobalCommunicationOverviewViewModel()
         {
-            ClearCommand = new DelegateCommand(() => CommunicationEntries.Clear());
+            ClearCommand = new DelegateCommand(() =>
+            {
+                lock (((ICollection)CommunicationEntries).SyncRoot)
+                {
+                    CommunicationEntries.Clear();
+                }
+            });
 
             // The factory's collection raises CollectionChanged, so the bound list shows each entry
             // added from a receive callback.
