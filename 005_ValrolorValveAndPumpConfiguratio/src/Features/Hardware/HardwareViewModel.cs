@@ -102,6 +102,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Hardware
                         using (var transparentBitmap = MakeBitmapTransparent(bitmap))
                         {
                             transparentBitmap.Save(stream, ImageFormat.Png);
+                            stream.Seek(0, SeekOrigin.Begin);
                             BitmapImage bitmapImage = new BitmapImage();
                             bitmapImage.BeginInit();
                             // OnLoad decodes the whole stream during EndInit, so the image still
