@@ -235,7 +235,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features
                     
                     // Hiding the data logger also stops logging. Showing it again does not restart
                     // it, and a null DataLogger is left alone.
-                    if (value == false && DeviceModel.DataLogger != null)
+                    if (value == false && DeviceModel != null && DeviceModel.DataLogger != null)
                     {
                         DeviceModel.DataLogger.IsStarted = false;
                     }
