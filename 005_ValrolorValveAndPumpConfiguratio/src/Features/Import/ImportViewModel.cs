@@ -133,7 +133,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
             get { return (ImportCommand.ImportApplicationParameter || ImportCommand.ImportAllParameter); }
             set
             {
-                if (value != ImportCommand.ImportApplicationParameter)
+                if (value != this.ImportApplicationParameter)
                 {
                     // Unchecking one group also clears All; otherwise that group's getter would
                     // still report true.
@@ -152,7 +152,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
             get { return (ImportCommand.ImportCommunicationParameter || ImportCommand.ImportAllParameter); }
             set
             {
-                if (value != ImportCommand.ImportCommunicationParameter)
+                if (value != this.ImportCommunicationParameter)
                 {
                     if (value == false)
                     {
@@ -169,7 +169,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Import
             get { return (ImportCommand.ImportManufacturerParameter || ImportCommand.ImportAllParameter); }
             set
             {
-                if (value != ImportCommand.ImportManufacturerParameter)
+                if (value != this.ImportManufacturerParameter)
                 {
                     if (value == false)
                     {
