@@ -81,11 +81,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.Options
             {
                 FilteredOptionsGroups.Clear();
 
-                if(ShowFilteredOptions.HasValue)
+                bool? showFilteredOptions = ShowFilteredOptions;
+                if(showFilteredOptions.HasValue)
                 {
                     // The matches are copied to a list first, so the groups are enumerated only
                     // once before they are added.
-                    OptionsGroups.Where(x => !ShowFilteredOptions.Value || x.IsConfigured).ToList().ForEach(x => FilteredOptionsGroups.Add(x));
+                    OptionsGroups.Where(x => !showFilteredOptions.Value || x.IsConfigured).ToList().ForEach(x => FilteredOptionsGroups.Add(x));
                 }
             }
         }
