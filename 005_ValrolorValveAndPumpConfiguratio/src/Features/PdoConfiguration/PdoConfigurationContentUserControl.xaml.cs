@@ -9,8 +9,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
     public partial class PdoConfigurationContentUserControl : UserControl
     {
         /// <summary>
-        /// Last accepted horizontal offset, a multiple of 160, used to undo scrolls that land
-        /// between steps.
+        /// Last accepted horizontal offset, a multiple of 160 or the end offset, used to undo
+        /// scrolls that land between steps.
         /// </summary>
         private double _lastOffset;
 
@@ -20,9 +20,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
 
             ScrollViewer.ScrollChanged += (s, a) => 
             {
-                // Offsets off the 160 grid are reverted, e.g. 320 is kept but 330 snaps back to
-                // the previous offset.
-                if (ScrollViewer.HorizontalOffset % 160 > 0)
+                // Offsets off the 160 grid, other than the end offset, are reverted, e.g. 320 is
+                // kept but 330 snaps back to the previous offset.
+                if (ScrollViewer.HorizontalOffset % 160 > 0 && ScrollViewer.HorizontalOffset != ScrollViewer.ScrollableWidth)
                 {
                     ScrollViewer.ScrollToHorizontalOffset(_lastOffset);
                     return;
@@ -70,8 +70,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
 
         private void scrollLeftButton_Click(object sender, RoutedEventArgs args)
         {
-            // Moves one 160 step, matching the snap rule in ScrollChanged.
-            ScrollViewer.ScrollToHorizontalOffset(ScrollViewer.HorizontalOffset - 160);
+            // Moves back to the previous point on the 160 grid, matching the snap rule in ScrollChanged.
+            ScrollViewer.ScrollToHorizontalOffset(ScrollViewer.HorizontalOffset - (ScrollViewer.HorizontalOffset % 160 > 0 ? ScrollViewer.HorizontalOffset % 160 : 160));
         }
 
         private void scrollRightButton_Click(object sender, RoutedEventArgs args)
