@@ -614,12 +614,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
         }
 
         /// <summary>
-        /// A null argument is refused. With validation off, any mapping may be removed.
+        /// A null argument is refused, as is a read-only bus. With validation off, any mapping may be removed.
         /// </summary>
         private static bool removeDeviceParameterMappingCanExecute(ProcessDataObjectMappingViewModel processDataObjectMappingViewModel)
         {
             if (processDataObjectMappingViewModel != null)
             {
+                // Check readonly
+                if (processDataObjectMappingViewModel.ProcessDataObjectViewModel.PdoConfigurationViewModel.ReadOnly)
+                {
+                    return false;
+                }
+
                 // Check active validation
                 if (processDataObjectMappingViewModel.ProcessDataObjectViewModel.PdoConfigurationViewModel.IsValidationModeOn)
                 {
@@ -640,6 +646,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
         {
             if (processDataObjectMappingViewModel != null)
             {
+                if (processDataObjectMappingViewModel.ProcessDataObjectViewModel.PdoConfigurationViewModel.ReadOnly)
+                {
+                    return;
+                }
+
                 using (BackgroundWorker bgw = new BackgroundWorker())
                 {
                     // Marked busy before the handlers are attached; cleared in RunWorkerCompleted.
