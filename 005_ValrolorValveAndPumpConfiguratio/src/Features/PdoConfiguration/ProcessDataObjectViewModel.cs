@@ -15,6 +15,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
 
         private bool _isUpdateActive;
         private IDataCollection<ProcessDataObjectMappingColumnViewModel> _mappingColumns;
+        private readonly object _mappingColumnsLock = new object();
         /// <summary>
         /// Bytes after which a new display column is started. This value is shared by all
         /// instances.
@@ -63,7 +64,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                     {
                         if (a.PropertyName == nameof(IProcessDataObjectMapping.ByteSize))
                         {
-                            updateMappingColumns();
+                            lock (_mappingColumnsLock)
+                            {
+                                updateMappingColumns();
+                            }
                         }
                     };
                 }
@@ -119,7 +123,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.PdoConfiguratio
                 worker.DoWork += (s, a) =>
                 {
                     Thread.Sleep(500);
-                    updateMappingColumns();
+                    lock (_mappingColumnsLock)
+                    {
+                        updateMappingColumns();
+                    }
                 };
 
                 worker.RunWorkerCompleted += (s, a) =>
