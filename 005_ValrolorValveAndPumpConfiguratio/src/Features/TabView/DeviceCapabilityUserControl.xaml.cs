@@ -313,8 +313,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
             return Valrolor.Common.BitOperations.IsBitSet(this.DeviceCapabilityParameter.Value, bitIndex);
         }
 
+        private static readonly object WriteSync = new object();
+
         private void SetBit(int bitIndex, bool set, int? bitIndex2 = null, bool? set2 = null)
         {
+            // With no "devcap" parameter, there is nothing to write.
+            if (this.DeviceCapabilityParameter == null)
+            {
+                return;
+            }
             // Each call starts its own thread, so the device write does not run on the caller's
             // thread. This includes calls made from the DriveFlag getter.
             var thread = new Thread( () =>
@@ -325,23 +332,26 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
 
                     // The value is read when the thread runs, not when SetBit is called. Both bits
                     // are applied to the same copy, so one write covers them.
-                    long value = this.DeviceCapabilityParameter.Value;
-                    BitOperations.SetBit(ref value, bitIndex, set);
-                    // The second bit is applied only when both its index and its value are given.
-                    if (bitIndex2 != null && set2 != null)
+                    lock (WriteSync)
                     {
-                        BitOperations.SetBit(ref value, bitIndex2.Value, set2.Value);
-                    }
+                        long value = this.DeviceCapabilityParameter.Value;
+                        BitOperations.SetBit(ref value, bitIndex, set);
+                        // The second bit is applied only when both its index and its value are given.
+                        if (bitIndex2 != null && set2 != null)
+                        {
+                            BitOperations.SetBit(ref value, bitIndex2.Value, set2.Value);
+                        }
 
-                    this.DeviceCapabilityParameter.SetWriteLock(value);
-                    this.DeviceCapabilityParameter.DeviceShell.Write(
-                        this.DeviceCapabilityParameter,
-                        this.DeviceCapabilityParameter.ToByteArray(value),
-                        true,
-                        true,
-                        true,
-                        true,
-                        true);
+                        this.DeviceCapabilityParameter.SetWriteLock(value);
+                        this.DeviceCapabilityParameter.DeviceShell.Write(
+                            this.DeviceCapabilityParameter,
+                            this.DeviceCapabilityParameter.ToByteArray(value),
+                            true,
+                            true,
+                            true,
+                            true,
+                            true);
+                    }
 
                     return;
                 });
