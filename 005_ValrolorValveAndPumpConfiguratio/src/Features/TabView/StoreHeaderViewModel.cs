@@ -203,8 +203,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
                 // The getter parses a new list from the settings each time, so the added entry is
                 // stored only by assigning the list back.
                 var pcbTypes = AdditionalExtensionBoardPcbTypes;
-                // Neither text may contain ';' or '-', as they separate stored entries and their
-                // two parts.
+                // Neither text may contain ';', which separates stored entries, and the value may
+                // not contain '-', which ends it.
+                if ((NewExtensionBoardPcbTypeValue ?? "").IndexOfAny(new[] { ';', '-' }) >= 0 ||
+                    (NewExtensionBoardPcbTypeDescription ?? "").IndexOf(';') >= 0)
+                {
+                    ErrorMessage = "PCB type value must not contain ';' or '-', description must not contain ';'";
+                    return;
+                }
                 pcbTypes.Add(new PcbType(NewExtensionBoardPcbTypeValue, NewExtensionBoardPcbTypeDescription));
                 AdditionalExtensionBoardPcbTypes = pcbTypes;
 
@@ -460,10 +466,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.TabView
         List<PcbType> AdditionalExtensionBoardPcbTypes
         {
             // E.g. "CX1-Foo;CX2-Bar" gives two types; an empty setting gives none. An entry with
-            // no '-' throws on reading.
+            // no '-' throws on reading. The description is everything after the first '-'.
             get => ApplicationSettings.Get<StoreHeaderViewModel, string>("", "AdditionalExtensionBoardPcbTypes")
                 .Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => new PcbType(x.Split('-')[0], x.Split('-')[1])).ToList();
+                .Select(x => new PcbType(x.Split(new[] { '-' }, 2)[0], x.Split(new[] { '-' }, 2)[1])).ToList();
 
             // Stores entries as "Value-Description" joined by ';', the format the getter parses.
             set => ApplicationSettings.Set<StoreHeaderViewModel, string>
