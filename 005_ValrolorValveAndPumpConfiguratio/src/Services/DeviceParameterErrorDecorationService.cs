@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -30,6 +31,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
         /// that passes the context check resets it to null.
         /// </summary>
         private static object _currentContext;
+
+        private static readonly ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, Action<DeviceParameter>[]>> _registeredActions =
+            new ConditionalWeakTable<DependencyObject, Dictionary<DependencyProperty, Action<DeviceParameter>[]>>();
 
         #endregion Fields
 
@@ -174,7 +178,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
         {
             return (ErrorDecorationInformation)obj.GetValue(ErrorDecorationInformationProperty);
         }
-        public static void SetErrorDecorationInformation(DependencyObject obj, DeviceParameter value)
+        public static void SetErrorDecorationInformation(DependencyObject obj, ErrorDecorationInformation value)
         {
             obj.SetValue(ErrorDecorationInformationProperty, value);
         }
@@ -242,15 +246,18 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
                             object context = null;
                             context = GetContext(sender);
 
-                            // This path checks context even when IgnoreContext is set. It passes
-                            // only for the same reference or both null.
-                            if (CurrentContext != null && !CurrentContext.Equals(context))//CurrentContext and Context will not equal
+                            // Without IgnoreContext, this passes only for the same reference or
+                            // both null.
+                            if (!GetIgnoreContext(sender))
                             {
-                                return;
-                            }
-                            else if (CurrentContext != context)//CurrentContext and Context will not equal
-                            {
-                                return;
+                                if (CurrentContext != null && !CurrentContext.Equals(context))//CurrentContext and Context will not equal
+                                {
+                                    return;
+                                }
+                                else if (CurrentContext != context)//CurrentContext and Context will not equal
+                                {
+                                    return;
+                                }
                             }
 
                             CurrentContext = null;//Clean Context because Read/Write were complete
@@ -331,11 +338,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
             //Unregister older Event Handler
             if (args.OldValue != null)
             {
-                DeviceParameter deviceParameter = args.NewValue as DeviceParameter;
-                if (deviceParameter != null)
+                DeviceParameter deviceParameter = args.OldValue as DeviceParameter;
+                Dictionary<DependencyProperty, Action<DeviceParameter>[]> registered = _registeredActions.GetOrCreateValue(sender);
+                Action<DeviceParameter>[] oldActions;
+                if (deviceParameter != null && registered.TryGetValue(args.Property, out oldActions))
                 {
-                    deviceParameter.DeviceShell.UnregisterWriteCompleteAction(deviceParameter, writeParameterCompleteAction);
-                    deviceParameter.DeviceShell.UnregisterReadCompleteAction(deviceParameter, readParameterCompleteAction);
+                    deviceParameter.DeviceShell.UnregisterWriteCompleteAction(deviceParameter, oldActions[1]);
+                    deviceParameter.DeviceShell.UnregisterReadCompleteAction(deviceParameter, oldActions[0]);
+                    registered.Remove(args.Property);
                 }
             }
 
@@ -349,6 +359,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
                 {
                     deviceParameter.DeviceShell.RegisterReadCompleteAction(deviceParameter, readParameterCompleteAction);
                     deviceParameter.DeviceShell.RegisterWriteCompleteAction(deviceParameter, writeParameterCompleteAction);
+                    _registeredActions.GetOrCreateValue(sender)[args.Property] = new[] { readParameterCompleteAction, writeParameterCompleteAction };
                 }
             }
 
