@@ -80,7 +80,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
       {
         if (args.OldValue is IDeviceParameterMonitorItem oldItem)
         {
-          sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
+          if (GetDeviceParameter(sourceElement) == null)
+          {
+            sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
+          }
 
           // A hidden element was never counted, so its old item is released only while the element
           // is visible.
@@ -99,6 +102,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
         if (args.NewValue is IDeviceParameterMonitorItem newItem)
         {
+          sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
           sourceElement.IsVisibleChanged += frameworkElement_IsVisibleChanged;
 
           // A hidden element is not counted now. The visibility handler counts it once it becomes
@@ -123,7 +127,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
       {
         if (args.OldValue is DeviceParameter oldParameter)
         {
-          sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
+          if (GetDeviceParameterMonitorItem(sourceElement) == null)
+          {
+            sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
+          }
 
           // Same rule as for monitor items: only a visible element was counted, so only then is
           // the old parameter released.
@@ -141,6 +148,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
         if (args.NewValue is DeviceParameter newParameter)
         {
+          sourceElement.IsVisibleChanged -= frameworkElement_IsVisibleChanged;
           sourceElement.IsVisibleChanged += frameworkElement_IsVisibleChanged;
 
           if (sourceElement.IsVisible)
