@@ -201,6 +201,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
           frameworkElement.Drop -= DropFrameworkElement_Drop;
           frameworkElement.DragOver -= DropFrameworkElement_DragOver;
           frameworkElement.DragEnter -= DropFrameworkElement_DragEnter;
+          frameworkElement.Loaded -= DropFrameworkElement_Loaded;
+          frameworkElement.Unloaded -= DropFrameworkElement_Unloaded;
         }
 
         if (args.NewValue != null)
@@ -211,6 +213,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
           frameworkElement.DragOver += DropFrameworkElement_DragOver;
           frameworkElement.Drop += DropFrameworkElement_Drop;
           frameworkElement.DragLeave += DropFrameworkElement_DragLeave;
+          frameworkElement.Loaded += DropFrameworkElement_Loaded;
+          frameworkElement.Unloaded += DropFrameworkElement_Unloaded;
 
           // The adorner may not attach here if the element has no adorner layer yet, for example
           // before it is in a visual tree. getAdorner tries again later.
@@ -219,6 +223,30 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
           // once.
           _dropTargets.Add(frameworkElement);
         }
+      }
+    }
+    /// <summary>
+    /// A drop target is loaded and is listed again.
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="args">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
+    private static void DropFrameworkElement_Loaded(object sender, RoutedEventArgs args)
+    {
+      if (sender is FrameworkElement frameworkElement && !_dropTargets.Contains(frameworkElement))
+      {
+        _dropTargets.Add(frameworkElement);
+      }
+    }
+    /// <summary>
+    /// A drop target is unloaded and is no longer listed.
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="args">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
+    private static void DropFrameworkElement_Unloaded(object sender, RoutedEventArgs args)
+    {
+      if (sender is FrameworkElement frameworkElement)
+      {
+        _dropTargets.Remove(frameworkElement);
       }
     }
     /// <summary>
@@ -285,6 +313,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
               // Start the Drag and wait for the result
               DragDrop.DoDragDrop(dragDependencyObject, dataObject, DragDropEffects.Move);
+              SetDragClickPoint(dragDependencyObject, null);
 
               // DoDragDrop blocks until the drop completes or is cancelled. This reset therefore
               // runs after every drag, whatever the outcome: flags go off and every adorner
@@ -301,6 +330,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
             }
           }
         }
+      }
+      else
+      {
+        SetDragClickPoint(sender as DependencyObject, null);
       }
     }
     /// <summary>
@@ -358,6 +391,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
         if (GetDropCommand(sender as DependencyObject).CanExecute(new DragDropServiceDropEventArgs(args.Data is not null ? args.Data.GetData("DragItem") : null, GetDropItem(sender as DependencyObject))))
         {
           args.Effects = DragDropEffects.Move;
+          args.Handled = true;
         }
       }
     }
