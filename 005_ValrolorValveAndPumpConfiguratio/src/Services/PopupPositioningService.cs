@@ -15,7 +15,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
     {
         /// <summary>
         /// Holds one popup per placement target. A popup opened later for the same target replaces
-        /// the earlier one. Entries stay after the popup closes.
+        /// the earlier one. Entries are removed when the popup closes.
         /// </summary>
         private static readonly Dictionary<FrameworkElement, Popup> _popupParentCache =
             new Dictionary<FrameworkElement, Popup>();
@@ -102,12 +102,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
                 FrameworkElement popupParent = GetPlacementTarget(popup);
                 if (popupParent != null)
                 {
-                    if (!_popupParentCache.ContainsKey(popupParent))
+                    if (_popupParentCache.TryGetValue(popupParent, out Popup cachedPopup) && cachedPopup == popup)
                     {
-                        _popupParentCache.Add(popupParent, popup);
+                        _popupParentCache.Remove(popupParent);
                     }
-
-                    _popupParentCache[popupParent] = popup;
 
                     // Detaches so a closed popup is not nudged on later layout passes.
                     popupParent.LayoutUpdated -= PopupParent_LayoutUpdated;
@@ -115,12 +113,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
                 if (ViewModelBase.FindParent<Window>(popupParent) is Window popupParentWindow && popupParentWindow != null)
                 {
-                    if (!_popupParentWindowCache.ContainsKey(popupParentWindow))
+                    if (_popupParentWindowCache.TryGetValue(popupParentWindow, out Popup cachedWindowPopup) && cachedWindowPopup == popup)
                     {
-                        _popupParentWindowCache.Add(popupParentWindow, popup);
+                        _popupParentWindowCache.Remove(popupParentWindow);
                     }
-
-                    _popupParentWindowCache[popupParentWindow] = popup;
 
                     popupParentWindow.LocationChanged -= PopupParentWindow_LocationOrSizeChanged;
                     popupParentWindow.SizeChanged -= PopupParentWindow_LocationOrSizeChanged;
@@ -130,12 +126,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
         private static void PopupParent_LayoutUpdated(object sender, System.EventArgs args)
         {
-            if (sender is FrameworkElement && _popupParentCache.ContainsKey(sender as FrameworkElement))
+            foreach (Popup cachedPopup in new List<Popup>(_popupParentCache.Values))
             {
                 // Shifting the offset and shifting it back changes HorizontalOffset twice, which
                 // makes WPF place the popup again against the target's current position.
-                _popupParentCache[sender as FrameworkElement].HorizontalOffset += 0.1;
-                _popupParentCache[sender as FrameworkElement].HorizontalOffset -= 0.1;
+                cachedPopup.HorizontalOffset += 0.1;
+                cachedPopup.HorizontalOffset -= 0.1;
             }
         }
 
