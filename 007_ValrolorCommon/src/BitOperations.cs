@@ -16,7 +16,7 @@ namespace Valrolor.Common
         /// <returns>A boolean value indicating if the bit was set.</returns>
         public static bool IsBitSet(this long value, int bitIndex)
         {
-            return (value & (long)Math.Pow(2, bitIndex)) == (long)Math.Pow(2, bitIndex);
+            return (value & (1L << bitIndex)) == (1L << bitIndex);
         }
 
         public static bool IsBitSet(ulong value, int bitIndex)
