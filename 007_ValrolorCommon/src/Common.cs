@@ -124,7 +124,7 @@ namespace Valrolor.Common
         }
 
         public static bool IsBitSet(long value, int bitIndex) => 
-            (value & ((long) Math.Pow(2.0, (double) bitIndex))) == ((long) Math.Pow(2.0, (double) bitIndex));
+            (value & (1L << bitIndex)) == (1L << bitIndex);
 
         public static bool IsBitSet(ulong value, int bitIndex) => 
             (value & ((ulong) Math.Pow(2.0, (double) bitIndex))) == ((ulong) Math.Pow(2.0, (double) bitIndex));
@@ -331,6 +331,13 @@ namespace Valrolor.Common
         {
             if (this.IsChangeNotificationSuspended)
             {
+                if (callFromDelayThread)
+                {
+                    lock (this._delayedChangeEventLock)
+                    {
+                        this._isDelayThreadStarted = false;
+                    }
+                }
                 this._isSupsendedChangeOccurred = true;
                 return;
             }
@@ -579,7 +586,7 @@ namespace Valrolor.Common
 
         public static void Remove<ClassType>(IIdentifiable identifiable, Expression<Func<ClassType, object>> property)
         {
-            if (property == null)
+            if ((property == null) && _keys.ContainsKey(typeof(ClassType)))
             {
                 _keys[typeof(ClassType)].Keys.Where<string>(x => (identifiable == null) || x.StartsWith($"{identifiable.UniqueId} | ")).ToList<string>().ForEach(x => @remove(_keys[typeof(ClassType)][x]));
             }
@@ -592,7 +599,7 @@ namespace Valrolor.Common
 
         private static void @remove(string key)
         {
-            if (_values.ContainsKey(key))
+            if ((key != null) && _values.ContainsKey(key))
             {
                 _values.Remove(key);
             }
