@@ -123,6 +123,8 @@ namespace Valrolor.Common
 		{
 			if (IsChangeNotificationSuspended)
 			{
+				if (callFromDelayThread)
+					lock (_delayedChangeEventLock) { _isDelayThreadStarted = false; }
 				_isSupsendedChangeOccurred = true;
 				return;
 			}
