@@ -68,8 +68,10 @@ namespace Valrolor.Common
 			{
 				// Without a property, this removes all values of ClassType, or only those of the
 				// given identifiable. Only keys already built by earlier calls are found.
-				_keys[typeof(ClassType)].Keys.Where(x => identifiable == null || x.StartsWith(identifiable.UniqueId + " | "))
-					.ToList().ForEach(x => remove(_keys[typeof(ClassType)][x]));
+				if (_keys.ContainsKey(typeof(ClassType)))
+					_keys[typeof(ClassType)].Keys.Where(x => _keys[typeof(ClassType)][x] != null &&
+						(identifiable == null || x.StartsWith(identifiable.UniqueId + " | ")))
+						.ToList().ForEach(x => remove(_keys[typeof(ClassType)][x]));
 			}
 			var key = getKey(identifiable, property);
 			if (key != null)
