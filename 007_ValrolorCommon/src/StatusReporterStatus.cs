@@ -65,7 +65,7 @@ namespace Valrolor.Common
 				"  Stack Trace:\r\n" +
 				"{1}\r\n";
 			// A null exception is reported as NULL with an empty stack trace.
-			AddMessage(bufferName, string.Format(text, exception?.Message ?? "NULL", exception?.StackTrace ?? ""));
+			AddMessage(bufferName, "{0}", string.Format(text, exception?.Message ?? "NULL", exception?.StackTrace ?? ""));
 		}
 
 		public string GetReportString()
@@ -96,7 +96,9 @@ namespace Valrolor.Common
 		{
 			if (value == null)
 				return "NULL";
-			if (value is DateTime || value is TimeSpan)
+			if (value is TimeSpan)
+				return ((TimeSpan)value).ToString(@"hh\:mm\:ss\.fff");
+			if (value is DateTime)
 				return $"{value:hh:mm:ss.fff}";
 			return value.ToString();
 		}
