@@ -126,12 +126,12 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             if (IsComplete || message?.Byte0 == null || message.IsRemoteTransmissionRequest)
                 return false;
 
-            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var abortTransmission, ServerCobId))
+            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var abortTransmission, OwnCobId))
             {
                 if (abortTransmission != null && abortTransmission.NodeId == ServerNodeId)
                 {
-                    // A server abort drops any reply that is still queued, so nothing more is sent
-                    // after the abort.
+                    // An abort from the other side drops any reply that is still queued, so nothing
+                    // more is sent after the abort.
                     ClearPendingSendMessages();
                     IsComplete = true;
                     IsCompleteAfterSend = false;
@@ -142,8 +142,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 }
             }
 
-            // A reply or abort is already queued, so nothing more is accepted besides a server
-            // abort.
+            // A reply or abort is already queued, so nothing more is accepted besides an abort
+            // from the other side.
             if (IsCompleteAfterSend)
                 return false;
 
