@@ -190,8 +190,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             {
                 var messages = new List<CanOpenMessage>();
 
-                SwitchProtocolInitiateTransmission = new ServiceDataObjectUploadInitiateTransmission(ServerNodeId, Index, SubIndex, 1408,
-                    1536);
+                SwitchProtocolInitiateTransmission = new ServiceDataObjectUploadInitiateTransmission(ServerNodeId, Index, SubIndex, ServerCobId,
+                    ClientCobId);
                 // The first SendMessages flushes the plain upload's own request before its
                 // response is built. Only the last message, the response, is queued here.
                 SwitchProtocolInitiateTransmission.SendMessages(messages.Add);
@@ -252,7 +252,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             if (IsComplete || message == null || message.Byte0 == null || message.IsRemoteTransmissionRequest)
                 return false;
 
-            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var serviceDataObjectAbortTransmission, ServerCobId) &&
+            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var serviceDataObjectAbortTransmission, OwnCobId == ServerCobId ? ClientCobId : ServerCobId) &&
                 serviceDataObjectAbortTransmission != null && serviceDataObjectAbortTransmission.NodeId == ServerNodeId && serviceDataObjectAbortTransmission.Index == Index && serviceDataObjectAbortTransmission.SubIndex == SubIndex)
             {
                 // A received abort cancels anything still queued, and the transfer completes right
@@ -274,8 +274,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             {
                 // A throwaway plain upload is primed with its request so it can test whether the
                 // server answered with a normal upload response, which is a protocol switch.
-                var serverSwitchProtocolInitiateTransmission = new ServiceDataObjectUploadInitiateTransmission(ServerNodeId, Index, SubIndex, 1408,
-                    1536);
+                var serverSwitchProtocolInitiateTransmission = new ServiceDataObjectUploadInitiateTransmission(ServerNodeId, Index, SubIndex, ServerCobId,
+                    ClientCobId);
                 serverSwitchProtocolInitiateTransmission.SendMessages(x => { });
 
                 if (serverSwitchProtocolInitiateTransmission.ProcessMessage(message))
