@@ -195,8 +195,9 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 return false;
 
             // Unlike the initiate step, any abort from this node matches, because segments carry
-            // no index to compare.
-            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var serviceDataObjectAbortTransmission, ServerCobId) &&
+            // no index to compare. The sending side waits for the client's abort, the receiving
+            // side for the server's.
+            if (ServiceDataObjectAbortTransmission.IsTransmissionStart(message, out var serviceDataObjectAbortTransmission, OwnCobId) &&
                 serviceDataObjectAbortTransmission != null && serviceDataObjectAbortTransmission.NodeId == ServerNodeId)
             {
                 ClearPendingSendMessages();
@@ -242,7 +243,10 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                         Data.AddRange(bytes2);
                     }
 
-                    sequenceNumber = (byte)(LastSequenceNumber + 1);
+                    if (sequenceNumber > LastSequenceNumber + 1)
+                        LastSequenceNumber = (byte)(sequenceNumber - 1);
+                    else
+                        sequenceNumber = (byte)(LastSequenceNumber + 1);
                 }
 
                 if (sequenceNumber != LastSequenceNumber + 1)
