@@ -259,13 +259,6 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
                     this.SegmentTransmissions.Add(segmentTransmission);
 
-                    // The complete-data callback fires before the toggle check, so it can run even
-                    // for an exchange that is then aborted.
-                    if (segmentTransmission.IsLastSegment)
-                    {
-                        this.DataCompleteReceivedAction?.Invoke(this);
-                    }
-
                     if (this.HandleTransmissionRequested && this.AbortCode == null)
                     {
                         // Consecutive segments must alternate the toggle bit; a repeated value
@@ -279,6 +272,13 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                         {
                             segmentTransmission.HandleTransmission();
                         }
+                    }
+
+                    // The complete-data callback fires after the toggle check, and only when the
+                    // exchange was not aborted.
+                    if (segmentTransmission.IsLastSegment && this.AbortCode == null)
+                    {
+                        this.DataCompleteReceivedAction?.Invoke(this);
                     }
 
                     this.AddReceivedMessageToLog(message);
@@ -330,6 +330,11 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 if ((this.InitiateTransmission.IsComplete && this.TransferType == ServiceDataObjectTransferType.Expedited) || this.AbortCode != null)
                 {
                     this.IsComplete = true;
+
+                    if (this.AbortCode == null && !this.IsSelfInitiated)
+                    {
+                        this.DataCompleteReceivedAction?.Invoke(this);
+                    }
                 }
             }
             else if (this.SegmentTransmissions.Count > 0 && !this.SegmentTransmissions.Last().IsComplete)
