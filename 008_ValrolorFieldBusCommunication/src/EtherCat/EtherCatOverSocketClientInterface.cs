@@ -189,7 +189,19 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             {
                 Client.BeginSend(frameByteArray, 0, frameByteArray.Length, SocketFlags.None, result =>
                 {
-                    Client.EndSend(result);
+                    try
+                    {
+                        Client.EndSend(result);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.AddError(new LogEntry(GetType(), "-->> Sending EtherCAT frame failed", ex));
+
+                        if ((_isStarted) && (!_isStopRequested))
+                        {
+                            State = EtherCatOverEthernetInterfaceState.Fail;
+                        }
+                    }
                 }, null);
 
                 // Marked Send once the send is queued. Errors from EndSend surface in the
@@ -251,10 +263,20 @@ namespace Valrolor.FieldBusCommunication.EtherCat
                     ReceivedBytes.Add(buffer[count]);
                 }
             }
-            // Set after the bytes are appended, so a woken handler always sees them.
-            _dataHandlerWakeup.Set();
+            try
+            {
+                // Set after the bytes are appended, so a woken handler always sees them.
+                _dataHandlerWakeup.Set();
 
-            Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, receiveCallback, buffer);
+                Client.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, receiveCallback, buffer);
+            }
+            catch
+            {
+                if ((_isStarted) && (!_isStopRequested))
+                {
+                    State = EtherCatOverEthernetInterfaceState.Fail;
+                }
+            }
         }
 
         /// <summary>
