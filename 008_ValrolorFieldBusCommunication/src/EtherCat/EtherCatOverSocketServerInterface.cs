@@ -363,7 +363,10 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             if (!client.Connected)
             {
                 Clients.Remove(client);
-                ReceivedBytes.Remove(client);
+                lock (ReceivedBytes)
+                {
+                    ReceivedBytes.Remove(client);
+                }
                 return;
             }
 
@@ -470,14 +473,19 @@ namespace Valrolor.FieldBusCommunication.EtherCat
         private void handleReceivedBytes()
         {
             // Iterates a copy of the keys because the receive callbacks add senders concurrently.
-            foreach (var client in new List<Object>(ReceivedBytes.Keys))
+            List<Object> clients;
+            lock (ReceivedBytes)
+            {
+                clients = new List<Object>(ReceivedBytes.Keys);
+            }
+            foreach (var client in clients)
             {
                 var remainingBytes = new List<byte>();
                 remainingBytes.Clear();
 
                 lock ( ReceivedBytes)
                 {
-                    if (ReceivedBytes.Count > 0)
+                    if (ReceivedBytes.ContainsKey(client))
                     {
                         remainingBytes.AddRange(ReceivedBytes[client]);
                     }
@@ -499,7 +507,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
                         remainingBytes.RemoveAt(0);
                         lock (ReceivedBytes)
                         {
-                            if (ReceivedBytes[client].Count > 0)
+                            if (ReceivedBytes.ContainsKey(client) && ReceivedBytes[client].Count > 0)
                             {
                                 ReceivedBytes[client].RemoveAt(0);
                             }
@@ -522,7 +530,10 @@ namespace Valrolor.FieldBusCommunication.EtherCat
 
                     lock (ReceivedBytes)
                     {
-                        ReceivedBytes[client].RemoveRange(0, frameBytes.Count);
+                        if (ReceivedBytes.ContainsKey(client))
+                        {
+                            ReceivedBytes[client].RemoveRange(0, frameBytes.Count);
+                        }
                     }
 
                     lock (_receivedEtherCatFrames)
