@@ -133,7 +133,10 @@ namespace Valrolor.FieldBusCommunication.EtherCat
                {
                   bytes.Add(null);
                }
-               return new CanOpenMessage(canId, bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5], bytes[6], bytes[7]);
+               return new CanOpenMessage(canId, bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5], bytes[6], bytes[7])
+               {
+                  AdditionalBytes = bytes.Count > 8 ? bytes.Skip(8).ToList() : null
+               };
             }
          }
 
