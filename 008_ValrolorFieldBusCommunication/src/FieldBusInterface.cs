@@ -355,9 +355,9 @@ namespace Valrolor.FieldBusCommunication
                 }
             }
 
-            // Both receiving and received action tables are guarded by the same lock object, so
+            // Each action table is guarded by its own lock object, which raising also takes, so
             // raising and registering never modify a table concurrently.
-            lock (((ICollection)this._transmissionReceivedActions).SyncRoot)
+            lock (((ICollection)this._transmissionReceivingActions).SyncRoot)
             {
                 if (this._transmissionReceivingActions.ContainsKey(typeof(T)))
                 {
@@ -378,7 +378,7 @@ namespace Valrolor.FieldBusCommunication
         /// <threadsafety static="true" instance="true" />
         public void RegisterTransmissionReceivingAction(Type transmissionType, Action<IFieldBusTransmission> action)
         {
-            lock (((ICollection)this._transmissionReceivedActions).SyncRoot)
+            lock (((ICollection)this._transmissionReceivingActions).SyncRoot)
             {
                 if (this._transmissionReceivingActions.ContainsKey(transmissionType))
                 {
@@ -456,6 +456,7 @@ namespace Valrolor.FieldBusCommunication
         {
             // Only actions registered through the generic overload are found in the wrapper table;
             // an action registered twice loses one of its two entries.
+            lock (((ICollection)this._transmissionReceivingActions).SyncRoot)
             lock (((ICollection)this._receivingWrappers).SyncRoot)
             {
                 if (this._receivingWrappers.ContainsKey(action) && this._transmissionReceivingActions.ContainsKey(typeof(T)))
@@ -474,7 +475,7 @@ namespace Valrolor.FieldBusCommunication
         /// <threadsafety static="true" instance="true" />
         public void UnregisterTransmissionReceivingAction(Type transmissionType, Action<IFieldBusTransmission> action)
         {
-            lock (((ICollection)this._receivingWrappers).SyncRoot)
+            lock (((ICollection)this._transmissionReceivingActions).SyncRoot)
             {
                 if (this._transmissionReceivingActions.ContainsKey(transmissionType))
                 {
@@ -492,6 +493,7 @@ namespace Valrolor.FieldBusCommunication
         public void UnregisterTransmissionReceivedAction<T>(Action<T> action)
             where T : class, IFieldBusTransmission
         {
+            lock (((ICollection)this._transmissionReceivedActions).SyncRoot)
             lock (((ICollection)this._receivingWrappers).SyncRoot)
             {
                 if (this._receivedWrappers.ContainsKey(action) && this._transmissionReceivedActions.ContainsKey(typeof(T)))
@@ -510,7 +512,7 @@ namespace Valrolor.FieldBusCommunication
         /// <threadsafety static="true" instance="true" />
         public void UnregisterTransmissionReceivedAction(Type transmissionType, Action<IFieldBusTransmission> action)
         {
-            lock (((ICollection)this._receivingWrappers).SyncRoot)
+            lock (((ICollection)this._transmissionReceivedActions).SyncRoot)
             {
                 if (this._transmissionReceivedActions.ContainsKey(transmissionType))
                 {
@@ -684,9 +686,16 @@ namespace Valrolor.FieldBusCommunication
                 }
             }
 
-            // This throws if communication was never started or has already stopped, because the
-            // event is null then.
-            this.ExecuteCompleteEventsResetEvent.Set();
+            // If communication was never started or has already stopped, the event is null or
+            // disposed and no worker needs waking.
+            try
+            {
+                this.ExecuteCompleteEventsResetEvent?.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The worker has already ended.
+            }
         }
 
         /// <summary>
