@@ -135,12 +135,19 @@ namespace Valrolor.FieldBusCommunication
 
         private void fieldBusDevices_CollectionChanged(object sender, EventArgs args)
         {
+            List<IFieldBusInterface> fieldBusInterfaces;
+
+            lock (this.FieldBusInterfaces.SyncRoot)
+            {
+                fieldBusInterfaces = this.FieldBusInterfaces.ToList();
+            }
+
             lock (this.FieldBusDevices.SyncRoot)
             {
                 // The merged list is rebuilt by comparison on every change: entries no longer on
                 // any interface go first, and new ones are added only while Started with no stop
                 // pending.
-                var currentFieldBusDevices = this.FieldBusInterfaces.SelectMany(x => x.FieldBusDevices);
+                var currentFieldBusDevices = fieldBusInterfaces.SelectMany(x => x.FieldBusDevices);
                 var fieldBusDevices = new List<IFieldBusDevice>(this.FieldBusDevices);
 
                 fieldBusDevices.Where(x => x != null && !currentFieldBusDevices.Contains(x)).ToList().ForEach(x => this.FieldBusDevices.Remove(x));
