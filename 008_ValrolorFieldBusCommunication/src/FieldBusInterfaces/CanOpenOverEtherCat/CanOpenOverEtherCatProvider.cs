@@ -109,7 +109,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
 
             foreach (var canOpenOverEtherCatInterface in FieldBusInterfaces.OfType<CanOpenOverEtherCatInterface>())
             {
-                if (canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.IPEndPoint.ToString() == ipEndPoint.ToString() &&
+                if (new IPEndPoint(canOpenOverEtherCatInterface.ConfiguredIpAddress, canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.IPEndPoint.Port).ToString() == ipEndPoint.ToString() &&
                     canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.ProtocolType == ProtocolType.Tcp)
                 {
                     return false;
@@ -138,7 +138,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
 
             foreach (var canOpenOverEtherCatInterface in FieldBusInterfaces.OfType<CanOpenOverEtherCatInterface>())
             {
-                if (canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.IPEndPoint.ToString() == ipEndPoint.ToString() &&
+                if (new IPEndPoint(canOpenOverEtherCatInterface.ConfiguredIpAddress, canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.IPEndPoint.Port).ToString() == ipEndPoint.ToString() &&
                     canOpenOverEtherCatInterface.EtherCatOverEthernetInterface.ProtocolType == ProtocolType.Udp)
                 {
                     return false;
