@@ -1174,11 +1174,21 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                     continue;
                 }
 
-                // Only non process data frames reach this point, and they are the only ones
-                // returned. The collected process data frames are not added to the result.
+                // Only non process data frames reach this point. The collected process data
+                // frames are added to the result after the read pass.
                 var receivedMessage = Convert(canMessage);
 
                 receivedMessage.TransmissionTimeStamp = DateTime.Now;
+                receivedMessage.ProcessingState = FieldBusMessageState.Received;
+
+                messages.Add(receivedMessage);
+            }
+
+            foreach (var processDataMessage in processDataMessages.Values)
+            {
+                var receivedMessage = Convert(processDataMessage.Key);
+
+                receivedMessage.TransmissionTimeStamp = processDataMessage.Value;
                 receivedMessage.ProcessingState = FieldBusMessageState.Received;
 
                 messages.Add(receivedMessage);
@@ -1386,19 +1396,16 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                 return 0U;
             }
 
-            // This is the tick length in microseconds, worked out with integer division. For
-            // example, divisor 1 at a 1 MHz clock gives 1, so 400 µs gives 400 ticks. A clock
-            // above 1 MHz with divisor 1 gives 0 and the later division throws.
-            uint ticksPerMicroSecond = ((ICanSocket)canChannel).DelayedTXTimerDivisor * 1000 * 1000 / ((ICanSocket)canChannel).ClockFrequency;
+            // The delay is converted to ticks from the clock frequency and the timer divisor. For
+            // example, divisor 1 at a 1 MHz clock gives 1 tick per µs, so 400 µs gives 400 ticks.
+            ulong ticks = (ulong)delayMicroSeconds * ((ICanSocket)canChannel).ClockFrequency / ((ulong)((ICanSocket)canChannel).DelayedTXTimerDivisor * 1000 * 1000);
 
             // Any nonzero delay shorter than one tick is rounded up to one tick, so it is not
             // lost.
-            if (delayMicroSeconds < ticksPerMicroSecond)
+            if (ticks == 0)
             {
                 return 1U;
             }
-
-            uint ticks = delayMicroSeconds / ticksPerMicroSecond;
 
             // The delay is capped at the largest delay the channel supports.
             if (ticks > ((ICanSocket)canChannel).MaxDelayedTXTicks)
@@ -1406,7 +1413,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                 ticks = ((ICanSocket)canChannel).MaxDelayedTXTicks;
             }
 
-            return ticks;
+            return (uint)ticks;
         }
 
         #endregion private methods
