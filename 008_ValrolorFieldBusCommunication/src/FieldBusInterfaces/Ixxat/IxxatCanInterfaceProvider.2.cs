@@ -16,7 +16,7 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
     public class IxxatCanInterfaceProvider : FieldBusInterfaceProvider
     {
         /// <summary>
-        /// Object used to cache existing CAN interface objects based on their UniqueHardwareId
+        /// Object used to cache existing CAN interface objects based on their UniqueHardwareId and bus port
         /// </summary>
         private readonly Dictionary<Object, IxxatCanInterface> _fieldBusInterfaceCache = new Dictionary<Object, IxxatCanInterface>();
 
@@ -206,15 +206,15 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                 {
                     foreach (IBalResource resource in balObject.Resources.OfType<IBalResource>())
                     {
-                        // Reuses the cached object for a hardware id seen before, so a replugged
-                        // adapter comes back as the same instance. The cache is keyed by device
-                        // only, so for a device with several resources every resource gets that
-                        // one object.
-                        IxxatCanInterface interface_ = _fieldBusInterfaceCache.ContainsKey(vciDevice.UniqueHardwareId) ? _fieldBusInterfaceCache[vciDevice.UniqueHardwareId] : new IxxatCanInterface(vciDevice, resource.BusPort);
+                        // Reuses the cached object for a hardware id and port seen before, so a
+                        // replugged adapter comes back as the same instance. The cache is keyed by
+                        // device and port, so each resource of a device gets its own object.
+                        object cacheKey = Tuple.Create((object)vciDevice.UniqueHardwareId, resource.BusPort);
+                        IxxatCanInterface interface_ = _fieldBusInterfaceCache.ContainsKey(cacheKey) ? _fieldBusInterfaceCache[cacheKey] : new IxxatCanInterface(vciDevice, resource.BusPort);
 
-                        if (!_fieldBusInterfaceCache.ContainsKey(vciDevice.UniqueHardwareId))
+                        if (!_fieldBusInterfaceCache.ContainsKey(cacheKey))
                         {
-                            _fieldBusInterfaceCache.Add(vciDevice.UniqueHardwareId, interface_);
+                            _fieldBusInterfaceCache.Add(cacheKey, interface_);
                         }
 
                         // Updated even for a cached object, because the device handle from the
