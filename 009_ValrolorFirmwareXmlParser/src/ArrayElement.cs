@@ -373,7 +373,7 @@ namespace Valrolor.FirmwareXmlParser
                     }
                     else if (string.Equals(tmpFieldBusElement.Name.LocalName, "SERCOS", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        tmpFieldBusElement.Attribute("nbElm").Value = string.Format("{0}", 1);
+                        tmpFieldBusElement.SetAttributeValue("nbElm", string.Format("{0}", 1));
                         this.addSercosAddress(index, tmpFieldBusElement);
                     }
                 }
