@@ -268,10 +268,11 @@ namespace Valrolor.FirmwareXmlParser
                     }
                     else if (string.Equals(tmpFieldBusElement.Name.LocalName, "SERCOS", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Only SERCOS is narrowed through 'nbElm'. Entries of this kind always
-                        // have 'nbElm', because that is the only way fst/lst were set on them
-                        // here.
-                        tmpFieldBusElement.Attribute("nbElm").Value = string.Format("{0}", 1);
+                        // Only SERCOS is narrowed through 'nbElm', when the entry carries it.
+                        if (tmpFieldBusElement.Attribute("nbElm") != null)
+                        {
+                            tmpFieldBusElement.Attribute("nbElm").Value = string.Format("{0}", 1);
+                        }
 
                         this.addSercosAddress(index, tmpFieldBusElement);
                     }
