@@ -120,7 +120,7 @@ namespace Valrolor.FirmwareXmlParser
 				.Where(c => c.Attribute("val") != null && c.Attribute("typ") != null)
                 // Criteria 1 and 2
                 // Criteria 3
-                .Where(c => c.Attribute("num") == null || c.Attribute("num").Value == "1" || c.Attribute("typ").Value == "chr")
+                .Where(c => c.Attribute("num") == null || c.Attribute("num").Value == "1" || c.Attribute("num").Value == "0" || c.Attribute("typ").Value == "chr")
                                           // single refs or no own refs
                 .Where(c => c.Parent != null && c.Parent.Descendants().Count(
                                                                   x => x.Name != "Basic" &&
