@@ -57,6 +57,26 @@ namespace telrotia.DataStorage.Tests
         }
 
         [Fact]
+        public void XmlFileDataStorage_KeepsAnEncryptedStoreThatCannotBeReadForNow()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var encryptedFile = Path.ChangeExtension(file, ".enc");
+            File.WriteAllText(encryptedFile, "stored");
+            try
+            {
+                using (new FileStream(encryptedFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.Throws<ArgumentException>(() => new XmlFileDataStorage("app", file, true));
+                }
+                Assert.Equal("stored", File.ReadAllText(encryptedFile));
+            }
+            finally
+            {
+                File.Delete(encryptedFile);
+            }
+        }
+
+        [Fact]
         public void XmlDirectoryDataStorage_SavesFindsSelectsDeletesAndKeepsItInTheDirectory()
         {
             var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
