@@ -110,5 +110,13 @@ namespace telrotia.DataStorage.Tests
                 host.Close();
             }
         }
+
+        [Fact]
+        public void DataStorageService_ListsNoApplicationKeysToACallerWithoutCredentials()
+        {
+            var service = new MemoryDataStorageService();
+            service.Save(new GenericEntity(new Item { Id = "1", Text = "one" }, "app"));
+            Assert.Empty(service.FindApplicationKeys(new ClientCredentials()));
+        }
     }
 }
