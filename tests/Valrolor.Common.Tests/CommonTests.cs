@@ -98,6 +98,19 @@ namespace Valrolor.Common.Tests
         }
 
         [Fact]
+        public void StatusReporterStatusKeepsExceptionsWithBracesAndReportsTimeSpans()
+        {
+            var status = new StatusReporterStatus();
+            status.Add("uptime", () => (object)new TimeSpan(0, 1, 2, 3, 40));
+            status.AddMessageBuffer("errors", 10);
+            status.AddMessage("errors", new InvalidOperationException("unexpected {value}"), "read {0} failed", "0x1018");
+            var report = status.GetReportString();
+            Assert.Contains("uptime: 01:02:03.040\r\n", report);
+            Assert.Contains("read 0x1018 failed", report);
+            Assert.Contains("Message: unexpected {value}", report);
+        }
+
+        [Fact]
         public void CollectionsResetAndBatchTheirChangeNotifications()
         {
             var items = CollectionFactory.Create<int>();
