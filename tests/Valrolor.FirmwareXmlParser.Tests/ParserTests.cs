@@ -43,6 +43,25 @@ namespace Valrolor.FirmwareXmlParser.Tests
         }
 
         [Fact]
+        public void Parse_MapsSercosEntriesWithAnExplicitRangeOntoArrayAndDataBlockElements()
+        {
+            const string description =
+                "<?xml version=\"1.0\"?><Div><Objects>" +
+                "<Object><Basic val=\"setpnt\" typ=\"u16\" num=\"2\" dsc=\"SetPoint\"/>" +
+                "<CANopen ref=\"setpnt\" idx=\"0x2100\" fst=\"1\" lst=\"2\" pcl=\"SDO\"/>" +
+                "<SERCOS ref=\"setpnt\" idn=\"P-0-0100\" fst=\"0\" lst=\"1\"/></Object>" +
+                "<Object><Basic val=\"block\" typ=\"u16\" num=\"2\" dsc=\"Block\"/>" +
+                "<CANopen ref=\"block\" idx=\"0x2200\" fst=\"0\" lst=\"0\" pcl=\"SDO\"/>" +
+                "<SERCOS ref=\"block\" idn=\"P-0-0200\" elm=\"0\" fst=\"0\" lst=\"1\"/></Object>" +
+                "</Objects></Div>";
+
+            var singles = Parser.GetAllSingleElements(Parser.Parse(ToStream(description)));
+
+            Assert.Equal("P-0-0100", singles.First(x => x.Name == "setpnt[1]").SercosAddress.Idn);
+            Assert.Equal("P-0-0200", singles.First(x => x.Name == "block[1]").SercosAddress.Idn);
+        }
+
+        [Fact]
         public void Validator_FindsInvalidObjectsDuplicatesAndUndefinedReferences()
         {
             Assert.False(Validator.ContainsInvalidObjectElements(ToStream(DeviceDescription), out _));
