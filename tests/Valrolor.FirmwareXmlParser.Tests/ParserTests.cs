@@ -62,6 +62,20 @@ namespace Valrolor.FirmwareXmlParser.Tests
         }
 
         [Fact]
+        public void Parse_KeepsASingleElementOfUnknownCount()
+        {
+            const string description =
+                "<?xml version=\"1.0\"?><Div><Objects>" +
+                "<Object><Basic val=\"nodid\" typ=\"u08\" num=\"0\" dsc=\"NodeId\"/>" +
+                "<CANopen ref=\"nodid\" idx=\"0x2300\" fst=\"0\" lst=\"0\" pcl=\"SDO\"/></Object>" +
+                "</Objects></Div>";
+
+            var single = Assert.Single(Parser.GetAllSingleElements(Parser.Parse(ToStream(description))));
+
+            Assert.Equal("nodid 2300:0", $"{single.Name} {single.CanOpenAddress.Index:X4}:{single.CanOpenAddress.SubIndex}");
+        }
+
+        [Fact]
         public void Validator_FindsInvalidObjectsDuplicatesAndUndefinedReferences()
         {
             Assert.False(Validator.ContainsInvalidObjectElements(ToStream(DeviceDescription), out _));
