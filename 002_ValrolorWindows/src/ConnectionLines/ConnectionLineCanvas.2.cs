@@ -431,13 +431,13 @@ namespace Valrolor.Windows.ConnectionLines
 
                    foreach (LineData groupLineData in lineDataListForGroup)
                    {
-                       // This is the smallest number above the line's lower number among this
-                       // start point's candidates, or 0 when no such number exists. For example,
+                       // This is the smallest number above the line's lower number among all
+                       // points of the group, or 0 when no such number exists. For example,
                        // with a start at 1 and partners at 2 and 3, lines 1-2 and 1-3 both give 2,
                        // so only 1-2 is kept. If every point is unnumbered (0), no number is above
                        // 0, so the result is 0 and every 0-0 line is kept.
                        int highestOrder = 
-                            lineDataListForGroup.SelectMany(x => x.Points)
+                            connectionGroup.Select(x => new PointData(x.Value.Key, x.Value.Value, x.Key))
                                 .Select(x => x.Number)
                                 .OrderBy(x => x)
                                 .Where(x => x > groupLineData.Points.Select(y => y.Number).OrderBy(y => y).First()).FirstOrDefault();
