@@ -1395,17 +1395,20 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
             Action<DeviceParameter> internalCompleteAction = x =>
                 {
+                    bool completedNow = false;
                     lock (((ICollection)unreadList).SyncRoot)
                     {
                         unreadList.Remove(x);
+                        bool wasComplete = isComplete;
                         // The string is complete once all 64 sub-indices have answered, or as soon
                         // as any answer carries one of the three "does not exist / unsupported"
                         // abort codes. Such an answer is taken as the end of the string. All 64
                         // requests are queued up front, so answers can still arrive after this
-                        // becomes true.
+                        // becomes true; only the answer that completes it runs the actions below.
                         isComplete = isComplete ||
                             unreadList.Any() == false ||
                             allowedAbortCodes.Contains((x.LastUploadTransmission as IServiceDataObjectTransmission)?.AbortCode);
+                        completedNow = wasComplete == false && isComplete;
                     }
 
                     try
@@ -1431,7 +1434,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             lastTransmission = x.LastUploadTransmission;
                         }
 
-                        if (isComplete)
+                        if (completedNow)
                         {
                             if (errorOccurred == false &&
                                 deviceParameter.IsWriteLockEnabled == false)
@@ -1466,7 +1469,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     }
                     finally
                     {
-                        if (isComplete)
+                        if (completedNow)
                         {
                             try
                             {
@@ -1536,8 +1539,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 // Some array elements have no CANopen address of their own. Writing one of them is
                 // redirected to the parent's block parameter, which is write-locked with its
                 // current value and written whole with default options. On this path the caller's
-                // complete, success and fail actions are not invoked and no write-complete actions
-                // run.
+                // complete, success and fail actions follow the block's write, and no write-complete
+                // actions run for the element.
                 if (deviceParameter != null &&
                     deviceParameter.CanOpenAddress == null &&
                     deviceParameter.ParentArrayDeviceParameter != null &&
@@ -1548,7 +1551,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     {
                         parentBlockDeviceParameter.SetWriteLock(parentBlockDeviceParameter.Value);
 
-                        result = Write(parentBlockDeviceParameter, parentBlockDeviceParameter.ToByteArray()).ToList();
+                        result = Write(parentBlockDeviceParameter, parentBlockDeviceParameter.ToByteArray(),
+                            completeAction: x => completeAction?.Invoke(deviceParameter),
+                            successCompleteAction: x => successCompleteAction?.Invoke(deviceParameter),
+                            failCompleteAction: x => failCompleteAction?.Invoke(deviceParameter)).ToList();
 
                         return result;
                     }
