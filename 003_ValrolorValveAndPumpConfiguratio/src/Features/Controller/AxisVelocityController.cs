@@ -200,7 +200,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         /// <summary>
         /// Gets the effective output signal name of the <see cref="AxisVelocityController" />.
         /// </summary>
-        public string EffectiveOutputSignalName { get { if (!IsEffective) { return string.Empty; } return string.Format("{0}|1)", SignalName); } }
+        public string EffectiveOutputSignalName { get { if (!IsEffective) { return string.Empty; } return string.Format("{0}|1", SignalName); } }
         /// <summary>
         /// Gets the name of the <see cref="AxisVelocityController" />.
         /// </summary>
