@@ -195,8 +195,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             get
             {
                 // Each output pin is pin 1 of its own sub-signal. For example, TopSignalName
-                // "MasterPump_top" gives "MasterPump_top|1)".
-                return $"{TopSignalName}|1)";
+                // "MasterPump_top" gives "MasterPump_top|1".
+                return $"{TopSignalName}|1";
             }
         }
         public string EffectiveTopOutputSignalName
@@ -217,7 +217,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         {
             get
             {
-                return $"{BottomSignalName}|1)";
+                return $"{BottomSignalName}|1";
             }
         }
         public string EffectiveBottomOutputSignalName
@@ -239,7 +239,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         {
             get
             {
-                return $"{GainSignalName}|1)";
+                return $"{GainSignalName}|1";
             }
         }
         public string EffectiveGainOutputSignalName
