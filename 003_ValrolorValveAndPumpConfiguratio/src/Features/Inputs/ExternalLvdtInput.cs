@@ -363,8 +363,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 if (!IsEffective)
                     return "";
 
-                // Example: for this type the result is "ExternalLvdtInput|1)".
-                return string.Format("{0}|1)", SignalName);
+                // Example: for this type the result is "ExternalLvdtInput|1".
+                return string.Format("{0}|1", SignalName);
             }
         }
 
