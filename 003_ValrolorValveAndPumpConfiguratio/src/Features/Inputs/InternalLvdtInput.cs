@@ -234,9 +234,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
 
         /// <summary>
         /// The output name is built from the class name. For this class it yields
-        /// "InternalLvdtInput|1)".
+        /// "InternalLvdtInput|1".
         /// </summary>
-        public string EffectiveOutputSignalName => IsEffective ? $"{SignalName}|1)" : "";
+        public string EffectiveOutputSignalName => IsEffective ? $"{SignalName}|1" : "";
 
         public string SignalName => GetType().Name;
         public override bool IsInUse => true;
