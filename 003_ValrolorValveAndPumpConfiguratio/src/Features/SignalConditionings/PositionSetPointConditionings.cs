@@ -305,10 +305,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
 
         public string EffectiveInputSignalName => IsEffective ? InputSignalName : "";
         /// <summary>
-        /// The output name is built as SignalName, then "|1)". The closing parenthesis is part of
-        /// the string itself, unlike the input name format.
+        /// The output name is built as SignalName, then "|1".
         /// </summary>
-        public string EffectiveOutputSignalName => IsEffective ? $"{SignalName}|1)" : "";
+        public string EffectiveOutputSignalName => IsEffective ? $"{SignalName}|1" : "";
 
         /// <summary>
         /// The name is the concrete subclass's type name. Renaming a subclass therefore changes the
