@@ -148,6 +148,35 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
         }
 
         [Fact]
+        public void AnAnswerShorterThanTheTypeIsItsLowBytes()
+        {
+            // The device answers the 16-bit element with a single byte
+            var cusarr = Find<IntegerDeviceParameter>("cusarr[0]");
+            Node.SetValue(0x2202, 1, new byte[] { 5 });
+            try
+            {
+                Shell.ReadWaiting(cusarr);
+                Assert.Equal(5, cusarr.Value);
+            }
+            finally
+            {
+                Node.SetValue(0x2202, 1, 0L);
+            }
+        }
+
+        [Fact]
+        public void AnElementWrittenThroughItsBlockReportsTheWrite()
+        {
+            var element = Find<IntegerDeviceParameter>("cusblk[2]");
+            Assert.Null(element.CanOpenAddress);
+            var reported = false;
+            var watch = Stopwatch.StartNew();
+            Shell.WriteWaiting(element, element.ToByteArray(element.Value), completeAction: x => reported = true);
+            Assert.True(reported);
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 5000);
+        }
+
+        [Fact]
         public void ReadAllAndWriteAllParameters()
         {
             var cusint = Find<IntegerDeviceParameter>("cusint");
