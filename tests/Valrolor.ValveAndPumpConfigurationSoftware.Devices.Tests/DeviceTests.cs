@@ -285,6 +285,25 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             Assert.Single(unknown.Results.OfType<ErrorMessageCommandResult>());
         }
 
+        [Fact]
+        public void AnIndentedCommentedOutLineIsNotImported()
+        {
+            var file = TempFile("indented.txt");
+            File.WriteAllLines(file, new[] { "cusint 41", "  ;cusint 42" });
+            var import = new Features.Import.ImportCommand(Model);
+            Await(done => import.Analyze(file, done));
+            Await(done => import.Execute(done));
+            Assert.Equal(41L, Node.GetValue(0x2200, 0));
+        }
+
+        [Fact]
+        public void PercentagesAboveTheFirstRangeParseIntoAFraction()
+        {
+            // 16-bit fraction: 150 % is 48/32 (numerator in the high byte)
+            var notation = new FractionPercentageValueNotation(new FractionValueNotation(Find<IntegerDeviceParameter>("prdhrttim")));
+            Assert.Equal((48m * 256) + 32, notation.ParseString("150"));
+        }
+
         private IList<DeviceParameter> Changed() => Shell.DeviceParameterList.GetAll()
             .Where(x => x.IsConfigurationChanging && x.ValueState == DeviceParameterValueState.ChangedValue && !(x is IntegerDataBlockDeviceParameter)).ToList();
 
