@@ -91,7 +91,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 						{
 						using(FileStream fileStream = File.Open(AppDataFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
 							{
-							using(StreamReader streamReader = new StreamReader(fileStream, new UTF7Encoding()))
+							using(StreamReader streamReader = new StreamReader(fileStream, Encoding.GetEncoding("ISO-8859-1")))
 								{
 								var firmwareXml = streamReader.ReadToEnd();
 								// An empty file counts as missing and the search moves on to the
@@ -194,7 +194,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     {
                     if (stream != null)
                         {
-						using (StreamReader streamReader = new StreamReader(stream, new UTF7Encoding()))
+						using (StreamReader streamReader = new StreamReader(stream, Encoding.GetEncoding("ISO-8859-1")))
 							{
 							return streamReader.ReadToEnd();
                             }
