@@ -120,6 +120,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Tests
         }
 
         [Fact]
+        public void SettingTheBitRateTheInterfaceAlreadyHasAnswersOk()
+        {
+            // The interface runs at 500 kBit/s: no restart follows, so nothing is to be waited for
+            var changed = Client.SetCanOpenInterfaceBitrate(new SetCanOpenInterfaceBitrateRequest { FieldBusInterface = Interface, BitRate = CanOpenBitrate.Bitrate500Kb, Password = Password });
+            Assert.Equal(ResultStatus.Ok, changed.Status);
+            Assert.Equal(CanOpenBitrate.Bitrate500Kb, changed.BitRate);
+        }
+
+        [Fact]
         public void CallsWithoutTheConfiguredPasswordAreRefused()
         {
             var interfaces = Client.GetFieldBusInterfaces(new GetFieldBusInterfacesRequest { Password = Password.ToLowerInvariant() });
