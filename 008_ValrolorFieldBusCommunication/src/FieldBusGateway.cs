@@ -426,11 +426,18 @@ namespace Valrolor.FieldBusCommunication
         /// <param name="args">The args.</param>
         private void fieldBusDevices_CollectionChanged(object sender, EventArgs args)
         {
+            List<IFieldBusInterface> fieldBusInterfaces;
+
+            lock (FieldBusInterfaces.SyncRoot)
+            {
+                fieldBusInterfaces = FieldBusInterfaces.ToList();
+            }
+
             lock (FieldBusDevices.SyncRoot)
             {
                 // This is a lazy query over every interface's devices; it is evaluated again on
                 // each Contains and in the foreach below, so it always reflects the current state.
-                var currentFieldBusDevices = FieldBusInterfaces.SelectMany(x => x.FieldBusDevices);
+                var currentFieldBusDevices = fieldBusInterfaces.SelectMany(x => x.FieldBusDevices);
                 var fieldBusDevices = new List<IFieldBusDevice>(FieldBusDevices);
 
                 // Remove inexistant items from list
