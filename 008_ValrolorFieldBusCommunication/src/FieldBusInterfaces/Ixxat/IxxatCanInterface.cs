@@ -1268,20 +1268,19 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat
                 return 0;
             }
 
-            // Length of one delayed-transmit tick in microseconds, taken from the channel's timer
-            // divisor and clock. For example, a divisor of 80 on an 80 000 000 Hz clock gives 80·1
-            // 000 000 / 80 000 000 = 1 µs, so the default 400 µs delay becomes 400 ticks.
-            uint oneTickInMicroSeconds = canChannel.DelayedTXTimerDivisor * 1000 * 1000 / canChannel.ClockFrequency;
+            // Delayed-transmit ticks from the channel's timer divisor and clock. For example, a
+            // divisor of 80 on an 80 000 000 Hz clock gives one tick per µs, so the default 400 µs
+            // delay becomes 400 ticks.
+            ulong ticks = (ulong)delayMicroSeconds * canChannel.ClockFrequency / ((ulong)canChannel.DelayedTXTimerDivisor * 1000 * 1000);
             // Any non-zero delay shorter than one tick still waits one tick.
-            if (delayMicroSeconds < oneTickInMicroSeconds)
+            if (ticks == 0)
             {
                 return 1;
             }
 
             // Integer division rounds down, so 450 µs at 100 µs per tick gives 4 ticks. The result
             // is capped at MaxDelayedTXTicks.
-            uint ticks = delayMicroSeconds / oneTickInMicroSeconds;
-            return ticks <= canChannel.MaxDelayedTXTicks ? ticks : canChannel.MaxDelayedTXTicks;
+            return ticks <= canChannel.MaxDelayedTXTicks ? (uint)ticks : canChannel.MaxDelayedTXTicks;
         }
 
         #endregion
