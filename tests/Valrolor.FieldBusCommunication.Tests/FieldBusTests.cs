@@ -304,6 +304,31 @@ namespace Valrolor.FieldBusCommunication.Tests
         }
 
         [Fact]
+        public void ErrorTolerantBlockUploadFillsOneMissingSegmentAndConfirmsTheBlock()
+        {
+            // The data logger memory is read error-tolerant: a block of 4 segments of which segment 2 is lost
+            var sent = new List<CanOpenMessage>();
+            var upload = new ServiceDataObjectBlockUploadTransmission(0x20, 0x5000, 0, null, 4, 0, 0x580, 0x600) { ErrorTolerant = true };
+            upload.SendMessages(sent.Add);
+            Assert.True(upload.ProcessMessage(new CanOpenMessage(0x5A0, 0xC2, 0x00, 0x50, 0x00, 28, 0, 0, 0)));
+            upload.SendMessages(sent.Add);
+            foreach (byte sequenceNumber in new byte[] { 1, 3, 0x84 })
+            {
+                var value = (byte)(sequenceNumber & 0x7F);
+                Assert.True(upload.ProcessMessage(new CanOpenMessage(0x5A0, sequenceNumber, value, value, value, value, value, value, value)));
+            }
+            upload.SendMessages(sent.Add);
+            Assert.Equal(new byte?[] { 0xA2, 4 }, new[] { sent.Last().Byte0, sent.Last().Byte1 });
+
+            Assert.True(upload.ProcessMessage(new CanOpenMessage(0x5A0, 0xC1, 0, 0, 0, 0, 0, 0, 0)));
+            upload.SendMessages(sent.Add);
+            Assert.True(upload.IsComplete);
+            Assert.Null(upload.AbortCode);
+            Assert.Equal(new byte[] { 1, 0, 3, 4 }.SelectMany(x => Enumerable.Repeat(x, 7)), upload.Data);
+            Assert.Equal(Enumerable.Range(7, 7), upload.InvalidDataIndices);
+        }
+
+        [Fact]
         public void UnansweredRequestEndsWithTheTimeOutAbortCodeAndRegistersNoDevice()
         {
             var upload = Run(done => new ServiceDataObjectUploadTransmission(0x3F, 0x1018, 4, CobIds.TransmitServiceDataCobId, CobIds.ReceiveServiceDataCobId, done));
