@@ -74,6 +74,7 @@ namespace telrotia.DataStorage {
 			if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(applicationKey) || string.IsNullOrEmpty(fullClassName)) {
 				return null;
 			}
+			lock (_lock)
 			if (_dataStorage.ContainsKey(applicationKey) && _dataStorage[applicationKey].ContainsKey(fullClassName) && _dataStorage[applicationKey][fullClassName].ContainsKey(id)) {
 				return _dataStorage[applicationKey][fullClassName][id];
 			}

@@ -110,6 +110,7 @@ namespace telrotia.DataStorage
                 return null;
             }
 
+            lock (this._lock)
             if (this._dataStorage.ContainsKey(applicationKey) &&
                 this._dataStorage[applicationKey].ContainsKey(fullClassName) &&
                 this._dataStorage[applicationKey][fullClassName].ContainsKey(id))
