@@ -17,9 +17,9 @@ namespace Valrolor.Common
                     ICryptoTransform transform = aes.CreateDecryptor(aes.Key, aes.IV);
                     using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(encryptedPassword)))
                     {
-                        using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Read))
+                        using (CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Read))
                         {
-                            using (StreamReader reader = new StreamReader(stream2))
+                            using (StreamReader reader = new StreamReader(cryptoStream))
                             {
                                 return reader.ReadToEnd();
                             }
@@ -43,9 +43,9 @@ namespace Valrolor.Common
                 ICryptoTransform transform = aes.CreateEncryptor(aes.Key, aes.IV);
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Write))
+                    using (CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))
                     {
-                        using (StreamWriter writer = new StreamWriter(stream2))
+                        using (StreamWriter writer = new StreamWriter(cryptoStream))
                         {
                             writer.Write(password);
                         }
