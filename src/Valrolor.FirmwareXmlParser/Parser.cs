@@ -153,7 +153,7 @@ namespace Valrolor.FirmwareXmlParser
                 .Where(c => c.Attribute("num") == null || c.Attribute("num").Value == "1" || c.Attribute("typ").Value == "chr")
                 // single refs or some/many refs
                 .Where(c => c.Parent != null && c.Parent.Descendants().Count( x => x.Name != "Basic" && x.Attribute("ref") != null && x.Attribute("ref").Value != c.Attribute("val").Value) > 0)
-                .Select((Func<XElement, RecordElement>)(c =>
+                .Select(c =>
                 {
                     var childElements = c.Parent.Descendants().Where(x => x.Name != "Basic" && x.Attribute("ref") != null && x.Attribute("ref").Value == c.Attribute("val").Value);
                     var parentElements = c.Parent.Parent?.Descendants("Object").Descendants("Basic").Where(x => x.Attribute("val") != null
@@ -163,7 +163,7 @@ namespace Valrolor.FirmwareXmlParser
                     return new RecordElement(c, childElements, parentElements,
                            c.Parent.Descendants().Where(x => x.Name != "Basic" && x.Attribute("ref") != null &&
                            x.Attribute("ref").Value != c.Attribute("val").Value));
-                }))
+                })
                 .ToList();
         }
 
@@ -454,7 +454,7 @@ namespace Valrolor.FirmwareXmlParser
             // --------------------------------------------------------------------
             // Define missing single sub element
 
-            var allSingleElements = GetAllSingleElements((IList<IElement>)elements);
+            var allSingleElements = GetAllSingleElements(elements);
             // Finds extra CANopen addresses (sub-index above 0) on singles whose index has no
             // sub-index 0 entry anywhere. Each such index gets a generated top-level count entry,
             // grouped so that only one is made per index.
