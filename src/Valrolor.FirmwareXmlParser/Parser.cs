@@ -893,9 +893,9 @@ namespace Valrolor.FirmwareXmlParser
                 // An entry ending in "[]" is searched as a prefix with "[" (for example,
                 // "pdrmap["), so it matches only indexed names. Other entries match any val that
                 // starts with the name.
-                string[] strArr = memoryName.Split(new[] { '[' });
-                var seachchString = strArr[0];
-                if(strArr.Length > 1)
+                string[] nameParts = memoryName.Split(new[] { '[' });
+                var seachchString = nameParts[0];
+                if(nameParts.Length > 1)
                     seachchString = seachchString + "[";
 
                 // Elements already mappable are left as they are. Checks run in list order, so a
