@@ -455,21 +455,21 @@ namespace Valrolor.FirmwareXmlParser
         /// <returns>The extracted default value.</returns>
         private static string extractDefaultValue(int index, string defaultValues, string typ)
         {
-            List<string> tmp = defaultValues.Split(new[] {','}).ToList();
+            List<string> defaultValueList = defaultValues.Split(new[] {','}).ToList();
 
             // This branch is never reached, because Split always returns at least one item. An
             // empty attribute gives a single "" that is used for every element.
-            if (tmp.Count == 0)
+            if (defaultValueList.Count == 0)
             {
                 return SingleElement.getImpliciteDefaultValue(typ);
             }
-            else if (tmp.Count == 1)
+            else if (defaultValueList.Count == 1)
             {
-                return tmp[0];
+                return defaultValueList[0];
             }
-            else if (0 <= index && index < tmp.Count)
+            else if (0 <= index && index < defaultValueList.Count)
             {
-                return tmp[index];
+                return defaultValueList[index];
             }
             else
             {
@@ -489,23 +489,23 @@ namespace Valrolor.FirmwareXmlParser
         /// <returns>The extracted minimum value.</returns>
         private static string extractMinValue(int index, string minValues, string typ)
         {
-            List<string> tmp = minValues.Split(new[] { ',' }).ToList();
+            List<string> minValueList = minValues.Split(new[] { ',' }).ToList();
 
-            if (tmp.Count == 0)
+            if (minValueList.Count == 0)
             {
                 return SingleElement.getMinValue(typ);
             }
-            else if (tmp.Count == 1)
+            else if (minValueList.Count == 1)
             {
-                return tmp[0];
+                return minValueList[0];
             }
-            else if (0 <= index && index < tmp.Count)
+            else if (0 <= index && index < minValueList.Count)
             {
-                return tmp[index];
+                return minValueList[index];
             }
             else
             {
-                return tmp.Last();
+                return minValueList.Last();
             }
         }
 
@@ -518,23 +518,23 @@ namespace Valrolor.FirmwareXmlParser
         /// <returns>The extracted maximum value.</returns>
         private static string extractMaxValue(int index, string maxValues, string typ)
         {
-            List<string> tmp = maxValues.Split(new[] { ',' }).ToList();
+            List<string> maxValueList = maxValues.Split(new[] { ',' }).ToList();
 
-            if (tmp.Count == 0)
+            if (maxValueList.Count == 0)
             {
                 return SingleElement.getMaxValue(typ);
             }
-            else if (tmp.Count == 1)
+            else if (maxValueList.Count == 1)
             {
-                return tmp[0];
+                return maxValueList[0];
             }
-            else if (0 <= index && index < tmp.Count)
+            else if (0 <= index && index < maxValueList.Count)
             {
-                return tmp[index];
+                return maxValueList[index];
             }
             else
             {
-                return tmp.Last();
+                return maxValueList.Last();
             }
         }
 
@@ -549,10 +549,10 @@ namespace Valrolor.FirmwareXmlParser
             // Descriptions are space-separated words, and a "%d" in a word is replaced by the
             // element index. With DscOffset 1 the first word is the array-wide description, so for
             // "Gain Axis%d" element 0 gets "Axis0".
-            List<string> tmp = descriptions.Trim().Split(new[] { ' ' }).ToList();
+            List<string> words = descriptions.Trim().Split(new[] { ' ' }).ToList();
 
             // This branch is never reached, because Split always yields at least one item.
-            if (tmp.Count == 0 && index >= 0)
+            if (words.Count == 0 && index >= 0)
             {
                 return descriptions;
             }
@@ -560,22 +560,22 @@ namespace Valrolor.FirmwareXmlParser
             {
                 if (Parser.DscOffset != 0)
                 {
-                    return SingleElement.TrimDescription(tmp[0]);
+                    return SingleElement.TrimDescription(words[0]);
                 }
                 else
                 {
                     return null;
                 }
             }
-            else if (0 <= index + Parser.DscOffset && index + Parser.DscOffset < tmp.Count)
+            else if (0 <= index + Parser.DscOffset && index + Parser.DscOffset < words.Count)
             {
-                return tmp[index + Parser.DscOffset].Replace("%d", "" + index);
+                return words[index + Parser.DscOffset].Replace("%d", "" + index);
             }
             else
             {
                 // An index past the end of the list reuses the last word, so with "Gain Axis%d"
                 // element 3 gets "Axis3".
-                return tmp.Last().Replace("%d", "" + index);
+                return words.Last().Replace("%d", "" + index);
             }
         }
     }
