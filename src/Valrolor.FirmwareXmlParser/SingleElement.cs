@@ -283,14 +283,14 @@ namespace Valrolor.FirmwareXmlParser
     {
       get
       {
-        var us = (this.BasicElement.Attribute("dsc") != null) ?
+        var basicDescription = (this.BasicElement.Attribute("dsc") != null) ?
           this.BasicElement.Attribute("dsc").Value : string.Empty;
         // CANopen takes priority: the PROFIBUS description is used only when there is no CANopen
         // address, and SERCOS is never used. For example, dsc "Speed" and CANopen description
         // "Act" give "Speed Act".
         var result = (this.CanOpenAddress != null) ? this.CanOpenAddress.Description :
           (this.ProfibusAddress != null) ? this.ProfibusAddress.Description : string.Empty;
-        return !(result == string.Empty) ? us + " " + result : us;
+        return !(result == string.Empty) ? basicDescription + " " + result : basicDescription;
       }
     }
 
@@ -506,9 +506,9 @@ namespace Valrolor.FirmwareXmlParser
       // Turns the word lists on their side: valueStrings[j] holds the j-th word of every value
       // that has at least j+1 words.
       var valueStrings = new List<List<string>>();
-      foreach (string t in values)
+      foreach (string value in values)
       {
-        var valueWords = t.Trim().Split(' ');
+        var valueWords = value.Trim().Split(' ');
         while (valueStrings.Count < valueWords.Length)
         {
           valueStrings.Add(new List<string>());
