@@ -123,32 +123,32 @@ namespace Valrolor.FirmwareXmlParser
 			{
 				// With a negative index, extractDescription returns the first dsc word only when
 				// Parser.DscOffset is not 0, and null otherwise.
-				var commonPart = MainBasicElement != null && MainBasicElement.Attribute("dsc") != null ? extractDescription(-1, Elements.Count, MainBasicElement.Attribute("dsc").Value) : null;
-				var element = MainBasicElement != null && MainBasicElement.Attribute("blk") != null ? SingleElement.FormatDescription(SingleElement.RemoveFirstPart(MainBasicElement.Attribute("blk").Value)) : null;
+				var description = MainBasicElement != null && MainBasicElement.Attribute("dsc") != null ? extractDescription(-1, Elements.Count, MainBasicElement.Attribute("dsc").Value) : null;
+				var blockDescription = MainBasicElement != null && MainBasicElement.Attribute("blk") != null ? SingleElement.FormatDescription(SingleElement.RemoveFirstPart(MainBasicElement.Attribute("blk").Value)) : null;
 				// Sub index 0 entries are left out, so only the sub entries contribute to the
-				// differing part.
-				var diff = SingleElement.ExtractCommonPart(Elements.Where(x => x.CanOpenAddress != null && x.CanOpenAddress.SubIndex != 0).Select(x => x.FormatedDescription).ToList());
+				// common part.
+				var commonPart = SingleElement.ExtractCommonPart(Elements.Where(x => x.CanOpenAddress != null && x.CanOpenAddress.SubIndex != 0).Select(x => x.FormatedDescription).ToList());
 
 				var name = CanOpenIndexAsString;
 
-				if (commonPart == null)
+				if (description == null)
 				{
-					if (element != null)
+					if (blockDescription != null)
 					{
-						name += " " + element;
+						name += " " + blockDescription;
 					}
 				}
 				else
 				{
-					if (element != null)
+					if (blockDescription != null)
 					{
-						name += " " + element + " >";
+						name += " " + blockDescription + " >";
 					}
 
-					name += " " + commonPart;
+					name += " " + description;
 				}
 
-				if (diff != null)
+				if (commonPart != null)
 				{
 					// The " >" separator is added only when something was already appended after
 					// the index text.
@@ -157,7 +157,7 @@ namespace Valrolor.FirmwareXmlParser
 						name += " >";
 					}
 
-					name += " " + diff;
+					name += " " + commonPart;
 				}
 
 				return name;
@@ -176,21 +176,21 @@ namespace Valrolor.FirmwareXmlParser
 		{
 			get
 			{
-				var commonPart = MainBasicElement != null && MainBasicElement.Attribute("dsc") != null ? extractDescription(-1, Elements.Count, MainBasicElement.Attribute("dsc").Value) : null;
-				var element = MainBasicElement != null && MainBasicElement.Attribute("blk") != null ? SingleElement.TrimDescription(SingleElement.RemoveFirstPart(MainBasicElement.Attribute("blk").Value)) : null;
+				var description = MainBasicElement != null && MainBasicElement.Attribute("dsc") != null ? extractDescription(-1, Elements.Count, MainBasicElement.Attribute("dsc").Value) : null;
+				var blockDescription = MainBasicElement != null && MainBasicElement.Attribute("blk") != null ? SingleElement.TrimDescription(SingleElement.RemoveFirstPart(MainBasicElement.Attribute("blk").Value)) : null;
 
 				var name = CanOpenIndexAsString;
 
-				if (commonPart == null)
+				if (description == null)
 				{
-					if (element != null)
+					if (blockDescription != null)
 					{
-						name += " " + element;
+						name += " " + blockDescription;
 					}
 				}
 				else
 				{
-					name += " " + commonPart;
+					name += " " + description;
 				}
 
 				return name;
