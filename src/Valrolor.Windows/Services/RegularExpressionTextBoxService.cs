@@ -64,7 +64,7 @@ namespace Valrolor.Windows.Services
 
         private static void SetPasteWithTrim(DependencyObject obj, bool value)
         {
-            obj.SetValue(PasteWithTrimProperty, (bool )(value));
+            obj.SetValue(PasteWithTrimProperty, value);
         }
 
         

@@ -141,7 +141,7 @@ namespace Valrolor.Windows.Services
 
         public static void SetAutoScrollToBottom(DependencyObject obj, bool value)
         {
-            obj.SetValue(AutoScrollToBottomProperty, (bool )(value));
+            obj.SetValue(AutoScrollToBottomProperty, value);
         }
 
         internal static INotifyCollectionChanged GetNotifyCollectionChangedItemsSource(DependencyObject obj)

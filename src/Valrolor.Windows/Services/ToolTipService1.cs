@@ -67,7 +67,7 @@ namespace Valrolor.Windows.Services
 
         public static void SetStayOpenUntilMouseMove(DependencyObject obj, bool value)
         {
-            obj.SetValue(StayOpenUntilMouseMoveProperty, (bool )(value));
+            obj.SetValue(StayOpenUntilMouseMoveProperty, value);
         }
 
         public static int GetOriginalShowDuration(DependencyObject obj)
@@ -77,7 +77,7 @@ namespace Valrolor.Windows.Services
 
         public static void SetOriginalShowDuration(DependencyObject obj, int value)
         {
-            obj.SetValue(OriginalShowDurationProperty, (int )(value));
+            obj.SetValue(OriginalShowDurationProperty, value);
         }
 
         public static bool GetHasAddedToolTip(DependencyObject obj)
@@ -87,7 +87,7 @@ namespace Valrolor.Windows.Services
 
         public static void SetHasAddedToolTip(DependencyObject obj, bool value)
         {
-            obj.SetValue(HasAddedToolTipProperty, (bool )(value));
+            obj.SetValue(HasAddedToolTipProperty, value);
         }
 
         public static bool GetIsToolTipOpen(DependencyObject obj)
@@ -97,7 +97,7 @@ namespace Valrolor.Windows.Services
 
         public static void SetIsToolTipOpen(DependencyObject obj, bool value)
         {
-            obj.SetValue(IsToolTipOpenProperty, (bool )(value));
+            obj.SetValue(IsToolTipOpenProperty, value);
         }
 
         /// <summary>
