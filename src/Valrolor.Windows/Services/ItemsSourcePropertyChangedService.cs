@@ -51,7 +51,7 @@ namespace Valrolor.Windows.Services
 						BindingOperations.EnableCollectionSynchronization(collection, (args.NewValue as System.Collections.ICollection)!.SyncRoot);
 						itemsControl.ItemsSource = collection;
 					}
-					var collectionA = args.NewValue as INotifyChangeCollection;
+					var sourceCollection = args.NewValue as INotifyChangeCollection;
 					// Changes are skipped while the control is hidden, so becoming visible brings
 					// the copy up to date.
 					itemsControl.IsVisibleChanged += (s, a) =>
@@ -60,25 +60,25 @@ namespace Valrolor.Windows.Services
 						{
 							try
 							{
-								var list = collectionA!.Cast<object>().ToList();
+								var sourceItems = sourceCollection!.Cast<object>().ToList();
 								// Removals run first, then missing items go in at their source
 								// index. With source [a,c,d] and copy [a,b,c], removing b gives
 								// [a,c], and inserting d at 2 gives [a,c,d].
-								collection.Where(x => !list.Contains(x)).ToList().ForEach(x => collection.Remove(x));
-								list.Where(x => !collection.Contains(x)).ToList().ForEach(x => collection.Insert(list.IndexOf(x), x));
+								collection.Where(x => !sourceItems.Contains(x)).ToList().ForEach(x => collection.Remove(x));
+								sourceItems.Where(x => !collection.Contains(x)).ToList().ForEach(x => collection.Insert(sourceItems.IndexOf(x), x));
 							}
 							catch
 							{
 								// If anything fails during the update, the copy is rebuilt from
 								// scratch.
 								collection.Clear();
-								collectionA!.Cast<object>().ToList().ForEach(x => collection.Add(x));
+								sourceCollection!.Cast<object>().ToList().ForEach(x => collection.Add(x));
 							}
 						}
 					};
-					if (collectionA != null)
+					if (sourceCollection != null)
 					{
-						collectionA.Changed += (s, a) =>
+						sourceCollection.Changed += (s, a) =>
 						{
 							try
 							{
@@ -86,14 +86,14 @@ namespace Valrolor.Windows.Services
 								{
 									return;
 								}
-								var list = collectionA!.Cast<object>().ToList();
-								collection.Where(x => !list.Contains(x)).ToList().ForEach(x => collection.Remove(x));
-								list.Where(x => !collection.Contains(x)).ToList().ForEach(x => collection.Insert(list.IndexOf(x), x));
+								var sourceItems = sourceCollection!.Cast<object>().ToList();
+								collection.Where(x => !sourceItems.Contains(x)).ToList().ForEach(x => collection.Remove(x));
+								sourceItems.Where(x => !collection.Contains(x)).ToList().ForEach(x => collection.Insert(sourceItems.IndexOf(x), x));
 							}
 							catch
 							{
 								collection.Clear();
-								collectionA!.Cast<object>().ToList().ForEach(x => collection.Add(x));
+								sourceCollection!.Cast<object>().ToList().ForEach(x => collection.Add(x));
 							}
 						};
 					}
