@@ -274,18 +274,18 @@ namespace Valrolor.UserInterfaceToolkit.WPF
         {
             if (!_isChildValrolorGridTreeViewListSorted)
             {
-                List<ValrolorGridTreeViewItem> sortedChildValrolor = new List<ValrolorGridTreeViewItem>();
+                List<ValrolorGridTreeViewItem> sortedChildItems = new List<ValrolorGridTreeViewItem>();
 
                 Panel itemsHostPanel = null;
 
                 //
                 // Remove any ValrolorGridTreeViewItems that are no longer rooted in ValrolorGridTreeView
                 //
-                foreach (ValrolorGridTreeViewItem mgtvi in new List<ValrolorGridTreeViewItem>(ChildValrolorGridTreeViewItems))
+                foreach (ValrolorGridTreeViewItem childItem in new List<ValrolorGridTreeViewItem>(ChildValrolorGridTreeViewItems))
                 {
-                    if (!IsAncestorOf(mgtvi))
+                    if (!IsAncestorOf(childItem))
                     {
-                        ChildValrolorGridTreeViewItems.Remove(mgtvi);
+                        ChildValrolorGridTreeViewItems.Remove(childItem);
                     }
                 }
 
@@ -303,17 +303,17 @@ namespace Valrolor.UserInterfaceToolkit.WPF
 
                     for (int i = 0; i < VisualTreeHelper.GetChildrenCount(itemsHostPanel); i++)
                     {
-                        ValrolorGridTreeViewItem mgtvi = VisualTreeHelper.GetChild(itemsHostPanel, i) as ValrolorGridTreeViewItem;
+                        ValrolorGridTreeViewItem childItem = VisualTreeHelper.GetChild(itemsHostPanel, i) as ValrolorGridTreeViewItem;
                         
-                        if (mgtvi != null)
+                        if (childItem != null)
                         {
-                            sortedChildValrolor.Add(mgtvi);
+                            sortedChildItems.Add(childItem);
                         }
                     }
                 }
 
                 ChildValrolorGridTreeViewItems.Clear();
-                ChildValrolorGridTreeViewItems.AddRange(sortedChildValrolor);
+                ChildValrolorGridTreeViewItems.AddRange(sortedChildItems);
                 _isChildValrolorGridTreeViewListSorted = true;
             }
         }
