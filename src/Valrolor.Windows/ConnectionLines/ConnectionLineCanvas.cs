@@ -400,7 +400,7 @@ namespace Valrolor.Windows.ConnectionLines
             ///2) This list is grouped by the group name (the first part of the connection id)
             ///3) For each group the line datas from each element to all following elements are computed and only the lines which connect
             ///   an element with the next higher number of the group are kept
-            var allLineDatas = ElementConnections
+            var connectionGroups = ElementConnections
                 .Where(x => x.Key.Key.IsVisible)
                 .SelectMany(x => x.Value.Select(y => new KeyValuePair<String, KeyValuePair<FrameworkElement, DependencyProperty>>(y, x.Key)))
                 .GroupBy(x => x.Key.Split('|').First());
@@ -408,7 +408,7 @@ namespace Valrolor.Windows.ConnectionLines
             // The group key is the text before the first '|' of each id; an id without '|' is its
             // own group name. Ignored groups add nothing here, so their existing lines are removed
             // at the end.
-            foreach (var connectionGroup in allLineDatas)
+            foreach (var connectionGroup in connectionGroups)
             {
                 if (IgnoreConnectionIds != null)
                 {
@@ -437,10 +437,10 @@ namespace Valrolor.Windows.ConnectionLines
                     foreach (var groupLineData in groupLineDatas)
                     {
                         ///The next number above the lower number of the current line, taken from all points of the group
-                        Int32 minimumDifference = connectionGroup.Select(x => new PointData(x.Value.Key, x.Value.Value, x.Key).Number).OrderBy(x => x).FirstOrDefault(x => x > groupLineData.Points.Select(y => y.Number).OrderBy(y => y).First());
+                        Int32 nextNumber = connectionGroup.Select(x => new PointData(x.Value.Key, x.Value.Value, x.Key).Number).OrderBy(x => x).FirstOrDefault(x => x > groupLineData.Points.Select(y => y.Number).OrderBy(y => y).First());
 
                         ///Only lines ending at that next number are kept
-                        if (groupLineData.Points.Select(x => x.Number).OrderBy(x => x).Last() == minimumDifference)
+                        if (groupLineData.Points.Select(x => x.Number).OrderBy(x => x).Last() == nextNumber)
                         {
                             filteredGroupLineDatas.Add(groupLineData);
                         }
@@ -548,18 +548,18 @@ namespace Valrolor.Windows.ConnectionLines
 
                 if (id != null)
                 {
-                    Int32 x;
+                    Int32 number;
                     // Ids are split on '|': part 0 is the group, part 1 the number, part 2 the
                     // offset and part 3 the group names, and later parts are ignored. For example,
                     // "Flow|3|10|x" gives Number 3, Offset 10 and GroupNames "x". A missing or
                     // non-numeric number leaves Number at 0, and a missing or non-numeric offset
                     // leaves Offset null.
-                    if (id.Split('|').Skip(1).FirstOrDefault() != null && Int32.TryParse(id.Split('|').Skip(1).First(), out x))
-                        Number = x;
+                    if (id.Split('|').Skip(1).FirstOrDefault() != null && Int32.TryParse(id.Split('|').Skip(1).First(), out number))
+                        Number = number;
 
-                    Int32 y;
-                    if (id.Split('|').Skip(2).FirstOrDefault() != null && Int32.TryParse(id.Split('|').Skip(2).First(), out y))
-                        Offset = y;
+                    Int32 offset;
+                    if (id.Split('|').Skip(2).FirstOrDefault() != null && Int32.TryParse(id.Split('|').Skip(2).First(), out offset))
+                        Offset = offset;
 
                     if (id.Split('|').Skip(3).FirstOrDefault() != null)
                         GroupNames = id.Split('|').Skip(3).FirstOrDefault();
