@@ -214,7 +214,7 @@ namespace Valrolor.Windows.Services
                 SetIsToolTipOpen(element, false);
                 // Mouse move event comes before tooltip closing event, so we want to wait to close the tooltip and
                 // instead just simulate us moving the mouse away from the control and waiting a second
-                Thread time = new Thread((ThreadStart)(() =>
+                Thread closeThread = new Thread((ThreadStart)(() =>
                                                        {
                                                          // The one-second wait runs on its own thread so the
                                                          // UI thread is not blocked. Unwrapping and closing
@@ -242,7 +242,7 @@ namespace Valrolor.Windows.Services
                                                                                                 }));
                                                        }));
                 
-                time.Start();
+                closeThread.Start();
             }
         }
     }
