@@ -496,8 +496,7 @@ namespace Valrolor.Windows.ConnectionLines
             if (parent == null)
                 return null;
 
-            T typedParent = parent as T;
-            return typedParent ?? findParent<T>(parent);
+            return parent as T ?? findParent<T>(parent);
         }
 
         /// <summary>

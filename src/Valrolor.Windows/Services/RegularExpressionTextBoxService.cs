@@ -232,8 +232,7 @@ namespace Valrolor.Windows.Services
         /// </summary>
         private static bool isTextValid(string text, string regularExpression)
         {
-            Regex regex= new Regex(regularExpression);
-            return regex.IsMatch(text);
+            return new Regex(regularExpression).IsMatch(text);
         }
     }
 }
