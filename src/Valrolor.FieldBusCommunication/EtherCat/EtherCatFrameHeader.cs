@@ -32,15 +32,15 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             Length = length;
             Type = type;
 
-            byte type2 = 0x00;
+            byte typeCode = 0x00;
 
             switch (type)
             {
                 case EtherCatProtocolType.Unknown:
-                    type2 = 0x00;
+                    typeCode = 0x00;
                     break;
                 case EtherCatProtocolType.MailboxCommunication:
-                    type2 = 0x05;
+                    typeCode = 0x05;
                     break;
                 default:
                     break;
@@ -49,7 +49,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             Byte0 = (byte)(Length & 0xFF);
             // Example: length 300 (0x12C) with mailbox type gives Byte0 0x2C and Byte1 0x01 + 0x50
             // = 0x51.
-            Byte1 = (byte)(((Length & 0x700) >> 8) + ((0x0 & 1) << 3) + ((type2 & 0x0F) << 4));
+            Byte1 = (byte)(((Length & 0x700) >> 8) + ((0x0 & 1) << 3) + ((typeCode & 0x0F) << 4));
         }
 
         public EtherCatFrameHeader(byte byte0, byte byte1)

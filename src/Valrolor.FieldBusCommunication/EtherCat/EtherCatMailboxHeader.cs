@@ -46,7 +46,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             // 0x80 = 0x81.
             short typeInt = 0;
             // The counter is always 0 here, so the upper nibble of Byte5 is always 0.
-            int cnt = 0;
+            int counter = 0;
 
             switch (type)
             {
@@ -73,7 +73,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             Byte4 = (byte)((Canal & 0x3F) + ((Priority & 0x03) << 6));
 
             // Byte 5 mailbox type + counter
-            Byte5 = (byte)((typeInt & 0x0F) + ((cnt & 0x0F) << 4));
+            Byte5 = (byte)((typeInt & 0x0F) + ((counter & 0x0F) << 4));
         }
 
         public EtherCatMailboxHeader(byte byte0, byte byte1, byte byte2, byte byte3, byte byte4, byte byte5)
@@ -151,14 +151,14 @@ namespace Valrolor.FieldBusCommunication.EtherCat
 
         public override string ToString()
         {
-            var str = String.Empty;
+            var messageString = String.Empty;
 
             foreach (var b in ToByteArray())
             {
-                str += (" " + String.Format("0x{0:X2}", b));
+                messageString += (" " + String.Format("0x{0:X2}", b));
             }
 
-            return str.Trim();
+            return messageString.Trim();
         }
     }
 }
