@@ -63,16 +63,16 @@ namespace Valrolor.FieldBusCommunication.EtherCat
         protected override EtherCatMailboxDatagram Convert(CanOpenMessage canOpenMessage)
         {
             // Only present bytes are sent, so the mailbox payload can be shorter than eight bytes.
-            var list = new List<byte?>() { canOpenMessage.Byte0, canOpenMessage.Byte1, canOpenMessage.Byte2, canOpenMessage.Byte3, canOpenMessage.Byte4, canOpenMessage.Byte5, canOpenMessage.Byte6, canOpenMessage.Byte7 }.Where(x => x.HasValue);
-            var newList = list.Select(x => x.Value).ToList();
+            var presentBytes = new List<byte?>() { canOpenMessage.Byte0, canOpenMessage.Byte1, canOpenMessage.Byte2, canOpenMessage.Byte3, canOpenMessage.Byte4, canOpenMessage.Byte5, canOpenMessage.Byte6, canOpenMessage.Byte7 }.Where(x => x.HasValue);
+            var canOpenMessageBytes = presentBytes.Select(x => x.Value).ToList();
             // A first byte of 0x80 is sent as a request whatever the CAN ID, so such messages
             // always go out as SDO requests.
             if ((canOpenMessage.CanId == (CanOpenTransmission.ClientCobId + 127)) || (canOpenMessage.Byte0 == 0x80))
                 return new EtherCatMailboxDatagram(DeviceAddress,
-                    new CanOpenOverEtherCatDatagram(CanOpenOverEtherCatTelegramType.ServiceDataObjectRequest, newList));
+                    new CanOpenOverEtherCatDatagram(CanOpenOverEtherCatTelegramType.ServiceDataObjectRequest, canOpenMessageBytes));
             if (canOpenMessage.CanId == (CanOpenTransmission.ServerCobId + 127))
                 return new EtherCatMailboxDatagram(DeviceAddress,
-                    new CanOpenOverEtherCatDatagram(CanOpenOverEtherCatTelegramType.ServiceDataObjectResponse, newList));
+                    new CanOpenOverEtherCatDatagram(CanOpenOverEtherCatTelegramType.ServiceDataObjectResponse, canOpenMessageBytes));
             // Messages with any other CAN ID produce no datagram.
             return null;
         }
