@@ -237,10 +237,10 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 {
                     for (var i = LastSequenceNumber + 1; i < sequenceNumber; i++)
                     {
-                        var bytes2 = new List<byte> { 0, 0, 0, 0, 0, 0, 0 };
+                        var zeroBytes = new List<byte> { 0, 0, 0, 0, 0, 0, 0 };
 
                         Enumerable.Range(Data.Count, 7).ToList().ForEach(x => { InvalidDataIndices.Add(x); });
-                        Data.AddRange(bytes2);
+                        Data.AddRange(zeroBytes);
                     }
 
                     if (sequenceNumber > LastSequenceNumber + 1)

@@ -80,12 +80,12 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 }
                 
                 var offset = 0;
-                foreach (var s in SubBlockTransmissions)
+                foreach (var subBlockTransmission in SubBlockTransmissions)
                 {
                     // Sub-block indices are local to each block. Adding the running byte offset
                     // maps them onto positions in the combined Data list.
-                    s.InvalidDataIndices.ForEach(x => result.Add(x + offset));
-                    offset += s.Data.Count;
+                    subBlockTransmission.InvalidDataIndices.ForEach(x => result.Add(x + offset));
+                    offset += subBlockTransmission.Data.Count;
                 }
 
                 return result;
