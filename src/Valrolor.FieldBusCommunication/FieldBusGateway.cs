@@ -328,13 +328,13 @@ namespace Valrolor.FieldBusCommunication
         {
             // A snapshot is taken under the lock so that Remove, which takes the same lock and
             // changes the collection, does not alter the list being iterated.
-            var list = new List<IFieldBusInterfaceProvider>();
+            var providers = new List<IFieldBusInterfaceProvider>();
             lock (FieldBusInterfaceProvider.SyncRoot)
             {
-                list.AddRange(FieldBusInterfaceProvider);
+                providers.AddRange(FieldBusInterfaceProvider);
             }
 
-            list.ForEach(x =>
+            providers.ForEach(x =>
             {
                 try
                 {
