@@ -42,17 +42,17 @@ namespace Valrolor.FieldBusCommunication.FieldBusInterfaces.CanOpenOverEtherCat
         {
             Logger.Add(new LogEntry(this.GetType(), ">> Start communication in background"));
 
-            foreach (var x in ApplicationDataStorage.Current.Select<CanOpenOverEtherCatInterfaceConfigurationItem>())
+            foreach (var configurationItem in ApplicationDataStorage.Current.Select<CanOpenOverEtherCatInterfaceConfigurationItem>())
             {
-                if (x.CanOpenOverEtherCatInterfaceType == CanOpenOverEtherCatInterfaceType.TcpClientInterface)
+                if (configurationItem.CanOpenOverEtherCatInterfaceType == CanOpenOverEtherCatInterfaceType.TcpClientInterface)
                 {
                     // Duplicates already present for the same endpoint and protocol are rejected
                     // inside AddTcpClientInterface, so repeated starts add nothing twice.
-                    AddTcpClientInterface(x.CreateIpEndPoint());
+                    AddTcpClientInterface(configurationItem.CreateIpEndPoint());
                 }
-                else if (x.CanOpenOverEtherCatInterfaceType == CanOpenOverEtherCatInterfaceType.UdpClientInterface)
+                else if (configurationItem.CanOpenOverEtherCatInterfaceType == CanOpenOverEtherCatInterfaceType.UdpClientInterface)
                 {
-                    AddUdpClientInterface(x.CreateIpEndPoint());
+                    AddUdpClientInterface(configurationItem.CreateIpEndPoint());
                 }
             }
 
