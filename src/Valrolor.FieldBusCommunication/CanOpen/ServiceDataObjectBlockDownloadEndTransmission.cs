@@ -12,7 +12,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// Client side of the end of an SDO block download. It sends the end request and then waits
         /// for the server's end response or an abort.
         /// </summary>
-        public ServiceDataObjectBlockDownloadEndTransmission(byte serverNodeId, byte numberOfBytesNotContainingData, ushort checkSum, ushort serverCobId = 0x580, ushort clientCobId = 0x600, Action<ICanOpenTransmission> completeAction = null) :
+        public ServiceDataObjectBlockDownloadEndTransmission(byte serverNodeId, byte numberOfBytesNotContainingData, ushort checkSum, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, Action<ICanOpenTransmission> completeAction = null) :
             base(completeAction)
         {
             ServerNodeId = serverNodeId;
@@ -109,7 +109,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// <returns><c>true</c> if the message is a valid transmission and returns the transmission, otherwise <c>false</c> and transmission is <c>null</c>.</returns>
         /// <param name="serverCobId">The CanId of the server of these messages.</param>
         /// <param name="clientCobId">The CanId of the client.</param>
-        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockDownloadEndTransmission transmission, ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockDownloadEndTransmission transmission, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null || message.Byte0 == null || message.Byte1 == null || message.Byte2 == null || message.IsRemoteTransmissionRequest)
             {

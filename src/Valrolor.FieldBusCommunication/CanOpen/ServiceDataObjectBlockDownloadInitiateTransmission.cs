@@ -13,7 +13,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
     {
         public ServiceDataObjectBlockDownloadInitiateTransmission(byte serverNodeId, ushort index, byte subIndex,
             IEnumerable<byte> data, bool clientSupportCheckSum = false, bool indicateDataSize = true,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
         {
             ServerNodeId = serverNodeId;
@@ -110,7 +110,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// </summary>
         public static bool IsTransmissionStart(CanOpenMessage message,
             out ServiceDataObjectBlockDownloadInitiateTransmission transmission,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null || message.Byte0 == null || message.Byte1 == null ||
                 message.Byte2 == null || message.Byte3 == null || message.IsRemoteTransmissionRequest)

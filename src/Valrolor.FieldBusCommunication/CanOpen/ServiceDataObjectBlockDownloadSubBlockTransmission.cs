@@ -11,7 +11,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
     public class ServiceDataObjectBlockDownloadSubBlockTransmission : CanOpenTransmission
     {
         public ServiceDataObjectBlockDownloadSubBlockTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, byte blockSize,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null) :
             base(completeAction)
         {
@@ -113,7 +113,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         public static bool IsTransmissionStart(CanOpenMessage message,
             out ServiceDataObjectBlockDownloadSubBlockTransmission transmission,
             ushort index, byte subIndex, byte blockSize,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null || message.Byte0 == null || message.IsRemoteTransmissionRequest)
             {

@@ -11,8 +11,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
         public ServiceDataObjectBlockDownloadTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data,
             byte blockSize = 127, ushort? clientCheckSum = null, bool indicateDataSize = true,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
@@ -136,7 +136,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
         private Func<ServiceDataObjectBlockDownloadTransmission, ushort?> DataCompleteReceivedAction { get; set; }
 
-        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockDownloadTransmission transmission, ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockDownloadTransmission transmission, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (ServiceDataObjectBlockDownloadInitiateTransmission.IsTransmissionStart(message, out var initiateTransmission, serverCobId, clientCobId))
             {

@@ -6,8 +6,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
     public class ServiceDataObjectBlockUploadEndTransmission : CanOpenTransmission
     {
         public ServiceDataObjectBlockUploadEndTransmission(byte serverNodeId, byte numberOfBytesNotContainingData, ushort checkSum,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
@@ -56,7 +56,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         private bool IsCompleteAfterSend { get; set; }
 
         public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockUploadEndTransmission transmission,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message?.Byte0 == null || message.Byte1 == null || message.Byte2 == null || message.IsRemoteTransmissionRequest)
             {

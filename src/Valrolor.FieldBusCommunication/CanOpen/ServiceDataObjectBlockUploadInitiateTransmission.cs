@@ -14,7 +14,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
     {
         private byte _blockSize;
 
-        public ServiceDataObjectBlockUploadInitiateTransmission(byte serverNodeId, ushort index, byte subIndex, bool clientSupportCheckSum = false, byte blockSize = 127, byte protocolSwitchThreshold = 28, ushort serverCobId = 1408, ushort clientCobId = 1536, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
+        public ServiceDataObjectBlockUploadInitiateTransmission(byte serverNodeId, ushort index, byte subIndex, bool clientSupportCheckSum = false, byte blockSize = 127, byte protocolSwitchThreshold = 28, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
         {
             ServerNodeId = serverNodeId;
             Index = index;
@@ -113,7 +113,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// outside node range 1..127, or carry a different command or sub-command are rejected.
         /// </summary>
         public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockUploadInitiateTransmission transmission,
-            ushort serverCobId = 1408, ushort clientCobId = 1536)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null || message.Byte0 == null || message.Byte1 == null || message.Byte2 == null || message.Byte3 == null || message.IsRemoteTransmissionRequest)
             {

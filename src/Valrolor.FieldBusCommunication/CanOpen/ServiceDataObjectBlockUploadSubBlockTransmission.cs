@@ -15,7 +15,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         private byte _blockSize;
 
         public ServiceDataObjectBlockUploadSubBlockTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, byte blockSize,
-            ushort serverCobId = 1408, ushort clientCobId = 1536, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
         {
             ServerNodeId = serverNodeId;
             Index = index;
@@ -128,7 +128,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// come from the caller, because segments do not carry them.
         /// </summary>
         public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockUploadSubBlockTransmission transmission, ushort index, byte subIndex, byte blockSize,
-            ushort serverCobId = 1408, ushort clientCobId = 1536)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null || message.Byte0 == null || message.IsRemoteTransmissionRequest)
             {

@@ -12,7 +12,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             ushort index, byte subIndex,
             Func<ServiceDataObjectBlockUploadTransmission, ushort?> dataCompleteReceivedAction = null,
             byte blockSize = DefaultBlockSize, byte protocolSwitchThreshold = 28,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
@@ -171,7 +171,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         #region Static Members
 
         public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectBlockUploadTransmission transmission,
-            ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (ServiceDataObjectBlockUploadInitiateTransmission.IsTransmissionStart(message, out var initiateTransmission, 
                 serverCobId, clientCobId))

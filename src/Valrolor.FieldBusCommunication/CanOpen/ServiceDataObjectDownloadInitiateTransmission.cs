@@ -36,8 +36,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             IEnumerable<byte> data,
             ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto,
             bool indicateDataSize = true,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId,
             int messageSize = 8,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
@@ -203,8 +203,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         public static new bool IsTransmissionStart(
             CanOpenMessage message,
             out ServiceDataObjectDownloadInitiateTransmission transmission,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             // Index and sub-index bytes are required to decode a request, and remote frames carry
             // no payload.

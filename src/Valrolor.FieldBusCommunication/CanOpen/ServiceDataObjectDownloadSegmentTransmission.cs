@@ -28,8 +28,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             IEnumerable<byte> data,
             bool isToggleBitSet,
             bool isLastSegment,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId,
             int messageSize = 8,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
@@ -158,8 +158,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// <returns>False if the given message does not initiate a new transmission, otherwise true.</returns>
         public static new bool IsTransmissionStart(CanOpenMessage message,
                                                    out ServiceDataObjectDownloadSegmentTransmission transmission,
-                                                   ushort serverCobId = 0x580,
-                                                   ushort clientCobId = 0x600)
+                                                   ushort serverCobId = CanOpenConstants.SdoServerCobId,
+                                                   ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if ((message == null) || (!message.Byte0.HasValue) || (message.IsRemoteTransmissionRequest))
             {

@@ -7,7 +7,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
     public class ServiceDataObjectDownloadTransmission : CanOpenTransmission, IServiceDataObjectDownloadTransmission
     {
-        public ServiceDataObjectDownloadTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto, bool indicateDataSize = true, ushort serverCobId = 0x580, ushort clientCobId = 0x600, int messageSize = 8, Action<ICanOpenTransmission> completeAction = null)
+        public ServiceDataObjectDownloadTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto, bool indicateDataSize = true, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, int messageSize = 8, Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
             this.InitiateTransmission = new ServiceDataObjectDownloadInitiateTransmission(serverNodeId, index, subIndex, data, transferType, indicateDataSize, serverCobId, clientCobId, messageSize);
@@ -94,7 +94,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         /// Recognises an incoming initiate request and wraps it as an exchange that was not started
         /// here. It only acts after HandleTransmission has been called.
         /// </summary>
-        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectDownloadTransmission transmission, ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+        public static bool IsTransmissionStart(CanOpenMessage message, out ServiceDataObjectDownloadTransmission transmission, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             ServiceDataObjectDownloadInitiateTransmission initiateTransmission;
             if (ServiceDataObjectDownloadInitiateTransmission.IsTransmissionStart(message, out initiateTransmission, serverCobId, clientCobId))

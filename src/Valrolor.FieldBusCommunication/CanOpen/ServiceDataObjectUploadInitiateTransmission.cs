@@ -24,8 +24,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             byte serverNodeId,
             ushort index,
             byte subIndex,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600,
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
@@ -191,8 +191,8 @@ namespace Valrolor.FieldBusCommunication.CanOpen
         public static bool IsTransmissionStart(
             CanOpenMessage message,
             out ServiceDataObjectUploadInitiateTransmission transmission,
-            ushort serverCobId = 0x580,
-            ushort clientCobId = 0x600)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId,
+            ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (message == null
                 || !message.Byte0.HasValue

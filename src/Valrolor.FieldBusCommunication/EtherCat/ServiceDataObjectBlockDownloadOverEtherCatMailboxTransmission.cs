@@ -16,7 +16,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
         /// value to null and returns false.
         /// </summary>
         public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectBlockDownloadOverEtherCatMailboxTransmission serviceDataObjectBlockDownloadOverEtherCatMailboxTransmission,
-            ushort serverCobId = 1408, ushort clientCobId = 1536)
+            ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (receivedEtherCatDatagram is EtherCatMailboxDatagram etherCatMailboxDatagram)
             {

@@ -24,7 +24,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
         /// response gets serverCobId + 127. With the defaults these are 1663 and 1535.
         /// </summary>
         public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectBlockUploadOverEtherCatMailboxTransmission serviceDataObjectBlockUploadOverEtherCatMailboxTransmission,
-                                               ushort serverCobId = 1408, ushort clientCobId = 1536)
+                                               ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (receivedEtherCatDatagram is EtherCatMailboxDatagram etherCatMailboxDatagram &&
                 etherCatMailboxDatagram.Datagram is CanOpenOverEtherCatDatagram canOpenOverEtherCatDatagram)

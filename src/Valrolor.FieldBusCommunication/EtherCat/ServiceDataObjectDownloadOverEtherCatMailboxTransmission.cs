@@ -23,7 +23,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
       /// mailbox datagram whose payload is a request or response that the inner start check
       /// accepts; the out value is null whenever false is returned.
       /// </summary>
-      public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectDownloadOverEtherCatMailboxTransmission serviceDataObjectDownloadOverEtherCatMailboxTransmission,ushort serverCobId = 1408,ushort clientCobId = 1536)
+      public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectDownloadOverEtherCatMailboxTransmission serviceDataObjectDownloadOverEtherCatMailboxTransmission,ushort serverCobId = CanOpenConstants.SdoServerCobId,ushort clientCobId = CanOpenConstants.SdoClientCobId)
       {
          var etherCatMailBoxDatagram = receivedEtherCatDatagram as EtherCatMailboxDatagram;
          if (etherCatMailBoxDatagram != null)

@@ -28,7 +28,7 @@ namespace Valrolor.FieldBusCommunication.EtherCat
         /// Recognises the first mailbox datagram of an upload; returns false with a null out value
         /// for any other datagram type, telegram type or non-starting message.
         /// </summary>
-        public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectUploadOverEtherCatMailboxTransmission serviceDataObjectUploadOverEtherCatMailboxTransmission, ushort serverCobId = 0x580, ushort clientCobId = 0x600)
+        public static bool IsTransmissionStart(IEtherCatDatagram receivedEtherCatDatagram, out ServiceDataObjectUploadOverEtherCatMailboxTransmission serviceDataObjectUploadOverEtherCatMailboxTransmission, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId)
         {
             if (receivedEtherCatDatagram is EtherCatMailboxDatagram)
             {
