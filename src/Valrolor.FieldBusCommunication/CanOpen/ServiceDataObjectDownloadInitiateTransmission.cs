@@ -38,7 +38,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             bool indicateDataSize = true,
             ushort serverCobId = CanOpenConstants.SdoServerCobId,
             ushort clientCobId = CanOpenConstants.SdoClientCobId,
-            int messageSize = 8,
+            int messageSize = CanOpenConstants.StandardCanMessageSize,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
@@ -242,7 +242,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             byte subIndex = (byte)message.Byte3.Value;
             // The size starts at the standard eight bytes and grows by any extra bytes so the
             // reply can mirror the sender's message size.
-            int messageSize = 8;
+            int messageSize = CanOpenConstants.StandardCanMessageSize;
             List<byte> data;
             if (isExpedited == 0)
             {

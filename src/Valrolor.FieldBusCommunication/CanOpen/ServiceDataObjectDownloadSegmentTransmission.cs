@@ -30,7 +30,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             bool isLastSegment,
             ushort serverCobId = CanOpenConstants.SdoServerCobId,
             ushort clientCobId = CanOpenConstants.SdoClientCobId,
-            int messageSize = 8,
+            int messageSize = CanOpenConstants.StandardCanMessageSize,
             Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {

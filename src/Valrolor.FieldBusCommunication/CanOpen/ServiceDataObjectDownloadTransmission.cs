@@ -7,7 +7,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
     public class ServiceDataObjectDownloadTransmission : CanOpenTransmission, IServiceDataObjectDownloadTransmission
     {
-        public ServiceDataObjectDownloadTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto, bool indicateDataSize = true, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, int messageSize = 8, Action<ICanOpenTransmission> completeAction = null)
+        public ServiceDataObjectDownloadTransmission(byte serverNodeId, ushort index, byte subIndex, IEnumerable<byte> data, ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto, bool indicateDataSize = true, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, int messageSize = CanOpenConstants.StandardCanMessageSize, Action<ICanOpenTransmission> completeAction = null)
             : base(completeAction)
         {
             this.InitiateTransmission = new ServiceDataObjectDownloadInitiateTransmission(serverNodeId, index, subIndex, data, transferType, indicateDataSize, serverCobId, clientCobId, messageSize);

@@ -38,7 +38,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             this.IndicateDataSize = true;
             this.ServerCobId = serverCobId;
             this.ClientCobId = clientCobId;
-            this.MessageSize = 8;
+            this.MessageSize = CanOpenConstants.StandardCanMessageSize;
             this.OwnCobId = clientCobId;
 
             // BitConverter uses the machine byte order. The first two bytes are taken as the index
@@ -245,7 +245,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
                 IndicateDataSize = true,
                 ServerCobId = serverCobId,
                 ClientCobId = clientCobId,
-                MessageSize = 8,
+                MessageSize = CanOpenConstants.StandardCanMessageSize,
                 OwnCobId = serverCobId
             };
 
@@ -266,7 +266,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
             IList<byte> data,
             ServiceDataObjectTransferType transferType = ServiceDataObjectTransferType.Auto,
             bool indicateDataSize = true,
-            int messageSize = 8)
+            int messageSize = CanOpenConstants.StandardCanMessageSize)
         {
             this.Data = data != null ? data.ToList() : new List<byte>();
             this.DataSize = (uint)this.Data.Count;
@@ -454,7 +454,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
 
             // MessageSize is rebuilt from the received message: 8 base bytes plus any additional
             // bytes.
-            this.MessageSize = 8;
+            this.MessageSize = CanOpenConstants.StandardCanMessageSize;
 
             List<byte> data;
 
