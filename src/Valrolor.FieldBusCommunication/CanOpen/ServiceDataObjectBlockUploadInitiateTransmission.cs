@@ -14,7 +14,7 @@ namespace Valrolor.FieldBusCommunication.CanOpen
     {
         private byte _blockSize;
 
-        public ServiceDataObjectBlockUploadInitiateTransmission(byte serverNodeId, ushort index, byte subIndex, bool clientSupportCheckSum = false, byte blockSize = 127, byte protocolSwitchThreshold = 28, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
+        public ServiceDataObjectBlockUploadInitiateTransmission(byte serverNodeId, ushort index, byte subIndex, bool clientSupportCheckSum = false, byte blockSize = ServiceDataObjectBlockUploadTransmission.DefaultBlockSize, byte protocolSwitchThreshold = 28, ushort serverCobId = CanOpenConstants.SdoServerCobId, ushort clientCobId = CanOpenConstants.SdoClientCobId, Action<ICanOpenTransmission> completeAction = null) : base(completeAction)
         {
             ServerNodeId = serverNodeId;
             Index = index;
