@@ -1074,14 +1074,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         try
                         {
                             bool isError = !(x.IsComplete) ||
-                                       ((x as IServiceDataObjectUploadTransmission) is IServiceDataObjectUploadTransmission) &&
-                                       ((IServiceDataObjectUploadTransmission)(x as
-                                       IServiceDataObjectUploadTransmission)).IsAbortError;
+                                       (x is IServiceDataObjectUploadTransmission) &&
+                                       (x as
+                                       IServiceDataObjectUploadTransmission).IsAbortError;
 
                             // HasNoData is reset on every completed read. It is true only when the
                             // latest answer was the NoDataAvailable abort.
-                            if (((IServiceDataObjectUploadTransmission)(x as
-                                IServiceDataObjectUploadTransmission)).AbortCode?.Equals(ServiceDataObjectAbortCode.NoDataAvailable) == true)
+                            if ((x as
+                                IServiceDataObjectUploadTransmission).AbortCode?.Equals(ServiceDataObjectAbortCode.NoDataAvailable) == true)
                             {
                                 deviceParameter.HasNoData = true;
                             }
@@ -1110,7 +1110,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             {
                                 // The success action receives the raw SDO data bytes, not the
                                 // decoded value.
-                                successCompleteAction.Invoke(deviceParameter, ((x as IServiceDataObjectUploadTransmission as IServiceDataObjectUploadTransmission))?.Data);
+                                successCompleteAction.Invoke(deviceParameter, (x as IServiceDataObjectUploadTransmission)?.Data);
                             }
 
                             if (failCompleteAction != null &&
@@ -1139,12 +1139,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                                 deviceParameter.CanOpenAddress != null ? deviceParameter.CanOpenAddress.ToString() : "NULL"), null);
                         }
 
-                        if (((IServiceDataObjectUploadTransmission)(x as IServiceDataObjectUploadTransmission)).AbortCode != null)
+                        if ((x as IServiceDataObjectUploadTransmission).AbortCode != null)
                         {
                             logEntry = new LogEntry(GetType(), string.Format(" <- Read for {0} - failed ({1})",
                             deviceParameter.InternalName != null ? deviceParameter.InternalName :
                             deviceParameter.CanOpenAddress != null ? deviceParameter.CanOpenAddress.ToString() : "NULL",
-                            ((IServiceDataObjectUploadTransmission)(x as IServiceDataObjectUploadTransmission)).AbortCode.ToString()), null);
+                            (x as IServiceDataObjectUploadTransmission).AbortCode.ToString()), null);
                         }
 
                         if (addCommunicationLogEntry)
@@ -1407,7 +1407,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         // becomes true; only the answer that completes it runs the actions below.
                         isComplete = isComplete ||
                             unreadList.Any() == false ||
-                            allowedAbortCodes.Contains((x.LastUploadTransmission as IServiceDataObjectTransmission)?.AbortCode);
+                            allowedAbortCodes.Contains(x.LastUploadTransmission?.AbortCode);
                         completedNow = wasComplete == false && isComplete;
                     }
 
@@ -1420,17 +1420,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         errorOccurred = errorOccurred ||
                            x.LastUploadTransmission == null ||
                            x.LastUploadTransmission.IsComplete == false ||
-                           (((x.LastUploadTransmission as IServiceDataObjectTransmission)).IsAbortError == true &&
-                            !((((IServiceDataObjectTransmission)x.LastUploadTransmission)).AbortCode).Equals(ServiceDataObjectAbortCode.SubIndexDoesNotExistError));
+                           (x.LastUploadTransmission.IsAbortError == true &&
+                            !(x.LastUploadTransmission.AbortCode).Equals(ServiceDataObjectAbortCode.SubIndexDoesNotExistError));
 
                         if (errorOccurred == false &&
                             x.LastUploadTransmission != null &&
-                            (x.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode == null)
+                            x.LastUploadTransmission.AbortCode == null)
                         {
                             // Only the first data byte of each answer is kept, and bytes are
                             // appended in the order the callbacks arrive. Each sub-index therefore
                             // contributes exactly one character.
-                            bytes.Add(((IServiceDataObjectTransmission)x.LastUploadTransmission).Data.FirstOrDefault());
+                            bytes.Add(x.LastUploadTransmission.Data.FirstOrDefault());
                             lastTransmission = x.LastUploadTransmission;
                         }
 
@@ -1640,7 +1640,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // A failed precondition write makes the write count as failed, just as in
                     // Read.
                     bool isError = !x.IsComplete ||
-                        (((IServiceDataObjectDownloadTransmission)x as IServiceDataObjectDownloadTransmission)).AbortCode != null;
+                        ((IServiceDataObjectDownloadTransmission)x).AbortCode != null;
                     if (deviceParameter.PreConditionDeviceParameter != null &&
                             deviceParameter.LastPreConditionDownloadTransmission != null)
                     {
@@ -1702,12 +1702,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             deviceParameter.CanOpenAddress != null ? deviceParameter.CanOpenAddress.ToString() : "NULL"), null);
                     }
 
-                    if (((IServiceDataObjectDownloadTransmission)x as IServiceDataObjectDownloadTransmission).AbortCode != null)
+                    if (((IServiceDataObjectDownloadTransmission)x).AbortCode != null)
                     {
                         logEntry = new LogEntry(GetType(), string.Format(" <- Write for {0} - failed ({1})",
                             deviceParameter.InternalName != null ? deviceParameter.InternalName :
                             deviceParameter.CanOpenAddress != null ? deviceParameter.CanOpenAddress.ToString() : "NULL",
-                            ((IServiceDataObjectDownloadTransmission)x as IServiceDataObjectDownloadTransmission).AbortCode.ToString()), null);
+                            ((IServiceDataObjectDownloadTransmission)x).AbortCode.ToString()), null);
                     }
 
                     if (addCommunicationLogEntry)
@@ -2539,8 +2539,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             var unreadDeviceParameterList = GetInitializingDeviceParameter().Where(x =>
                 readOnlyUnreadDeviceParameter == false ||
                 x.LastUploadTransmission == null ||
-                (x.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode != null &&
-                !badAbortCodes.Contains((x.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode)).ToList();
+                x.LastUploadTransmission.AbortCode != null &&
+                !badAbortCodes.Contains(x.LastUploadTransmission.AbortCode)).ToList();
 
             Action<DeviceParameter> completeAction = y =>
             {
@@ -2558,7 +2558,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                             // triggers the retry path instead of evaluation.
                             if (initializingDeviceParameterr.Any(z =>
                                 z.LastUploadTransmission == null ||
-                                (z.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode?.Equals(ServiceDataObjectAbortCode.SdoProtocolTimedOut) == true))
+                                z.LastUploadTransmission.AbortCode?.Equals(ServiceDataObjectAbortCode.SdoProtocolTimedOut) == true))
                             {
                                 // This is a post-increment, so the check sees the value from
                                 // before it rises. Counter values 0, 1 and 2 each schedule a
@@ -2686,8 +2686,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             unreadDeviceParameterList = unreadDeviceParameterList.Where(x =>
                 readOnlyUnreadDeviceParameter == false ||
                 x.LastUploadTransmission == null ||
-                (x.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode != null &&
-                !allowedAbortCodes.Contains((x.LastUploadTransmission as IServiceDataObjectTransmission).AbortCode)).ToList();
+                x.LastUploadTransmission.AbortCode != null &&
+                !allowedAbortCodes.Contains(x.LastUploadTransmission.AbortCode)).ToList();
 
             Action<DeviceParameter> completeAction = y =>
             {
