@@ -165,7 +165,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // transmission type is decoded as received.
                     bytes = EnsureByteOrderForSegmentedTransmission(bytes);
                 }
-                FromByteArray((IList<byte>)bytes, raisePropertyChangedEventInNewThread);
+                FromByteArray(bytes, raisePropertyChangedEventInNewThread);
             }
         }
 
