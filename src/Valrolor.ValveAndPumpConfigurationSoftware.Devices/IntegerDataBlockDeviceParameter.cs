@@ -211,15 +211,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
         public override object FromByteArray(IList<byte> bytes)
         {
             int limit = DataType.GetNumberOfBytes();
-            var x = new List<long>();
+            var values = new List<long>();
             var byteOrder = DeviceShell.BlockByteOrder;
             for (int i = 0; (i + limit) <= bytes.Count; i = i + limit)
             {
                 var byteBlock = bytes.Skip(i).Take(limit).ToList();
                 // If the conversion yields null, 0 is stored in its place.
-                x.Add(byteBlock.ToInt(DataType, byteOrder).GetValueOrDefault());
+                values.Add(byteBlock.ToInt(DataType, byteOrder).GetValueOrDefault());
             }
-            return x;
+            return values;
         }
         public override void FromByteArray(IList<byte> bytes, bool raisePropertyChangedEventInNewThread)
         {
