@@ -1189,7 +1189,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 firmwareXmlData[i++] = Convert.ToByte(b);
             }
 
-            string s;
+            string firmwareXml;
             using (var ms = new MemoryStream(firmwareXmlData))
             using (var decompressionStream = new GZipStream(ms, CompressionMode.Decompress))
             {
@@ -1213,10 +1213,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     sb.Append((char)c);
                 }
 
-                s = sb.ToString();
+                firmwareXml = sb.ToString();
             }
 
-            FirmwareVersionProvider.GetFirmwareVersion(_firmwareVersionDeviceParameter.Value).SaveFirmwareXml(s, true);
+            FirmwareVersionProvider.GetFirmwareVersion(_firmwareVersionDeviceParameter.Value).SaveFirmwareXml(firmwareXml, true);
         }
 
         private void offlineDeviceInitialization()
