@@ -234,8 +234,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             {
                 // Without an explicit culture the UI culture of the calling thread is used, so the
                 // result can differ between threads.
-                string value = Properties.Resources.ResourceManager.GetString(key, cultureInfo ?? Thread.CurrentThread.CurrentUICulture);
-                return value;
+                return Properties.Resources.ResourceManager.GetString(key, cultureInfo ?? Thread.CurrentThread.CurrentUICulture);
             }
             catch 
             {

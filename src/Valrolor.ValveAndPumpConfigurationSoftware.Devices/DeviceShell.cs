@@ -1005,8 +1005,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                 }
                 if ((tmpSegmentedNotSupported) && (deviceParameter is StringDeviceParameter))
                 {
-                    var tmpResult = ReadStingDeviceParameterByteByByte(deviceParameter as StringDeviceParameter, addCommunicationLogEntry, completeAction, successCompleteAction, failCompleteAction, communicationLogEntityAction);
-                    result.AddRange(tmpResult);
+                    result.AddRange(ReadStingDeviceParameterByteByByte(deviceParameter as StringDeviceParameter, addCommunicationLogEntry, completeAction, successCompleteAction, failCompleteAction, communicationLogEntityAction));
 
                     return result;
                 }
@@ -1499,8 +1498,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             {
                 // Each sub-index is read without preconditions. The caller's success and fail
                 // actions are applied only once the whole string has been assembled.
-                IList<string> reslutOfOneRead = this.Read(x, false, false, addCommunicationLogEntry, internalCompleteAction, null, null, communicationLogEntityAction);
-                result.AddRange(reslutOfOneRead);
+                result.AddRange(this.Read(x, false, false, addCommunicationLogEntry, internalCompleteAction, null, null, communicationLogEntityAction));
             });
 
             return result;
