@@ -434,11 +434,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                         // code/32 and bit code%32. Example: fault code 70 maps to element 2, bit
                         // 6.
                         var faultStatusIndex = 0;
-                        var num = errorInformationItem.FaultCode;
-                        while (num >= 32)
+                        var faultStatusBit = errorInformationItem.FaultCode;
+                        while (faultStatusBit >= 32)
                         {
                             faultStatusIndex++;
-                            num -= 32;
+                            faultStatusBit -= 32;
                         }
 
                         var faultStatusDeviceParameterList = _faultStatusArrayDeviceParameter.ChildDeviceParameterList.Skip(1).ToList();
@@ -448,7 +448,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceStat
                             var faultStatusDeviceParameter = faultStatusDeviceParameterList[faultStatusIndex] as IntegerDeviceParameter;
                             if (faultStatusDeviceParameter is not null)
                             {
-                                errorInformationItem.IsActive = BitOperations.IsBitSet(faultStatusDeviceParameter.Value, num);
+                                errorInformationItem.IsActive = BitOperations.IsBitSet(faultStatusDeviceParameter.Value, faultStatusBit);
                             }
                         }
                     }
