@@ -109,16 +109,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 }
                 if (DeviceModel is IDigitalControlValveDeviceModel)
                 {
-                    IDigitalControlValveDeviceModel deviceModel2 = DeviceModel as IDigitalControlValveDeviceModel;
-                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
+                    IDigitalControlValveDeviceModel digitalControlValveDeviceModel = DeviceModel as IDigitalControlValveDeviceModel;
+                    if (digitalControlValveDeviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && digitalControlValveDeviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return true;
                     }
                 }
                 if (DeviceModel is IAxisControlValveDeviceModel)
                 {
-                    IAxisControlValveDeviceModel deviceModel3 = DeviceModel as IAxisControlValveDeviceModel;
-                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
+                    IAxisControlValveDeviceModel axisControlValveDeviceModel = DeviceModel as IAxisControlValveDeviceModel;
+                    if (axisControlValveDeviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && axisControlValveDeviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
                         return true;
                     }
@@ -144,41 +144,41 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                     IRadialPistonPumpDeviceModel deviceModel = DeviceModel as IRadialPistonPumpDeviceModel;
                     if (deviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
-                        RadialPistonPumpControlMode[] source = new RadialPistonPumpControlMode[2]
+                        RadialPistonPumpControlMode[] pressureControlModes = new RadialPistonPumpControlMode[2]
                         {
                         RadialPistonPumpControlMode.PressureControlClosedLoop,
                         RadialPistonPumpControlMode.PqClosedLoop
                         };
-                        return source.Contains(deviceModel.SelectedControlMode);
+                        return pressureControlModes.Contains(deviceModel.SelectedControlMode);
                     }
                 }
                 if (DeviceModel is IDigitalControlValveDeviceModel)
                 {
-                    IDigitalControlValveDeviceModel deviceModel2 = DeviceModel as IDigitalControlValveDeviceModel;
-                    if (deviceModel2.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel2.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
+                    IDigitalControlValveDeviceModel digitalControlValveDeviceModel = DeviceModel as IDigitalControlValveDeviceModel;
+                    if (digitalControlValveDeviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && digitalControlValveDeviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
-                        DigitalControlValveControlMode[] source2 = new DigitalControlValveControlMode[3]
+                        DigitalControlValveControlMode[] pressureControlModes = new DigitalControlValveControlMode[3]
                         {
                         DigitalControlValveControlMode.PressureControlClosedLoop,
                         DigitalControlValveControlMode.PqClosedLoop,
                         DigitalControlValveControlMode.PFlowControl
                         };
-                        return source2.Contains(deviceModel2.SelectedControlMode);
+                        return pressureControlModes.Contains(digitalControlValveDeviceModel.SelectedControlMode);
                     }
                 }
                 if (DeviceModel is IAxisControlValveDeviceModel)
                 {
-                    IAxisControlValveDeviceModel deviceModel3 = DeviceModel as IAxisControlValveDeviceModel;
-                    if (deviceModel3.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && deviceModel3.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
+                    IAxisControlValveDeviceModel axisControlValveDeviceModel = DeviceModel as IAxisControlValveDeviceModel;
+                    if (axisControlValveDeviceModel.HardwareGeneration >= HydraulicDeviceHardwareGeneration.Div && axisControlValveDeviceModel.HardwareGeneration <= HydraulicDeviceHardwareGeneration.Dcv4)
                     {
-                        AxisControlValveControlMode[] source3 = new AxisControlValveControlMode[4]
+                        AxisControlValveControlMode[] pressureControlModes = new AxisControlValveControlMode[4]
                         {
                         AxisControlValveControlMode.PressureControlClosedLoop,
                         AxisControlValveControlMode.PqClosedLoop,
                         AxisControlValveControlMode.ForceControl,
                         AxisControlValveControlMode.PFlowControl
                         };
-                        return source3.Contains(deviceModel3.SelectedControlMode);
+                        return pressureControlModes.Contains(axisControlValveDeviceModel.SelectedControlMode);
                     }
                 }
                 return false;
@@ -205,12 +205,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 }
                 if (DeviceModel is IValveDeviceModel)
                 {
-                    IValveDeviceModel deviceModel2 = DeviceModel as IValveDeviceModel;
-                    if (deviceModel2.PressureSetPointConditionings.IsEffective)
+                    IValveDeviceModel valveDeviceModel = DeviceModel as IValveDeviceModel;
+                    if (valveDeviceModel.PressureSetPointConditionings.IsEffective)
                     {
-                        return $"{deviceModel2.PressureSetPointConditionings.SignalName}|2|50";
+                        return $"{valveDeviceModel.PressureSetPointConditionings.SignalName}|2|50";
                     }
-                    return deviceModel2.PressureSetPointConditionings.InputSignalName;
+                    return valveDeviceModel.PressureSetPointConditionings.InputSignalName;
                 }
                 // A model that is neither a pump nor a valve gets an empty name.
                 return "";
