@@ -59,23 +59,23 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         public RadialPistonPumpController(IHydraulicDeviceModel deviceModel, StateMachine stateMachine)
             : base(deviceModel, stateMachine)
         {
-            Collection<PressureParameterSet> collection = new Collection<PressureParameterSet>();
+            Collection<PressureParameterSet> pressureParameterSets = new Collection<PressureParameterSet>();
             // Sets are numbered 1 to 16 and read device array index i - 1.
             for (int i = 1; i <= 16; i++)
             {
                 RadialPistonPumpPressureParameterSet radialPistonPumpPressureParameterSet = new RadialPistonPumpPressureParameterSet(i, deviceModel);
-                NumericDeviceParameter numericDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find($"cmpprslim[{i - 1}]") as NumericDeviceParameter;
+                NumericDeviceParameter suckLimitDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find($"cmpprslim[{i - 1}]") as NumericDeviceParameter;
                 // Without cmpprslim[i - 1] as a numeric parameter, the set keeps a null
                 // SuckLimitation.
-                if (numericDeviceParameter != null)
+                if (suckLimitDeviceParameter != null)
                 {
-                    radialPistonPumpPressureParameterSet.SuckLimitation = new SuckLimitation(numericDeviceParameter);
+                    radialPistonPumpPressureParameterSet.SuckLimitation = new SuckLimitation(suckLimitDeviceParameter);
                 }
-                collection.Add(radialPistonPumpPressureParameterSet);
+                pressureParameterSets.Add(radialPistonPumpPressureParameterSet);
             }
             // The sets are wrapped only after all sixteen have been built and given their suck
             // limitation.
-            PressureParameterSets = new PressureParameterSets(deviceModel, stateMachine, collection);
+            PressureParameterSets = new PressureParameterSets(deviceModel, stateMachine, pressureParameterSets);
             ActualProportionalValueDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("cmpprspro") as NumericDeviceParameter;
             AddMonitorDeviceParameter(ActualProportionalValueDeviceParameter);
             ActualIntegratorValueDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("cmpprsint") as NumericDeviceParameter;
@@ -90,12 +90,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
             // Found without a cast, so this may be any DeviceParameter type.
             ActualSuckLimitationValueDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("scklim");
             AddMonitorDeviceParameter(ActualSuckLimitationValueDeviceParameter);
-            NumericDeviceParameter numericDeviceParameter2 = deviceModel.DeviceShell.DeviceParameterList.Find("pwrlim") as NumericDeviceParameter;
+            NumericDeviceParameter powerLimitationDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("pwrlim") as NumericDeviceParameter;
             // PowerLimitation stays null when pwrlim is missing or not numeric, so callers must
             // check for null.
-            if (numericDeviceParameter2 != null)
+            if (powerLimitationDeviceParameter != null)
             {
-                PowerLimitation = new PowerLimitation(deviceModel, stateMachine, numericDeviceParameter2);
+                PowerLimitation = new PowerLimitation(deviceModel, stateMachine, powerLimitationDeviceParameter);
             }
             MainStageCalculation = new MainStageCalculation(deviceModel, stateMachine);
             MasterPump = new MasterPump(deviceModel, stateMachine);
