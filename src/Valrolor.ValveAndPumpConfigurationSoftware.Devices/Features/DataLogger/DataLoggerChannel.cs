@@ -111,13 +111,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
         /// </summary>
         public LocalizedString LocalizedChannelName => new LocalizedString(() =>
         {
-            var return1 = Resources.ResourceManager.GetString("DataLoggerChannel_Channel" + this.ChannelNumber + "Name");
-            if (return1 == null)
+            var channelName = Resources.ResourceManager.GetString("DataLoggerChannel_Channel" + this.ChannelNumber + "Name");
+            if (channelName == null)
             {
-                return1 = "Channel " + this.ChannelNumber;
+                channelName = "Channel " + this.ChannelNumber;
             }
 
-            return return1;
+            return channelName;
         });
 
 
@@ -276,14 +276,14 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
 
             if (this.IsEnabled && ChannelDeviceParameter != null)
             {
-                var params1 = ChannelDeviceParameter as IntegerDeviceParameter;
-                var params2 = ChannelDeviceParameter as DoubleDeviceParameter;
+                var integerDeviceParameter = ChannelDeviceParameter as IntegerDeviceParameter;
+                var doubleDeviceParameter = ChannelDeviceParameter as DoubleDeviceParameter;
 
-                if (params1 != null)
+                if (integerDeviceParameter != null)
                 {
-                    byteLength = params1.DataType.GetNumberOfBytes();
+                    byteLength = integerDeviceParameter.DataType.GetNumberOfBytes();
 
-                    switch (params1.DataType)
+                    switch (integerDeviceParameter.DataType)
                     {
                         case IntegerDataType.Integer08:
                             _channelParameterType = DataLoggerChannelParameterType.Integer8;
@@ -315,7 +315,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger
                             throw new Exception("Unknown Type in updateChannel()");
                     }
                 }
-                else if (params2 != null)
+                else if (doubleDeviceParameter != null)
                 {
                     _channelParameterType = DataLoggerChannelParameterType.Real32;
                     // Double parameters are always recorded as 4-byte Real32 samples.
