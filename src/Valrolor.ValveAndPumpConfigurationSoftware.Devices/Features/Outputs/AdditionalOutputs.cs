@@ -25,10 +25,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
             _canOpenPDOOutputs = canOpenPdoOutputs;
             _canOpenPDOOutputs?.Register(this);
 
-            var list = new List<INotifyCollectionChanged>();
-            list.Add(externalOutputs?.Items as INotifyCollectionChanged);
-            list.Add(canOpenPdoOutputs?.Items as INotifyCollectionChanged);
-            foreach (var item in list)
+            var sourceCollections = new List<INotifyCollectionChanged>();
+            sourceCollections.Add(externalOutputs?.Items as INotifyCollectionChanged);
+            sourceCollections.Add(canOpenPdoOutputs?.Items as INotifyCollectionChanged);
+            foreach (var item in sourceCollections)
             {
                 if (item != null)
                 {
@@ -106,10 +106,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
                 // appended so entries at the same address keep their order and the new one goes last.
                 var sortedList = new SortedList<string, FieldBusOutput>();
                 Items.ToList().ForEach(x => { sortedList.Add(string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D8}", x.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, x.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0, sortedList.Count), x); });
-                var item1 = new FieldBusOutput(FieldBusOutputType.CanOpenSdo, deviceParameter);
-                var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D8}", item1.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, item1.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0, sortedList.Count);
-                sortedList.Add(key, item1);
-                Items.Insert(sortedList.IndexOfKey(key), item1);
+                var addedOutput = new FieldBusOutput(FieldBusOutputType.CanOpenSdo, deviceParameter);
+                var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}{1:X2}{2:D8}", addedOutput.DisplayDeviceParameter.CanOpenAddress?.Index ?? 0, addedOutput.DisplayDeviceParameter.CanOpenAddress?.SubIndex ?? 0, sortedList.Count);
+                sortedList.Add(key, addedOutput);
+                Items.Insert(sortedList.IndexOfKey(key), addedOutput);
             }
         }
 
@@ -145,12 +145,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
         {
             lock (Items.SyncRoot)
             {
-                var list = new List<Output>();
+                var sourceOutputs = new List<Output>();
                 if (_externalOutput != null)
                 {
                     lock (_externalOutput.Items.SyncRoot)
                     {
-                        list.AddRange(_externalOutput.Items);
+                        sourceOutputs.AddRange(_externalOutput.Items);
                     }
                 }
 
@@ -158,13 +158,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
                 {
                     lock (_canOpenPDOOutputs.Items.SyncRoot)
                     {
-                        list.AddRange(_canOpenPDOOutputs.Items);
+                        sourceOutputs.AddRange(_canOpenPDOOutputs.Items);
                     }
                 }
 
                 // ToList copies the matches first, because RemoveInsideLock changes Items and
                 // enumerating while removing would throw.
-                Items.Select(x => x.DisplayDeviceParameter).Where(x => list.Select(y => y.DisplayDeviceParameter).Contains(x)).ToList().ForEach(x => RemoveInsideLock(x));
+                Items.Select(x => x.DisplayDeviceParameter).Where(x => sourceOutputs.Select(y => y.DisplayDeviceParameter).Contains(x)).ToList().ForEach(x => RemoveInsideLock(x));
             }
         }
     }

@@ -93,13 +93,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
             lock (Items.SyncRoot)
             {
                 var dictionary = new SortedList<string, FieldBusOutput>();
-                foreach (var temp in _deviceParameter)
+                foreach (var pdoMapping in _deviceParameter)
                 {
                     // The count value limits how many entries are used. For example, a count of 3
                     // with 8 entries found reads the first 3, and a count of 0 or less reads none.
-                    for (int numberOfMappedParameterPdo1Index = 0; numberOfMappedParameterPdo1Index < Math.Min(temp.Key.Value, temp.Value.Count); numberOfMappedParameterPdo1Index++)
+                    for (int numberOfMappedParameterPdo1Index = 0; numberOfMappedParameterPdo1Index < Math.Min(pdoMapping.Key.Value, pdoMapping.Value.Count); numberOfMappedParameterPdo1Index++)
                     {
-                        var deviceParameterReferenced = DeviceParameter.CalcReferencedParameter(temp.Value[numberOfMappedParameterPdo1Index].Value, _deviceModel.DeviceShell);
+                        var deviceParameterReferenced = DeviceParameter.CalcReferencedParameter(pdoMapping.Value[numberOfMappedParameterPdo1Index].Value, _deviceModel.DeviceShell);
                         if (deviceParameterReferenced != null)
                         {
                             // The key is the four-digit hex index followed by the two-digit hex
