@@ -147,7 +147,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 // Keys are the CANopen index as four hex digits followed by the subindex as two
                 // hex digits, for example index 0x6040 and subindex 1 give "604001". The sorting
                 // by these keys sets the order in the list.
-                SortedList<string, FieldBusInput> list = new SortedList<string, FieldBusInput>();
+                SortedList<string, FieldBusInput> sortedInputs = new SortedList<string, FieldBusInput>();
 
                 if (_canOpenPDOInputs is not null)
                 {
@@ -162,9 +162,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                             // first, then the local ones, then the referenced ones, then the
                             // additional ones, so this order sets precedence on duplicate
                             // addresses.
-                            if (!list.ContainsKey(key))
+                            if (!sortedInputs.ContainsKey(key))
                             {
-                                list.Add(key, fbInput);
+                                sortedInputs.Add(key, fbInput);
                             }
                         }
                     }
@@ -179,9 +179,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                             var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}", fbInput.ValueDeviceParameter.CanOpenAddress.Index)
                                 + string.Format(CultureInfo.InvariantCulture, "{0:X2}", fbInput.ValueDeviceParameter.CanOpenAddress.SubIndex);
 
-                            if (!list.ContainsKey(key))
+                            if (!sortedInputs.ContainsKey(key))
                             {
-                                list.Add(key, fbInput);
+                                sortedInputs.Add(key, fbInput);
                             }
                         }
                     }
@@ -234,9 +234,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                                 var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}", fbInput.ValueDeviceParameter.CanOpenAddress.Index)
                                     + string.Format(CultureInfo.InvariantCulture, "{0:X2}", fbInput.ValueDeviceParameter.CanOpenAddress.SubIndex);
 
-                                if (!list.ContainsKey(key))
+                                if (!sortedInputs.ContainsKey(key))
                                 {
-                                    list.Add(key, fbInput);
+                                    sortedInputs.Add(key, fbInput);
                                 }
                             }                            
                         }
@@ -252,9 +252,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                             var key = string.Format(CultureInfo.InvariantCulture, "{0:X4}", fbInput.ValueDeviceParameter.CanOpenAddress.Index)
                                 + string.Format(CultureInfo.InvariantCulture, "{0:X2}", fbInput.ValueDeviceParameter.CanOpenAddress.SubIndex);
 
-                            if (!list.ContainsKey(key))
+                            if (!sortedInputs.ContainsKey(key))
                             {
-                                list.Add(key, fbInput);
+                                sortedInputs.Add(key, fbInput);
                             }
                         }
                     }
@@ -264,7 +264,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 // Items is replaced only when the membership differs in either direction. A change
                 // in order alone does not trigger a reset.
                 bool missingItem = false;
-                foreach (var item in list)
+                foreach (var item in sortedInputs)
                 {
                     if (!Items.Contains(item.Value))
                     {
@@ -277,7 +277,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 foreach (var item in Items)
                 {
                     bool found = false;
-                    foreach (var x in list)
+                    foreach (var x in sortedInputs)
                     {
                         if (item == x.Value)
                         {
@@ -296,10 +296,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                 if (missingItem || oldItem)
                 {
                     // Reset replaces the whole collection in sorted key order.
-                    Items.Reset(list.Values);
+                    Items.Reset(sortedInputs.Values);
                 }
 
-                list.ToList().ForEach(x => {
+                sortedInputs.ToList().ForEach(x => {
                     _deviceParameterMonitorList.Add(x.Value.ValueDeviceParameter);
                 });
             }
