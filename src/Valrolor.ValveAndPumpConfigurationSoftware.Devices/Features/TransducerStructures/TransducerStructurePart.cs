@@ -89,20 +89,20 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 // into the little-endian order ToInt expects.
                 var bytes = DataParameter.Skip(skip).Take(take).Select(y => y.ToByteArray()).SelectMany(x => x).Reverse().ToArray();
 
-                List<byte> bytes1;
+                List<byte> valueBytes;
                 if (GetTransducerStructureBase() == TransducerStructureBase.Word_16Bits)
                 {
                     // With 16-bit entries, the second reverse brings the bytes back to their
                     // stored order.
-                    bytes1 = Enumerable.ToList(Enumerable.Reverse(bytes));
+                    valueBytes = Enumerable.ToList(Enumerable.Reverse(bytes));
                 }
                 else
                 {
-                    bytes1 = Enumerable.ToList(bytes);
+                    valueBytes = Enumerable.ToList(bytes);
                 }
 
                 // If the bytes cannot be converted, the parameter falls back to 0.
-                deviceParameter.Value = ByteConverter.ToInt(bytes1, dataType, ByteOrder.LittleEndian) ?? 0;
+                deviceParameter.Value = ByteConverter.ToInt(valueBytes, dataType, ByteOrder.LittleEndian) ?? 0;
                 }
                 finally
                 {
@@ -137,12 +137,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                     && dataType != IntegerDataType.Integer08
                     && dataType != IntegerDataType.Unsigned08)
                 {
-                    var bytes1 = new Stack<byte>(Enumerable.Reverse(bytes));
+                    var byteStack = new Stack<byte>(Enumerable.Reverse(bytes));
                     // Each 16-bit entry takes two bytes. The loop also stops at the end of the
                     // data list, so a field near the end is cut short rather than overflowing.
                     for (int i = skip; i < Math.Min(skip + Math.Min(bytes.Count, take), DataParameter.Count); i++)
                     {
-                        var endianBytes = new List<byte> { bytes1.Pop(), bytes1.Pop() };
+                        var endianBytes = new List<byte> { byteStack.Pop(), byteStack.Pop() };
 
                         // Values are set without raising events so the checksum can be updated
                         // before any listener runs. If conversion fails, the entry keeps its old
@@ -195,8 +195,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 // Links two ways: a change to any covered entry reloads the parameter, and a
                 // change to the parameter rewrites the entries. The handlers are never removed, so
                 // calling this again for the same field adds duplicate handlers.
-                var list = DataParameter.Skip(skip).Take(take).ToList();
-                list.ForEach(x =>
+                var coveredEntries = DataParameter.Skip(skip).Take(take).ToList();
+                coveredEntries.ForEach(x =>
                 {
                     x.PropertyChanged += delegate(object s, System.ComponentModel.PropertyChangedEventArgs a)
                     {

@@ -60,17 +60,17 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                         : StructureParameter.ChildDeviceParameterList.OfType<IntegerDeviceParameter>().First().DataType;
 
                         // The width of the first entry decides the layout: 8- or 16-bit entries.
-                        int base1 = (dataType == IntegerDataType.Unsigned08 || dataType == IntegerDataType.Integer08) ? 8 : 16;
+                        int entryBits = (dataType == IntegerDataType.Unsigned08 || dataType == IntegerDataType.Integer08) ? 8 : 16;
 
                     // The version is picked by counting only IntegerDeviceParameter children. Any
                     // other count gives UnknownVersion.
                     switch (StructureParameter.ChildDeviceParameterList.OfType<IntegerDeviceParameter>().Count())
                     {
                         case 96:
-                            return (base1 == 8 ? ValveTransducerStructureVersion.Size96Bit8Version : ValveTransducerStructureVersion.Size96Bit16Version);
+                            return (entryBits == 8 ? ValveTransducerStructureVersion.Size96Bit8Version : ValveTransducerStructureVersion.Size96Bit16Version);
 
                         case 100:
-                            return (base1 == 8 ? ValveTransducerStructureVersion.Size100Bit8Version : ValveTransducerStructureVersion.Size100Bit16Version);
+                            return (entryBits == 8 ? ValveTransducerStructureVersion.Size100Bit8Version : ValveTransducerStructureVersion.Size100Bit16Version);
                     }
                 }
 
