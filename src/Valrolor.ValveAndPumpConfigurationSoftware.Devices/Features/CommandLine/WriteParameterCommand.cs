@@ -319,11 +319,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
 
         private static string getValueNotationString(IValueNotation valueNotation, object objectValue, IFormatProvider formatProvider = null)
         {
-            var str = valueNotation?.ConvertToString(objectValue, true, formatProvider, false);
+            var valueText = valueNotation?.ConvertToString(objectValue, true, formatProvider, false);
 
             if (valueNotation.DeviceParameter is StringDeviceParameter)
             {
-                return $"{str}";
+                return $"{valueText}";
             }
 
             // Percentage notations are rebuilt with a false flag, in place of the original, before
@@ -331,16 +331,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
             // parameter.
             if (valueNotation is FractionPercentageValueNotation)
             {
-                str = new FractionPercentageValueNotation(new FractionValueNotation(valueNotation.DeviceParameter as IntegerDeviceParameter), true).ConvertToString(objectValue, true, formatProvider, false);
+                valueText = new FractionPercentageValueNotation(new FractionValueNotation(valueNotation.DeviceParameter as IntegerDeviceParameter), true).ConvertToString(objectValue, true, formatProvider, false);
             }
             else if (valueNotation is PercentageValueNotation pvn)
             {
-                str = pvn?.DeviceParameter is DoubleDeviceParameter ? new PercentageValueNotation(valueNotation.DeviceParameter as DoubleDeviceParameter, false).ConvertToString(objectValue, true, formatProvider, false) : 
+                valueText = pvn?.DeviceParameter is DoubleDeviceParameter ? new PercentageValueNotation(valueNotation.DeviceParameter as DoubleDeviceParameter, false).ConvertToString(objectValue, true, formatProvider, false) : 
                 new PercentageValueNotation(valueNotation.DeviceParameter as IntegerDeviceParameter, false).ConvertToString(objectValue, true, formatProvider, false);
             }
 
             // Left-aligns in 10 characters so the tab-joined notations line up.
-            return $"{str, -10}";
+            return $"{valueText, -10}";
         }
     }
 }
