@@ -392,7 +392,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                     // removedList holds at most one parameter per rebuild.
                     if (!isStillPresent)
                     {
-                        removedList.Add((DeviceParameter)input.ValueDeviceParameter);
+                        removedList.Add(input.ValueDeviceParameter);
                         break;
                     }
                 }
