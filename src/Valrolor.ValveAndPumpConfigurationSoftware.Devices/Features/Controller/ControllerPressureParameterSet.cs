@@ -266,7 +266,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         /// visible through this view.
         /// </summary>
         public PressureParameterSets(IHydraulicDeviceModel deviceModel, StateMachine stateMachine, Collection<PressureParameterSet> pressureParameterSets)
-            : base((IList<PressureParameterSet>)pressureParameterSets)
+            : base(pressureParameterSets)
         {
             DeviceModel = deviceModel;
             if (stateMachine != null)
