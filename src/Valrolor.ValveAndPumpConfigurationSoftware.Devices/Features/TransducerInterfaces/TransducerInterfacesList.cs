@@ -107,12 +107,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                     {
                         if (_transducerInterfacesCache.Count > 0)
                         {
-                            ((Collection<TransducerInterface>)this).Add(_transducerInterfacesCache[0]);
+                            Add(_transducerInterfacesCache[0]);
                             _transducerInterfacesCache.RemoveAt(0);
                         }
                         else
                         {
-                            ((Collection<TransducerInterface>)this).Add(new TransducerInterface(i, DeviceModel));
+                            Add(new TransducerInterface(i, DeviceModel));
                         }
 
                         // The monitored parameters of each added interface join the list's own
@@ -134,7 +134,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                     // Removed interfaces are kept rather than dropped, so their subscriptions and
                     // consumers survive a temporary drop in the maximum.
                     _transducerInterfacesCache.Insert(0, Items[Items.Count - 1]);
-                    ((Collection<TransducerInterface>)this).RemoveAt(Items.Count - 1);
+                    RemoveAt(Items.Count - 1);
                 }
             }
         }
