@@ -100,8 +100,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
                     this.CommandResponse.Status = BootLoaderResultStatus.Failed;
                     // The SDO abort code is kept on the response so that callers can see why the
                     // device rejected the write; "NULL" stands in when no abort code is available.
-                    this.CommandResponse.AbortCodeAsString = ((FieldBusCommunication.CanOpen.IServiceDataObjectTransmission)x.LastDownloadTransmission)?.AbortCode?.ToString() ?? "NULL";
-                    LocalizedString message = new LocalizedString(() => Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLine.Properties.Resources.BootLoaderCommand_UnableToExecuteErrorMessage, x?.InternalName ?? "NULL", ((FieldBusCommunication.CanOpen.IServiceDataObjectTransmission)x.LastDownloadTransmission)?.AbortCode?.ToString() ?? "NULL");
+                    this.CommandResponse.AbortCodeAsString = x.LastDownloadTransmission?.AbortCode?.ToString() ?? "NULL";
+                    LocalizedString message = new LocalizedString(() => Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLine.Properties.Resources.BootLoaderCommand_UnableToExecuteErrorMessage, x?.InternalName ?? "NULL", x.LastDownloadTransmission?.AbortCode?.ToString() ?? "NULL");
                     this.Results.Add(new ErrorMessageCommandResult(message));
                     this.OnPropertyChanged("Results");
                     failAction?.Invoke(new[] { message.ToString() }); 

@@ -200,15 +200,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLin
                         x =>
                         {
                             commandResponse.Status = ReadResultStatus.Abort;
-                            // The transmission cast throws if LastUploadTransmission is set but is
-                            // not an SDO transmission; a missing abort code is reported as the
-                            // text "NULL".
+                            // A missing abort code is reported as the text "NULL".
                             commandResponse.AbortCodeAsString =
-                                ((IServiceDataObjectTransmission)x.LastUploadTransmission)?.AbortCode?.ToString() ?? "NULL";
+                                x.LastUploadTransmission?.AbortCode?.ToString() ?? "NULL";
 
                             var errorMessage = new LocalizedString(() => Resources.ReadParameterCommand_UnableToReadErrorMessage,
                                 x?.InternalName,
-                                ((IServiceDataObjectTransmission)x.LastUploadTransmission)?.AbortCode?.ToString() ?? "NULL");
+                                x.LastUploadTransmission?.AbortCode?.ToString() ?? "NULL");
                             Results.Add(new ErrorMessageCommandResult(errorMessage));
                             OnPropertyChanged(nameof(Results));
                             failActionParameter.AddRange(new[] { errorMessage.ToString() });

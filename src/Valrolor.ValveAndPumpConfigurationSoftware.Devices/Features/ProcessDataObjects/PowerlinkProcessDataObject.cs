@@ -129,7 +129,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDat
 
             // stop if the mapping download was aborted
             if ((processDataObjectMapping.MappingDeviceParameter.LastDownloadTransmission != null)
-                && (((IServiceDataObjectTransmission)processDataObjectMapping.MappingDeviceParameter.LastDownloadTransmission).AbortCode != null))
+                && (processDataObjectMapping.MappingDeviceParameter.LastDownloadTransmission.AbortCode != null))
             {
                 return;
             }
