@@ -62,7 +62,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.SignalCond
                 {
                     // Same trigger set as the flow chain: control mode, hardware generation and
                     // stage type.
-                    if (a.PropertyName == (string)nameof(IAxisControlValveDeviceModel.SelectedControlMode)
+                    if (a.PropertyName == nameof(IAxisControlValveDeviceModel.SelectedControlMode)
                         || a.PropertyName == nameof(IHydraulicDeviceModel.HardwareGeneration)
                         || a.PropertyName == nameof(IHydraulicDeviceModel.StageType))
                     {
