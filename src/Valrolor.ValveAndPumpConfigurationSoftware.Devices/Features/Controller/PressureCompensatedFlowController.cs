@@ -94,7 +94,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
                 _deviceParameterMonitorList.Add(flwctloutDeviceParameter);
             }
 
-            // #6116 Prüfung ob PQ Regler mitgeführt werden muss abhängig von der C-Schnittstelle
+            // Prüfung ob PQ Regler mitgeführt werden muss abhängig von der C-Schnittstelle
             InputCInterfaceNumberDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.GetAll().FirstOrDefault(x => x.InternalName == "cmpprsitfps") as IntegerDeviceParameter;
             // The parameter may be missing on some devices; IsInputCConnected then stays false and
             // no handler is attached.
@@ -383,7 +383,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Controller
         public PressureCompensatedFlowControllerActualFlow ActualFlow { get; private set; }
 
         /// <summary>
-        /// Input C device parameter (#6116 required to show PQ controller when input C is connected)
+        /// Input C device parameter (required to show PQ controller when input C is connected)
         /// </summary>
         public IntegerDeviceParameter InputCInterfaceNumberDeviceParameter { get; private set; }
 

@@ -130,7 +130,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Outputs
                 }
 
                 var removedList = new List<DeviceParameter>();
-                // update removedList see #6823
+                // update removedList
                 foreach (var item in Items)
                 {
                     bool containsNewDisplayDeviceParameter = false;
