@@ -362,7 +362,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 if (TypeParameter.Value != 0)
                 {
                     newType = (int)TypeParameter.Value;
-                    if (TypeParameter.Value == 65 || TypeParameter.Value == 66 || TypeParameter.Value == 64)
+                    if (TypeParameter.Value == (int)TransducerInterfaceType.SsiBinaryPositionTransducer || TypeParameter.Value == (int)TransducerInterfaceType.GrayCodePositionTransducer || TypeParameter.Value == (int)TransducerInterfaceType.IncrementalPositionTransducer)
                     {
                         if (!(newInput is DigitalInput))
                         {
@@ -392,7 +392,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Transducer
                 // internal pressure transducers and digital inputs on axis valves override both.
                 if (newType == 0)
                 {
-                    if (-2 >= TypeParameter.DecimalMinValue)
+                    if ((int)TransducerInterfaceType.AnalogDirect16Transducer >= TypeParameter.DecimalMinValue)
                     {
                         newType = (int)TransducerInterfaceType.AnalogDirect16Transducer;
                     }
