@@ -132,7 +132,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     .OrderBy(x => x.Key)
                     .ToDictionary(x => x.Key))
                 {
-                    var list = item.Value
+                    var subIndices = item.Value
                         .OrderBy(x => x.SubIndex)
                         .Select(x => x.SubIndex)
                         .ToList();
@@ -140,21 +140,21 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     // ascending order. Subindices 1, 2, 3 under index 0x2000 give "0x2000#01..03".
                     // A gap or a duplicate, as in 1, 2, 4 or 1, 1, 2, lists every address
                     // separately. One distinct subindex gives a single address.
-                    var min = list.First();
-                    var max = list.Last();
+                    var min = subIndices.First();
+                    var max = subIndices.Last();
                     if (min == max)
                     {
                         text += (text == "" ? "" : ", ") + new CanOpenAddress(item.Key, min).ToString();
                     }
-                    else if (max - min + 1 == list.Count)
+                    else if (max - min + 1 == subIndices.Count)
                     {
                         text += (text == "" ? "" : ", ") + string.Format("0x{0:X4}#{1:X2}..{2:X2}", item.Key, min, max);
                     }
                     else
                     {
-                        foreach (var s in list)
+                        foreach (var subIndex in subIndices)
                         {
-                            text += (text == "" ? "" : ", ") + new CanOpenAddress(item.Key, s).ToString();
+                            text += (text == "" ? "" : ", ") + new CanOpenAddress(item.Key, subIndex).ToString();
                         }
                     }
                 }
@@ -178,27 +178,27 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     .ToDictionary(x => x.Key))
                 {
                     // Get the min and max subindices.
-                    var list = item.Value
+                    var indices = item.Value
                         .OrderBy(x => x.Index)
                         .Select(x => x.Index)
                         .ToList();
                     // This uses the same scheme per Profibus slot, with decimal output: slot 3
                     // with indices 10, 11, 12 gives "3#10..12".
-                    var min = list.First();
-                    var max = list.Last();
+                    var min = indices.First();
+                    var max = indices.Last();
                     if (min == max)
                     {
                         text += (text == "" ? "" : ", ") + new ProfibusAddress(item.Key, min).ToString();
                     }
-                    else if (max - min + 1 == list.Count)
+                    else if (max - min + 1 == indices.Count)
                     {
                         text += (text == "" ? "" : ", ") + string.Format("{0}#{1}..{2}", item.Key, min, max);
                     }
                     else
                     {
-                        foreach (var s in list)
+                        foreach (var index in indices)
                         {
-                            text += (text == "" ? "" : ", ") + new ProfibusAddress(item.Key, s).ToString();
+                            text += (text == "" ? "" : ", ") + new ProfibusAddress(item.Key, index).ToString();
                         }
                     }
                 }
@@ -222,24 +222,24 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                     .ToDictionary(x => x.Key))
                 {
                     // Get the min and max IDNs.
-                    var list = item.Value
+                    var idns = item.Value
                         .OrderBy(x => x.Idn)
                         .Select(x => x.Idn)
                         .ToList();
                     // Items are grouped by IDN and the list holds that same IDN, so min equals
                     // max. Each distinct IDN gives one entry, in ascending order; IDNs 7, 5, 7
                     // give two entries.
-                    var min = list.First();
-                    var max = list.Last();
+                    var min = idns.First();
+                    var max = idns.Last();
                     if (min == max)
                     {
                         text += (text == "" ? "" : ", ") + new SercosAddress(min).ToString();
                     }
                     else
                     {
-                        foreach (var s in list)
+                        foreach (var idn in idns)
                         {
-                            text += (text == "" ? "" : ", ") + new SercosAddress(s).ToString();
+                            text += (text == "" ? "" : ", ") + new SercosAddress(idn).ToString();
                         }
                     }
                 }
@@ -280,7 +280,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                 string text = string.Empty;
                 // Separate names that are shortened with an index (contain [) 
                 // and names that are exact matches (do not contain [).
-                var s = GetAllChildTreeItems()
+                var nameGroups = GetAllChildTreeItems()
                     .GroupBy(x => Regex.Replace(x.ShortName, @"(\[\d+)", "["))
                     .OrderBy(x => ((ITreeItem)x.First()).CanOpenAddressSort)
                     .ToDictionary(x => x.Key);
@@ -288,13 +288,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                 // "Gain[7]" share the key "Gain[]". Groups are ordered by the CANopen sort key of
                 // their first member. With more than one key, only GroupName is returned, and only
                 // when every key contains GroupName (ordinal match).
-                if (s.Count > 1 && !s.Any(x => x.Key.IndexOf(GroupName, StringComparison.Ordinal) < 0))
+                if (nameGroups.Count > 1 && !nameGroups.Any(x => x.Key.IndexOf(GroupName, StringComparison.Ordinal) < 0))
                 {
                     // Array has multiple names. Usually lengthened or shortened names.
                     // Return the overall array name.
                     return GroupName;
                 }
-                foreach (var item in s)
+                foreach (var item in nameGroups)
                 {
                     // Names starting with "0x" are left out of the text entirely. The format is
                     // built from the group's first name and passed to string.Format, so a literal
@@ -304,25 +304,25 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                         // Create an indexed format mask. 
                         var format = Regex.Replace(item.Value.First().ShortName, @"(\[\d+)", "[{0}");
                         // Get all the indices.
-                        var list = item.Value
+                        var indices = item.Value
                             .Select(x => new Regex(@"(\[\d+)").Match(x.ShortName).Value.Replace("[", ""))
                             .Where(x => x != string.Empty)
                             .Select(x => int.Parse(x))
                             .ToList();
                         // Only the first "[digits" of each name is read; int.Parse throws
                         // OverflowException for an index above int.MaxValue.
-                        if (list.Count > 0)
+                        if (indices.Count > 0)
                         {
                             // Ignore the sort order and check for a consecutive range.
-                            var min = list.Min();
-                            var max = list.Max();
+                            var min = indices.Min();
+                            var max = indices.Max();
                             if (min == max)
                             {
                                 text += (text == "" ? "" : ", ") + string.Format(format, min);
                             }
-                            else if (max - min + 1 <= list.Count)
+                            else if (max - min + 1 <= indices.Count)
                             {
-                                // Duplicates count toward list.Count, so indices 3, 1, 2, 2 still
+                                // Duplicates count toward indices.Count, so indices 3, 1, 2, 2 still
                                 // give "Gain[1..3]". The "{0}" slot becomes "{0}..{1}".
                                 text += (text == "" ? "" : ", ") + string.Format(format.Replace("{0}", "{0}..{1}"), min, max);
                             }
@@ -330,9 +330,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                             {
                                 // Indices are listed in child order, unsorted, so 5, 1 gives
                                 // "Gain[5], Gain[1]".
-                                foreach (var e in list)
+                                foreach (var index in indices)
                                 {
-                                    text += (text == "" ? "" : ", ") + string.Format(format, e);
+                                    text += (text == "" ? "" : ", ") + string.Format(format, index);
                                 }
                             }
                         }
