@@ -33,19 +33,19 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.NodeIdAndBit
 
             // Each lookup is cast with as. A missing entry, or one that is not an
             // IntegerDeviceParameter, yields null, and reading Value below then throws.
-            IntegerDeviceParameter parameter001 = Device.DeviceParameterList.Find(0x1018, 0x01) as IntegerDeviceParameter;
-            IntegerDeviceParameter parameter002 = Device.DeviceParameterList.Find(0x1018, 0x02) as IntegerDeviceParameter;
-            IntegerDeviceParameter parameter003 = Device.DeviceParameterList.Find(0x1018, 0x03) as IntegerDeviceParameter;
-            IntegerDeviceParameter parameter004 = Device.DeviceParameterList.Find(0x1018, 0x04) as IntegerDeviceParameter;
+            IntegerDeviceParameter vendorIdParameter = Device.DeviceParameterList.Find(0x1018, 0x01) as IntegerDeviceParameter;
+            IntegerDeviceParameter productCodeParameter = Device.DeviceParameterList.Find(0x1018, 0x02) as IntegerDeviceParameter;
+            IntegerDeviceParameter revisionNumberParameter = Device.DeviceParameterList.Find(0x1018, 0x03) as IntegerDeviceParameter;
+            IntegerDeviceParameter serialNumberParameter = Device.DeviceParameterList.Find(0x1018, 0x04) as IntegerDeviceParameter;
 
             // Sub-indices 1 to 4 are passed in that order. Swapping them would address a different
             // device.
             LayerSettingSwitchStateSelectiveTransmission _layerSettingSwitchStateSelectiveTransmission =
                 new LayerSettingSwitchStateSelectiveTransmission(
-                    (uint)parameter001.Value,
-                    (uint)parameter002.Value,
-                    (uint)parameter003.Value,
-                    (uint)parameter004.Value,
+                    (uint)vendorIdParameter.Value,
+                    (uint)productCodeParameter.Value,
+                    (uint)revisionNumberParameter.Value,
+                    (uint)serialNumberParameter.Value,
                     CanOpenInterface.CobIdConfiguration.LayerSettingMasterCobId,
                     CanOpenInterface.CobIdConfiguration.LayerSettingSlaveCobId,
                     x =>
