@@ -51,7 +51,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
             }
 
             ICommandLineCommand commandLineCommand;
-            var freq = new ReadParameterCommandParser(deviceModel.DeviceShell, false, true).Parse(request.Identifier, out commandLineCommand);
+            var isParsed = new ReadParameterCommandParser(deviceModel.DeviceShell, false, true).Parse(request.Identifier, out commandLineCommand);
 
             if (commandLineCommand is not ReadParameterCommand)
             {
@@ -152,7 +152,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.GrpcServices
                 string command = $"{foundIdentifiers[index++].InternalName} {valueAsString.ToString(System.Globalization.CultureInfo.CurrentCulture)}";
 
                 ICommandLineCommand commandLineCommand;
-                var freq = new WriteParameterCommandParser(deviceModel.DeviceShell, false, true).Parse(command, out commandLineCommand);
+                var isParsed = new WriteParameterCommandParser(deviceModel.DeviceShell, false, true).Parse(command, out commandLineCommand);
                 // A value that does not parse is skipped, but index has already moved on, so later
                 // values stay paired with their own parameter.
                 if (commandLineCommand is WriteParameterCommand)
