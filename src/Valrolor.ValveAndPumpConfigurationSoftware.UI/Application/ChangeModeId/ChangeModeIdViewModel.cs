@@ -328,10 +328,10 @@ public class ChangeModeIdViewModel : ViewModelBase
                 {
                     if (item.Message.ToString().StartsWith("..."))
                     {
-                        var temp = ExecutionLog.Last();
-                        ExecutionLog.Remove(temp);
+                        var last = ExecutionLog.Last();
+                        ExecutionLog.Remove(last);
                         // Substring(3) drops the new message's leading "..." so it is not doubled.
-                        ExecutionLog.Add(new ExecutionLogItem(new LocalizedString(() => temp.Message.ToString() + item.Message.ToString().Substring(3)), item.IsErrorMessage));
+                        ExecutionLog.Add(new ExecutionLogItem(new LocalizedString(() => last.Message.ToString() + item.Message.ToString().Substring(3)), item.IsErrorMessage));
                         return;
                     }
                 }
