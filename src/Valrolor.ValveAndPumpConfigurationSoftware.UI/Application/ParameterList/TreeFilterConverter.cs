@@ -325,7 +325,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                             // one item becomes a plain leaf. A key held by several items becomes a
                             // group named after the key, with its members sorted by
                             // CanOpenAddressSort.
-                            Dictionary<string, IGrouping<string, TreeItem>> canOpenAddressGroupInfo = filteredTreeItems.Where(x => x.CanOpenAddress != null).GroupBy(x => ((ITreeItem)x).CanOpenIndexSort).ToDictionary(x => x.Key);
+                            Dictionary<string, IGrouping<string, TreeItem>> canOpenAddressGroupInfo = filteredTreeItems.Where(x => x.CanOpenAddress != null).GroupBy(x => x.CanOpenIndexSort).ToDictionary(x => x.Key);
                             List<ITreeItem> canOpenAddressTreeItems = canOpenAddressGroupInfo.Where(x => x.Value.Count() == 1).Select(x => x.Value.First()).OfType<ITreeItem>().ToList();
 
                             foreach (KeyValuePair<string, IGrouping<string, TreeItem>> canOpenAddressGroup in canOpenAddressGroupInfo.Where(x => x.Value.Count() > 1))
@@ -351,7 +351,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                         // Sort by Profibus address:
                         else if (sortColumn == SortColumn.ProfibusAddress)
                         {
-                            Dictionary<string, IGrouping<string, TreeItem>> profibusAddressGroupInfo = filteredTreeItems.Where(x => x.ProfibusAddress != null).GroupBy(x => ((ITreeItem)x).ProfibusSlotSort).ToDictionary(x => x.Key);
+                            Dictionary<string, IGrouping<string, TreeItem>> profibusAddressGroupInfo = filteredTreeItems.Where(x => x.ProfibusAddress != null).GroupBy(x => x.ProfibusSlotSort).ToDictionary(x => x.Key);
                             List<ITreeItem> profibusAddressTreeItems = profibusAddressGroupInfo.Where(x => x.Value.Count() == 1).Select(x => x.Value.First()).OfType<ITreeItem>().ToList();
 
                             foreach (KeyValuePair<string, IGrouping<string, TreeItem>> profibusAddressGroup in profibusAddressGroupInfo.Where(x => x.Value.Count() > 1))
@@ -375,7 +375,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                         // Sort by Sercos address:
                         else if (sortColumn == SortColumn.SercosAddress)
                         {
-                            Dictionary<string, IGrouping<string, TreeItem>> sercosAddressGroupInfo = filteredTreeItems.Where(x => x.SercosAddress != null).GroupBy(x => ((ITreeItem)x).SercosAddressSort).ToDictionary(x => x.Key);
+                            Dictionary<string, IGrouping<string, TreeItem>> sercosAddressGroupInfo = filteredTreeItems.Where(x => x.SercosAddress != null).GroupBy(x => x.SercosAddressSort).ToDictionary(x => x.Key);
                             List<ITreeItem> sercosAddressTreeItems = sercosAddressGroupInfo.Where(x => x.Value.Count() == 1).Select(x => x.Value.First()).OfType<ITreeItem>().ToList();
 
                             foreach (KeyValuePair<string, IGrouping<string, TreeItem>> sercosAddressGroup in sercosAddressGroupInfo.Where(x => x.Value.Count() > 1))
@@ -407,7 +407,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                                 List<ITreeItem> extraParameters = null;
 
                                 // Create subgroups for same parameters at different addresses first.
-                                Dictionary<string, IGrouping<string, TreeItem>> extraGroupInfo = parameterNameGroup.Value.GroupBy(x => ((ITreeItem)x).CanOpenIndexSort).ToDictionary(x => x.Key);
+                                Dictionary<string, IGrouping<string, TreeItem>> extraGroupInfo = parameterNameGroup.Value.GroupBy(x => x.CanOpenIndexSort).ToDictionary(x => x.Key);
 
                                 if (extraGroupInfo.Count == 1)
                                 {
@@ -503,7 +503,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                                 List<ITreeItem> extraParameters = null;
 
                                 // Create subgroups for same parameters at different addresses first.
-                                Dictionary<string, IGrouping<string, TreeItem>> extraGroupInfo = shortNameGroup.Value.GroupBy(x => ((ITreeItem)x).CanOpenIndexSort).ToDictionary(x => x.Key);
+                                Dictionary<string, IGrouping<string, TreeItem>> extraGroupInfo = shortNameGroup.Value.GroupBy(x => x.CanOpenIndexSort).ToDictionary(x => x.Key);
 
                                 if (extraGroupInfo.Count == 1)
                                 {

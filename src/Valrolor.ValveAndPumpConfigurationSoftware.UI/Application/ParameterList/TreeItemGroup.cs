@@ -282,7 +282,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.ParameterLis
                 // and names that are exact matches (do not contain [).
                 var nameGroups = GetAllChildTreeItems()
                     .GroupBy(x => Regex.Replace(x.ShortName, @"(\[\d+)", "["))
-                    .OrderBy(x => ((ITreeItem)x.First()).CanOpenAddressSort)
+                    .OrderBy(x => x.First().CanOpenAddressSort)
                     .ToDictionary(x => x.Key);
                 // Each key is a child short name with every "[digits" cut to "[", so "Gain[3]" and
                 // "Gain[7]" share the key "Gain[]". Groups are ordered by the CANopen sort key of
