@@ -155,7 +155,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Services
 
         public static object GetContext(DependencyObject obj)
         {
-            return (object)obj.GetValue(ContextProperty);
+            return obj.GetValue(ContextProperty);
         }
         public static void SetContext(DependencyObject obj, object value)
         {
