@@ -80,7 +80,7 @@ public partial class AboutWindow
 		{
 			// The address is read from the button caption, so the caption must stay the download
 			// page address from the resources.
-			string updateUrl = (string)(this.SoftwareUpdateButton.Content).ToString();
+			string updateUrl = (this.SoftwareUpdateButton.Content).ToString();
 			Process.Start(new ProcessStartInfo
 			{
 				FileName = updateUrl,
