@@ -285,13 +285,13 @@ public class LabeledDeviceParameterFactorControl : Control
     /// <summary>
     /// The denominator is derived from the numerator's MaxValue, not from the denominator's.
     /// </summary>
-    private void UpdateFromPercentageValueString(IntegerDeviceParameter numeratorDeviceParameter2,
+    private void UpdateFromPercentageValueString(IntegerDeviceParameter numeratorDeviceParameter,
         IntegerDeviceParameter denominatorDeviceParameter)
     {
         // Tag gets a new value on every call, before the guard, so it changes even when the input
         // is then ignored.
         base.Tag = Guid.NewGuid().ToString();
-        if (IsUpdateInProgress || numeratorDeviceParameter2 == null || denominatorDeviceParameter == null)
+        if (IsUpdateInProgress || numeratorDeviceParameter == null || denominatorDeviceParameter == null)
         {
             return;
         }
@@ -310,9 +310,9 @@ public class LabeledDeviceParameterFactorControl : Control
         // callback clears it. Until then, any Value change notification from these assignments,
         // and further typed edits, hit the early returns and are dropped.
         IsUpdateInProgress = true;
-        double maxValue = numeratorDeviceParameter2.MaxValue;
+        double maxValue = numeratorDeviceParameter.MaxValue;
         long denominator;
-        long num;
+        long numerator;
         // The denominator is picked by band so the numerator stays near the numerator's MaxValue:
         // each doubling of the percentage halves the denominator. With MaxValue 32767, 50% gives
         // 16384/32767, 150% gives 24576/16384 and 10000% gives 25600/256. The decimal Math.Round
@@ -320,82 +320,82 @@ public class LabeledDeviceParameterFactorControl : Control
         if (decimal.Zero <= result && result < 100m)
         {
             denominator = (long)Math.Round(maxValue);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (100m <= result && result < 200m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 2.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (200m <= result && result < 400m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 4.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (400m <= result && result < 800m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 8.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (800m <= result && result < 1600m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 16.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (1600m <= result && result < 3200m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 32.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (3200m <= result && result < 6400m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 64.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (6400m <= result && result <= 10000m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 128.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (decimal.Zero > result && result > -100m)
         {
             denominator = (long)Math.Round(maxValue);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-100m >= result && result > -200m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 2.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-200m >= result && result > -400m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 4.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-400m >= result && result > -800m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 8.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-800m >= result && result > -1600m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 16.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-1600m >= result && result > -3200m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 32.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-3200m >= result && result > -6400m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 64.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else if (-6400m >= result && result >= -10000m)
         {
             denominator = (long)Math.Round((maxValue + 1.0) / 128.0);
-            num = (long)Math.Round((decimal)denominator * result / 100m);
+            numerator = (long)Math.Round((decimal)denominator * result / 100m);
         }
         else
         {
@@ -410,17 +410,17 @@ public class LabeledDeviceParameterFactorControl : Control
         }
 
         PercentageValue = result;
-        numeratorDeviceParameter2.Value = num;
+        numeratorDeviceParameter.Value = numerator;
         denominatorDeviceParameter.Value = denominator;
         // The context is switched before each of the two writes so it names the half of the pair
         // being written.
         DeviceParameterErrorDecorationService.CurrentContext = "LabeledDeviceParameterFactorControl.Numerator";
         // When the connection type is the default value, nothing is sent and only the local Values
         // change. The flag must still be cleared here, or every later edit would be ignored.
-        if (((DeviceParameter)numeratorDeviceParameter2).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+        if (((DeviceParameter)numeratorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
-            ((DeviceParameter)numeratorDeviceParameter2).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter2,
-                numeratorDeviceParameter2.ToByteArray(num), writeShadowParameter: true, handlePreConditions: true,
+            ((DeviceParameter)numeratorDeviceParameter).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter,
+                numeratorDeviceParameter.ToByteArray(numerator), writeShadowParameter: true, handlePreConditions: true,
                 readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
                 readAfterFailedWrite: true, null, delegate
                 {
@@ -453,11 +453,11 @@ public class LabeledDeviceParameterFactorControl : Control
         }
     }
 
-    private void UpdateFromPercentageValueString(DoubleDeviceParameter numeratorDeviceParameter2,
+    private void UpdateFromPercentageValueString(DoubleDeviceParameter numeratorDeviceParameter,
         DoubleDeviceParameter denominatorDeviceParameter)
     {
         base.Tag = Guid.NewGuid().ToString();
-        if (IsUpdateInProgress || numeratorDeviceParameter2 == null || denominatorDeviceParameter == null)
+        if (IsUpdateInProgress || numeratorDeviceParameter == null || denominatorDeviceParameter == null)
         {
             return;
         }
@@ -470,92 +470,92 @@ public class LabeledDeviceParameterFactorControl : Control
             return;
         }
 
-        double num = (double)result;
+        double percentage = (double)result;
         IsUpdateInProgress = true;
         double denominator;
-        double num2;
+        double numerator;
         // This overload does not use MaxValue. The ladder starts at 32768 and halves per band:
         // 32768, 16384, 8192, down to 256 (32769 / 128 rounds to 256). 50% gives 16384/32768.
-        double num3 = 32768.0;
-        if (0.0 <= num && num < 100.0)
+        double maxDenominator = 32768.0;
+        if (0.0 <= percentage && percentage < 100.0)
         {
-            denominator = Math.Round(num3);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round(maxDenominator);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (100.0 <= num && num < 200.0)
+        else if (100.0 <= percentage && percentage < 200.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 2.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 2.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (200.0 <= num && num < 400.0)
+        else if (200.0 <= percentage && percentage < 400.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 4.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 4.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (400.0 <= num && num < 800.0)
+        else if (400.0 <= percentage && percentage < 800.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 8.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 8.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (800.0 <= num && num < 1600.0)
+        else if (800.0 <= percentage && percentage < 1600.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 16.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 16.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (1600.0 <= num && num < 3200.0)
+        else if (1600.0 <= percentage && percentage < 3200.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 32.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 32.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (3200.0 <= num && num < 6400.0)
+        else if (3200.0 <= percentage && percentage < 6400.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 64.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 64.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (6400.0 <= num && num <= 10000.0)
+        else if (6400.0 <= percentage && percentage <= 10000.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 128.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 128.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (0.0 > num && num > -100.0)
+        else if (0.0 > percentage && percentage > -100.0)
         {
-            denominator = Math.Round(num3);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round(maxDenominator);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-100.0 >= num && num > -200.0)
+        else if (-100.0 >= percentage && percentage > -200.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 2.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 2.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-200.0 >= num && num > -400.0)
+        else if (-200.0 >= percentage && percentage > -400.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 4.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 4.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-400.0 >= num && num > -800.0)
+        else if (-400.0 >= percentage && percentage > -800.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 8.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 8.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-800.0 >= num && num > -1600.0)
+        else if (-800.0 >= percentage && percentage > -1600.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 16.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 16.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-1600.0 >= num && num > -3200.0)
+        else if (-1600.0 >= percentage && percentage > -3200.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 32.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 32.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-3200.0 >= num && num > -6400.0)
+        else if (-3200.0 >= percentage && percentage > -6400.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 64.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 64.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
-        else if (-6400.0 >= num && num >= -10000.0)
+        else if (-6400.0 >= percentage && percentage >= -10000.0)
         {
-            denominator = Math.Round((num3 + 1.0) / 128.0);
-            num2 = Math.Round(denominator * num / 100.0);
+            denominator = Math.Round((maxDenominator + 1.0) / 128.0);
+            numerator = Math.Round(denominator * percentage / 100.0);
         }
         else
         {
@@ -567,14 +567,14 @@ public class LabeledDeviceParameterFactorControl : Control
 
         // The kept percentage went through double and back, so it is the double approximation of
         // what was typed.
-        PercentageValue = (decimal)num;
-        numeratorDeviceParameter2.Value = num2;
+        PercentageValue = (decimal)percentage;
+        numeratorDeviceParameter.Value = numerator;
         denominatorDeviceParameter.Value = denominator;
         DeviceParameterErrorDecorationService.CurrentContext = "LabeledDeviceParameterFactorControl.Numerator";
-        if (((DeviceParameter)numeratorDeviceParameter2).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+        if (((DeviceParameter)numeratorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
-            ((DeviceParameter)numeratorDeviceParameter2).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter2,
-                numeratorDeviceParameter2.ToByteArray(num2), writeShadowParameter: true, handlePreConditions: true,
+            ((DeviceParameter)numeratorDeviceParameter).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter,
+                numeratorDeviceParameter.ToByteArray(numerator), writeShadowParameter: true, handlePreConditions: true,
                 readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
                 readAfterFailedWrite: true, null, delegate
                 {
@@ -607,9 +607,9 @@ public class LabeledDeviceParameterFactorControl : Control
     {
         // Either half that is null or not numeric makes this a no-op and leaves the shown
         // percentage unchanged.
-        NumericDeviceParameter? numericDeviceParameter = NumeratorDeviceParameter as NumericDeviceParameter;
-        NumericDeviceParameter? numericDeviceParameter2 = DenominatorDeviceParameter as NumericDeviceParameter;
-        if (IsUpdateInProgress || numericDeviceParameter == null || numericDeviceParameter2 == null)
+        NumericDeviceParameter? numeratorParameter = NumeratorDeviceParameter as NumericDeviceParameter;
+        NumericDeviceParameter? denominatorParameter = DenominatorDeviceParameter as NumericDeviceParameter;
+        if (IsUpdateInProgress || numeratorParameter == null || denominatorParameter == null)
         {
             return;
         }
@@ -622,8 +622,8 @@ public class LabeledDeviceParameterFactorControl : Control
         {
             // Rounded to two places to match the "f2" display, so 16384/32767 shows 50.00. A zero
             // denominator throws, and the catch shows 0 instead.
-            PercentageValue = Math.Round(100m * numericDeviceParameter.NumericValue /
-                                         numericDeviceParameter2.NumericValue, 2);
+            PercentageValue = Math.Round(100m * numeratorParameter.NumericValue /
+                                         denominatorParameter.NumericValue, 2);
         }
         catch
         {
