@@ -417,9 +417,9 @@ public class LabeledDeviceParameterFactorControl : Control
         DeviceParameterErrorDecorationService.CurrentContext = "LabeledDeviceParameterFactorControl.Numerator";
         // When the connection type is the default value, nothing is sent and only the local Values
         // change. The flag must still be cleared here, or every later edit would be ignored.
-        if (((DeviceParameter)numeratorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+        if (numeratorDeviceParameter.DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
-            ((DeviceParameter)numeratorDeviceParameter).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter,
+            numeratorDeviceParameter.DeviceShell.Write(numeratorDeviceParameter,
                 numeratorDeviceParameter.ToByteArray(numerator), writeShadowParameter: true, handlePreConditions: true,
                 readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
                 readAfterFailedWrite: true, null, delegate
@@ -430,10 +430,10 @@ public class LabeledDeviceParameterFactorControl : Control
                     // is sent for it.
                     DeviceParameterErrorDecorationService.CurrentContext =
                         "LabeledDeviceParameterFactorControl.Denominator";
-                    if (((DeviceParameter)denominatorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+                    if (denominatorDeviceParameter.DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
                     {
-                        ((DeviceParameter)denominatorDeviceParameter).DeviceShell.Write(
-                            (DeviceParameter)denominatorDeviceParameter,
+                        denominatorDeviceParameter.DeviceShell.Write(
+                            denominatorDeviceParameter,
                             denominatorDeviceParameter.ToByteArray(denominator), writeShadowParameter: true,
                             handlePreConditions: true, readInfluencedDeviceParameter: true,
                             addCommunicationLogEntry: true, readAfterFailedWrite: true,
@@ -571,19 +571,19 @@ public class LabeledDeviceParameterFactorControl : Control
         numeratorDeviceParameter.Value = numerator;
         denominatorDeviceParameter.Value = denominator;
         DeviceParameterErrorDecorationService.CurrentContext = "LabeledDeviceParameterFactorControl.Numerator";
-        if (((DeviceParameter)numeratorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+        if (numeratorDeviceParameter.DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
         {
-            ((DeviceParameter)numeratorDeviceParameter).DeviceShell.Write((DeviceParameter)numeratorDeviceParameter,
+            numeratorDeviceParameter.DeviceShell.Write(numeratorDeviceParameter,
                 numeratorDeviceParameter.ToByteArray(numerator), writeShadowParameter: true, handlePreConditions: true,
                 readInfluencedDeviceParameter: true, addCommunicationLogEntry: true,
                 readAfterFailedWrite: true, null, delegate
                 {
                     DeviceParameterErrorDecorationService.CurrentContext =
                         "LabeledDeviceParameterFactorControl.Denominator";
-                    if (((DeviceParameter)denominatorDeviceParameter).DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
+                    if (denominatorDeviceParameter.DeviceShell.DeviceConnectionType != default(DeviceConnectionType))
                     {
-                        ((DeviceParameter)denominatorDeviceParameter).DeviceShell.Write(
-                            (DeviceParameter)denominatorDeviceParameter,
+                        denominatorDeviceParameter.DeviceShell.Write(
+                            denominatorDeviceParameter,
                             denominatorDeviceParameter.ToByteArray(denominator), writeShadowParameter: true,
                             handlePreConditions: true, readInfluencedDeviceParameter: true,
                             addCommunicationLogEntry: true, readAfterFailedWrite: true,
