@@ -16,9 +16,9 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
       object parameter,
       CultureInfo culture)
     {
-      string str = parameter != null ? parameter.ToString() : "";
+      string side = parameter != null ? parameter.ToString() : "";
       // Any parameter other than "Left" or "Right" yields null.
-      if (str != "Left" && str != "Right")
+      if (side != "Left" && side != "Right")
         return (object) null;
       if (values.Length >= 3)
       {
@@ -27,15 +27,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
           // A chain that is not effective shows an empty name, not null.
           if (!signalConditionings.IsEffective)
             return (object) "";
-          if (str == "Left")
+          if (side == "Left")
           {
             if (signalConditioning == signalConditionings.Items.First<SignalConditioning>())
               return (object) signalConditionings.EffectiveInputSignalName;
             // For stages A, B, C on signal "P", Left of B gives "P_{A.UniqueId}|2".
-            SignalConditioning signalConditioning1 = signalConditionings.Items.TakeWhile<SignalConditioning>((Func<SignalConditioning, bool>) (x => x != signalConditioning)).LastOrDefault<SignalConditioning>();
-            return (object) string.Format("{0}_{1}|2", (object) signalConditionings.SignalName, (object) signalConditioning1.UniqueId);
+            SignalConditioning previousSignalConditioning = signalConditionings.Items.TakeWhile<SignalConditioning>((Func<SignalConditioning, bool>) (x => x != signalConditioning)).LastOrDefault<SignalConditioning>();
+            return (object) string.Format("{0}_{1}|2", (object) signalConditionings.SignalName, (object) previousSignalConditioning.UniqueId);
           }
-          if (str == "Right")
+          if (side == "Right")
           {
             if (signalConditioning == signalConditionings.Items.Last<SignalConditioning>())
               return (object) signalConditionings.EffectiveOutputSignalName;
