@@ -19,33 +19,33 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
       string side = parameter != null ? parameter.ToString() : "";
       // Any parameter other than "Left" or "Right" yields null.
       if (side != "Left" && side != "Right")
-        return (object) null;
+        return null;
       if (values.Length >= 3)
       {
         if (values[0] is SignalConditioning signalConditioning && values[1] is ISignalConditionings signalConditionings && values[2] is HydraulicDeviceModel hydraulicDeviceModel)
         {
           // A chain that is not effective shows an empty name, not null.
           if (!signalConditionings.IsEffective)
-            return (object) "";
+            return "";
           if (side == "Left")
           {
             if (signalConditioning == signalConditionings.Items.First<SignalConditioning>())
-              return (object) signalConditionings.EffectiveInputSignalName;
+              return signalConditionings.EffectiveInputSignalName;
             // For stages A, B, C on signal "P", Left of B gives "P_{A.UniqueId}|2".
-            SignalConditioning previousSignalConditioning = signalConditionings.Items.TakeWhile<SignalConditioning>((Func<SignalConditioning, bool>) (x => x != signalConditioning)).LastOrDefault<SignalConditioning>();
-            return (object) string.Format("{0}_{1}|2", (object) signalConditionings.SignalName, (object) previousSignalConditioning.UniqueId);
+            SignalConditioning previousSignalConditioning = signalConditionings.Items.TakeWhile<SignalConditioning>(x => x != signalConditioning).LastOrDefault<SignalConditioning>();
+            return string.Format("{0}_{1}|2", signalConditionings.SignalName, previousSignalConditioning.UniqueId);
           }
           if (side == "Right")
           {
             if (signalConditioning == signalConditionings.Items.Last<SignalConditioning>())
-              return (object) signalConditionings.EffectiveOutputSignalName;
+              return signalConditionings.EffectiveOutputSignalName;
             // For the same chain, Right of B gives "P_{B.UniqueId}|1". The last stage shows the
             // chain's output name instead.
-            return (object) string.Format("{0}_{1}|1", (object) signalConditionings.SignalName, (object) signalConditioning.UniqueId);
+            return string.Format("{0}_{1}|1", signalConditionings.SignalName, signalConditioning.UniqueId);
           }
         }
       }
-      return (object) null;
+      return null;
     }
 
     public object[] ConvertBack(
