@@ -21,7 +21,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
         private bool _contentLoaded;
 #endif
 
-        static PositionSignalConditioningsContentUserControl() => PositionSignalConditioningsContentUserControl.UpdateHyridFlowCommand = new DelegateCommand<HybridCorrectionSignalConditioning>((Predicate<HybridCorrectionSignalConditioning>) (x => x != null), (Action<HybridCorrectionSignalConditioning>) (x => x.UpdateHybridFlow()));
+        static PositionSignalConditioningsContentUserControl() => PositionSignalConditioningsContentUserControl.UpdateHyridFlowCommand = new DelegateCommand<HybridCorrectionSignalConditioning>(x => x != null, x => x.UpdateHybridFlow());
 
         public static DelegateCommand<HybridCorrectionSignalConditioning> UpdateHyridFlowCommand { get; private set; }
 

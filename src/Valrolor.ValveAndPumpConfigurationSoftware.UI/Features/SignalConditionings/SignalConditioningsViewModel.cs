@@ -19,12 +19,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
         {
             // Runs only with a non-null stage. Running it on the stage that is already selected
             // clears the selection, so the same button both opens and closes the popup.
-            this.ShowSignalConditioningsConfigurationWindowCommand = new DelegateCommand<SignalConditioning>((Predicate<SignalConditioning>) (x => x != null), (Action<SignalConditioning>) (x =>
+            this.ShowSignalConditioningsConfigurationWindowCommand = new DelegateCommand<SignalConditioning>(x => x != null, x =>
             {
-            this.SelectedSignalConditioning = (object) x == (object) this.SelectedSignalConditioning ? (SignalConditioning) null : x;
+            this.SelectedSignalConditioning = (object) x == (object) this.SelectedSignalConditioning ? null : x;
             // Set after the selection so the flag follows the value just chosen.
             this.ShowConfigurationPopup = this.SelectedSignalConditioning != null;
-            }));
+            });
             this.DeviceModel = deviceModel;
         }
 
@@ -38,12 +38,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
                 if (value == this._showConfigurationPopup)
                     return;
                 this._showConfigurationPopup = value;
-                this.OnPropertyChanged<SignalConditioningsViewModel>((System.Linq.Expressions.Expression<Func<SignalConditioningsViewModel, object>>) (x => x.ShowConfigurationPopup));
+                this.OnPropertyChanged<SignalConditioningsViewModel>(x => x.ShowConfigurationPopup);
                 // Closing the popup from the view also clears the selection, so the next click on
                 // that stage reopens it rather than toggling it off.
                 if (this.ShowConfigurationPopup)
                     return;
-                this.SelectedSignalConditioning = (SignalConditioning) null;
+                this.SelectedSignalConditioning = null;
             }
         }
 
@@ -59,7 +59,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
                 if ((object) value == (object) this._selectedSignalConditioning)
                     return;
                 this._selectedSignalConditioning = value;
-                this.OnPropertyChanged<SignalConditioningsViewModel>((System.Linq.Expressions.Expression<Func<SignalConditioningsViewModel, object>>) (x => x.SelectedSignalConditioning));
+                this.OnPropertyChanged<SignalConditioningsViewModel>(x => x.SelectedSignalConditioning);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
     /// Returns a new view model on every conversion, so the popup starts closed each time. A value
     /// that is not a HydraulicDeviceModel gives a null DeviceModel.
     /// </summary>
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => (object) new SignalConditioningsViewModel(value as HydraulicDeviceModel);
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => new SignalConditioningsViewModel(value as HydraulicDeviceModel);
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotImplementedException();
   }

@@ -13,13 +13,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
         static SignalConditioningControl()
         {
             SignalConditioningControl.SelectedSignalConditioningProperty = DependencyProperty.Register(nameof (SelectedSignalConditioning), typeof (SignalConditioning), typeof (SignalConditioningControl), new PropertyMetadata((object) null, new PropertyChangedCallback(SignalConditioningControl.onSelectedSignalConditioningChanged)));
-            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (SignalConditioningControl), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (SignalConditioningControl)));
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (SignalConditioningControl), new FrameworkPropertyMetadata(typeof (SignalConditioningControl)));
         }
 
         public SignalConditioning SelectedSignalConditioning
         {
             get => (SignalConditioning) this.GetValue(SignalConditioningControl.SelectedSignalConditioningProperty);
-            set => this.SetValue(SignalConditioningControl.SelectedSignalConditioningProperty, (object) value);
+            set => this.SetValue(SignalConditioningControl.SelectedSignalConditioningProperty, value);
         }
 
         private static void onSelectedSignalConditioningChanged(
@@ -28,7 +28,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.SignalCondition
         {
             // Returns early if the template is not applied yet or has no toggle part. The toggle
             // then stays unchanged until the selection changes again.
-            if (!(sender is SignalConditioningControl conditioningControl) || conditioningControl.Template == null || !(conditioningControl.Template.FindName("PART_SignalConditioningToggleButton", (FrameworkElement) conditioningControl) is ToggleButton toggleButton))
+            if (!(sender is SignalConditioningControl conditioningControl) || conditioningControl.Template == null || !(conditioningControl.Template.FindName("PART_SignalConditioningToggleButton", conditioningControl) is ToggleButton toggleButton))
                 return;
             // The toggle is checked only on the control whose DataContext is the selected stage
             // object.
