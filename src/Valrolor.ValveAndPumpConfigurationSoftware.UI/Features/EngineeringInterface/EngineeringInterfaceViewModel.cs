@@ -363,7 +363,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
             List<ICommandLineCommand> commandLineCommands = new List<ICommandLineCommand>();
 
             MessageCommand messageCommand = new MessageCommand();
-            messageCommand.Add((CommandResult)this.NewCommandResult);
+            messageCommand.Add(this.NewCommandResult);
             commandLineCommands.Add(messageCommand);
 
             return commandLineCommands;
