@@ -378,8 +378,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
         {
             if (messageLine.Trim().ToLowerInvariant().StartsWith("help"))
             {
-                HelpCommand helpCommand = new HelpCommand(this.DeviceModel?.DeviceShell, messageLine, isRemoteControlExecution);
-                return helpCommand;
+                return new HelpCommand(this.DeviceModel?.DeviceShell, messageLine, isRemoteControlExecution);
             }
 
             if (messageLine.Trim().ToLowerInvariant().StartsWith("changed"))
