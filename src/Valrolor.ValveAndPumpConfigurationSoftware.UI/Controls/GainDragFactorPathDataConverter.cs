@@ -121,20 +121,20 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
                     // The 75 px shift puts raw 0 at pixel 125, as GainControl expects. Example: m
                     // 1, x 16384 gives a square from 222,22 to 228,28.
-                    var sp0 = scale(x) - 25 - 50;
-                    var sp0_1 = 400 - scale(y) - 25 - 50;
+                    var centerX = scale(x) - 25 - 50;
+                    var centerY = 400 - scale(y) - 25 - 50;
 
-                    var startPointX = sp0 - 3;
-                    var startPointY = sp0_1 - 3;
-                    var endPointX = sp0 + 3;
-                    var endPointY = sp0_1 + 3;
+                    var startPointX = centerX - 3;
+                    var startPointY = centerY - 3;
+                    var endPointX = centerX + 3;
+                    var endPointY = centerY + 3;
 
-                    string d323 = startPointX.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
-                    string d423 = startPointY.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
-                    string d523 = endPointX.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
-                    string d623 = endPointY.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
+                    string startXText = startPointX.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
+                    string startYText = startPointY.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
+                    string endXText = endPointX.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
+                    string endYText = endPointY.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
 
-                    path += "M " + d323 + "," + d423 + " L " + d523 + "," + d423 + " L " + d523 + "," + d623 + " L " + d323 + "," + d623 + " Z";
+                    path += "M " + startXText + "," + startYText + " L " + endXText + "," + startYText + " L " + endXText + "," + endYText + " L " + startXText + "," + endYText + " Z";
                 }
             }
             catch
