@@ -46,11 +46,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                             break;
                     }
 
-                    var text = string.Empty;
+                    var incrementText = string.Empty;
                     switch ((ExtendedTextBoxValueType)values[0])
                     {
                         case ExtendedTextBoxValueType.Integer:
-                            text = increment;
+                            incrementText = increment;
                             break;
                         case ExtendedTextBoxValueType.Hex:
                             // A fractional increment such as "0.1" cannot parse as int and falls
@@ -62,15 +62,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                             }
                             // Pads the decimal digits to four places after 0x, so 10 becomes
                             // 0x0010.
-                            text = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "0x{0:D4}", stepNumVal);
+                            incrementText = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "0x{0:D4}", stepNumVal);
                             break;
                         case ExtendedTextBoxValueType.Double:
                             // The increment strings are parsed invariantly but shown in the
                             // current culture, so 0.01 shows as 0,01 under a German culture.
-                            text = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0:0.###}", Double.Parse(increment, CultureInfo.InvariantCulture));
+                            incrementText = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0:0.###}", Double.Parse(increment, CultureInfo.InvariantCulture));
                             break;
                         case ExtendedTextBoxValueType.Percentage:
-                            text = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0:0.###}%", Double.Parse(increment, CultureInfo.InvariantCulture));
+                            incrementText = String.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0:0.###}%", Double.Parse(increment, CultureInfo.InvariantCulture));
                             break;
                         default:
                             // None and any other value type get no header.
@@ -79,8 +79,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
 
                     // With parameter "DefaultSetting", the resource text is used as the format and
                     // the value is argument 0. Otherwise the bare value is returned.
-                    var str = parameter?.ToString() == "DefaultSetting" ? Properties.Resources.UpDownButtonContextMenuHeaderConverter_DefaultText : "{0}";
-                    return string.Format(str, text);
+                    var format = parameter?.ToString() == "DefaultSetting" ? Properties.Resources.UpDownButtonContextMenuHeaderConverter_DefaultText : "{0}";
+                    return string.Format(format, incrementText);
                 }
                 catch
                 {

@@ -23,7 +23,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                     values[2] is ExtendedTextBoxValueType && 
                     parameter is bool)
                 {
-                    var text = (bool)parameter ? Properties.Resources.UpDownButtonToolTipConverter_IncreaseText : Properties.Resources.UpDownButtonToolTipConverter_DecreaseText;
+                    var directionText = (bool)parameter ? Properties.Resources.UpDownButtonToolTipConverter_IncreaseText : Properties.Resources.UpDownButtonToolTipConverter_DecreaseText;
                     var value = ExtendedTextBox.Convert((ExtendedTextBoxIncrement?)values[0] ?? (ExtendedTextBoxIncrement)values[1]);
                     switch ((ExtendedTextBoxValueType)values[2])
                     {
@@ -38,7 +38,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                             break;
                     }
                     // The result is the direction text, a space, then the formatted step.
-                    return String.Format("{0} {1}", text, value);
+                    return String.Format("{0} {1}", directionText, value);
                 }
             }
             return null;
