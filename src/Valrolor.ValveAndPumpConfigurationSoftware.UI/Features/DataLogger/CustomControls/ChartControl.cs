@@ -225,8 +225,8 @@ public class ChartControl : Shape
         }
 
         // Zero Line
-        var streamGeometry3 = new StreamGeometry();
-        using (StreamGeometryContext context = streamGeometry3.Open())
+        var zeroLineGeometry = new StreamGeometry();
+        using (StreamGeometryContext context = zeroLineGeometry.Open())
         {
             if (SnapsToDevicePixels)
             {
@@ -239,7 +239,7 @@ public class ChartControl : Shape
                 context.LineTo(new Point(ActualWidth, 5 * ActualHeight / 10), true, false);
             }
         }
-        drawingContext.DrawGeometry(null, linezZero, streamGeometry3);
+        drawingContext.DrawGeometry(null, linezZero, zeroLineGeometry);
 
         // Channel Lines
         if (ChartData != null)
