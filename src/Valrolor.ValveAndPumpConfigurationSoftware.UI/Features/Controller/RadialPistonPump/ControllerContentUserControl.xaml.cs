@@ -48,14 +48,14 @@ public partial class ControllerContentUserControl
                 {
                     if (s is ControllerContentUserControl c)
                     {
-                        if (a.OldValue is SensorsContentUserControl ss) //remove event if exists
+                        if (a.OldValue is SensorsContentUserControl oldSensorsControl) //remove event if exists
                         {
-                            ss.SizeChanged -= c.OnControlSizeChanged;
+                            oldSensorsControl.SizeChanged -= c.OnControlSizeChanged;
                         }
 
-                        if (a.NewValue is SensorsContentUserControl ss1) //add event
+                        if (a.NewValue is SensorsContentUserControl newSensorsControl) //add event
                         {
-                            ss1.SizeChanged += c.OnControlSizeChanged;
+                            newSensorsControl.SizeChanged += c.OnControlSizeChanged;
                         }
                     }
                 }
