@@ -11,10 +11,10 @@ public class WriteAllDeviceParameterViewModel : ViewModelBase
         // Shared by all instances; the dialog can open only for a shell whose device model has
         // finished initializing.
         ShowWriteAllDeviceParameterOverlayWindowCommand = new DelegateCommand<DeviceShell>(
-            p1 => p1 is not null && p1.DeviceModel is not null && p1.DeviceModel.State == DeviceModelState.Initialized,
-            p1 =>
+            deviceShell => deviceShell is not null && deviceShell.DeviceModel is not null && deviceShell.DeviceModel.State == DeviceModelState.Initialized,
+            deviceShell =>
             {
-                ShowDialogWindow(new WriteAllDeviceParameterOverlayWindow(p1.DeviceModel), App.CurrentApp.MainWindow);
+                ShowDialogWindow(new WriteAllDeviceParameterOverlayWindow(deviceShell.DeviceModel), App.CurrentApp.MainWindow);
             });
     }
 
