@@ -435,12 +435,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Controls
                         // The owner is read before Show is set to false. Show = false closes the
                         // window synchronously and nulls PopupWindow, so reading it afterwards
                         // would fail.
-                        var contextMenu = PopupWindow?.Owner?.DataContext as PopupControl;
+                        var parentPopupControl = PopupWindow?.Owner?.DataContext as PopupControl;
                         Show = false;
-                        if (contextMenu == null) { return; }
+                        if (parentPopupControl == null) { return; }
                         // Closing propagates up the chain of nested popups. Each parent closes
                         // only if its own conditions also allow it.
-                        contextMenu.closePopupWindowIfPossible();
+                        parentPopupControl.closePopupWindowIfPossible();
                     };
 
                     wrk1.RunWorkerAsync();
