@@ -273,11 +273,7 @@ namespace Valrolor.FieldBusCommunication
             {
                 try
                 {
-                    var fieldBusInterfaceProvider = _fieldBusInterfaceProviderCache.ContainsKey(fieldBusInterfaceProviderType)
-                                                        ? _fieldBusInterfaceProviderCache[fieldBusInterfaceProviderType]
-                                                        : Activator.CreateInstance(fieldBusInterfaceProviderType) as IFieldBusInterfaceProvider;
-
-                    // This check runs after the instance is taken from the cache or created, and
+                    // This check runs before the instance is taken from the cache or created, and
                     // it reads ValidIxxatDriverInstalled as the validation above and the type scan
                     // have left it.
                     if (fieldBusInterfaceProviderType == typeof(IxxatCanInterfaceProvider) && !ValidIxxatDriverInstalled)
@@ -285,6 +281,10 @@ namespace Valrolor.FieldBusCommunication
                         // The must be no IxxatCanInterfaceProvider instantiated if the IXXAT OLD-WORLD driver has not been properly installed.
                         continue;
                     }
+
+                    var fieldBusInterfaceProvider = _fieldBusInterfaceProviderCache.ContainsKey(fieldBusInterfaceProviderType)
+                                                        ? _fieldBusInterfaceProviderCache[fieldBusInterfaceProviderType]
+                                                        : Activator.CreateInstance(fieldBusInterfaceProviderType) as IFieldBusInterfaceProvider;
 
                     // Caching per type means a later start reuses the same provider instance
                     // instead of creating a new one, so Add can find it with Contains and will not
