@@ -67,8 +67,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Features.EngineeringInte
             if (args.Data.GetDataPresent(DataFormats.FileDrop) == true)
             {
                 // Files are read synchronously and joined with CRLF, e.g. "a" and "b" give
-                // "a\r\nb". A read failure throws out of the handler.
-                string inputString = string.Join("\r\n", (args.Data.GetData(DataFormats.FileDrop) as string[]).Select(x => File.ReadAllText(x)));
+                // "a\r\nb". A drop that cannot be read, such as a folder or a locked file, is ignored.
+                string inputString;
+                try
+                {
+                    inputString = string.Join("\r\n", (args.Data.GetData(DataFormats.FileDrop) as string[]).Select(x => File.ReadAllText(x)));
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    return;
+                }
 
                 TextBox textBox = (sender as TextBox);
 
