@@ -244,20 +244,6 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.HelpVideos
                             proc?.WaitForExit(10000);
                         }
                         viewModel.LocalHelpVideosAvailable = true;
-                    }
-                    catch (Exception exception)
-                    {
-                        a.Result = exception;
-                    }
-                };
-                backgroundWorker.RunWorkerCompleted += (s, a) =>
-                {
-                    if (a.Result != null)
-                    {
-                        viewModel.ErrorDuringDownloadOccurred = true;
-                    }
-                    else
-                    {
                         // --- wait until all help videos are available locally ---
                         const int maxSeconds = 50;
                         const int sleepMilliSeconds = 500;
@@ -277,7 +263,20 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.HelpVideos
 
                             Thread.Sleep(500);
                         }
-
+                    }
+                    catch (Exception exception)
+                    {
+                        a.Result = exception;
+                    }
+                };
+                backgroundWorker.RunWorkerCompleted += (s, a) =>
+                {
+                    if (a.Result != null)
+                    {
+                        viewModel.ErrorDuringDownloadOccurred = true;
+                    }
+                    else
+                    {
                         foreach (var helpVideo in viewModel.HelpVideos)
                         {
                             helpVideo.UpdateToDownloadedPathNames();
