@@ -245,6 +245,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.UI.Application.HelpVideos
                         }
                         viewModel.LocalHelpVideosAvailable = true;
                         // --- wait until all help videos are available locally ---
+                        // The file names are localized, so this thread takes the UI language.
+                        Thread.CurrentThread.CurrentUICulture = LocalizationEnvironment.CurrentEnvironment.CurrentLocalizationCulture;
                         const int maxSeconds = 50;
                         const int sleepMilliSeconds = 500;
                         const int maxIndex = maxSeconds * 1000 / sleepMilliSeconds;
