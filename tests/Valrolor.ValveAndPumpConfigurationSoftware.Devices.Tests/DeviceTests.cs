@@ -17,6 +17,7 @@ using Valrolor.FieldBusCommunication.FieldBusInterfaces.Ixxat;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.CommandLine;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DataLogger;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.DeviceConfigurations;
+using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDataObjects;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ReadAllDeviceParameter;
 using Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.StateMachine;
@@ -385,6 +386,29 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
                 list.Remove(cusint);
             }
             Assert.Empty(list);
+        }
+
+        [Fact]
+        public void InternalInputsMonitorTheFaultStatusFromTheStart()
+        {
+            var fausts = Offer("fausts[0]");
+            try
+            {
+                Assert.Contains(fausts, ((IDeviceParameterMonitorItem)new InternalInputs(Model, Model.StateMachine)).DeviceParameterMonitorList);
+            }
+            finally
+            {
+                Shell.DeviceParameterList.Remove(fausts);
+            }
+        }
+
+        /// <summary>A parameter the simulated device does not describe, offered in the model's list.</summary>
+        private IntegerDeviceParameter Offer(string name, ushort index = 0)
+        {
+            var parameter = new IntegerDeviceParameter(Shell, index == 0 ? null : new CanOpenAddress(index, 0), IntegerDataType.Unsigned32);
+            typeof(DeviceParameter).GetProperty(nameof(DeviceParameter.InternalName)).SetValue(parameter, name);
+            Shell.DeviceParameterList.Add(parameter);
+            return parameter;
         }
 
         private static void Await(Action<Action> start, int milliseconds = 20000)

@@ -65,12 +65,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                         }
                     });
 
-            // Runs before _fausts0Parameter is assigned, so this first pass adds null to the
-            // monitor list; the next rebuild adds the looked-up parameter.
-            updateList();
-
             // The device may not offer this parameter; then fault states are never updated.
             _fausts0Parameter = DeviceModel.DeviceShell.DeviceParameterList.Find("fausts[0]") as IntegerDeviceParameter;
+
+            // Runs after _fausts0Parameter is assigned, so the first pass already monitors it.
+            updateList();
+
             if (_fausts0Parameter != null)
             {
                 _fausts0Parameter.PropertyChanged += new PropertyChangedEventHandler(
