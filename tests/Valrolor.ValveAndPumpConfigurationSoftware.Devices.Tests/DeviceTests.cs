@@ -402,6 +402,29 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             }
         }
 
+        [Fact]
+        public void EveryInputDroppedInOneRebuildGoesToTheAdditionalInputs()
+        {
+            // Two references point at two parameters that then vanish together
+            var targets = new[] { Offer("target1", 0x2300), Offer("target2", 0x2301) };
+            var references = new[] { Offer("vlvtrdpar_1"), Offer("vlvtrdpar_2") };
+            try
+            {
+                references[0].Value = 0x23000020;
+                references[1].Value = 0x23010020;
+                var referenced = new ReferencedInputs(null, Model, Model.ExternalInputs, Model.InternalInputs, Model.CanOpenPDOInputs, Model.LocalCanOpenPDOInputs);
+                Assert.Equal(2, referenced.Items.Count);
+                typeof(ReferencedInputs).GetMethod("Register", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(referenced, new object[] { Model.AdditionalInputs });
+                targets.ToList().ForEach(x => Shell.DeviceParameterList.Remove(x));
+                references[0].Value = 0;
+                Valve.Until(() => targets.All(x => Model.AdditionalInputs.Items.Any(y => y.ValueDeviceParameter == x)));
+            }
+            finally
+            {
+                targets.Concat(references).ToList().ForEach(x => { Shell.DeviceParameterList.Remove(x); Model.AdditionalInputs.Remove(x); });
+            }
+        }
+
         /// <summary>A parameter the simulated device does not describe, offered in the model's list.</summary>
         private IntegerDeviceParameter Offer(string name, ushort index = 0)
         {

@@ -388,12 +388,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
                             break;
                         }
                     }
-                    // Only the first missing input is recorded before the loop stops, so
-                    // removedList holds at most one parameter per rebuild.
+                    // Every missing input is recorded, so all inputs dropped in one rebuild are
+                    // handed on.
                     if (!isStillPresent)
                     {
                         removedList.Add(input.ValueDeviceParameter);
-                        break;
                     }
                 }
                 if (hasChanged || removedList.Any())
