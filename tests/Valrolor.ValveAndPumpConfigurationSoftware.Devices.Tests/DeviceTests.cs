@@ -389,6 +389,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
         }
 
         [Fact]
+        public void TheFunctionGeneratorMonitorsItsValue()
+        {
+            var cusint = Find<IntegerDeviceParameter>("cusint");
+            Assert.Contains(cusint, ((IDeviceParameterMonitorItem)new FunctionGenerator(Model, cusint)).DeviceParameterMonitorList);
+        }
+
+        [Fact]
         public void InternalInputsMonitorTheFaultStatusFromTheStart()
         {
             var fausts = Offer("fausts[0]");

@@ -22,6 +22,16 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.Inputs
             SignDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("fcnsgn") as NumericDeviceParameter;
             OutputValueDeviceParameter = deviceModel.DeviceShell.DeviceParameterList.Find("fcndem") as NumericDeviceParameter;
 
+            // Add to parameter monitor list; missing parameters and repeats are skipped there.
+            AddToDeviceParameterMonitorList(ValueDeviceParameter);
+            AddToDeviceParameterMonitorList(TypeDeviceParameter);
+            AddToDeviceParameterMonitorList(MagnitudeDeviceParameter);
+            AddToDeviceParameterMonitorList(OffsetDeviceParameter);
+            AddToDeviceParameterMonitorList(FrequencyTypeDeviceParameter);
+            AddToDeviceParameterMonitorList(FrequencyPrefixDeviceParameter);
+            AddToDeviceParameterMonitorList(SignDeviceParameter);
+            AddToDeviceParameterMonitorList(OutputValueDeviceParameter);
+
             LocalizedDescription = new LocalizedString(() => Properties.Resources.FunctionGeneratorDescription);
             // The type text is read from the description each time it is localized, so both follow
             // a change of UI language together.
