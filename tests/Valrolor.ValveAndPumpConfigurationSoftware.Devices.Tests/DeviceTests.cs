@@ -305,6 +305,15 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             Assert.Equal((48m * 256) + 32, notation.ParseString("150"));
         }
 
+        [Fact]
+        public void AMappableParameterIsStoredUnderThePressureValveType()
+        {
+            var list = Model.CanOpenReceiveProcessDataObjects.MappableDeviceParameterList;
+            list.AddDeviceParameter(Find<IntegerDeviceParameter>("cusint"));
+            Assert.Contains(ApplicationDataStorage.Current.Select<MappableDeviceParameterItem>(), x => x.DeviceParameterIndex == 0x2200 && x.DeviceTypeName == "PressureControlValve");
+            list.RemoveDeviceParameter(Find<IntegerDeviceParameter>("cusint"));
+        }
+
         private IList<DeviceParameter> Changed() => Shell.DeviceParameterList.GetAll()
             .Where(x => x.IsConfigurationChanging && x.ValueState == DeviceParameterValueState.ChangedValue && !(x is IntegerDataBlockDeviceParameter)).ToList();
 

@@ -245,11 +245,11 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Features.ProcessDat
             }
             else if (deviceModel is IAxisControlValveDeviceModel)
             {
-                deviceTypeName = "PressureControlValve";
+                deviceTypeName = "AxisControlValve";
             }
             else if (deviceModel is IDigitalControlValveDeviceModel)
             {
-                deviceTypeName = "AxisControlValve";
+                deviceTypeName = "PressureControlValve";
             }
             else if (deviceModel is UnsupportedDeviceModel)
             {
