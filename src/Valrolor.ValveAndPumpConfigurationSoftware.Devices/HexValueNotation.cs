@@ -111,6 +111,12 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             {
                 hexProcessed = hexProcessed.TrimStart('0');
             }
+            // A list in the ';'-separated form ConvertToString shows: each item is padded to the
+            // digits of one element, so the joined digits keep the element boundaries.
+            else if (hexProcessed.Contains(";"))
+            {
+                hexProcessed = string.Join(string.Empty, hexProcessed.Split(';').Select(x => x.PadLeft(2 * ByteConverter.FromInt(0, ((IntegerDataBlockDeviceParameter)this.DeviceParameter).DataType).Count, '0')));
+            }
             // Input made of only zeros trims to empty, so it is restored to "0". Empty input stays
             // empty and is rejected below per parameter type.
             if (hexProcessed.Length == 0 && stringValue.Length > 0)
@@ -241,7 +247,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                     // Each pass reads from the front of the remaining bytes and then skips one
                     // element width. A trailing partial element depends on ToInt, and a null
                     // result rejects the whole list.
-                    long? intValue = ByteConverter.ToInt(bytes, dataBlockDeviceParameter.DataType, ByteOrder.BigEndian);
+                    long? intValue = ByteConverter.ToInt(bytes.Take(counter).ToList(), dataBlockDeviceParameter.DataType, ByteOrder.BigEndian);
                     if (intValue != null)
                     {
                         parameterList.Add(intValue.Value);

@@ -314,6 +314,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
             list.RemoveDeviceParameter(Find<IntegerDeviceParameter>("cusint"));
         }
 
+        [Fact]
+        public void AHexListParsesBackFromItsShownForm()
+        {
+            var notation = new HexValueNotation(Find<IntegerDataBlockDeviceParameter>("cusblk"));
+            Assert.Equal(new long[] { 1, 0x1234 }, (IList<long>)notation.ParseString(notation.ConvertToString(new List<long> { 1, 0x1234 })));
+        }
+
         private IList<DeviceParameter> Changed() => Shell.DeviceParameterList.GetAll()
             .Where(x => x.IsConfigurationChanging && x.ValueState == DeviceParameterValueState.ChangedValue && !(x is IntegerDataBlockDeviceParameter)).ToList();
 
