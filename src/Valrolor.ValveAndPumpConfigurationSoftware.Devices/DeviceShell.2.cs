@@ -1301,7 +1301,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
 
          // the available data is 8 bytes smaller than the mailbox, because here we have
          // 8 bytes command + data, while in the reply we have 8 bytes command + answer
-         var maxAvailableData = (eeDevice == null) ? 8 : (eeDevice.EtherCatMasterDeviceConfiguration.MailBoxOutSize ?? 16) - 8;
+         var maxAvailableData = (eeDevice == null) ? 8 : (eeDevice.EtherCatMasterDeviceConfiguration?.MailBoxOutSize ?? 16) - 8;
          var cobIdConfiguration = canOpenInterface?.CobIdConfiguration ?? canOpenOverEcatInterface?.CobIdConfiguration;
 
          var tmpTransmissionId = Guid.NewGuid().ToString();

@@ -386,7 +386,10 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                                             Thread.Sleep(100);
                                         }
 
-                                        EnsureDeviceModel();
+                                        lock (_updateDeviceModelLock)
+                                        {
+                                            EnsureDeviceModel();
+                                        }
                                     });
                                     thread.Start();
                                     return;
@@ -1630,7 +1633,13 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
                         {
                             this._writeCompleteActions[deviceParameter].ToList().ForEach(y =>
                             {
-                                y.Invoke(deviceParameter);
+                                try
+                                {
+                                    y.Invoke(deviceParameter);
+                                }
+                                catch
+                                {
+                                }
                             });
                         }).Start();
                     }
@@ -1736,8 +1745,8 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             // Payload size per SDO segment. A plain CAN device (no CanOpenOverEtherCatDevice) gets
             // the classic 8 bytes. An EtherCAT device gets its mailbox-out size minus 8, with 16
             // assumed when the size is unset. For example, a 128-byte mailbox gives 120 bytes per
-            // segment, and an unset size gives 16 - 8 = 8.
-            var serviceDataObjectMaximumTransmitDataSize = (currentFieldBusDevice == null) ? 8 : currentFieldBusDevice.EtherCatMasterDeviceConfiguration.MailBoxOutSize.GetValueOrDefault (16) - 8;
+            // segment, and an unset size or no master configuration gives 16 - 8 = 8.
+            var serviceDataObjectMaximumTransmitDataSize = (currentFieldBusDevice == null) ? 8 : (currentFieldBusDevice.EtherCatMasterDeviceConfiguration?.MailBoxOutSize ?? 16) - 8;
 
             var uniqueId = Guid.NewGuid().ToString();
             result.Add(uniqueId);

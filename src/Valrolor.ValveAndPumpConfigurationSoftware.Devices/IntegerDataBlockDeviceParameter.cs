@@ -226,6 +226,7 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices
             int limit = DataType.GetNumberOfBytes();
             List<long> values = new List<long>();
             var byteOrder = this.DeviceShell.BlockByteOrder;
+            InvalidIndices.Clear();
             for (int i = 0; (i + limit) <= bytes.Count; i = i + limit)
             {
                 var byteBlock = bytes.Skip(i).Take(limit).ToList();

@@ -178,6 +178,59 @@ namespace Valrolor.ValveAndPumpConfigurationSoftware.Devices.Tests
         }
 
         [Fact]
+        public void AFailingWriteCompleteActionLeavesTheNextOneToRun()
+        {
+            var cusint = Find<IntegerDeviceParameter>("cusint");
+            var reported = new ManualResetEventSlim();
+            Action<DeviceParameter> fails = x => throw new InvalidOperationException(), reports = x => reported.Set();
+            Shell.RegisterWriteCompleteAction(cusint, fails);
+            Shell.RegisterWriteCompleteAction(cusint, reports);
+            try
+            {
+                Write(cusint, 3);
+                Assert.True(reported.Wait(5000));
+            }
+            finally
+            {
+                Shell.UnregisterWriteCompleteAction(cusint, fails);
+                Shell.UnregisterWriteCompleteAction(cusint, reports);
+            }
+        }
+
+        [Fact]
+        public void ASegmentedReadAfterABlockWithLostBytesLeavesNoElementInvalid()
+        {
+            // An error-tolerant block upload of 4 segments of which segment 2 is lost, as the data logger reads its memory
+            var cusblk = Find<IntegerDataBlockDeviceParameter>("cusblk");
+            var upload = new ServiceDataObjectBlockUploadTransmission(0x20, 0x2203, 0, null, 4, 0, 0x580, 0x600) { ErrorTolerant = true };
+            upload.SendMessages(x => { });
+            upload.ProcessMessage(new CanOpenMessage(0x5A0, 0xC2, 0x03, 0x22, 0x00, 28, 0, 0, 0));
+            upload.SendMessages(x => { });
+            foreach (byte sequenceNumber in new byte[] { 1, 3, 0x84 })
+            {
+                upload.ProcessMessage(new CanOpenMessage(0x5A0, sequenceNumber, 1, 2, 3, 4, 5, 6, 7));
+            }
+            upload.SendMessages(x => { });
+            upload.ProcessMessage(new CanOpenMessage(0x5A0, 0xC1, 0, 0, 0, 0, 0, 0, 0));
+            upload.SendMessages(x => { });
+            Assert.True(upload.IsComplete);
+            cusblk.FromByteArray(upload, true);
+            Assert.NotEmpty(cusblk.InvalidIndices);
+
+            cusblk.SelectedReadTransferType = ServiceDataObjectTransferType.Segmented;
+            try
+            {
+                Shell.ReadWaiting(cusblk);
+            }
+            finally
+            {
+                cusblk.SelectedReadTransferType = ServiceDataObjectTransferType.Block;
+            }
+            Assert.Null(cusblk.LastUploadTransmission.AbortCode);
+            Assert.Empty(cusblk.InvalidIndices);
+        }
+
+        [Fact]
         public void ReadAllAndWriteAllParameters()
         {
             var cusint = Find<IntegerDeviceParameter>("cusint");
