@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using Ixxat.Vci4.Bal.Can;
 using Ixxat.Vci4.Simulation;
@@ -299,6 +300,31 @@ namespace Valrolor.FieldBusCommunication.Tests
                     provider.StopCommunication();
                     Until(() => provider.CommunicationState == CommunicationState.Stopped && !Items(provider.FieldBusInterfaces).Any(), 15000);
                     CanOpenOverEtherCatInterfaceConfigurationItem.DeleteConfigurationItem(endPoint, CanOpenOverEtherCatInterfaceType.TcpClientInterface);
+                }
+            }
+        }
+
+        [Fact]
+        public void UdpServerSendsAFrameWithoutReferenceToTheSendersItHeard()
+        {
+            var frame = new EtherCatFrame(EtherCatProtocolType.MailboxCommunication).ToByteArray().Concat(new byte[] { 0 }).ToArray();
+            var server = new EtherCatOverSocketServerInterface(new IPEndPoint(IPAddress.Loopback, 34982), EtherCatOverSocketProtocolType.UdpSocket);
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                server.Start();
+                try
+                {
+                    peer.Send(frame, frame.Length, server.IPEndPoint);
+                    Until(() => server.Receive().FirstOrDefault());
+                    server.Send(new EtherCatFrame(EtherCatProtocolType.MailboxCommunication));
+                    Assert.True(peer.Client.Poll(3000000, SelectMode.SelectRead));
+                    var sender = new IPEndPoint(IPAddress.Any, 0);
+                    Assert.Equal(frame.Take(2), peer.Receive(ref sender));
+                    Assert.Equal(EtherCatOverEthernetInterfaceState.Started, server.State);
+                }
+                finally
+                {
+                    server.Stop();
                 }
             }
         }

@@ -312,7 +312,8 @@ namespace Valrolor.FieldBusCommunication.EtherCat
 
         /// <summary>
         /// An EndPoint in ClientReference is answered with SendTo. Any other non-null reference
-        /// sends nothing.
+        /// sends nothing. With no reference, the frame goes to every sender heard so far, but the
+        /// first failure ends the loop.
         /// </summary>
         private void sendUdp(EtherCatFrame etherCatFrame, byte[] bytes)
         {
@@ -339,18 +340,27 @@ namespace Valrolor.FieldBusCommunication.EtherCat
             }
             else
             {
-                try
+                List<Object> receivedReferences;
+                lock (ReceivedBytes)
                 {
-                    Listener.BeginSend(bytes, 0, bytes.Length, SocketFlags.None, result =>
-                    {
-                        Listener.EndSend(result);
-                    }, null);
+                    receivedReferences = new List<Object>(ReceivedBytes.Keys);
                 }
-                catch
+                foreach (var receivedReference in receivedReferences)
                 {
-                    if ((_isStarted) && (!_isStopRequested))
+                    try
                     {
-                        State = EtherCatOverEthernetInterfaceState.Fail;
+                        Listener.BeginSendTo(bytes, 0, bytes.Length, SocketFlags.None, (EndPoint)receivedReference, result =>
+                        {
+                            Listener.EndSendTo(result);
+                        }, null);
+                    }
+                    catch
+                    {
+                        if ((_isStarted) && (!_isStopRequested))
+                        {
+                            State = EtherCatOverEthernetInterfaceState.Fail;
+                        }
+                        return;
                     }
                 }
             }
