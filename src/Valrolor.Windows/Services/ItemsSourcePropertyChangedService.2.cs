@@ -33,6 +33,9 @@ namespace Valrolor.Windows.Services
         private static readonly DependencyProperty OriginalItemsSourceProperty =
             DependencyProperty.RegisterAttached("OriginalItemsSource", typeof(INotifyChangeCollection), typeof(ItemsSourcePropertyChangedService));
 
+        private static readonly DependencyProperty DetachItemsSourceProperty =
+            DependencyProperty.RegisterAttached("DetachItemsSource", typeof(Action), typeof(ItemsSourcePropertyChangedService));
+
         private static INotifyChangeCollection GetOriginalItemsSource(DependencyObject obj)
         {
             return (INotifyChangeCollection)obj.GetValue(OriginalItemsSourceProperty);
@@ -54,6 +57,10 @@ namespace Valrolor.Windows.Services
                     return;
                 }
                 SetOriginalItemsSource(sender, args.NewValue as INotifyChangeCollection);
+                // The previous collection's handlers are removed, so it neither keeps this control
+                // alive nor updates an old copy.
+                (sender.GetValue(DetachItemsSourceProperty) as Action)?.Invoke();
+                sender.ClearValue(DetachItemsSourceProperty);
                 // A null value or one that is not an INotifyChangeCollection is passed straight
                 // through as ItemsSource without mirroring.
                 if (!(args.NewValue is INotifyChangeCollection))
@@ -74,7 +81,7 @@ namespace Valrolor.Windows.Services
                 var collection = args.NewValue as INotifyChangeCollection;
                 // Updates are skipped while the control is hidden, so becoming visible catches up
                 // on everything missed.
-                itemsControl.IsVisibleChanged += (s, a) =>
+                DependencyPropertyChangedEventHandler visibleChanged = (s, a) =>
                 {
                     if (itemsControl.IsVisible)
                     {
@@ -99,12 +106,12 @@ namespace Valrolor.Windows.Services
                         }
                     }
                 };
+                itemsControl.IsVisibleChanged += visibleChanged;
+                EventHandler changed = null;
                 {
                     if (collection != null)
                     {
-                        // Handlers are added on every new source and never removed, so earlier
-                        // collections keep updating this control's copy.
-                        collection.Changed += (s, a) =>
+                        changed = (s, a) =>
                         {
                             try
                             {
@@ -124,8 +131,17 @@ namespace Valrolor.Windows.Services
                                 collection.Cast<object>().ToList().ForEach(x => targetCollection.Add(x));
                             }
                         };
+                        collection.Changed += changed;
                     }
                 }
+                sender.SetValue(DetachItemsSourceProperty, (Action)(() =>
+                {
+                    itemsControl.IsVisibleChanged -= visibleChanged;
+                    if (collection != null)
+                    {
+                        collection.Changed -= changed;
+                    }
+                }));
             }
         }
     }

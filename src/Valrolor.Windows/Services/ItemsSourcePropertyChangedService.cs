@@ -24,6 +24,8 @@ namespace Valrolor.Windows.Services
 
 		private static readonly DependencyProperty OriginalItemsSourceProperty = DependencyProperty.RegisterAttached("OriginalItemsSource", typeof(INotifyChangeCollection), typeof(ItemsSourcePropertyChangedService));
 
+		private static readonly DependencyProperty DetachItemsSourceProperty = DependencyProperty.RegisterAttached("DetachItemsSource", typeof(Action), typeof(ItemsSourcePropertyChangedService));
+
 		private static void handleItemsSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
 		{
 			if (sender is ItemsControl itemsControl)
@@ -35,6 +37,10 @@ namespace Valrolor.Windows.Services
 					return;
 				}
 				SetOriginalItemsSource(sender, args.NewValue as INotifyChangeCollection);
+				// The previous collection's handlers are removed, so it neither keeps this control
+				// alive nor updates an old copy.
+				(sender.GetValue(DetachItemsSourceProperty) as Action)?.Invoke();
+				sender.ClearValue(DetachItemsSourceProperty);
 				// Only null reaches this branch, and it clears the control's items.
 				if (!(args.NewValue is INotifyChangeCollection))
 				{
@@ -54,7 +60,7 @@ namespace Valrolor.Windows.Services
 					var sourceCollection = args.NewValue as INotifyChangeCollection;
 					// Changes are skipped while the control is hidden, so becoming visible brings
 					// the copy up to date.
-					itemsControl.IsVisibleChanged += (s, a) =>
+					DependencyPropertyChangedEventHandler visibleChanged = (s, a) =>
 					{
 						if (itemsControl.IsVisible)
 						{
@@ -76,9 +82,11 @@ namespace Valrolor.Windows.Services
 							}
 						}
 					};
+					itemsControl.IsVisibleChanged += visibleChanged;
+					EventHandler changed = null;
 					if (sourceCollection != null)
 					{
-						sourceCollection.Changed += (s, a) =>
+						changed = (s, a) =>
 						{
 							try
 							{
@@ -96,7 +104,16 @@ namespace Valrolor.Windows.Services
 								sourceCollection!.Cast<object>().ToList().ForEach(x => collection.Add(x));
 							}
 						};
+						sourceCollection.Changed += changed;
 					}
+					sender.SetValue(DetachItemsSourceProperty, (Action)(() =>
+					{
+						itemsControl.IsVisibleChanged -= visibleChanged;
+						if (sourceCollection != null)
+						{
+							sourceCollection.Changed -= changed;
+						}
+					}));
 				}
 			}
 		}
